@@ -1,0 +1,8 @@
+namespace AudioNote.Forms
+{
+	internal interface ILoginScreen
+	{
+		void LoginSucceeded();
+		void ShowAccessExpiredHelp();
+	}
+}

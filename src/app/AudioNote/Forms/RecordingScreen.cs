@@ -1,0 +1,8 @@
+namespace AudioNote.Forms
+{
+	internal enum RecordingScreenPane
+	{
+		NotesPane,
+		ImagesPane
+	}
+}

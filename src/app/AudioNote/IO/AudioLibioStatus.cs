@@ -1,0 +1,11 @@
+using AudioNote.Util;
+using AudioNote.Model;
+
+namespace AudioNote.IO
+{
+	internal enum RecordingState
+	{
+		STOPPED,
+		RECORDING
+	}
+}

@@ -1,0 +1,11 @@
+using AudioNote.Util;
+
+namespace AudioNote.IO
+{
+	internal enum AntSupportChecks
+	{
+		WriteCheck,
+		ReadCheck,
+		CopyCheck
+	}
+}

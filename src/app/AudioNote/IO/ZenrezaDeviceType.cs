@@ -1,0 +1,8 @@
+namespace AudioNote.IO
+{
+	internal enum ZenrezaDeviceType
+	{
+		InputDevice,
+		OutputDevice
+	}
+}

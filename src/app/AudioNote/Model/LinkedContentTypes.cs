@@ -1,0 +1,10 @@
+namespace AudioNote.Model
+{
+	internal enum LinkedContentTypes
+	{
+		Audio,
+		NotesText,
+		ImportedNotesText,
+		Scribble
+	}
+}

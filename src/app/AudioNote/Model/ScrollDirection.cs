@@ -1,0 +1,11 @@
+namespace AudioNote.Model
+{
+	public enum ScrollDirection
+	{
+		None,
+		Left,
+		Right,
+		Up,
+		Down,
+	}
+}

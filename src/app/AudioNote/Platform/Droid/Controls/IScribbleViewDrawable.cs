@@ -1,0 +1,12 @@
+using Android.Graphics;
+
+using AudioNote.Controls;
+using AudioNote.Model;
+
+namespace AudioNote.Platform.Droid.Controls
+{
+	internal interface IScribbleViewDrawable
+	{
+		void Draw(Canvas canvas);
+	}
+}

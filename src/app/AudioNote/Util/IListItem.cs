@@ -1,0 +1,8 @@
+namespace AudioNote.Util
+{
+	internal interface IListItem
+    {
+		void SetOwner(object owner);
+		void SetIndex(int index);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace AudioNote.Util
+{
+	internal interface IProgressNotifier
+	{
+		event EventHandler<ProgressEventArgs> ProgressChanged;
+	}
+}

@@ -1,0 +1,12 @@
+namespace AudioNote.Util
+{
+	enum ListChangeType
+	{
+		InsertedItems,
+		RemovedItems,
+		ReplacedItem,
+		InsertedItemsComplete,
+		RemovedItemsComplete,
+		ReplacedItemComplete,
+	}
+}

@@ -1,0 +1,4 @@
+namespace AudioNote.Util
+{
+	internal delegate void OperationCompletedEventHandler(object sender, OperationCompletedEventArgs e);
+}

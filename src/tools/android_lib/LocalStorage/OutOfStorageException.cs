@@ -1,0 +1,11 @@
+using System;
+
+namespace AudioNote.LocalStorage
+{
+	internal class OutOfStorageException : Exception
+	{
+		public OutOfStorageException()
+		{
+		}
+	}
+}
