@@ -22,7 +22,7 @@ namespace Selletor.Licensing.Client.Common
 
 		public async Task<ActivationRequestResponse> Activate(String email, String pin)
 		{
-			Uri baseUri = new Uri(ActivationServerURI);
+			Uri baseUri = new Uri(Environment.GetEnvironmentVariable("SELLETOR_ACTIVATION_SERVER") ?? ActivationServerURI);
 			Uri requestUri = new Uri(baseUri, "api/activationservice/activatecompanionproduct");
 
 			var metrics = Selletor.Licensing.Client.Common.LibClientMetrics.Create();
