@@ -15,6 +15,9 @@
  *
  * Each handle's job runs in its own thread after AudioProcess_Start and calls
  * the stopped callback once when it ends. Strings are wchar_t* (UTF-32 here).
+ * Left out, as nothing calls them: OpenOutputFileWithOffset, CheckFormatSupport,
+ * Connect/DisconnectQuickTime, GetPeak, GetStatus, IsMP3FileVBR, SetImageData,
+ * SetKnownAlignment, AlignFromMfcc, GetAlignmentProgress/Results, SetLogDelegate.
  */
 #include <math.h>
 #include <pthread.h>
@@ -865,7 +868,9 @@ static void *RecordJob(void *arg)
 				{
 					if (h->outOpen[i])
 					{
+						/* flushed, so that a copy taken while recording holds the audio so far */
 						WriteFrames(&h->out[i], x, n, rate, ch);
+						fflush(h->out[i].f);
 					}
 				}
 				WavOut *o = &h->out[h->outOpen[0] ? 0 : 1];
@@ -1451,15 +1456,11 @@ static int PrepareFileJob(Handle *h)
 	h->actStart = h->actEnd = FramesToMs(h->jobFrom, w->fmt.rate);
 	h->playPos = h->actStart;
 	ChunkerInit(h, w->fmt.rate);
-	if (h->kind == JOB_PROCESS && h->outOpen[0])
+	if (h->kind == JOB_PROCESS && !h->copyMode && !Decodable(&w->fmt))
 	{
-		if (!h->copyMode && !Decodable(&w->fmt))
-		{
-			return ERR_UNSUPPORTED_FORMAT;
-		}
-		return SetUpOut(&h->out[0], &w->fmt, h->copyMode);
+		return ERR_UNSUPPORTED_FORMAT;
 	}
-	return ERR_OK;
+	return h->kind == JOB_PROCESS && h->outOpen[0] ? SetUpOut(&h->out[0], &w->fmt, h->copyMode) : ERR_OK;
 }
 
 static int PrepareRecordJob(Handle *h)
@@ -1493,6 +1494,8 @@ static int PrepareRecordJob(Handle *h)
 			}
 			if ((err = SetUpOut(&h->out[i], &src, 0)) != ERR_OK)
 			{
+				CloseWav(&h->mic);
+				h->micOpen = 0;
 				return err;
 			}
 			h->out[i].rs.primed = 0;
