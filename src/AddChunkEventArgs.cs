@@ -1,7 +1,7 @@
 using System;
-using PriviVel.Model;
+using AudioNote.Model;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
 	/// <summary>
 	/// Add a chunk event arguments

@@ -1,20 +1,7 @@
 using System;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
-	internal enum AudioLibError
-	{
-		ANT_OK = 0,
-		ANT_ERR_MALLOC = -1,
-		ANT_ERR_INVALID_FILENAME = -2,
-		ANT_ERR_FILE_DELETE_FAILED = -3,
-		ANT_ERR_AUDIO_STREAM_OPEN = -4,
-		ANT_ERR_UNSUPPORTED_FORMAT = -5,
-		ANT_ERR_NO_AUDIO_DATA_FOUND = -6,
-		ANT_ERR_PREEMPTED = -7,
-		ANT_ERR_UNKNOWN
-	};
-
 	internal class AudioException : Exception
 	{
 		private AudioLibError errorCode;

@@ -1,7 +1,7 @@
 using System;
-using PriviVel.Properties;
+using AudioNote.Properties;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
 	/// <summary>
 	/// Exception thrown by the audio exporter classes

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PriviVel;
-using PriviVel.Util;
-using PriviVel.Platform.Droid.IO;
+using AudioNote;
+using AudioNote.Util;
+using AudioNote.Platform.Droid.IO;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
 	/// <summary>
 	/// Handles management of audio session (i.e. interruptions to record/playback) and

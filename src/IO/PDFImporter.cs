@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
-using PriviVel.Util;
-using PriviVel.Properties;
+using AudioNote.Util;
+using AudioNote.Properties;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
 	/// <summary>
 	/// Imports specified PDFs - passed in as either a stream or an existing PDFDocumentBase instance

@@ -4,8 +4,6 @@ namespace AudioNote.Properties {
     /// </summary>
     internal static partial class Resources {
         
-        private static  System.Collections.Generic.Dictionary<string, string> stringTable;
-
         public static string AudioPaneTimecode => stringTable["AudioPaneTimecode"];
         
         public static string HdrBtnToolTipDisplayTimecode => stringTable["HdrBtnToolTipDisplayTimecode"];

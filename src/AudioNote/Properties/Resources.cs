@@ -4,8 +4,6 @@ namespace AudioNote.Properties
 {
     internal static partial class Resources
     {
-        private static Dictionary<string, string> stringTable;
-
         public static string ListGroupHistory => stringTable["ListGroupHistory"];
         public static string WarnExistingTemplate => stringTable["WarnExistingTemplate"];
         public static string MenuItemSpeechToTextScribeToRefererencePane => stringTable["MenuItemSpeechToTextScribeToRefererencePane"];

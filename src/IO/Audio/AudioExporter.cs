@@ -9,8 +9,6 @@ using System.Drawing;
 
 namespace AudioNote.IO
 {
-    delegate void ProcessingStoppedDelegate(IntPtr hSender);
-
     class AudioExporter : ProgressiveOperationBase, IDisposable
     {
         #region Public members

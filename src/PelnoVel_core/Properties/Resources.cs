@@ -4,7 +4,6 @@ namespace AudioNote.Properties
 {
     static partial class Resources
     {
-        private static Dictionary<string,string> stringTable;
         public static string TitleChangingActiveSerial
         {
             get

@@ -1,10 +1,10 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using PriviVel;
-using PriviVel.Util;
+using AudioNote;
+using AudioNote.Util;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
     /// <summary>
     /// Simple Operation object that can run a func

@@ -1,4 +1,5 @@
 using System;
+using AudioNote.IO;
 
 namespace AudioNote.Util
 {

@@ -8,5 +8,6 @@ namespace AudioNote.Util
 		InsertedItemsComplete,
 		RemovedItemsComplete,
 		ReplacedItemComplete,
+		Add = InsertedItems, Insert = InsertedItems, Remove = RemovedItems, Clear = RemovedItemsComplete,
 	}
 }
