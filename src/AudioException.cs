@@ -2,6 +2,7 @@ using System;
 
 namespace AudioNote.IO
 {
+
 	internal class AudioException : Exception
 	{
 		private AudioLibError errorCode;

@@ -4,6 +4,7 @@ namespace AudioNote.Properties {
     /// </summary>
     internal static partial class Resources {
         
+
         public static string AudioPaneTimecode => stringTable["AudioPaneTimecode"];
         
         public static string HdrBtnToolTipDisplayTimecode => stringTable["HdrBtnToolTipDisplayTimecode"];

@@ -4,6 +4,7 @@ namespace AudioNote.Properties
 {
     internal static partial class Resources
     {
+
         public static string ListGroupHistory => stringTable["ListGroupHistory"];
         public static string WarnExistingTemplate => stringTable["WarnExistingTemplate"];
         public static string MenuItemSpeechToTextScribeToRefererencePane => stringTable["MenuItemSpeechToTextScribeToRefererencePane"];

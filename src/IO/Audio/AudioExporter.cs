@@ -9,6 +9,7 @@ using System.Drawing;
 
 namespace AudioNote.IO
 {
+
     class AudioExporter : ProgressiveOperationBase, IDisposable
     {
         #region Public members
