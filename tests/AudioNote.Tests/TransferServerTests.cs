@@ -7,9 +7,10 @@ using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
+using Android.App;
 using AudioNote.Controller;
+using AudioNote.Platform.Droid.Util.SimpleHttpServer;
 using AudioNote.Util;
-using AudioNote.Util.SimpleHttpServer;
 using Xunit;
 
 namespace AudioNote.Tests
@@ -33,14 +34,13 @@ namespace AudioNote.Tests
 			probe.Stop();
 			string url = "http://127.0.0.1:" + port + "/";
 
-			SimpleHttpServer httpServer = new SimpleHttpServer();
-			httpServer.ListenerPrefixes.Add(url);
-			HttpFileTransferServerBase server = new HttpFileTransferServerBase(httpServer, "K7P3", root);
+			HttpFileTransferServerBase server = new HttpFileTransferServerBase(new NsdHttpServer("Test phone", port), "K7P3", root);
 			ProgressEventArgs lastProgress = null;
 			server.RequestProgressChanged += (sender, e) => lastProgress = e;
 			server.Start();
 			try
 			{
+				Assert.Contains("nsd registered: name: Test phone, type: _http._tcp., port: " + port, Device.Events);
 				using (HttpClient anonymous = new HttpClient())
 				{
 					HttpResponseMessage refused = await anonymous.GetAsync(url);
