@@ -113,6 +113,10 @@ namespace AndroidX.ViewPager2.Adapter
 			m_fragments = fragment.ChildFragmentManager;
 		}
 
+		protected FragmentStateAdapter(IntPtr javaReference, JniHandleOwnership transfer)
+		{
+		}
+
 		public abstract Fragment.App.Fragment CreateFragment(int position);
 
 		public override RecyclerView.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)

@@ -178,6 +178,8 @@ namespace Android.App
 
 		public int Priority { get; internal set; }
 
+		public int Color { get; internal set; }
+
 		public string Category { get; internal set; }
 
 		public NotificationVisibility Visibility { get; internal set; }
@@ -345,6 +347,12 @@ namespace Android.App
 			public Builder SetChannelId(string channelId)
 			{
 				m_n.ChannelId = channelId;
+				return this;
+			}
+
+			public Builder SetColor(int argb)
+			{
+				m_n.Color = argb;
 				return this;
 			}
 

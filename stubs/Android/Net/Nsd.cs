@@ -1,4 +1,4 @@
-// Stand-in for Android's android.net.nsd package (Xamarin.Android binding): service registrations are recorded on the Device and confirmed on the UI loop.
+// Stand-in for Android's android.net.nsd package and android.net.wifi.WifiManager (Xamarin.Android binding): service registrations are recorded on the Device and confirmed on the UI loop.
 using System;
 using System.Collections.Generic;
 using Android.OS;
@@ -68,5 +68,14 @@ namespace Android.Net.Nsd
 
 			void OnUnregistrationFailed(NsdServiceInfo serviceInfo, NsdFailure errorCode);
 		}
+	}
+}
+
+namespace Android.Net.Wifi
+{
+	/// <summary>The Wi-Fi service; the stand-in device is on a network.</summary>
+	public class WifiManager : Java.Lang.Object
+	{
+		public bool IsWifiEnabled => true;
 	}
 }

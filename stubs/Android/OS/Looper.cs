@@ -146,6 +146,10 @@ namespace Android.OS
 			m_interval = countDownInterval;
 		}
 
+		protected CountDownTimer(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
+		{
+		}
+
 		public abstract void OnTick(long millisUntilFinished);
 
 		public abstract void OnFinish();

@@ -785,6 +785,10 @@ namespace Android.Views
 				View = view;
 			}
 
+			protected DragShadowBuilder(IntPtr javaReference, JniHandleOwnership transfer)
+			{
+			}
+
 			public View View { get; }
 
 			public virtual void OnDrawShadow(Canvas canvas)

@@ -100,6 +100,11 @@ namespace Android.Graphics.Drawables
 		}
 	}
 
+	/// <summary>A drawable made of other drawables, one shown at a time.</summary>
+	public class DrawableContainer : PlainDrawable
+	{
+	}
+
 	/// <summary>A drawable resource (res/drawable/...): a placeholder that knows its resource.</summary>
 	public class ResourceDrawable : PlainDrawable
 	{
