@@ -1,4 +1,4 @@
-// Stand-in for AndroidX's androidx.viewpager2 and androidx.swiperefreshlayout (Xamarin binding): a pager that asks its adapter for every page and tells callbacks which page is selected; pull-to-refresh.
+// Stand-in for AndroidX's androidx.viewpager2, androidx.swiperefreshlayout and androidx.coordinatorlayout (Xamarin binding): a pager that asks its adapter for every page and tells callbacks which page is selected; pull-to-refresh; a coordinating frame.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -174,6 +174,21 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 		{
 			Refreshing = true;
 			Refresh?.Invoke(this, EventArgs.Empty);
+		}
+	}
+}
+
+namespace AndroidX.CoordinatorLayout.Widget
+{
+	/// <summary>A frame whose children may have behaviours (a bottom sheet...).</summary>
+	public class CoordinatorLayout : FrameLayout
+	{
+		public CoordinatorLayout(Context context) : base(context)
+		{
+		}
+
+		public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+		{
 		}
 	}
 }

@@ -99,6 +99,29 @@ namespace Android.App
 			}
 		}
 
+		private static bool s_assembliesLoaded;
+
+		/// <summary>Loads the assemblies next to the program that aren't loaded yet (the app's assembly may not be, until one of its types is touched).</summary>
+		public static void LoadAppAssemblies()
+		{
+			if (s_assembliesLoaded)
+				return;
+			s_assembliesLoaded = true;
+			HashSet<string> loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name), StringComparer.OrdinalIgnoreCase);
+			foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+			{
+				if (loaded.Contains(Path.GetFileNameWithoutExtension(dll)))
+					continue;
+				try
+				{
+					Assembly.LoadFrom(dll);
+				}
+				catch (Exception e) when (e is BadImageFormatException || e is FileLoadException)
+				{
+				}
+			}
+		}
+
 		/// <summary>Types of the loaded assemblies, where the app's activities, services and views are looked up.</summary>
 		public static IEnumerable<Type> AppTypes()
 		{
@@ -119,7 +142,14 @@ namespace Android.App
 		}
 
 		/// <summary>The activity marked MainLauncher = true.</summary>
-		public static Type MainLauncher => AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+		public static Type MainLauncher
+		{
+			get
+			{
+				LoadAppAssemblies();
+				return AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+			}
+		}
 
 		/// <summary>Runs the work waiting on the UI thread; returns how many ran.</summary>
 		public static int RunUiLoop(bool ignoreDelays = false)
@@ -134,6 +164,7 @@ namespace Android.App
 				return null;
 			if (c.Type != null)
 				return c.Type;
+			LoadAppAssemblies();
 			return AppTypes().FirstOrDefault(t => baseType.IsAssignableFrom(t) && (t.FullName == c.ClassName || t.Name == c.ClassName));
 		}
 

@@ -140,7 +140,18 @@ namespace Android.Views
 		/// <summary>The view type for a layout element name.</summary>
 		public static Type FindType(string name)
 		{
-			return s_types.GetOrAdd(name, n =>
+			Type type = s_types.GetOrAdd(name, n => Lookup(n, false));
+			if (type == null)
+			{
+				Android.App.Device.LoadAppAssemblies();
+				s_types.TryRemove(name, out _);
+				type = s_types.GetOrAdd(name, n => Lookup(n, true));
+			}
+			return type;
+		}
+
+		private static Type Lookup(string n, bool mustFind)
+		{
 			{
 				string simple = n.Substring(n.LastIndexOf('.') + 1);
 				var types = Android.App.Device.AppTypes().Where(t => t.Name == simple).ToList();
@@ -148,8 +159,11 @@ namespace Android.Views
 					? types.FirstOrDefault(t => t.FullName == n) ?? types.FirstOrDefault(t => string.Equals(t.FullName, n, StringComparison.OrdinalIgnoreCase))
 						?? types.FirstOrDefault(t => t.Assembly == typeof(View).Assembly)
 					: types.FirstOrDefault(t => t.Assembly == typeof(View).Assembly && t.Namespace.StartsWith("Android.", StringComparison.Ordinal));
-				return found ?? types.FirstOrDefault() ?? throw new InflateException("Binary XML: Error inflating class " + n + ": class not found");
-			});
+				found = found ?? types.FirstOrDefault();
+				if (found == null && mustFind)
+					throw new InflateException("Binary XML: Error inflating class " + n + ": class not found");
+				return found;
+			}
 		}
 	}
 

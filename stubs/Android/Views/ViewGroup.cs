@@ -188,10 +188,20 @@ namespace Android.Views
 			}
 		}
 
-		/// <summary>The height a wrap_content child gets (a row's height for leaves).</summary>
+		/// <summary>The height a wrap_content child gets: a leaf is one 48dp row; a group holds its visible children, stacked or overlaid.</summary>
 		private static int WrapHeight(View child)
 		{
-			return child is ViewGroup ? 0 : (int)(48 * Android.App.Device.DisplayMetrics.Density);
+			if (!(child is ViewGroup group))
+				return (int)(48 * Android.App.Device.DisplayMetrics.Density);
+			int total = 0;
+			foreach (View c in group.m_children)
+			{
+				if (c.Visibility == ViewStates.Gone)
+					continue;
+				int h = c.LayoutParameters != null && c.LayoutParameters.Height >= 0 ? c.LayoutParameters.Height : WrapHeight(c);
+				total = group.StacksVertically ? total + h : Math.Max(total, h);
+			}
+			return total;
 		}
 
 		internal virtual bool StacksVertically => false;
