@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Android's manifest attributes: [Activity], [Service], [BroadcastReceiver], [IntentFilter], [Application], [MetaData].
+// Stand-in for Xamarin.Android's manifest attributes: [Activity], [Service], [BroadcastReceiver], [IntentFilter].
 using System;
 using Android.Content.PM;
 using Android.Views;
@@ -45,31 +45,6 @@ namespace Android.App
 		public bool Exported { get; set; }
 
 		public ForegroundService ForegroundServiceType { get; set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class ApplicationAttribute : Attribute
-	{
-		public string Label { get; set; }
-
-		public string Icon { get; set; }
-
-		public string Theme { get; set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
-	public sealed class MetaDataAttribute : Attribute
-	{
-		public MetaDataAttribute(string name)
-		{
-			Name = name;
-		}
-
-		public string Name { get; }
-
-		public string Value { get; set; }
-
-		public string Resource { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

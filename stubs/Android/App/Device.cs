@@ -23,7 +23,6 @@ namespace Android.App
 		private static readonly List<Activity> s_activities = new List<Activity>();
 		private static readonly Dictionary<Type, Service> s_services = new Dictionary<Type, Service>();
 		private static readonly List<KeyValuePair<IServiceConnection, Service>> s_connections = new List<KeyValuePair<IServiceConnection, Service>>();
-		private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> s_receivers = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
 		private static Application s_application;
 
 		public static string DataDir
@@ -91,8 +90,7 @@ namespace Android.App
 			{
 				if (s_application == null)
 				{
-					Type type = AppTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
-					s_application = type != null ? (Application)Activator.CreateInstance(type, true) : new Application();
+					s_application = new Application();
 					s_application.OnCreate();
 				}
 				return s_application;
@@ -273,7 +271,6 @@ namespace Android.App
 				case Context.NotificationService: return NotificationManager.Instance;
 				case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
 				case Context.NsdService: return Android.Net.Nsd.NsdManager.Instance;
-				case Context.LayoutInflaterService: return Android.Views.LayoutInflater.From(context);
 				default: return null;
 			}
 		}
@@ -352,21 +349,11 @@ namespace Android.App
 			DestroyIfUnused(service);
 		}
 
-		internal static void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
-		{
-			s_receivers.Add(new KeyValuePair<BroadcastReceiver, IntentFilter>(receiver, filter));
-		}
-
-		internal static void UnregisterReceiver(BroadcastReceiver receiver)
-		{
-			s_receivers.RemoveAll(r => r.Key == receiver);
-		}
-
-		/// <summary>Delivers a broadcast to the registered receivers and to the app's receivers whose [IntentFilter] names its action.</summary>
+		/// <summary>Delivers a broadcast to the app's receivers whose [IntentFilter] names its action (or that it names).</summary>
 		public static void SendBroadcast(Context from, Intent intent)
 		{
 			Broadcasts.Add(intent);
-			List<BroadcastReceiver> targets = s_receivers.Where(r => r.Value.HasAction(intent.Action)).Select(r => r.Key).ToList();
+			List<BroadcastReceiver> targets = new List<BroadcastReceiver>();
 			Type explicitType = Resolve(intent, typeof(BroadcastReceiver));
 			foreach (Type t in AppTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null))
 			{

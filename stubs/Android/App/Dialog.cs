@@ -6,7 +6,7 @@ using Android.Views;
 
 namespace Android.App
 {
-	public class Dialog : Java.Lang.Object, IDialogInterface
+	public class Dialog : Java.Lang.Object
 	{
 		public Dialog(Context context)
 		{
