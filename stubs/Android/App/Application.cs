@@ -22,10 +22,6 @@ namespace Android.App
 		/// <summary>The app's package name.</summary>
 		public static new string PackageName { get; set; } = "com.selletor.selletorrecorder";
 
-		public static string VersionName { get; set; } = "1.4.14";
-
-		public static int VersionCode { get; set; } = 10414;
-
 		/// <summary>The application context.</summary>
 		public static Context Context => Device.Application;
 

@@ -4,29 +4,6 @@ using System.Collections.Generic;
 
 namespace Android.Graphics
 {
-	public class Point : Java.Lang.Object
-	{
-		public Point()
-		{
-		}
-
-		public Point(int x, int y)
-		{
-			X = x;
-			Y = y;
-		}
-
-		public int X { get; set; }
-
-		public int Y { get; set; }
-
-		public void Set(int x, int y)
-		{
-			X = x;
-			Y = y;
-		}
-	}
-
 	public class PointF : Java.Lang.Object
 	{
 		public PointF()
@@ -370,23 +347,6 @@ namespace Android.Graphics
 		FakeBoldText = 32
 	}
 
-	public enum TypefaceStyle
-	{
-		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldItalic = 3
-	}
-
-	public class Typeface : Java.Lang.Object
-	{
-		public static readonly Typeface Default = new Typeface();
-		public static readonly Typeface DefaultBold = new Typeface();
-		public static readonly Typeface Monospace = new Typeface();
-
-		public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface();
-	}
-
 	/// <summary>Drawing settings; text is measured at 0.55 em per character.</summary>
 	public class Paint : Java.Lang.Object
 	{
@@ -437,8 +397,6 @@ namespace Android.Graphics
 		public Join StrokeJoin { get; set; } = Join.Miter;
 
 		public ColorFilter ColorFilter { get; set; }
-
-		public Typeface Typeface { get; set; }
 
 		public Style GetStyle() => m_style;
 
@@ -707,20 +665,6 @@ namespace Android.Graphics
 		{
 		}
 
-		public bool Compress(CompressFormat format, int quality, System.IO.Stream stream)
-		{
-			byte[] header = System.Text.Encoding.ASCII.GetBytes("BITMAP " + Width + "x" + Height);
-			stream.Write(header, 0, header.Length);
-			return true;
-		}
-
-		public enum CompressFormat
-		{
-			Jpeg = 0,
-			Png = 1,
-			Webp = 2
-		}
-
 		public sealed class Config : Java.Lang.Object
 		{
 			private Config()
@@ -730,51 +674,6 @@ namespace Android.Graphics
 			public static readonly Config Argb8888 = new Config();
 			public static readonly Config Rgb565 = new Config();
 			public static readonly Config Alpha8 = new Config();
-		}
-	}
-
-	/// <summary>Reads a bitmap's size from a PNG, JPEG or BMP header.</summary>
-	public static class BitmapFactory
-	{
-		public static Bitmap DecodeFile(string pathName)
-		{
-			using (System.IO.Stream s = System.IO.File.OpenRead(pathName))
-				return DecodeStream(s);
-		}
-
-		public static Bitmap DecodeStream(System.IO.Stream stream)
-		{
-			byte[] head = new byte[64 * 1024];
-			int n = stream.Read(head, 0, head.Length);
-			int w = 0, h = 0;
-			if (n > 24 && head[0] == 0x89 && head[1] == 'P')
-			{
-				w = (head[16] << 24) | (head[17] << 16) | (head[18] << 8) | head[19];
-				h = (head[20] << 24) | (head[21] << 16) | (head[22] << 8) | head[23];
-			}
-			else if (n > 26 && head[0] == 'B' && head[1] == 'M')
-			{
-				w = BitConverter.ToInt32(head, 18);
-				h = Math.Abs(BitConverter.ToInt32(head, 22));
-			}
-			else if (n > 4 && head[0] == 0xff && head[1] == 0xd8)
-			{
-				for (int i = 2; i + 9 < n;)
-				{
-					if (head[i] != 0xff)
-						break;
-					byte marker = head[i + 1];
-					int len = (head[i + 2] << 8) | head[i + 3];
-					if (marker >= 0xc0 && marker <= 0xc3)
-					{
-						h = (head[i + 5] << 8) | head[i + 6];
-						w = (head[i + 7] << 8) | head[i + 8];
-						break;
-					}
-					i += 2 + len;
-				}
-			}
-			return w > 0 && h > 0 ? Bitmap.CreateBitmap(w, h, Bitmap.Config.Argb8888) : null;
 		}
 	}
 

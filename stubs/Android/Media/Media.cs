@@ -43,17 +43,9 @@ namespace Android.Media
 		Sonification = 4
 	}
 
-	public enum AudioUsageKind
-	{
-		Unknown = 0,
-		Media = 1
-	}
-
 	public class AudioAttributes : Java.Lang.Object
 	{
 		public AudioContentType ContentType { get; private set; }
-
-		public AudioUsageKind Usage { get; private set; }
 
 		public Stream LegacyStreamType { get; private set; } = Stream.Music;
 
@@ -64,12 +56,6 @@ namespace Android.Media
 			public Builder SetContentType(AudioContentType contentType)
 			{
 				m_a.ContentType = contentType;
-				return this;
-			}
-
-			public Builder SetUsage(AudioUsageKind usage)
-			{
-				m_a.Usage = usage;
 				return this;
 			}
 

@@ -266,21 +266,8 @@ namespace Android.OS
 
 		public string Path { get; }
 
-		public static ParcelFileDescriptor Open(Java.IO.File file, ParcelFileMode mode)
-		{
-			return new ParcelFileDescriptor(file.Path);
-		}
-
 		public void Close()
 		{
 		}
-	}
-
-	[System.Flags]
-	public enum ParcelFileMode
-	{
-		ReadOnly = 0x10000000,
-		WriteOnly = 0x20000000,
-		ReadWrite = 0x30000000
 	}
 }

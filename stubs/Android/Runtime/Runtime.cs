@@ -10,11 +10,6 @@ namespace Android.Runtime
 		TransferGlobalRef = 2
 	}
 
-	public interface IJavaObject
-	{
-		IntPtr Handle { get; }
-	}
-
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class PreserveAttribute : Attribute
 	{

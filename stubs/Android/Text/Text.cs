@@ -24,18 +24,6 @@ namespace Android.Text
 		ModeCompact = 63
 	}
 
-	[Flags]
-	public enum InputTypes
-	{
-		Null = 0,
-		ClassText = 1,
-		ClassNumber = 2,
-		TextVariationEmailAddress = 0x20,
-		TextVariationPassword = 0x80,
-		NumberVariationPassword = 0x10,
-		TextFlagMultiLine = 0x20000
-	}
-
 	public interface ISpanned : Java.Lang.ICharSequence
 	{
 		Java.Lang.Object[] GetSpans(int start, int end, Java.Lang.Class type);

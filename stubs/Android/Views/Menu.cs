@@ -10,16 +10,6 @@ using Android.Util;
 
 namespace Android.Views
 {
-	[Flags]
-	public enum ShowAsAction
-	{
-		Never = 0,
-		IfRoom = 1,
-		Always = 2,
-		WithText = 4,
-		CollapseActionView = 8
-	}
-
 	public interface IMenu
 	{
 		int Size();
@@ -82,8 +72,6 @@ namespace Android.Views
 		IMenuItem SetChecked(bool isChecked);
 
 		IMenuItem SetCheckable(bool checkable);
-
-		IMenuItem SetShowAsAction(ShowAsAction actionEnum);
 
 		IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener menuItemClickListener);
 	}
@@ -197,8 +185,6 @@ namespace Android.Views
 
 		public bool IsCheckable { get; private set; }
 
-		public ShowAsAction ShowAsAction { get; private set; }
-
 		public bool HasSubMenu => SubMenu != null;
 
 		public IMenu SubMenu { get; internal set; }
@@ -246,12 +232,6 @@ namespace Android.Views
 		public IMenuItem SetCheckable(bool checkable)
 		{
 			IsCheckable = checkable;
-			return this;
-		}
-
-		public IMenuItem SetShowAsAction(ShowAsAction actionEnum)
-		{
-			ShowAsAction = actionEnum;
 			return this;
 		}
 
@@ -312,8 +292,6 @@ namespace Android.Views
 				item.SetEnabled(attrs.GetAttributeBooleanValue(AttributeSet.AndroidNs, "enabled", true));
 				item.SetCheckable(attrs.GetAttributeBooleanValue(AttributeSet.AndroidNs, "checkable", false));
 				item.SetChecked(attrs.GetAttributeBooleanValue(AttributeSet.AndroidNs, "checked", false));
-				string show = attrs.GetAttributeValue(null, "showAsAction") ?? "";
-				item.SetShowAsAction((show.Contains("always") ? ShowAsAction.Always : 0) | (show.Contains("ifRoom") ? ShowAsAction.IfRoom : 0) | (show.Contains("withText") ? ShowAsAction.WithText : 0));
 				XElement sub = e.Element("menu");
 				if (sub != null && item is MenuItem mi)
 				{

@@ -35,7 +35,6 @@ namespace Android.Views
 		private ViewTreeObserver m_observer;
 		private IOnTouchListener m_touchListener;
 		private IOnDragListener m_dragListener;
-		private IOnClickListener m_clickListener;
 		private int m_left, m_top, m_right, m_bottom;
 		private bool m_focused;
 
@@ -192,19 +191,9 @@ namespace Android.Views
 
 		public event EventHandler Click;
 
-		public event EventHandler<LongClickEventArgs> LongClick;
-
 		public event EventHandler<TouchEventArgs> Touch;
 
-		public event EventHandler<DragEventArgs> Drag;
-
 		public event EventHandler<FocusChangeEventArgs> FocusChange;
-
-		public event EventHandler<KeyEventArgs> KeyPress;
-
-		public event EventHandler<LayoutChangeEventArgs> LayoutChange;
-
-		public event EventHandler<ScrollChangeEventArgs> ScrollChange;
 
 		/// <summary>Reads the common XML attributes (id, tag, visibility, enabled, layout size, padding...).</summary>
 		private void ApplyAttributes(IAttributeSet attrs)
@@ -326,12 +315,6 @@ namespace Android.Views
 			FocusChange?.Invoke(this, new FocusChangeEventArgs(hasFocus));
 		}
 
-		public void SetOnClickListener(IOnClickListener listener)
-		{
-			m_clickListener = listener;
-			Clickable = true;
-		}
-
 		public void SetOnTouchListener(IOnTouchListener listener)
 		{
 			m_touchListener = listener;
@@ -342,24 +325,13 @@ namespace Android.Views
 			m_dragListener = listener;
 		}
 
-		/// <summary>A tap: raises Click (and the click listener); true if anything handled it.</summary>
+		/// <summary>A tap: raises Click; true if anything handled it.</summary>
 		public virtual bool PerformClick()
 		{
-			if (!Enabled)
+			if (!Enabled || Click == null)
 				return false;
-			bool handled = Click != null || m_clickListener != null;
-			m_clickListener?.OnClick(this);
-			Click?.Invoke(this, EventArgs.Empty);
-			return handled;
-		}
-
-		public virtual bool PerformLongClick()
-		{
-			if (!Enabled || LongClick == null)
-				return false;
-			LongClickEventArgs e = new LongClickEventArgs(true);
-			LongClick(this, e);
-			return e.Handled;
+			Click(this, EventArgs.Empty);
+			return true;
 		}
 
 		/// <summary>Gives a touch event to the Touch handlers (or touch listener), then to OnTouchEvent.</summary>
@@ -380,7 +352,7 @@ namespace Android.Views
 		/// <summary>A clickable view is pressed on Down and clicked on Up.</summary>
 		public virtual bool OnTouchEvent(MotionEvent e)
 		{
-			if (!Clickable && Click == null && m_clickListener == null)
+			if (!Clickable && Click == null)
 				return false;
 			switch (e.ActionMasked)
 			{
@@ -403,13 +375,6 @@ namespace Android.Views
 		{
 			if (m_dragListener != null && m_dragListener.OnDrag(this, e))
 				return true;
-			if (Drag != null)
-			{
-				DragEventArgs args = new DragEventArgs(true, e);
-				Drag(this, args);
-				if (args.Handled)
-					return true;
-			}
 			return OnDragEvent(e);
 		}
 
@@ -428,18 +393,6 @@ namespace Android.Views
 		internal virtual void DispatchDragEventToTree(DragEvent e)
 		{
 			DispatchDragEvent(e);
-		}
-
-		public virtual bool DispatchKeyEvent(KeyEvent e)
-		{
-			if (KeyPress != null)
-			{
-				KeyEventArgs args = new KeyEventArgs(true, e.KeyCode, e);
-				KeyPress(this, args);
-				if (args.Handled)
-					return true;
-			}
-			return false;
 		}
 
 		public bool Post(Action action)
@@ -497,7 +450,6 @@ namespace Android.Views
 			if (oldX != x || oldY != y)
 			{
 				OnScrollChanged(x, y, oldX, oldY);
-				ScrollChange?.Invoke(this, new ScrollChangeEventArgs(x, y, oldX, oldY));
 				ViewTreeObserver.RaiseScrollChanged();
 			}
 		}
@@ -543,11 +495,6 @@ namespace Android.Views
 			outRect.Set(Left, Top, Right, Bottom);
 		}
 
-		public ViewPropertyAnimator Animate()
-		{
-			return new ViewPropertyAnimator(this);
-		}
-
 		public virtual void Draw(Canvas canvas)
 		{
 			OnDraw(canvas);
@@ -570,7 +517,7 @@ namespace Android.Views
 			OnMeasure(widthMeasureSpec, heightMeasureSpec);
 		}
 
-		/// <summary>Places the view; raises OnSizeChanged when its size changes, then OnLayout and LayoutChange.</summary>
+		/// <summary>Places the view; calls OnSizeChanged when its size changes, then OnLayout.</summary>
 		public void Layout(int l, int t, int r, int b)
 		{
 			int oldW = Width, oldH = Height;
@@ -583,8 +530,6 @@ namespace Android.Views
 			if (oldW != Width || oldH != Height)
 				OnSizeChanged(Width, Height, oldW, oldH);
 			OnLayout(changed, l, t, r, b);
-			if (changed)
-				LayoutChange?.Invoke(this, new LayoutChangeEventArgs(l, t, r, b, oldL, oldT, oldR, oldB));
 		}
 
 		protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
@@ -631,19 +576,10 @@ namespace Android.Views
 				OnDetachedFromWindow();
 		}
 
-		public virtual void SetLayerType(LayerType layerType, Paint paint)
-		{
-		}
-
 		public override string ToString()
 		{
 			string id = Android.Content.Res.ResourceTable.TryGetName(Id, out _, out string name) ? name : null;
 			return GetType().Name + (id != null ? "#" + id : "");
-		}
-
-		public interface IOnClickListener
-		{
-			void OnClick(View v);
 		}
 
 		public interface IOnTouchListener
@@ -654,11 +590,6 @@ namespace Android.Views
 		public interface IOnDragListener
 		{
 			bool OnDrag(View v, DragEvent e);
-		}
-
-		public interface IOnLongClickListener
-		{
-			bool OnLongClick(View v);
 		}
 
 		public class TouchEventArgs : EventArgs
@@ -674,29 +605,6 @@ namespace Android.Views
 			public MotionEvent Event { get; }
 		}
 
-		public class LongClickEventArgs : EventArgs
-		{
-			public LongClickEventArgs(bool handled)
-			{
-				Handled = handled;
-			}
-
-			public bool Handled { get; set; }
-		}
-
-		public class DragEventArgs : EventArgs
-		{
-			public DragEventArgs(bool handled, DragEvent e)
-			{
-				Handled = handled;
-				Event = e;
-			}
-
-			public bool Handled { get; set; }
-
-			public DragEvent Event { get; }
-		}
-
 		public class FocusChangeEventArgs : EventArgs
 		{
 			public FocusChangeEventArgs(bool hasFocus)
@@ -705,72 +613,6 @@ namespace Android.Views
 			}
 
 			public bool HasFocus { get; }
-		}
-
-		public class KeyEventArgs : EventArgs
-		{
-			public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
-			{
-				Handled = handled;
-				KeyCode = keyCode;
-				Event = e;
-			}
-
-			public bool Handled { get; set; }
-
-			public Keycode KeyCode { get; }
-
-			public KeyEvent Event { get; }
-		}
-
-		public class LayoutChangeEventArgs : EventArgs
-		{
-			public LayoutChangeEventArgs(int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
-			{
-				Left = left;
-				Top = top;
-				Right = right;
-				Bottom = bottom;
-				OldLeft = oldLeft;
-				OldTop = oldTop;
-				OldRight = oldRight;
-				OldBottom = oldBottom;
-			}
-
-			public int Left { get; }
-
-			public int Top { get; }
-
-			public int Right { get; }
-
-			public int Bottom { get; }
-
-			public int OldLeft { get; }
-
-			public int OldTop { get; }
-
-			public int OldRight { get; }
-
-			public int OldBottom { get; }
-		}
-
-		public class ScrollChangeEventArgs : EventArgs
-		{
-			public ScrollChangeEventArgs(int scrollX, int scrollY, int oldScrollX, int oldScrollY)
-			{
-				ScrollX = scrollX;
-				ScrollY = scrollY;
-				OldScrollX = oldScrollX;
-				OldScrollY = oldScrollY;
-			}
-
-			public int ScrollX { get; }
-
-			public int ScrollY { get; }
-
-			public int OldScrollX { get; }
-
-			public int OldScrollY { get; }
 		}
 
 		/// <summary>Draws the drag shadow; the stand-in draws nothing.</summary>
@@ -794,10 +636,6 @@ namespace Android.Views
 			public virtual void OnDrawShadow(Canvas canvas)
 			{
 			}
-
-			public virtual void OnProvideShadowMetrics(Point outShadowSize, Point outShadowTouchPoint)
-			{
-			}
 		}
 
 		public static int GenerateViewId()
@@ -806,78 +644,5 @@ namespace Android.Views
 		}
 
 		private static int s_nextId = 0x00100000;
-	}
-
-	public enum LayerType
-	{
-		None = 0,
-		Software = 1,
-		Hardware = 2
-	}
-
-	/// <summary>Animates view properties; the stand-in sets the end values at once.</summary>
-	public class ViewPropertyAnimator : Java.Lang.Object
-	{
-		private readonly View m_view;
-		private Action m_end;
-
-		internal ViewPropertyAnimator(View view)
-		{
-			m_view = view;
-		}
-
-		public ViewPropertyAnimator Alpha(float value)
-		{
-			m_view.Alpha = value;
-			return this;
-		}
-
-		public ViewPropertyAnimator TranslationX(float value)
-		{
-			m_view.TranslationX = value;
-			return this;
-		}
-
-		public ViewPropertyAnimator TranslationY(float value)
-		{
-			m_view.TranslationY = value;
-			return this;
-		}
-
-		public ViewPropertyAnimator Rotation(float value)
-		{
-			m_view.Rotation = value;
-			return this;
-		}
-
-		public ViewPropertyAnimator ScaleX(float value)
-		{
-			m_view.ScaleX = value;
-			return this;
-		}
-
-		public ViewPropertyAnimator ScaleY(float value)
-		{
-			m_view.ScaleY = value;
-			return this;
-		}
-
-		public ViewPropertyAnimator SetDuration(long duration) => this;
-
-		public ViewPropertyAnimator SetStartDelay(long delay) => this;
-
-		public ViewPropertyAnimator SetInterpolator(Android.Animation.ITimeInterpolator interpolator) => this;
-
-		public ViewPropertyAnimator WithEndAction(Action action)
-		{
-			m_end = action;
-			return this;
-		}
-
-		public void Start()
-		{
-			if (m_end != null)
-				m_view.Post(m_end);
-		}
 	}
 }

@@ -74,8 +74,6 @@ namespace Android.Widget
 
 		public ImeAction ImeOptions { get; set; }
 
-		public Android.Text.InputTypes InputType { get; set; }
-
 		public GravityFlags Gravity { get; set; }
 
 		public float TextSize { get; set; } = 14;
@@ -85,8 +83,6 @@ namespace Android.Widget
 		public int MaxLines { get; set; } = int.MaxValue;
 
 		public IMovementMethod MovementMethod { get; set; }
-
-		public Typeface Typeface { get; set; }
 
 		public PaintFlags PaintFlags
 		{
@@ -164,11 +160,6 @@ namespace Android.Widget
 
 		public void SetTextAppearance(Context context, int resId)
 		{
-		}
-
-		public void SetTypeface(Typeface tf, TypefaceStyle style)
-		{
-			Typeface = tf;
 		}
 
 		public void SetSingleLine(bool singleLine)

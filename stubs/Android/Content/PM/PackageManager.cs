@@ -60,25 +60,8 @@ namespace Android.Content.PM
 		TypeMicrophone = 128
 	}
 
-	public class ActivityInfo : Java.Lang.Object
-	{
-		public string Name { get; set; }
-	}
-
 	public class ResolveInfo : Java.Lang.Object
 	{
-		public ActivityInfo ActivityInfo { get; set; }
-	}
-
-	public class PackageInfo : Java.Lang.Object
-	{
-		public string PackageName { get; set; }
-
-		public string VersionName { get; set; }
-
-		public int VersionCode { get; set; }
-
-		public long LongVersionCode => VersionCode;
 	}
 
 	/// <summary>
@@ -103,25 +86,15 @@ namespace Android.Content.PM
 		{
 			List<ResolveInfo> list = new List<ResolveInfo>();
 			if (intent.Component != null)
-				list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = intent.Component.ClassName } });
+				list.Add(new ResolveInfo());
 			else if (intent.Action != null && Android.App.Device.IntentHandlers.Contains(intent.Action))
-				list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = intent.Action } });
+				list.Add(new ResolveInfo());
 			return list;
 		}
 
 		public IList<ResolveInfo> QueryIntentActivities(Intent intent, ResolveInfoFlags flags)
 		{
 			return QueryIntentActivities(intent, (PackageInfoFlags)flags.Value);
-		}
-
-		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
-		{
-			return new PackageInfo { PackageName = packageName, VersionName = Android.App.Application.VersionName, VersionCode = Android.App.Application.VersionCode };
-		}
-
-		public PackageInfo GetPackageInfo(string packageName, int flags)
-		{
-			return GetPackageInfo(packageName, (PackageInfoFlags)flags);
 		}
 
 		public sealed class ResolveInfoFlags : Java.Lang.Object

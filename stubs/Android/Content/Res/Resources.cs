@@ -11,30 +11,18 @@ using Android.Util;
 
 namespace Android.Content.Res
 {
-	public enum Orientation
-	{
-		Undefined = 0,
-		Portrait = 1,
-		Landscape = 2
-	}
-
 	public class Configuration : Java.Lang.Object
 	{
 		public int ScreenWidthDp { get; set; }
 
 		public int ScreenHeightDp { get; set; }
 
-		public Orientation Orientation { get; set; }
-
-		public int DensityDpi { get; set; }
 	}
 
 	/// <summary>The app's resources: strings, colours, dimensions, drawables and raw files from the resource folder (see <see cref="ResourceTable"/>).</summary>
 	public class Resources : Java.Lang.Object
 	{
 		internal static readonly Resources System = new Resources();
-
-		public static Resources GetSystem() => System;
 
 		public DisplayMetrics DisplayMetrics => Android.App.Device.DisplayMetrics;
 
@@ -46,9 +34,7 @@ namespace Android.Content.Res
 				return new Configuration
 				{
 					ScreenWidthDp = (int)(m.WidthPixels / m.Density),
-					ScreenHeightDp = (int)(m.HeightPixels / m.Density),
-					Orientation = m.WidthPixels > m.HeightPixels ? Orientation.Landscape : Orientation.Portrait,
-					DensityDpi = m.DensityDpi
+					ScreenHeightDp = (int)(m.HeightPixels / m.Density)
 				};
 			}
 		}
@@ -76,21 +62,12 @@ namespace Android.Content.Res
 			});
 		}
 
-		public string GetText(int id) => GetString(id);
-
 		public Java.Lang.ICharSequence GetTextFormatted(int id) => new Java.Lang.String(GetString(id));
-
-		public string[] GetStringArray(int id)
-		{
-			return ResourceTable.GetValueElement(id).Elements().Select(e => ResourceTable.ResolveText(e.Value)).ToArray();
-		}
 
 		public Color GetColor(int id)
 		{
 			return new Color(ResourceTable.ParseColor(ResourceTable.GetValueElement(id).Value));
 		}
-
-		public Color GetColor(int id, Theme theme) => GetColor(id);
 
 		public ColorStateList GetColorStateList(int id) => ColorStateList.ValueOf(GetColor(id));
 
@@ -101,12 +78,6 @@ namespace Android.Content.Res
 
 		public int GetDimensionPixelSize(int id) => (int)Math.Round(GetDimension(id));
 
-		public int GetDimensionPixelOffset(int id) => (int)GetDimension(id);
-
-		public int GetInteger(int id) => int.Parse(ResourceTable.GetValueElement(id).Value, CultureInfo.InvariantCulture);
-
-		public bool GetBoolean(int id) => bool.Parse(ResourceTable.GetValueElement(id).Value);
-
 		/// <summary>A drawable resource: a colour drawable for a colour, else a placeholder drawable with the file's name.</summary>
 		public Drawable GetDrawable(int id)
 		{
@@ -115,29 +86,12 @@ namespace Android.Content.Res
 			return new ResourceDrawable(id, name);
 		}
 
-		public Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
-
 		public Stream OpenRawResource(int id)
 		{
 			return File.OpenRead(ResourceTable.GetFilePath(id));
 		}
 
 		public string GetResourceEntryName(int id) => ResourceTable.GetName(id).Value;
-
-		public string GetResourceName(int id)
-		{
-			var n = ResourceTable.GetName(id);
-			return Android.App.Application.PackageName + ":" + n.Key.ToLowerInvariant() + "/" + n.Value;
-		}
-
-		public int GetIdentifier(string name, string defType, string defPackage)
-		{
-			return ResourceTable.GetIdentifier(name, defType, defPackage == "android");
-		}
-
-		public class Theme : Java.Lang.Object
-		{
-		}
 
 		public class NotFoundException : global::System.Exception
 		{

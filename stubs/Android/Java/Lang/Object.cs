@@ -7,7 +7,7 @@ using Android.Runtime;
 namespace Java.Lang
 {
 	/// <summary>Base of every platform object; holds a .NET value when it wraps one (strings, numbers).</summary>
-	public class Object : IDisposable, IJavaObject
+	public class Object : IDisposable
 	{
 		internal object m_value;
 
