@@ -129,7 +129,6 @@ namespace Android.Content
 		}
 	}
 
-
 	public class ContextWrapper : Context
 	{
 		private Context m_base;

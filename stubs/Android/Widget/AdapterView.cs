@@ -48,11 +48,7 @@ namespace Android.Widget
 		bool IsEnabled(int position);
 	}
 
-	public interface ISpinnerAdapter : IAdapter
-	{
-	}
-
-	public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
+	public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
 	{
 		private readonly List<DataSetObserver> m_observers = new List<DataSetObserver>();
 
@@ -125,8 +121,6 @@ namespace Android.Widget
 
 		public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
-		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-
 		/// <summary>A tap on a row: raises ItemClick; true if anything handled it.</summary>
 		public virtual bool PerformItemClick(View view, int position, long id)
 		{
@@ -143,11 +137,6 @@ namespace Android.Widget
 			ItemLongClickEventArgs e = new ItemLongClickEventArgs(true, this, view, position, id);
 			ItemLongClick(this, e);
 			return e.Handled;
-		}
-
-		protected void RaiseItemSelected(View view, int position, long id)
-		{
-			ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, view, position, id));
 		}
 
 		public class ItemClickEventArgs : EventArgs
@@ -181,25 +170,6 @@ namespace Android.Widget
 			}
 
 			public bool Handled { get; set; }
-
-			public AdapterView Parent { get; }
-
-			public View View { get; }
-
-			public int Position { get; }
-
-			public long Id { get; }
-		}
-
-		public class ItemSelectedEventArgs : EventArgs
-		{
-			public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
-			{
-				Parent = parent;
-				View = view;
-				Position = position;
-				Id = id;
-			}
 
 			public AdapterView Parent { get; }
 
@@ -289,17 +259,6 @@ namespace Android.Widget
 		public int CheckedItemCount => m_checked.Count;
 
 		public int CheckedItemPosition => m_checked.Count == 1 ? m_checked.First() : -1;
-
-		public SparseBooleanArray CheckedItemPositions
-		{
-			get
-			{
-				SparseBooleanArray a = new SparseBooleanArray();
-				foreach (int p in m_checked)
-					a.Put(p, true);
-				return a;
-			}
-		}
 
 		public bool IsItemChecked(int position) => m_checked.Contains(position);
 
@@ -494,34 +453,6 @@ namespace Android.Widget
 		public Android.Graphics.Drawables.Drawable Divider { get; set; }
 
 		public bool ItemsCanFocus { get; set; }
-	}
-
-	public class GridView : AbsListView
-	{
-		public GridView(Context context) : base(context)
-		{
-		}
-
-		public GridView(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-		}
-
-		public int NumColumns { get; set; } = 1;
-	}
-
-	public class SparseBooleanArray : Java.Lang.Object
-	{
-		private readonly SortedDictionary<int, bool> m_values = new SortedDictionary<int, bool>();
-
-		public void Put(int key, bool value) => m_values[key] = value;
-
-		public bool Get(int key) => m_values.TryGetValue(key, out bool v) && v;
-
-		public int Size() => m_values.Count;
-
-		public int KeyAt(int index) => m_values.Keys.ElementAt(index);
-
-		public bool ValueAt(int index) => m_values.Values.ElementAt(index);
 	}
 }
 

@@ -16,7 +16,6 @@ namespace Android.Content.Res
 		public int ScreenWidthDp { get; set; }
 
 		public int ScreenHeightDp { get; set; }
-
 	}
 
 	/// <summary>The app's resources: strings, colours, dimensions, drawables and raw files from the resource folder (see <see cref="ResourceTable"/>).</summary>
