@@ -197,61 +197,18 @@ namespace AndroidX.AppCompat.Widget
 {
 	public class Toolbar : ViewGroup
 	{
-		private readonly Android.Views.Menu m_menu;
-
-		public Toolbar(Context context) : this(context, null)
+		public Toolbar(Context context) : base(context)
 		{
 		}
 
 		public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
-			m_menu = new Android.Views.Menu(context);
-			m_menu.ItemClick += (s, e) => MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(e.Item));
 			string title = attrs?.GetAttributeValue(null, "title");
 			if (title != null)
 				Title = Android.Content.Res.ResourceTable.ResolveText(title);
 		}
 
 		public string Title { get; set; }
-
-		public IMenu Menu => m_menu;
-
-		public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
-
-		public event EventHandler<NavigationClickEventArgs> NavigationClick;
-
-		public void InflateMenu(int resId)
-		{
-			new MenuInflater(Context).Inflate(resId, m_menu);
-		}
-
-		/// <summary>A tap on the navigation (Up) button.</summary>
-		public void PerformNavigationClick()
-		{
-			NavigationClick?.Invoke(this, new NavigationClickEventArgs(this));
-		}
-
-		public class MenuItemClickEventArgs : EventArgs
-		{
-			public MenuItemClickEventArgs(IMenuItem item)
-			{
-				Item = item;
-			}
-
-			public IMenuItem Item { get; }
-
-			public bool Handled { get; set; } = true;
-		}
-
-		public class NavigationClickEventArgs : EventArgs
-		{
-			public NavigationClickEventArgs(Android.Views.View view)
-			{
-				View = view;
-			}
-
-			public Android.Views.View View { get; }
-		}
 	}
 
 	/// <summary>A bar of menu item buttons; its menu is a MenuBuilder.</summary>

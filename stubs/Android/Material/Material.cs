@@ -27,10 +27,6 @@ namespace Google.Android.Material.Tabs
 
 		public event EventHandler<TabSelectedEventArgs> TabSelected;
 
-		public event EventHandler<TabUnselectedEventArgs> TabUnselected;
-
-		public event EventHandler<TabReselectedEventArgs> TabReselected;
-
 		public Tab NewTab() => new Tab(this);
 
 		public void AddTab(Tab tab)
@@ -58,20 +54,13 @@ namespace Google.Android.Material.Tabs
 
 		public Tab GetTabAt(int index) => index >= 0 && index < m_tabs.Count ? m_tabs[index] : null;
 
-		/// <summary>Selects the tab (a tap on it does this): raises TabUnselected/TabSelected, or TabReselected.</summary>
+		/// <summary>Selects the tab (a tap on it does this): raises TabSelected when the selection changes.</summary>
 		public void SelectTab(Tab tab)
 		{
 			int position = tab == null ? -1 : m_tabs.IndexOf(tab);
 			if (position == m_selected)
-			{
-				if (tab != null)
-					TabReselected?.Invoke(this, new TabReselectedEventArgs(tab));
 				return;
-			}
-			Tab old = GetTabAt(m_selected);
 			m_selected = position;
-			if (old != null)
-				TabUnselected?.Invoke(this, new TabUnselectedEventArgs(old));
 			if (tab != null)
 				TabSelected?.Invoke(this, new TabSelectedEventArgs(tab));
 		}
@@ -103,26 +92,6 @@ namespace Google.Android.Material.Tabs
 		public class TabSelectedEventArgs : EventArgs
 		{
 			public TabSelectedEventArgs(Tab tab)
-			{
-				Tab = tab;
-			}
-
-			public Tab Tab { get; }
-		}
-
-		public class TabUnselectedEventArgs : EventArgs
-		{
-			public TabUnselectedEventArgs(Tab tab)
-			{
-				Tab = tab;
-			}
-
-			public Tab Tab { get; }
-		}
-
-		public class TabReselectedEventArgs : EventArgs
-		{
-			public TabReselectedEventArgs(Tab tab)
 			{
 				Tab = tab;
 			}

@@ -111,8 +111,6 @@ namespace Android.Views
 
 		public event EventHandler ScrollChanged;
 
-		public event EventHandler<PreDrawEventArgs> PreDraw;
-
 		internal void RaiseGlobalLayout()
 		{
 			GlobalLayout?.Invoke(this, EventArgs.Empty);
@@ -121,11 +119,6 @@ namespace Android.Views
 		internal void RaiseScrollChanged()
 		{
 			ScrollChanged?.Invoke(this, EventArgs.Empty);
-		}
-
-		public class PreDrawEventArgs : EventArgs
-		{
-			public bool Handled { get; set; } = true;
 		}
 	}
 }

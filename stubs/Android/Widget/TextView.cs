@@ -1,4 +1,4 @@
-// Stand-in for Android's android.widget.TextView, EditText, Button, CompoundButton, Switch, CheckBox (Xamarin.Android binding): text and checked state with their events.
+// Stand-in for Android's android.widget.TextView, EditText, Button, CompoundButton, Switch (Xamarin.Android binding): text and checked state, text events.
 using System;
 using Android.Content;
 using Android.Content.Res;
@@ -308,17 +308,12 @@ namespace Android.Widget
 		{
 		}
 
-		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
 		public virtual bool Checked
 		{
 			get => m_checked;
 			set
 			{
-				if (m_checked == value)
-					return;
 				m_checked = value;
-				CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
 			}
 		}
 
@@ -333,16 +328,6 @@ namespace Android.Widget
 			base.PerformClick();
 			return true;
 		}
-
-		public class CheckedChangeEventArgs : EventArgs
-		{
-			public CheckedChangeEventArgs(bool isChecked)
-			{
-				IsChecked = isChecked;
-			}
-
-			public bool IsChecked { get; }
-		}
 	}
 
 	public class Switch : CompoundButton
@@ -356,28 +341,6 @@ namespace Android.Widget
 		}
 
 		protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-	}
-
-	public class CheckBox : CompoundButton
-	{
-		public CheckBox(Context context) : base(context)
-		{
-		}
-
-		public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-		}
-	}
-
-	public class RadioButton : CompoundButton
-	{
-		public RadioButton(Context context) : base(context)
-		{
-		}
-
-		public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for Android's android.widget ImageView, ImageButton, ProgressBar, SeekBar, Space and Toast (Xamarin.Android binding): state kept, toasts recorded on the Device.
+// Stand-in for Android's android.widget ImageView, ImageButton, ProgressBar, SeekBar and Toast (Xamarin.Android binding): state kept, toasts recorded on the Device.
 using System;
 using Android.Content;
 using Android.Graphics;
@@ -169,18 +169,7 @@ namespace Android.Widget
 		}
 	}
 
-	public abstract class AbsSeekBar : ProgressBar
-	{
-		protected AbsSeekBar(Context context) : base(context)
-		{
-		}
-
-		protected AbsSeekBar(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-		}
-	}
-
-	public class SeekBar : AbsSeekBar
+	public class SeekBar : ProgressBar
 	{
 		public SeekBar(Context context) : base(context)
 		{
@@ -196,10 +185,6 @@ namespace Android.Widget
 
 		public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
 
-		public event EventHandler<StartTrackingTouchEventArgs> StartTrackingTouch;
-
-		public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
-
 		internal override void SetProgressInternal(int progress, bool fromUser)
 		{
 			int old = Progress;
@@ -211,9 +196,7 @@ namespace Android.Widget
 		/// <summary>The user drags the thumb to a value.</summary>
 		public void DragTo(int progress)
 		{
-			StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
 			SetProgressInternal(progress, true);
-			StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
 		}
 
 		public class ProgressChangedEventArgs : EventArgs
@@ -230,37 +213,6 @@ namespace Android.Widget
 			public int Progress { get; }
 
 			public bool FromUser { get; }
-		}
-
-		public class StartTrackingTouchEventArgs : EventArgs
-		{
-			public StartTrackingTouchEventArgs(SeekBar seekBar)
-			{
-				SeekBar = seekBar;
-			}
-
-			public SeekBar SeekBar { get; }
-		}
-
-		public class StopTrackingTouchEventArgs : EventArgs
-		{
-			public StopTrackingTouchEventArgs(SeekBar seekBar)
-			{
-				SeekBar = seekBar;
-			}
-
-			public SeekBar SeekBar { get; }
-		}
-	}
-
-	public class Space : View
-	{
-		public Space(Context context) : base(context)
-		{
-		}
-
-		public Space(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
 		}
 	}
 

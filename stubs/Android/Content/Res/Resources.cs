@@ -68,6 +68,8 @@ namespace Android.Content.Res
 			return new Color(ResourceTable.ParseColor(ResourceTable.GetValueElement(id).Value));
 		}
 
+		public Color GetColor(int id, Theme theme) => GetColor(id);
+
 		public ColorStateList GetColorStateList(int id) => ColorStateList.ValueOf(GetColor(id));
 
 		public float GetDimension(int id)
@@ -85,12 +87,18 @@ namespace Android.Content.Res
 			return new ResourceDrawable(id, name);
 		}
 
+		public Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
+
 		public Stream OpenRawResource(int id)
 		{
 			return File.OpenRead(ResourceTable.GetFilePath(id));
 		}
 
 		public string GetResourceEntryName(int id) => ResourceTable.GetName(id).Value;
+
+		public class Theme : Java.Lang.Object
+		{
+		}
 
 		public class NotFoundException : global::System.Exception
 		{

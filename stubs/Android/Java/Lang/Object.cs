@@ -1,4 +1,4 @@
-// Stand-in for Java's java.lang.Object, String, Class, ClassLoader, Runnable and CharSequence (Xamarin.Android binding).
+// Stand-in for Java's java.lang.Object, String, Class, ClassLoader, Runnable (IRunnable) and CharSequence (Xamarin.Android binding).
 using System;
 using System.Linq;
 using System.Reflection;
@@ -114,22 +114,6 @@ namespace Java.Lang
 		void Run();
 	}
 
-	/// <summary>Runs an action.</summary>
-	public class Runnable : Object, IRunnable
-	{
-		private readonly Action m_action;
-
-		public Runnable(Action action)
-		{
-			m_action = action;
-		}
-
-		public virtual void Run()
-		{
-			m_action?.Invoke();
-		}
-	}
-
 	public class ClassLoader : Object
 	{
 	}
@@ -159,37 +143,8 @@ namespace Java.Lang
 			MethodInfo method = Type.GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, types, null)
 				?? Type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase));
 			if (method == null)
-				throw new NoSuchMethodException(name);
+				throw new MissingMethodException(Type.FullName, name);
 			return new Reflect.Method(method);
-		}
-	}
-
-	public class Throwable : System.Exception
-	{
-		public Throwable()
-		{
-		}
-
-		public Throwable(string message) : base(message)
-		{
-		}
-	}
-
-	public class Exception : Throwable
-	{
-		public Exception()
-		{
-		}
-
-		public Exception(string message) : base(message)
-		{
-		}
-	}
-
-	public class NoSuchMethodException : Exception
-	{
-		public NoSuchMethodException(string message) : base(message)
-		{
 		}
 	}
 }
