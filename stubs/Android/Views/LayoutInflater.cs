@@ -158,7 +158,7 @@ namespace Android.Views
 				Type found = n.Contains(".")
 					? types.FirstOrDefault(t => t.FullName == n) ?? types.FirstOrDefault(t => string.Equals(t.FullName, n, StringComparison.OrdinalIgnoreCase))
 						?? types.FirstOrDefault(t => t.Assembly == typeof(View).Assembly)
-					: types.FirstOrDefault(t => t.Assembly == typeof(View).Assembly && t.Namespace.StartsWith("Android.", StringComparison.Ordinal));
+					: types.FirstOrDefault(t => t.Assembly == typeof(View).Assembly && t.Namespace != null && t.Namespace.StartsWith("Android.", StringComparison.Ordinal));
 				found = found ?? types.FirstOrDefault();
 				if (found == null && mustFind)
 					throw new InflateException("Binary XML: Error inflating class " + n + ": class not found");
