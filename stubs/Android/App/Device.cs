@@ -361,7 +361,7 @@ namespace Android.App
 					targets.Add((BroadcastReceiver)Activator.CreateInstance(t, true));
 			}
 			foreach (BroadcastReceiver receiver in targets)
-				receiver.OnReceive(from ?? Application, intent);
+				receiver.OnReceive(from ?? Application, new Intent(intent));
 		}
 	}
 }
