@@ -117,7 +117,14 @@ namespace Android.Content.Res
 			int slash = r.IndexOf('/');
 			if (slash < 0)
 				return 0;
-			return GetIdentifier(Clean(r.Substring(slash + 1)), r.Substring(0, slash), platform);
+			string name = r.Substring(slash + 1);
+			return GetIdentifier(platform ? PlatformName(name) : Clean(name), r.Substring(0, slash), platform);
+		}
+
+		/// <summary>Xamarin's name for a platform resource: "simple_list_item_1" is SimpleListItem1, "TextAppearance.Small" TextAppearanceSmall.</summary>
+		private static string PlatformName(string name)
+		{
+			return string.Concat(name.Split('_', '.').Where(p => p.Length > 0).Select(p => char.ToUpperInvariant(p[0]) + p.Substring(1)));
 		}
 
 		public static int GetIdentifier(string name, string xmlType, bool platform = false)
