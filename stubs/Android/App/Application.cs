@@ -19,9 +19,6 @@ namespace Android.App
 		{
 		}
 
-		/// <summary>The app's package name.</summary>
-		public static new string PackageName { get; set; } = "com.selletor.selletorrecorder";
-
 		/// <summary>The application context.</summary>
 		public static Context Context => Device.Application;
 

@@ -42,6 +42,9 @@ namespace Android.App
 			return new Java.IO.File(path);
 		}
 
+		/// <summary>The app's package name.</summary>
+		public static string PackageName { get; set; } = "com.selletor.selletorrecorder";
+
 		public static DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics { WidthPixels = 720, HeightPixels = 1280, Density = 2f, DensityDpi = 320, ScaledDensity = 2f };
 
 		/// <summary>Hardware features the device has.</summary>

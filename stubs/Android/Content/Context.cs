@@ -34,7 +34,7 @@ namespace Android.Content
 
 		public virtual Context ApplicationContext => Application.Context;
 
-		public virtual string PackageName => Application.PackageName;
+		public virtual string PackageName => Device.PackageName;
 
 		public virtual Resources Resources => Resources.System;
 

@@ -26,7 +26,7 @@ namespace Android.Content
 			ClassName = className;
 		}
 
-		public ComponentName(Context context, Type type) : this(Android.App.Application.PackageName, type.FullName)
+		public ComponentName(Context context, Type type) : this(Android.App.Device.PackageName, type.FullName)
 		{
 			Type = type;
 		}
