@@ -1,4 +1,4 @@
-// Stand-in for Android's android.widget.TextView, EditText, Button, CompoundButton, Switch, CheckBox (Xamarin.Android binding): text and checked state with their events.
+// Stand-in for Android's android.widget.TextView, EditText, Button, CompoundButton, Switch (Xamarin.Android binding): text and checked state, text events.
 using System;
 using Android.Content;
 using Android.Content.Res;
@@ -74,8 +74,6 @@ namespace Android.Widget
 
 		public ImeAction ImeOptions { get; set; }
 
-		public Android.Text.InputTypes InputType { get; set; }
-
 		public GravityFlags Gravity { get; set; }
 
 		public float TextSize { get; set; } = 14;
@@ -85,8 +83,6 @@ namespace Android.Widget
 		public int MaxLines { get; set; } = int.MaxValue;
 
 		public IMovementMethod MovementMethod { get; set; }
-
-		public Typeface Typeface { get; set; }
 
 		public PaintFlags PaintFlags
 		{
@@ -164,11 +160,6 @@ namespace Android.Widget
 
 		public void SetTextAppearance(Context context, int resId)
 		{
-		}
-
-		public void SetTypeface(Typeface tf, TypefaceStyle style)
-		{
-			Typeface = tf;
 		}
 
 		public void SetSingleLine(bool singleLine)
@@ -317,17 +308,12 @@ namespace Android.Widget
 		{
 		}
 
-		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
 		public virtual bool Checked
 		{
 			get => m_checked;
 			set
 			{
-				if (m_checked == value)
-					return;
 				m_checked = value;
-				CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
 			}
 		}
 
@@ -342,16 +328,6 @@ namespace Android.Widget
 			base.PerformClick();
 			return true;
 		}
-
-		public class CheckedChangeEventArgs : EventArgs
-		{
-			public CheckedChangeEventArgs(bool isChecked)
-			{
-				IsChecked = isChecked;
-			}
-
-			public bool IsChecked { get; }
-		}
 	}
 
 	public class Switch : CompoundButton
@@ -365,28 +341,6 @@ namespace Android.Widget
 		}
 
 		protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-	}
-
-	public class CheckBox : CompoundButton
-	{
-		public CheckBox(Context context) : base(context)
-		{
-		}
-
-		public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-		}
-	}
-
-	public class RadioButton : CompoundButton
-	{
-		public RadioButton(Context context) : base(context)
-		{
-		}
-
-		public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
 	}
