@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using PriviVel.Model;
-using PriviVel.Util;
+using AudioNote.Model;
+using AudioNote.Util;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
 	/// <summary>
 	/// Holds information about PDF pages referenced from a Document, and their source PDF

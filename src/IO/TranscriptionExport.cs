@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using PriviVel.Model;
+using AudioNote.Model;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
 	internal class TranscriptionExport
 	{

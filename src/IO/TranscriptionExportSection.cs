@@ -1,7 +1,7 @@
 using System.Drawing;
-using PriviVel.Model;
+using AudioNote.Model;
 
-namespace PriviVel.IO
+namespace AudioNote.IO
 {
 	internal class TranscriptionExportSection
 	{

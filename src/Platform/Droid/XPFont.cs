@@ -1,4 +1,4 @@
-using XMLSettings = AudioNote.Settings.XMLSettings;
+using AudioNote.Util;
 using System.Xml;
 
 namespace AudioNote.Platform.Droid.Util

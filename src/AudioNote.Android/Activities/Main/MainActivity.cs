@@ -83,7 +83,7 @@ namespace AudioNote.Platform.Droid.Activities
 			m_recordingBtn.Touch += recordingBtn_Touched;
 
 			m_helpNotificationLayout = m_toolbarView.FindViewById<ViewGroup>(Resource.Id.helpNotificationLayout);
-			if (Preferences.SharedInstance.JaldeRa.HelpNotificationDismissed || m_helpNotificationShownThisRun)
+			if (Preferences.SharedInstance.ZenrezaRec.HelpNotificationDismissed || m_helpNotificationShownThisRun)
 			{
 				m_helpNotificationLayout.Visibility = ViewStates.Gone;
 			}
@@ -335,7 +335,7 @@ namespace AudioNote.Platform.Droid.Activities
 
 		void HelpDismissBtn_Click(object sender, EventArgs e)
 		{
-			Preferences.SharedInstance.JaldeRa.HelpNotificationDismissed = true;
+			Preferences.SharedInstance.ZenrezaRec.HelpNotificationDismissed = true;
 			m_helpNotificationLayout.Visibility = ViewStates.Gone;
 			AppControllerBase.SharedInstance.NotifyUser(
 				Properties.LocStrings.ToastTextHelpNotificationDismissedTitle,

@@ -396,8 +396,8 @@ namespace AudioNote.IO
 			else
 			{
 				GetImportedText(section.ExtendedData, section.ImportedNotesText);
-				GetScribble(section.ExtendedData, section.Scribble);
 			}
+			GetScribble(section.ExtendedData, section.Scribble);
 		}
 		
 		public string[] ReadImpTxtFromSectionProperties(int sectionCount)
@@ -1728,7 +1728,7 @@ namespace AudioNote.IO
 				index += 4;
 			}
 			
-			return new MFCC(info, recordDateTime, timecodeReference, checksum);
+			return new MFCC(info, recordDateTime, timecodeReference, MFCC.CaptureVersion);
 		}
 		
 		private int MFCCHeaderLength
@@ -1782,7 +1782,7 @@ namespace AudioNote.IO
 			byte mfccHeaderExt = (byte)RANFileFormatBase.AudioStoreExtPropCat.MFCCHeader;
 			byte[] mfccHeaderData, mfccData;
 
-			if (extData.TryGetValue(mfccExt, out mfccHeaderData) && extData.TryGetValue(mfccHeaderExt, out mfccData))
+			if (extData.TryGetValue(mfccHeaderExt, out mfccHeaderData) && extData.TryGetValue(mfccExt, out mfccData))
 			{
 				extData.Remove(mfccExt);
 				extData.Remove(mfccHeaderExt);

@@ -1553,7 +1553,7 @@ namespace AudioNote.Util
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
-                using (Stream stream = Android.App.Application.Context.Resources.OpenRawResource(AudioNote.R.Raw.themes))
+                using (Stream stream = Android.App.Application.Context.Resources.OpenRawResource(AudioNote.Resource.Raw.themes))
                 {
                     xmlDoc.Load(stream);
                 }
@@ -1666,7 +1666,7 @@ namespace AudioNote.Util
 
         private Stream OpenDefaultTemplatesStream()
         {
-            Stream stream = Android.App.Application.Context.Resources.OpenRawResource(AudioNote.R.Raw.templates_v17);
+            Stream stream = Android.App.Application.Context.Resources.OpenRawResource(AudioNote.Resource.Raw.templates_v17);
             return stream;
         }
 
