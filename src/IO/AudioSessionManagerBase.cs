@@ -192,7 +192,7 @@ namespace AudioNote.IO
 		{
 			foreach (AudioRecorder r in recorders)
 			{
-				if (AudioRecorder.RecordState.STOPPED != r.State)
+				if (RecordingState.STOPPED != r.State)
 				{
 					r.Stop(); // Stop recording
 					InterruptedRecorder = r;

@@ -693,7 +693,7 @@ namespace AudioNote.IO
             if( this.PlaybackEffects.UpdateOutputProcessingModels )
                 this.SetProcessingModelsForAudioStore( store );
 
-            if (this.PlaybackEffects.VoiceEffect != VoiceEffect.Normal)
+            if (this.PlaybackEffects.VoiceEffect != AudioProcessNativeMethods.VoiceEffect.None)
                 AudioProcessNativeMethods.SetVoice(this.hAntProcess, (int)this.PlaybackEffects.VoiceEffect);
         }
 

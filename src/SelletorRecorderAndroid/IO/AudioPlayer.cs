@@ -176,7 +176,7 @@ namespace AudioNote.IO
 		{
 			callbackDelegate = new ProcessingStoppedDelegate(ProcessingFinishedCallback);
 
-			CheckResult(AudioProcessNativeMethods.Create(out hAntPlay));
+			CheckResult(AudioProcessNativeMethods.Create(ref hAntPlay));
 
 			try
 			{
@@ -628,7 +628,7 @@ namespace AudioNote.IO
 		{
 			int playPos = 0;
 			int handle = 0;
-			if(AudioProcessNativeMethods.GetPlayPos(hAntPlay, out playPos, out handle) != AudioLibError.OK)
+			if(AudioProcessNativeMethods.GetPlayPos(hAntPlay, ref playPos, ref handle) != AudioLibError.OK)
 			{
 				return;
 			}
@@ -828,7 +828,7 @@ namespace AudioNote.IO
 			disableTimer = true;
 			try
 			{
-				if(AudioProcessNativeMethods.ProcessingFinished(hAntPlay, out libState) != AudioLibError.OK)
+				if(AudioProcessNativeMethods.ProcessingFinished(hAntPlay, ref libState) != AudioLibError.OK)
 				{
 					return;
 				}

@@ -236,7 +236,7 @@ namespace AudioNote.IO
 					{
 						AntMediaSupport antMediaSupport = AudioProcessNativeMethods.CheckFileSupport(hAntProcess, filePath, format);
 
-						if (antMediaSupport != AntMediaSupport.ANT_Supported)
+						if (antMediaSupport != AntMediaSupport.Supported)
 						{
 							fileCompatInfo |= FileCompatInfo.ConversionRequired;
 						}

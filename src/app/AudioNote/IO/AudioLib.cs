@@ -37,6 +37,7 @@ namespace AudioNote.IO
 	enum AudioLibError
 	{
 		ANT_ERR_OK					= 0,
+		AUDIO_LIB_NO_ERROR = ANT_ERR_OK, OK = ANT_ERR_OK, ANT_SUCCESS = ANT_ERR_OK, NoError = ANT_ERR_OK, NO_ERROR = ANT_ERR_OK,
 		ANT_ERR_UNKNOWN				= -1,
 		ANT_ERR_INVALID_HANDLE			= -2,
 		ANT_ERR_MAX_HANDLES_EXCEEDED		= -3,
