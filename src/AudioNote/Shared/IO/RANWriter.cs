@@ -562,19 +562,17 @@ namespace AudioNote.IO
 				return;
 			}
 
-			byte[] lowRes = imageSet.LowResData;
-			binaryWriter.Write((byte)imageSet.LowResFormat);
-			if (imageSet.LowResFormat != ImageSetBase.Format.None)
+			binaryWriter.Write((byte)imageSet.ImageFormat);
+			if (imageSet.ImageFormat != ImageSetBase.Format.None)
 			{
-				binaryWriter.Write7BitEncodedInt(lowRes.Length);
-				binaryWriter.Write(lowRes);
+				binaryWriter.Write7BitEncodedInt(imageSet.ImageData.Length);
+				binaryWriter.Write(imageSet.ImageData);
 			}
 
-			byte[] highRes;
-			ImageSetBase.PlatformFormat platformFormat;
-			if (imageSet.PDFSourceDocument != null)
+			ImageSetBase.PlatformFormat platformFormat = imageSet.UnsupportedFormat;
+			byte[] highRes = imageSet.UnsupportedData;
+			if (platformFormat == ImageSetBase.PlatformFormat.PDFDoc)
 			{
-				platformFormat = ImageSetBase.PlatformFormat.PDFDoc;
 				int docIndex = -1, pageIndex = imageSet.PDFPageIndex;
 				for (int i = 0; PDFPageReferences != null && i < PDFPageReferences.Count; i++)
 				{
@@ -589,11 +587,6 @@ namespace AudioNote.IO
 					bw.Write(docIndex);
 					bw.Write(pageIndex);
 				});
-			}
-			else
-			{
-				platformFormat = imageSet.HighResFormat;
-				highRes = imageSet.HighResData;
 			}
 
 			binaryWriter.Write((byte)platformFormat);
