@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 
 using AudioNote.Util;
 using AudioNote.IO;
-using AudioNote.Util.Extensions;
 
 namespace AudioNote.Controller.FileManager
 {
