@@ -60,7 +60,7 @@ namespace AudioNote.Controller {
         public bool ContinuousColouringEnabled {
             get {
                 return ContinuousColouringMode !=
-                    ContinuousColouringModes.Disabled;
+                    ContinuousColouringModes.None;
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using AudioNote.Util;
 using AudioNote.Util.Undo;
 using AudioNote.Properties;
@@ -590,6 +591,7 @@ namespace AudioNote.Model
             }
 
             BeginUpdate();
+            BeginUndoStep();
             try
             {
                 RelChunkIndex splitPoint = new RelChunkIndex(lastSectionIndex - 1, prevSection.Chunks.Count);
@@ -617,6 +619,7 @@ namespace AudioNote.Model
             }
             finally
             {
+                EndUndoStep(String.Empty);
                 EndUpdate();
             }
 
@@ -1447,7 +1450,7 @@ namespace AudioNote.Model
                     return 0;
                 };
 
-            return BinarySearch<ChunkInfo, TimeUnit>.Search(comparer, chunkInfoCache, time);
+            return BinarySearch<ChunkInfo, TimeUnit>.Search(chunkInfoCache, comparer, time, startIndex, endIndex);
         }
 
         private int SearchForSection(TimeUnit time)

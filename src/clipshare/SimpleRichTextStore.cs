@@ -80,7 +80,9 @@ namespace AudioNote.Util
 		
 		public override void CombineSectionText(RichTextStoreBase otherStore)
 		{
-			throw new NotImplementedException();
+			int position = this.TextLength;
+			ReplaceText(new Range(position, 0), otherStore.PlainText);
+			this.Attributes.ReplaceAttributes(position, otherStore.Attributes);
 		}
 		
 		public override void FinishEdit()

@@ -309,7 +309,7 @@ namespace AudioNote.Controller.FileManager
 
             switch (tag.Value)
             {
-                case Section.Tags.Image:    // fallthrough
+                case Section.Tags.ImageSet:    // fallthrough
                 case Section.Tags.Scribble:
                     UpdateTextPaneViewThumbnail();
                     break;

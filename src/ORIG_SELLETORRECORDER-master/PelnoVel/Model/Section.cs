@@ -302,7 +302,7 @@ namespace AudioNote.Model
 				return true;
 
 			foreach(var chunk in chunks) {
-				if(extData.HasExtendedData(includeAll))
+				if(chunk.HasExtendedData(includeAll))
 					return true;
 			}
 

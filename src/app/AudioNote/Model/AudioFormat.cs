@@ -36,5 +36,11 @@ namespace AudioNote.Model
 		WMV = 10,
 		/// <summary>Transcribe not-a-format (not supported by the library, just a SonoformatAgnoic type).</summary>
 		TRSC = 11,
+		/// <summary>AMR speech audio format (not offered as a choice).</summary>
+		AMR = 9,
+		/// <summary>Speex speech audio format (not offered as a choice).</summary>
+		SPX = 12,
+		/// <summary>mu-law WAV audio format.</summary>
+		MuLaw = 13,
 	}
 }
