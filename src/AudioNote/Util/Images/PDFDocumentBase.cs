@@ -17,7 +17,13 @@ namespace AudioNote.Util
 		/// </summary>
 		public static PDFDocumentBase Create(Stream stream)
 		{
-			return new Platform.Droid.Util.PDFDocument(stream);
+			// The platform class is looked up when it is needed, so that this part builds without the platform's.
+			Type platformType = typeof(PDFDocumentBase).Assembly.GetType("AudioNote.Platform.Droid.Util.PDFDocument");
+			if (platformType == null)
+			{
+				throw new PDFException("PDF documents are not supported on this platform");
+			}
+			return (PDFDocumentBase)Activator.CreateInstance(platformType, stream);
 		}
 
 		/// <summary>
