@@ -468,7 +468,7 @@ namespace AudioNote.IO
 
 				for (int i = 0; i < indexMarks.Length; i++)
 				{
-					indexMarks[i] = new IndexMark(TimeUnit.FromMilliseconds(tempIndexMarks[i]));
+					indexMarks[i] = new IndexMark(TimeUnit.FromMilliseconds(tempIndexMarks[i]), null);
 				}
 
 				audioStore.IndexMarks = indexMarks;
@@ -738,7 +738,7 @@ namespace AudioNote.IO
 
 						double asrTimeinSecs = Convert.ToDouble( ((Newtonsoft.Json.Linq.JValue)speaker.time).Value, CultureInfo.InvariantCulture );
 
-						indexMarks.Add( new IndexMark( TimeUnit.FromSecondsDouble( asrTimeinSecs ) ) );
+						indexMarks.Add( new IndexMark( TimeUnit.FromSecondsDouble( asrTimeinSecs ), null ) );
 					}
 				}
 
@@ -840,7 +840,7 @@ namespace AudioNote.IO
 						Int32 bkmPositionInMillisecs = BitConverter.ToInt32(indexInByte, 0);
 						if (bkmPositionInMillisecs > 0)
 						{
-							indexMarkList.Add(new IndexMark(TimeUnit.FromMilliseconds(bkmPositionInMillisecs)));
+							indexMarkList.Add(new IndexMark(TimeUnit.FromMilliseconds(bkmPositionInMillisecs), null));
 						}
 					}
 				}

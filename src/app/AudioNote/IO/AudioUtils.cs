@@ -51,5 +51,37 @@ namespace AudioNote.IO
 		{
 			return ConvertFormat(format) != AudioLibFormat.Unknown;
 		}
+
+		/// <summary>
+		/// Clips the document's chunks to the audio that the store's file holds so far: while recording, the
+		/// chunks run on past what has been written to the file (or copied from it). Chunks that start after
+		/// the end of the file are removed; a chunk that runs past it is cut there.
+		/// </summary>
+		public static void ClipUnsavedChunks(Document document, EmbeddedAudioStore store)
+		{
+			TimeUnit savedLength = AudioFileProcessor.GetFileDuration(store);
+
+			foreach (Section section in document.Sections)
+			{
+				for (int i = section.Chunks.Count - 1; i >= 0; i--)
+				{
+					Chunk chunk = section.Chunks[i];
+					AudioSegmentRef segment = chunk.AudioSegment;
+					if (segment.AudioStore != store)
+					{
+						continue;
+					}
+
+					if (segment.Offset >= savedLength)
+					{
+						section.Chunks.RemoveAt(i);
+					}
+					else if (segment.Offset + chunk.TotalLength > savedLength)
+					{
+						section.Chunks[i] = chunk.Cut(savedLength - segment.Offset)[0];
+					}
+				}
+			}
+		}
 	}
 }
