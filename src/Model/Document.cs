@@ -1450,7 +1450,7 @@ namespace AudioNote.Model
                     return 0;
                 };
 
-            return BinarySearch<ChunkInfo, TimeUnit>.Search(chunkInfoCache, comparer, time, startIndex, endIndex);
+            return BinarySearch<ChunkInfo, TimeUnit>.Search(comparer, chunkInfoCache, time);
         }
 
         private int SearchForSection(TimeUnit time)
