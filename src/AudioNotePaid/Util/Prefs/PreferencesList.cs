@@ -15,7 +15,7 @@ namespace AudioNote.Util.Prefs
 		const string ELEMENT_NAME_ITEM = "Item";
 
 		/// <summary>
-		/// Raised when items are added, removed or replaced.
+		/// Raised once for each change: items added, removed or replaced.
 		/// </summary>
 		public event EventHandler Changed;
 
@@ -104,7 +104,7 @@ namespace AudioNote.Util.Prefs
 		{
 			base.OnListChanged(e);
 
-			if (Changed != null)
+			if (e.Complete && Changed != null)
 			{
 				Changed(this, new EventArgs());
 			}
