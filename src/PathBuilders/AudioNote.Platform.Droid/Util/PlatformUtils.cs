@@ -11,12 +11,11 @@ using AudioNote.View;
 using AudioNote.Util;
 using AndroidRectF = Android.Graphics.RectF;
 using AudioNote.Platform.Droid.View;
-using AudioNote.Platform.Droid.Activities;
 using AudioNote.Util.Logging;
 
 namespace AudioNote.Platform.Droid.Util
 {
-    class PlatformUtils : PlatformUtilsBase
+    partial class PlatformUtils : PlatformUtilsBase
     {
         string m_privateAppDataDir;
         string m_roamingDataDirBase;
