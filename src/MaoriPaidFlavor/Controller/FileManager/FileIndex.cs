@@ -30,7 +30,7 @@ namespace AudioNote.Controller.FileManager
                 if (x.Equals(y))
                     return 0;
                 else
-                    return 1;
+                    return cmp;
             }
         }
 
