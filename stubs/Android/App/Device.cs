@@ -23,7 +23,6 @@ namespace Android.App
 		private static readonly List<Activity> s_activities = new List<Activity>();
 		private static readonly Dictionary<Type, Service> s_services = new Dictionary<Type, Service>();
 		private static readonly List<KeyValuePair<IServiceConnection, Service>> s_connections = new List<KeyValuePair<IServiceConnection, Service>>();
-		private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> s_receivers = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
 		private static Application s_application;
 
 		public static string DataDir
@@ -91,11 +90,33 @@ namespace Android.App
 			{
 				if (s_application == null)
 				{
-					Type type = AppTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
-					s_application = type != null ? (Application)Activator.CreateInstance(type, true) : new Application();
+					s_application = new Application();
 					s_application.OnCreate();
 				}
 				return s_application;
+			}
+		}
+
+		private static bool s_assembliesLoaded;
+
+		/// <summary>Loads the assemblies next to the program that aren't loaded yet (the app's assembly may not be, until one of its types is touched).</summary>
+		public static void LoadAppAssemblies()
+		{
+			if (s_assembliesLoaded)
+				return;
+			s_assembliesLoaded = true;
+			HashSet<string> loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name), StringComparer.OrdinalIgnoreCase);
+			foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+			{
+				if (loaded.Contains(Path.GetFileNameWithoutExtension(dll)))
+					continue;
+				try
+				{
+					Assembly.LoadFrom(dll);
+				}
+				catch (Exception e) when (e is BadImageFormatException || e is FileLoadException)
+				{
+				}
 			}
 		}
 
@@ -119,7 +140,14 @@ namespace Android.App
 		}
 
 		/// <summary>The activity marked MainLauncher = true.</summary>
-		public static Type MainLauncher => AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+		public static Type MainLauncher
+		{
+			get
+			{
+				LoadAppAssemblies();
+				return AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+			}
+		}
 
 		/// <summary>Runs the work waiting on the UI thread; returns how many ran.</summary>
 		public static int RunUiLoop(bool ignoreDelays = false)
@@ -134,6 +162,7 @@ namespace Android.App
 				return null;
 			if (c.Type != null)
 				return c.Type;
+			LoadAppAssemblies();
 			return AppTypes().FirstOrDefault(t => baseType.IsAssignableFrom(t) && (t.FullName == c.ClassName || t.Name == c.ClassName));
 		}
 
@@ -242,7 +271,6 @@ namespace Android.App
 				case Context.NotificationService: return NotificationManager.Instance;
 				case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
 				case Context.NsdService: return Android.Net.Nsd.NsdManager.Instance;
-				case Context.LayoutInflaterService: return Android.Views.LayoutInflater.From(context);
 				default: return null;
 			}
 		}
@@ -321,21 +349,11 @@ namespace Android.App
 			DestroyIfUnused(service);
 		}
 
-		internal static void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
-		{
-			s_receivers.Add(new KeyValuePair<BroadcastReceiver, IntentFilter>(receiver, filter));
-		}
-
-		internal static void UnregisterReceiver(BroadcastReceiver receiver)
-		{
-			s_receivers.RemoveAll(r => r.Key == receiver);
-		}
-
-		/// <summary>Delivers a broadcast to the registered receivers and to the app's receivers whose [IntentFilter] names its action.</summary>
+		/// <summary>Delivers a broadcast to the app's receivers whose [IntentFilter] names its action (or that it names).</summary>
 		public static void SendBroadcast(Context from, Intent intent)
 		{
 			Broadcasts.Add(intent);
-			List<BroadcastReceiver> targets = s_receivers.Where(r => r.Value.HasAction(intent.Action)).Select(r => r.Key).ToList();
+			List<BroadcastReceiver> targets = new List<BroadcastReceiver>();
 			Type explicitType = Resolve(intent, typeof(BroadcastReceiver));
 			foreach (Type t in AppTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null))
 			{
