@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 
 using AudioNote.IO;
 using AudioNote.Util;
-using AudioNote.Util.Extensions;
 
 namespace AudioNote.Controller
 {
