@@ -4,7 +4,6 @@ using AudioNote.Forms;
 using AudioNote.Platform.Droid.Forms;
 using AudioNote.Platform.Droid.Model;
 using AudioNote.Platform.Droid.Util;
-using AudioNote.Resources;
 using AudioNote.Util;
 using Android.App;
 using Android.Content;

@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using Android.Widget;
 using AudioNote.Platform.Droid.Adapter;
-using AudioNote.Resources;
 using AudioNote.Util;
 
 namespace AudioNote.Platform.Droid.Activities

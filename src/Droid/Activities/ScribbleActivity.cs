@@ -11,7 +11,6 @@ using AudioNote.Platform.Droid.Forms;
 using AudioNote.Platform.Droid.Fragments;
 using AudioNote.Platform.Droid.Model;
 using AudioNote.Platform.Droid.Util;
-using AudioNote.Resources;
 using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Content;
 using Google.Android.Material.BottomSheet;

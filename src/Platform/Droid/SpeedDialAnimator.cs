@@ -7,6 +7,8 @@ using Android.Views;
 
 namespace AudioNote.Platform.Droid.Util
 {
+    using View = Android.Views.View;
+
     class SpeedDialAnimator : IFabMenuAnimator
     {
         const int Animation_Duration = 200;

@@ -4,6 +4,8 @@ using Android.Widget;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+	using View = Android.Views.View;
+
 	class TextViewAction : ViewAction
 	{
 		public TextViewAction ()

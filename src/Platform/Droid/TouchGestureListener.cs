@@ -3,6 +3,8 @@ using System;
 
 namespace AudioNote.Platform.Droid.Util
 {
+	using View = Android.Views.View;
+
 	internal class TouchGestureListener : Java.Lang.Object, View.IOnTouchListener
 	{
 		private readonly GestureDetector _detector;

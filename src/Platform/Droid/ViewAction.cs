@@ -8,6 +8,8 @@ using AudioNote.Controller;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+	using View = Android.Views.View;
+
 	class ViewAction : AbstractAction
 	{
 		View m_nativeView;

@@ -3,6 +3,8 @@ using Android.Widget;
 
 namespace AudioNote.Platform.Droid.ViewHolder
 {
+    using View = Android.Views.View;
+
     internal class ColourListItemViewHolder : Java.Lang.Object
     {
         public View ImageView { get; set; }

@@ -4,6 +4,8 @@ using Android.Widget;
 
 namespace AudioNote.Platform.Droid.ViewHolder
 {
+    using View = Android.Views.View;
+
     internal class FileManagerItemViewHolder : Java.Lang.Object
     {
         private View m_dividerTop;

@@ -1,6 +1,5 @@
 using Android.Graphics;
 
-using AudioNote.Controls;
 using AudioNote.Model;
 
 namespace AudioNote.Platform.Droid.Controls
