@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.Widget;
 using Android.Views;
 using AudioNote.Platform.Droid.Adapter;
-using AudioNote.View.Mobile.Adapter;
 
 namespace AudioNote.Platform.Droid.ViewHolders
 {

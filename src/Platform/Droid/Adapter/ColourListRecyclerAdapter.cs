@@ -12,7 +12,6 @@ using AudioNote.Platform.Droid.Forms;
 using AudioNote.Platform.Droid.Util;
 using AudioNote.Platform.Droid.View;
 using AudioNote.Platform.Droid.ViewHolders;
-using AudioNote.Util.Extensions;
 using Java.Lang;
 using Math = System.Math;
 
