@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Android;
 using Android.Content;
 using Android.Media;
-using AudioNote.Services;
 using AudioNote.Forms;
 using Android.Util;
 using Android.OS;
@@ -24,7 +23,6 @@ using Android.Widget;
 using System.IO;
 
 using URI = System.Uri;
-using AudioNote.Platform.Droid.UI;
 using AudioNote.Platform.Droid.Util;
 using AudioNote.Properties;
 
