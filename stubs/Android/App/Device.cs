@@ -42,6 +42,9 @@ namespace Android.App
 			return new Java.IO.File(path);
 		}
 
+		/// <summary>The app's package name.</summary>
+		public static string PackageName { get; set; } = "com.selletor.selletorrecorder";
+
 		public static DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics { WidthPixels = 720, HeightPixels = 1280, Density = 2f, DensityDpi = 320, ScaledDensity = 2f };
 
 		/// <summary>Hardware features the device has.</summary>
@@ -361,7 +364,7 @@ namespace Android.App
 					targets.Add((BroadcastReceiver)Activator.CreateInstance(t, true));
 			}
 			foreach (BroadcastReceiver receiver in targets)
-				receiver.OnReceive(from ?? Application, intent);
+				receiver.OnReceive(from ?? Application, new Intent(intent));
 		}
 	}
 }
