@@ -133,7 +133,7 @@ namespace AudioNote.Controller {
                 ModalFormEventArgs e) {
             Metadata newMetadata = m_viewController.Metadata;
 
-            if (e.Result == DialogResult.Confirm) {
+            if (e.Result == ModalResult.OK) {
                 bool closeOnSave;
 
                 // use the custom equals method to compare all fields

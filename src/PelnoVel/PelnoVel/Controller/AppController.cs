@@ -12,6 +12,7 @@ namespace AudioNote.Platform.Droid.Controller
 	using AudioNote.Util;
 	using AndroidApplication = global::Android.App.Application;
 	using Activities = AudioNote.Platform.Droid.Activities;
+	using FileManager = AudioNote.Controller.FileManager;
 
 	/// <summary>
 	/// Android-specific implementation of the application controller.
@@ -96,7 +97,7 @@ namespace AudioNote.Platform.Droid.Controller
 
 			DocFileMgr.FileIndex.IndexChanged += (sender, e) =>
 			{
-				if (e.ChangeType == FileManager.FileIndexChangeEventArgs.ChangeTypes.Added ||
+				if (e.ChangeType == FileManager.FileIndexChangeEventArgs.ChangeTypes.FileAdded ||
 				    e.ChangeType == FileManager.FileIndexChangeEventArgs.ChangeTypes.GroupAdded)
 				{
 					var info = DocFileMgr.FileIndex.GetFileInfo(e.GroupIndex, e.IndexInGroup);
