@@ -168,7 +168,7 @@ namespace AudioNote.Platform.Droid.IO
 
 			if (focusResult == AudioFocusRequest.Failed)
 			{
-				Controller.AppControllerBase.SharedInstance.NotifyUser(errorTitle, errorMessage, true, Controller.AppControllerBase.NotificationPriorities.Default);
+				AudioNote.Controller.AppControllerBase.SharedInstance.NotifyUser(errorTitle, errorMessage, true, AudioNote.Controller.AppControllerBase.NotificationPriorities.Default);
 
 				var message = Application.Context.Resources.GetString(Resource.String.audio_session_play_generic_refusal_message);
 				throw new AudioFocusDeniedException(message);

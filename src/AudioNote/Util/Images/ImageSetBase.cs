@@ -29,6 +29,7 @@ namespace AudioNote.Util
 		}
 
 		Size? m_size;
+		byte[] m_pixels;
 
 		protected ImageSetBase()
 		{
@@ -77,6 +78,17 @@ namespace AudioNote.Util
 			result.ImageData = imageData;
 			result.UnsupportedFormat = platformFormat;
 			result.UnsupportedData = platformData;
+			return result;
+		}
+
+		/// <summary>
+		/// Creates an image set holding a rendered bitmap: 32-bit RGBA pixels, rows from the top.
+		/// </summary>
+		public static ImageSetBase CreateBitmap(Size size, byte[] pixels)
+		{
+			ImageSetBase result = new ImageSetBase();
+			result.m_size = size;
+			result.m_pixels = pixels;
 			return result;
 		}
 
@@ -152,6 +164,36 @@ namespace AudioNote.Util
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Gets a copy of the rendered bitmap's RGBA pixels (with every alpha set to opaque if
+		/// <paramref name="opaque"/>), or null if the set holds no rendered bitmap.
+		/// </summary>
+		public virtual byte[] GetBitmapData(bool opaque)
+		{
+			if (m_pixels == null)
+			{
+				return null;
+			}
+
+			byte[] data = (byte[])m_pixels.Clone();
+			if (opaque)
+			{
+				for (int i = 3; i < data.Length; i += 4)
+				{
+					data[i] = 255;
+				}
+			}
+			return data;
+		}
+
+		/// <summary>
+		/// Releases the rendered bitmap.
+		/// </summary>
+		public virtual void Dispose()
+		{
+			m_pixels = null;
+		}
 
 		public virtual object Clone()
 		{
