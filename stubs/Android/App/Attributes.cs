@@ -1,10 +1,22 @@
-// Stand-in for Xamarin.Android's manifest attributes: [Activity], [Service], [BroadcastReceiver], [IntentFilter].
+// Stand-in for Xamarin.Android's manifest attributes: [Application], [Activity], [Service], [BroadcastReceiver], [IntentFilter].
 using System;
 using Android.Content.PM;
 using Android.Views;
 
 namespace Android.App
 {
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ApplicationAttribute : Attribute
+	{
+		public string Label { get; set; }
+
+		public string Icon { get; set; }
+
+		public string Theme { get; set; }
+
+		public string Name { get; set; }
+	}
+
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
 	{
