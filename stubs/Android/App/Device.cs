@@ -18,7 +18,7 @@ namespace Android.App
 	/// (FilesDir, CacheDir, external files); without it the folder is "AudioNote.Device" in the temp folder.
 	/// Work the app posts to the UI thread waits in <see cref="Looper.MainLooper"/> until the host runs it (<see cref="RunUiLoop"/>).
 	/// </summary>
-	public static class Device
+	public static partial class Device
 	{
 		private static readonly List<Activity> s_activities = new List<Activity>();
 		private static readonly Dictionary<Type, Service> s_services = new Dictionary<Type, Service>();

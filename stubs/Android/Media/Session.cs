@@ -79,6 +79,7 @@ namespace Android.Media.Session
 		{
 			Tag = tag;
 			SessionToken = new Token(this);
+			Device.MediaSessions.Add(this);
 			Device.Record("media session created: " + tag);
 		}
 

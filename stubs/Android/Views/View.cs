@@ -337,6 +337,12 @@ namespace Android.Views
 		/// <summary>Gives a touch event to the Touch handlers (or touch listener), then to OnTouchEvent.</summary>
 		public virtual bool DispatchTouchEvent(MotionEvent e)
 		{
+			return DispatchTouchEventToSelf(e);
+		}
+
+		/// <summary>Gives a touch event to this view only, not to its children: its touch listener, Touch handlers, then OnTouchEvent (a tap the host aims at this view).</summary>
+		public bool DispatchTouchEventToSelf(MotionEvent e)
+		{
 			if (Enabled && m_touchListener != null && m_touchListener.OnTouch(this, e))
 				return true;
 			if (Enabled && Touch != null)
