@@ -15,6 +15,8 @@ using AudioNote.Util;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+	using View = Android.Views.View;
+
 	class TransferConnectedFragment : Fragment
 	{
 		RelativeLayout m_progressLayout;

@@ -14,6 +14,8 @@ using Android.App;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+	using View = Android.Views.View;
+
 	class TransferNotConnectedFragment : Fragment
 	{
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
