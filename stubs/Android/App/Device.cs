@@ -93,24 +93,11 @@ namespace Android.App
 			{
 				if (s_application == null)
 				{
-					s_application = CreateApplication();
+					s_application = new Application();
 					s_application.OnCreate();
 				}
 				return s_application;
 			}
-		}
-
-		/// <summary>The app's Application subclass (marked [Application]), as the system creates it when the process starts; a plain Application without one.</summary>
-		private static Application CreateApplication()
-		{
-			LoadAppAssemblies();
-			Type type = AppTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
-			if (type == null)
-				return new Application();
-			ConstructorInfo jni = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }, null);
-			if (jni != null)
-				return (Application)jni.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer });
-			return (Application)Activator.CreateInstance(type, true);
 		}
 
 		private static bool s_assembliesLoaded;
