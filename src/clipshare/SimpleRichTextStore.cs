@@ -111,6 +111,8 @@ namespace AudioNote.Util
 		
 		public override void LoadFromStream(Stream inputStream)
 		{
+			string rtf = new StreamReader(inputStream, System.Text.Encoding.ASCII).ReadToEnd();
+			PlainText = GetPlainText(rtf);
 		}
 		
 		public override void PushText(int startIndex, RichTextStoreBase destStore)
@@ -202,6 +204,47 @@ namespace AudioNote.Util
 			rtf.Append(@"}");
 			
 			return rtf.ToString();
+		}
+
+		/// <summary>
+		/// Reads back the text of an RTF string written by <see cref="GetRTFString"/>.
+		/// </summary>
+		private static string GetPlainText(string rtf)
+		{
+			const string bodyStart = @"\pardirnatural";
+			int start = rtf.IndexOf(bodyStart, StringComparison.Ordinal);
+			if(start < 0)
+				return string.Empty;
+
+			// The body starts after the header line and the empty line that follows it.
+			start = rtf.IndexOf('\n', rtf.IndexOf('\n', start + bodyStart.Length) + 1) + 1;
+			int end = rtf.LastIndexOf('}');
+			StringBuilder text = new StringBuilder();
+
+			for(int i = start; i < end; i++)
+			{
+				char ch = rtf[i];
+				if(ch != '\\')
+				{
+					text.Append(ch);
+				}
+				else if(string.CompareOrdinal(rtf, i + 1, "uc0", 0, 3) == 0)
+				{
+					i += 3;
+				}
+				else if(rtf[i + 1] == 'u')
+				{
+					int space = rtf.IndexOf(' ', i);
+					text.Append((char)int.Parse(rtf.Substring(i + 2, space - i - 2)));
+					i = space;
+				}
+				else
+				{
+					text.Append(rtf[++i]);
+				}
+			}
+
+			return text.ToString();
 		}
 	}
 }

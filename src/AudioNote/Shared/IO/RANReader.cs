@@ -388,10 +388,10 @@ namespace AudioNote.IO
 			ExtRecords eo = section.ExtendedData;
 			
 			// Unpack linked text if it exists
-			if (eo.ContainsKey((byte)RANFileFormatBase.SectionExtPropCat.ImpLinkedText))
+			if (eo.ContainsKey((byte)RANFileFormatBase.SectionExtRecord.LinkedImportedText))
 			{
 				// Remove the impNotesText which was created from the old format of impTextDocs. We now have linkedText so impTextDocs are defunct!
-				section.ExtendedData.Remove((byte)(RANFileFormatBase.SectionExtPropCat.ImpTextDoc));
+				section.ExtendedData.Remove((byte)(RANFileFormatBase.SectionExtRecord.ImportedText));
 			}
 			else
 			{
@@ -412,7 +412,7 @@ namespace AudioNote.IO
 				ReadExtensionRecords(eo);
 				
 				byte[] imptext;
-				if (eo.TryGetValue((byte)(RANFileFormatBase.SectionExtPropCat.ImpTextDoc), out imptext))
+				if (eo.TryGetValue((byte)(RANFileFormatBase.SectionExtRecord.ImportedText), out imptext))
 				{
 				    MemoryStream ms = new MemoryStream(imptext);
 				    BinaryReader br = new BinaryReader(ms);
@@ -488,17 +488,17 @@ namespace AudioNote.IO
 		{
 			ExtRecords eo = section.ExtendedData;
 			byte[] linkedText;
-			if (eo.TryGetValue((byte)RANFileFormatBase.SectionExtPropCat.LinkedText, out linkedText))
+			if (eo.TryGetValue((byte)RANFileFormatBase.SectionExtRecord.LinkedNotesText, out linkedText))
 			{
 				this.ReadLinkedTextData(linkedText, section.NotesText);
-				eo.Remove((byte)RANFileFormatBase.SectionExtPropCat.LinkedText);
+				eo.Remove((byte)RANFileFormatBase.SectionExtRecord.LinkedNotesText);
 			}
 			
 			byte[] impLinkedText;
-			if (eo.TryGetValue((byte)RANFileFormatBase.SectionExtPropCat.ImpLinkedText, out impLinkedText))
+			if (eo.TryGetValue((byte)RANFileFormatBase.SectionExtRecord.LinkedImportedText, out impLinkedText))
 			{
 				this.ReadLinkedTextData(impLinkedText, section.ImportedNotesText);
-				eo.Remove((byte)RANFileFormatBase.SectionExtPropCat.ImpLinkedText);
+				eo.Remove((byte)RANFileFormatBase.SectionExtRecord.LinkedImportedText);
 			}
 		}
 		
@@ -997,36 +997,36 @@ namespace AudioNote.IO
 
 			// Load flags from extended data
 			byte[] data;
-			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtPropCat.ChunkFlags, out data))
+			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtRecord.Flags, out data))
 			{
 				MemoryStream ms = new MemoryStream(data);
 				BinaryReader reader = new BinaryReader(ms);
 				chunk.Flags = (AudioNote.Model.Chunk.ChunkFlags)Read7BitEncodedInt(reader);
 				
 				// Don't leave the value in the extension data
-				chunk.ExtendedData.Remove((byte)RANFileFormatBase.ChunkExtPropCat.ChunkFlags);
+				chunk.ExtendedData.Remove((byte)RANFileFormatBase.ChunkExtRecord.Flags);
 			}
 			
 			// Load speaker ID from extended data
-			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtPropCat.Speaker, out data))
+			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtRecord.SpeakerID, out data))
 			{
 				chunk.SpeakerID = data[0];
-				chunk.ExtendedData.Remove((byte)RANFileFormatBase.ChunkExtPropCat.Speaker);
+				chunk.ExtendedData.Remove((byte)RANFileFormatBase.ChunkExtRecord.SpeakerID);
 			}
 			
 			// Load record offset
-			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtPropCat.RecordTime, out data))
+			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtRecord.RecordDateTimeOffset, out data))
 			{
 				chunk.RecordDateTimeOffset = TimeUnit.FromRawValue((int)BitConverter.ToUInt32(data, 0));
 			}
 			
 			// Load link guid
-			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtPropCat.Link, out data))
+			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtRecord.ContentLinkID, out data))
 			{
 				int linkID = this.Decode7BitEncodedInt(data);
 				ContentLink contentLink = this.GetContentLinkByID(linkID);
 				chunk.Link = contentLink;
-				chunk.ExtendedData.Remove((byte)RANFileFormatBase.ChunkExtPropCat.Link);
+				chunk.ExtendedData.Remove((byte)RANFileFormatBase.ChunkExtRecord.ContentLinkID);
 			}
 		}
 		
@@ -1133,10 +1133,10 @@ namespace AudioNote.IO
 			byte[] data;
 
 			// Read the existing layout
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.PaneLayout, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.PaneLayout, out data))
 			{
 				// It must be cleared from the extended data, because the metadata property values are preserved
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.PaneLayout);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.PaneLayout);
 				
 				MemoryStream ms = new MemoryStream(data);
 				BinaryReader reader = new BinaryReader(ms);
@@ -1164,10 +1164,10 @@ namespace AudioNote.IO
 			byte[] data;
 			
 			// Read the existing audio gain
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.AudioGain, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.AudioGain, out data))
 			{
 				// It must be cleared from the extended data, because the metadata property values are preserved
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.AudioGain);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.AudioGain);
 				
 				MemoryStream ms = new MemoryStream(data);
 				BinaryReader reader = new BinaryReader(ms);
@@ -1184,10 +1184,10 @@ namespace AudioNote.IO
 			byte[] data;
 
 			// Read the existing auto volume gain
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.AutoVolumeGain, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.AutoVolumeGain, out data))
 			{
 				// It must be cleared from the extended data, because the metadata property values are preserved
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.AutoVolumeGain);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.AutoVolumeGain);
 
 				MemoryStream ms = new MemoryStream(data);
 				BinaryReader reader = new BinaryReader(ms);
@@ -1204,10 +1204,10 @@ namespace AudioNote.IO
 			byte[] data;
 			
 			// Read the existing playback speed
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.PlaybackSpeed, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.PlaybackSpeed, out data))
 			{
 				// It must be cleared from the extended data, because the metadata property values are preserved
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.PlaybackSpeed);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.PlaybackSpeed);
 				
 				MemoryStream ms = new MemoryStream(data);
 				BinaryReader reader = new BinaryReader(ms);
@@ -1222,10 +1222,10 @@ namespace AudioNote.IO
 			byte[] data;
 			
 			// Read the UTC modified time
-			if (extData.TryGetValue((byte)RANFileFormatBase.AudioStoreExtPropCat.AudioFileModDateUTC, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.ExtAudioExtRecord.UTCModifiedTime, out data))
 			{
 				// It must be cleared from the extended data, because the extension data is preserved
-				extData.Remove((byte)RANFileFormatBase.AudioStoreExtPropCat.AudioFileModDateUTC);
+				extData.Remove((byte)RANFileFormatBase.ExtAudioExtRecord.UTCModifiedTime);
 				
 				MemoryStream ms = new MemoryStream(data);
 				BinaryReader reader = new BinaryReader(ms);
@@ -1261,7 +1261,7 @@ namespace AudioNote.IO
 		protected string GetUNIXFullPath(ExtRecords extData)
 		{
 			byte[] data;
-			if (extData.TryGetValue((byte)RANFileFormatBase.AudioStoreExtPropCat.UnixFullPath, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.ExtAudioExtRecord.UNIXFullPath, out data))
 			{
 				return System.Text.Encoding.UTF8.GetString(data);
 			}
@@ -1274,7 +1274,7 @@ namespace AudioNote.IO
 		protected string GetUNIXRelPath(ExtRecords extData)
 		{
 			byte[] data;
-			if (extData.TryGetValue((byte)RANFileFormatBase.AudioStoreExtPropCat.UnixRelPath, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.ExtAudioExtRecord.UNIXRelPath, out data))
 			{
 				return System.Text.Encoding.UTF8.GetString(data);
 			}
@@ -1287,10 +1287,10 @@ namespace AudioNote.IO
 		protected void GetImportedText(ExtRecords extData, RichTextStoreBase textStore)
 		{
 			byte[] impTextData;
-			if (extData.TryGetValue((byte)RANFileFormatBase.SectionExtPropCat.ImpTextDoc, out impTextData))
+			if (extData.TryGetValue((byte)RANFileFormatBase.SectionExtRecord.ImportedText, out impTextData))
 			{
 				// Remove the data from the section's extension records
-				extData.Remove ((byte)RANFileFormatBase.SectionExtPropCat.ImpTextDoc);
+				extData.Remove ((byte)RANFileFormatBase.SectionExtRecord.ImportedText);
 
 				using (MemoryStream ms = new MemoryStream(impTextData))
 				{
@@ -1306,10 +1306,10 @@ namespace AudioNote.IO
 		protected void GetScribble(ExtRecords extData, Scribble scribble)
 		{
 			byte[] imageData;
-			if (extData.TryGetValue((byte)RANFileFormatBase.SectionExtPropCat.Scribble, out imageData))
+			if (extData.TryGetValue((byte)RANFileFormatBase.SectionExtRecord.Scribble, out imageData))
 			{
 				// Remove the data from the section's extension records
-				extData.Remove((byte)RANFileFormatBase.SectionExtPropCat.Scribble);
+				extData.Remove((byte)RANFileFormatBase.SectionExtRecord.Scribble);
 				
 				using (MemoryStream ms = new MemoryStream(imageData))
 				{
@@ -1350,10 +1350,10 @@ namespace AudioNote.IO
 		protected void ReadScribbleExtRecords(ExtRecords extData, Scribble scribble)
 		{
 			byte[] scribbleExtRecData;
-			if (extData.TryGetValue((byte)RANFileFormatBase.SectionExtPropCat.ScribbleExt, out scribbleExtRecData))
+			if (extData.TryGetValue((byte)RANFileFormatBase.SectionExtRecord.ScribbleExtRecord, out scribbleExtRecData))
 			{
 				// Remove the data from the section's extension records
-				extData.Remove((byte)RANFileFormatBase.SectionExtPropCat.ScribbleExt);
+				extData.Remove((byte)RANFileFormatBase.SectionExtRecord.ScribbleExtRecord);
 				
 				using (MemoryStream ms = new MemoryStream(scribbleExtRecData))
 				{
@@ -1369,10 +1369,10 @@ namespace AudioNote.IO
 		private void ReadAttributedPathExtRecords(Scribble scribble)
 		{
 			byte[] pathExtRecData;
-			if (scribble.ExtendedData.TryGetValue((byte)RANFileFormatBase.ScribbleExtPropCat.PinExt, out pathExtRecData))
+			if (scribble.ExtendedData.TryGetValue((byte)RANFileFormatBase.ScribbleExtRecord.AttributedPathExtRecords, out pathExtRecData))
 			{
 				// Remove the data from the scribble's extension records
-				scribble.ExtendedData.Remove((byte)RANFileFormatBase.ScribbleExtPropCat.PinExt);
+				scribble.ExtendedData.Remove((byte)RANFileFormatBase.ScribbleExtRecord.AttributedPathExtRecords);
 
 				using (MemoryStream ms = new MemoryStream(pathExtRecData))
 				{
@@ -1386,7 +1386,7 @@ namespace AudioNote.IO
 								var path = list[i];
 								ReadExtensionRecords(br, path.ExtendedData);
 									
-								byte pathLinkType = (byte)RANFileFormatBase.PathExtPropCat.Link;
+								byte pathLinkType = (byte)RANFileFormatBase.AttributedPathExtRecord.ContentLinkID;
 								byte[] data;
 								if (path.ExtendedData.TryGetValue(pathLinkType, out data))
 								{
@@ -1446,11 +1446,11 @@ namespace AudioNote.IO
 		protected void GetColourKey(Metadata metadata, ExtRecords extData)
 		{
 			byte[] extCkeyData;
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.ColourKey, out extCkeyData))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.ColourKeys, out extCkeyData))
 			{
 				// Remove the data from the metadata's extension records
 				ColourKey colourKey = new ColourKey();
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.ColourKey);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.ColourKeys);
 				
 				using (MemoryStream ms = new MemoryStream(extCkeyData))
 				{
@@ -1477,9 +1477,9 @@ namespace AudioNote.IO
 			this.contentLinks.Clear();
 			
 			byte[] linkData;
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.LinkedIds, out linkData))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.ContentLinkGUIDs, out linkData))
 			{
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.LinkedIds);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.ContentLinkGUIDs);
 				
 				byte[] guid = new byte[16];
 				int index = 0;
@@ -1499,10 +1499,10 @@ namespace AudioNote.IO
 			byte[] data;
 			
 			// Read the existing playback effects
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.PlaybackEffects, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.PlaybackEffects, out data))
 			{
 				// Extract playback effects
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.PlaybackEffects);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.PlaybackEffects);
 
 				MemoryStream ms = null;
 				BinaryReader reader = null;
@@ -1532,10 +1532,10 @@ namespace AudioNote.IO
 			byte[] data;
 			
 			// Read the existing voice effect
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.VoiceEffect, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.VoiceEffect, out data))
 			{
 				// Extract voice effect
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.VoiceEffect);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.VoiceEffect);
 
 				md.VoiceEffect = DeserializeInt(data);
 			}
@@ -1547,13 +1547,13 @@ namespace AudioNote.IO
 			{
 				this.PDFDocuments.Clear();
 
-				if (!extData.ContainsKey((byte)RANFileFormatBase.MetadataExtPropCat.PDFDocs))
+				if (!extData.ContainsKey((byte)RANFileFormatBase.MetaExtRecord.PDFDocuments))
 				{
 					// No PDFs to read
 					return;
 				}
 				
-				byte[] pdfData = extData[(byte)RANFileFormatBase.MetadataExtPropCat.PDFDocs];
+				byte[] pdfData = extData[(byte)RANFileFormatBase.MetaExtRecord.PDFDocuments];
 				
 				using (MemoryStream ms = new MemoryStream(pdfData, false))
 				{
@@ -1579,7 +1579,7 @@ namespace AudioNote.IO
 				}
 			}
 			
-			extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.PDFDocs);
+			extData.Remove((byte)RANFileFormatBase.MetaExtRecord.PDFDocuments);
 		}
 
 		/// <summary>
@@ -1588,10 +1588,10 @@ namespace AudioNote.IO
 		protected void GetTranscriptionExportHistory(Metadata metadata, ExtRecords extData)
 		{
 			byte[] data;
-			if (extData.TryGetValue((byte)RANFileFormatBase.MetadataExtPropCat.TranscriptionExportHist, out data))
+			if (extData.TryGetValue((byte)RANFileFormatBase.MetaExtRecord.TranscriptionExportHistory, out data))
 			{
 				List<TranscriptionExport> exportHistoryList = new List<TranscriptionExport>();
-				extData.Remove((byte)RANFileFormatBase.MetadataExtPropCat.TranscriptionExportHist);
+				extData.Remove((byte)RANFileFormatBase.MetaExtRecord.TranscriptionExportHistory);
 				using (MemoryStream ms = new MemoryStream(data))
 				{
 					using (BinaryReader br = new BinaryReader(ms))
@@ -1747,7 +1747,7 @@ namespace AudioNote.IO
 			}
 			
 			// Get record date
-			byte recordDateTimeExt = (byte)RANFileFormatBase.AudioStoreExtPropCat.RecordTime;
+			byte recordDateTimeExt = (byte)RANFileFormatBase.AudioExtRecord.UTCRecordingTime;
 			byte[] recordDateTimeData;
 			if (extData.TryGetValue(recordDateTimeExt, out recordDateTimeData))
 			{
@@ -1778,8 +1778,8 @@ namespace AudioNote.IO
 				return;
 			}
 			
-			byte mfccExt = (byte)RANFileFormatBase.AudioStoreExtPropCat.MFCCData;
-			byte mfccHeaderExt = (byte)RANFileFormatBase.AudioStoreExtPropCat.MFCCHeader;
+			byte mfccExt = (byte)RANFileFormatBase.AudioExtRecord.MFCCData;
+			byte mfccHeaderExt = (byte)RANFileFormatBase.AudioExtRecord.MFCCInfo;
 			byte[] mfccHeaderData, mfccData;
 
 			if (extData.TryGetValue(mfccHeaderExt, out mfccHeaderData) && extData.TryGetValue(mfccExt, out mfccData))
@@ -1874,7 +1874,7 @@ namespace AudioNote.IO
 							destination.Attributes.SetAttributeForRange(range, url);
 						}
 					}
-					else if (format == RANFileFormatBase.LinkedTextFormat.RTF)
+					else if (format == RANFileFormatBase.LinkedTextFormat.Anchored)
 					{
 						// Read rich text according to the rich text format of the app version that the file was written with
 						AttributedTextIOBase textIO = AttributedTextIOBase.Create();

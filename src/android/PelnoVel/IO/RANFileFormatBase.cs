@@ -7,7 +7,7 @@ using AudioNote.Properties;
 using AudioNote.Util;
 namespace AudioNote.IO
 {
-    internal abstract partial class RANFileFormatBase : IFileFormat
+    internal abstract class RANFileFormatBase : IFileFormat
     {
         public abstract string Name { get; }
         public abstract string Extension { get; }
@@ -75,7 +75,6 @@ namespace AudioNote.IO
         public enum LinkedTextFormat : byte
         {
             Anchored = 0x00,
-            RTF = Anchored,
             CharacterRanges = 0x01,
         }
 
