@@ -232,6 +232,10 @@ namespace AudioNote.Controller
 
             if (ColourKey.UserEditable)
             {
+                listController.SectionColourTapped -= ListViewController_SectionColourTapped;
+                listController.ChunkColourTapped -= ListViewController_ChunkColourTapped;
+                listController.AddChunkColourTapped -= ListViewController_AddChunkColourTapped;
+                listController.AddSectionColourTapped -= ListViewController_AddSectionColourTapped;
                 listController.SectionColourTapped += ListViewController_SectionColourTapped;
                 listController.ChunkColourTapped += ListViewController_ChunkColourTapped;                
                 listController.AddChunkColourTapped += ListViewController_AddChunkColourTapped;
@@ -333,9 +337,9 @@ namespace AudioNote.Controller
 
         private void TemplateNameController_TextDidChange(object sender, EventArgs e)
         {
-            ColourListController.TableUpdatesSuspended = true;
+            ColourListController?.TableUpdatesSuspended = true;
             m_colourKey.Name = TemplateNameController.Text;
-            ColourListController.TableUpdatesSuspended = false;
+            ColourListController?.TableUpdatesSuspended = false;
         }
 
         private void RestoreBtn_ActionPerformed(object sender, EventArgs e)

@@ -147,7 +147,6 @@ namespace AudioNote.Controller
         public GlanceModeController( ANRecordScreenController recScreenController = null)
         {
             ShowHelpOnCreation = true;
-            ConnectRecordScreenController(recScreenController);
 
             m_settingsAction = new AbstractAction();
             m_helpAction = new AbstractAction();
@@ -179,6 +178,7 @@ namespace AudioNote.Controller
                 }
             };
             m_helpFadeTimer.Interval = HelpTextSecondsBeforeFadeOut * 1000;
+            ConnectRecordScreenController(recScreenController);
         }
 
         public void NotifyAppResumed()
@@ -345,7 +345,7 @@ namespace AudioNote.Controller
             if (m_recScreenController == null) return true;
             if (m_recScreenController.RecordController.State == RecordController.RecordState.Stopping)
             {
-                GlanceModeScreen.CloseGlanceMode();
+                GlanceModeScreen?.CloseGlanceMode();
                 return true;
             }
             return false;

@@ -14,13 +14,14 @@ namespace AudioNote.Controller {
                 throw new ArgumentNullException("viewController");
             }
 
+            this.m_viewController = viewController;
+
             try {
                 if (!AppControllerBase.SharedInstance.CheckFileExists(filePath, null)) {
                     throw new FileNotFoundException();
                 }
 
                 this.filePath = filePath;
-                this.m_viewController = viewController;
 
                 // load document from disk and keep a clone of its metadata
                 using (DocumentFileBase docFile = DocumentIO.OpenDocumentFile(filePath)) {

@@ -98,6 +98,16 @@ namespace AudioNote.Controller
 				Log.SharedInstance.LogException(Log.Severity.WARNING, ex);
 				return GetErrorForWebException(ex);
 			}
+			catch (HttpRequestException ex)
+			{
+				Log.SharedInstance.LogException(Log.Severity.WARNING, ex);
+				return ex.HttpRequestError == HttpRequestError.NameResolutionError ? LicenceErrorCode.DNSLookupError : LicenceErrorCode.ConnectionIssue;
+			}
+			catch (TaskCanceledException ex)
+			{
+				Log.SharedInstance.LogException(Log.Severity.WARNING, ex);
+				return LicenceErrorCode.TimeoutError;
+			}
 			catch (System.Exception ex)
 			{
 				Log.SharedInstance.LogException(Log.Severity.WARNING, ex);

@@ -210,7 +210,7 @@ namespace AudioNote.Controller
 				return;
 			}
 
-			m_owner.DocFile.Dispose();
+			m_owner.DocFile?.Dispose();
 			m_owner.DocFile = null;
 			m_owner.DocFilePath = null;
 

@@ -138,6 +138,7 @@ namespace AudioNote.Controller
             }
             set {
                 m_gridLineColour = value;
+                OnGridLinesColourChanged();
             }
         }
 

@@ -18,7 +18,6 @@ using Object = Java.Lang.Object;
 using Bitmap = Android.Graphics.Bitmap;
 using PlaybackState = Android.Media.Session.PlaybackState;
 using AudioNote.Platform.Droid.Util;
-using AudioNote.Platform.Droid.CustomExceptionHandling;
 using AudioNote.Properties;
 
 namespace AudioNote.Platform.Droid.Controller
