@@ -22,6 +22,7 @@ namespace AudioNote.Platform.Droid
 		{
 			base.OnCreate();
 
+			AudioNote.Util.Preferences.SharedInstance.Load();
 			new AppController();
 			NotificationsHelper.CreateChannels();
 		}

@@ -67,6 +67,7 @@ namespace AudioNote.Platform.Droid.Activities
             Preferences.SharedInstance.PropertyChanged -= Preferences_PropertyChanged;
             Preferences.SharedInstance.ZenrezaRec.PropertyChanged -= ZenrezaRecPreferences_PropertyChanged;
             Preferences.SharedInstance.PlaybackEffectsPrefs.PropertyChanged -= PlaybackEffectsSettings_PropertyChanged;
+            Preferences.SharedInstance.Save();
 
             base.OnDestroy();
         }
