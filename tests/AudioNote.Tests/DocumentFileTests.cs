@@ -49,6 +49,7 @@ namespace AudioNote.Tests
 					doc.Sections[section].Chunks.Add(NewChunk(store, section * 2 + second));
 			}
 			doc.Sections[1].Chunks[0].OptColour = Color.FromArgb(255, 200, 0, 0);
+			doc.Sections[1].Chunks[1].RecordDateTimeOffset = TimeUnit.FromMilliseconds(3000);
 
 			// Imported slide text linked to a chunk, in the section that also has the scribble.
 			var link = new ContentLink();
@@ -104,7 +105,8 @@ namespace AudioNote.Tests
 			return string.Join("|", doc.Sections.Select(s => s.NotesText.PlainText + "#" +
 				string.Join(",", s.Chunks.Select(c => ((ExtFileAudioStore)c.AudioSegment.AudioStore).FullPath + "@" +
 					c.AudioSegment.Offset.Milliseconds + "+" + c.LeadingSilence.Milliseconds + "/" + c.Length.Milliseconds + "/" +
-					c.TrailingSilence.Milliseconds + (c.OptColour.IsDefault ? "" : "*" + c.OptColour.Colour.ToArgb()))) + "#" +
+					c.TrailingSilence.Milliseconds + (c.OptColour.IsDefault ? "" : "*" + c.OptColour.Colour.ToArgb()) +
+					"r" + c.RecordDateTimeOffset.RawValue + "x" + c.ExtendedData.Count)) + "#" +
 				string.Join(",", s.Scribble.AllAttributedPaths.Select(Describe))));
 		}
 

@@ -1018,6 +1018,7 @@ namespace AudioNote.IO
 			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtRecord.RecordDateTimeOffset, out data))
 			{
 				chunk.RecordDateTimeOffset = TimeUnit.FromRawValue((int)BitConverter.ToUInt32(data, 0));
+				chunk.ExtendedData.Remove((byte)RANFileFormatBase.ChunkExtRecord.RecordDateTimeOffset);
 			}
 			
 			// Load link guid
