@@ -7,10 +7,11 @@ using AudioNote.Forms;
 using AudioNote.Platform.Droid.Controls;
 using AudioNote.Platform.Droid.Forms;
 using System;
-using XBase.AudioNote.Platform.Droid;
 
 namespace AudioNote.Platform.Droid.Activities
 {
+    using View = Android.Views.View;
+
     [Activity(Label = "@string/appName")]
     class LoginActivity : AbstractActivity, ILoginScreen
     {

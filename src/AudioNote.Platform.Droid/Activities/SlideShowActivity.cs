@@ -11,7 +11,6 @@ using Google.Android.Material.Tabs;
 using System;
 using System.Collections.Generic;
 
-using XBase.Platform.Droid;
 
 namespace AudioNote.Platform.Droid.Activities
 {

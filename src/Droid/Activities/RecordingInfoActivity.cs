@@ -11,7 +11,6 @@ using Android.OS;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using AudioNote.Util.Analytics;
 
 namespace AudioNote.Platform.Droid.Activities
 {

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.OS;
 using Android.Widget;
 using Android.Views;
-using AudioNote.Util.Analytics;
 
 namespace AudioNote.Platform.Droid.Activities
 {

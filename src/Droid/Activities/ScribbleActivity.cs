@@ -5,10 +5,8 @@ using AudioNote.Model;
 using AudioNote.Controls;
 using AudioNote.Forms;
 using AudioNote.Platform.Droid.Adapter;
-using AudioNote.Platform.Droid.Code.Util;
 using AudioNote.Platform.Droid.Controls;
 using AudioNote.Platform.Droid.Forms;
-using AudioNote.Platform.Droid.Fragments;
 using AudioNote.Platform.Droid.Model;
 using AudioNote.Platform.Droid.Util;
 using AndroidX.AppCompat.Widget;
@@ -24,6 +22,8 @@ using Android.Graphics;
 
 namespace AudioNote.Platform.Droid.Activities
 {
+  using View = Android.Views.View;
+
   [Activity(Label = "@string/scribbleTitle", Theme = "@style/Theme.Selletor.NoActionBar", WindowSoftInputMode = SoftInput.AdjustPan, ParentActivity=typeof(RecordActivity))]
   class ScribbleActivity : AbstractActivity, IScribbleEditor
   {

@@ -5,6 +5,8 @@ using System;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+    using View = Android.Views.View;
+
     abstract class RecScreenFragmentBase : Fragment
     {
         public event EventHandler ViewCreated;

@@ -13,6 +13,8 @@ using AudioNote.Util;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+    using View = Android.Views.View;
+
     [global::System.Reflection.Obfuscation (Feature="renaming", Exclude=true, ApplyToMembers=false)]
     class SlidePickerFragment : Fragment
     {

@@ -5,6 +5,8 @@ using System;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+    using View = Android.Views.View;
+
     class SlideShowSlideFragment : Fragment
     {
         public const string VIEW_TAG_OK = "btn-ok";

@@ -18,6 +18,8 @@ using AndroidX.SwipeRefreshLayout.Widget;
 
 namespace AudioNote.Platform.Droid.Activities
 {
+	using View = Android.Views.View;
+
 	[Android.App.Activity(Label = "@string/appName", Icon = "@drawable/icon")]
 	class MainActivity : AbstractActivity
 	{

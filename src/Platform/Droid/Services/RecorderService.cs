@@ -21,7 +21,6 @@ using System.Collections.Generic;
 using Application = Android.App.Application;
 using Debug = System.Diagnostics.Debug;
 
-using AudioNote.Settings;
 
 using AudioNote.Util;
 using Android.App.Job;

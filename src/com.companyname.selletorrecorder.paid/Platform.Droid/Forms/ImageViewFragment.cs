@@ -19,6 +19,8 @@ using AndroidX.Core.Content;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+  using View = Android.Views.View;
+
   internal class ImageViewFragment : RecScreenFragmentBase, IImagePaneViewController
   {
     private const int Compact_Screen_Height_Dp = 380;

@@ -19,6 +19,8 @@ using AndroidX.Core.Content;
 
 namespace AudioNote.Platform.Droid.Forms
 {
+  using View = Android.Views.View;
+
   class NotesViewFragment : RecScreenFragmentBase, ITextPaneViewController
   {
     ANEditText m_notesTextView;
