@@ -49,7 +49,7 @@ namespace AudioNote.Platform.Droid.Activities
             if (Intent.Extras.ContainsKey(BundleKeys.FilePath_String))
             {
                 string filepath = Intent.Extras.GetString(BundleKeys.FilePath_String);
-                m_mdeController = new MetadataEditController(filepath, activity: this);
+                m_mdeController = new MetadataEditController(filepath, viewController: this);
             }
             else if (Intent.Extras.ContainsKey(BundleKeys.Metadata_MetadataParcelable))
             {

@@ -279,7 +279,7 @@ namespace AudioNote.Platform.Droid.Activities
 
         void UserGuideButton_Click(object? sender, EventArgs e)
         {
-            WebActivity.StartWebActivity(this, Resources.GetString(Resource.String.userGuideUrl), Resources.GetString(Resource.String.userGuideTitle));
+            WebActivity.StartWebActivity(this, Resources.GetString(Resource.String.userGuideTitle), Resources.GetString(Resource.String.userGuideUrl));
         }
 
         #endregion
