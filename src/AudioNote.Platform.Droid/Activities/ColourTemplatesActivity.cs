@@ -124,7 +124,7 @@ namespace AudioNote.Platform.Droid.Activities
 			{
 				m_selectionMode.Selected.Remove(position);
 			}
-			m_templatesListView.GetChildAt(position - m_templatesListView.FirstVisiblePosition)?.SetActivated(selected);
+			m_templatesListView.GetChildAt(position - m_templatesListView.FirstVisiblePosition)?.Activated = selected;
 			m_controller.ListItemSelectionChanged(position, selected);
 		}
 
@@ -167,7 +167,7 @@ namespace AudioNote.Platform.Droid.Activities
 			{
 				foreach (int position in Selected)
 				{
-					m_owner.m_templatesListView.GetChildAt(position - m_owner.m_templatesListView.FirstVisiblePosition)?.SetActivated(false);
+					m_owner.m_templatesListView.GetChildAt(position - m_owner.m_templatesListView.FirstVisiblePosition)?.Activated = false;
 				}
 				m_owner.m_selectionMode = null;
 				m_owner.m_controller.ClearSelection();

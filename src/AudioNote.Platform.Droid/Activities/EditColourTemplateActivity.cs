@@ -100,7 +100,7 @@ namespace AudioNote.Platform.Droid.Activities
 			foreach (var colour in colourPalette)
 			{
 				var colourButton = new Button(this) { Id = Resource.Id.colourEntryPaletteButton, Text = colour.Name };
-				colourButton.SetBackgroundColor(Android.Graphics.Color.Argb(colour.A, colour.R, colour.G, colour.B));
+				colourButton.SetBackgroundColor(new Android.Graphics.Color(colour.R, colour.G, colour.B, colour.A));
 				colourButton.Click += (sender, e) =>
 				{
 					m_entryEditor.Dismiss();

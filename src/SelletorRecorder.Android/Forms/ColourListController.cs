@@ -31,7 +31,7 @@ namespace AudioNote.Platform.Droid.Forms
 		}
 
 		public ColourListController(Context context, Adapter.IGroupedAdapter colourListAdapter,
-			ColourKey.ColourType[] enabledColourTypes)
+			params ColourKey.ColourType[] enabledColourTypes)
 			: base(enabledColourTypes)
 		{
 			Initialise(context, colourListAdapter);

@@ -86,6 +86,8 @@ namespace Android.App
 
 		public bool IsChangingConfigurations => false;
 
+		public ScreenOrientation RequestedOrientation { get; set; }
+
 		public virtual View CurrentFocus => Window.DecorView.FindFocus();
 
 		public virtual Intent ParentActivityIntent

@@ -736,7 +736,7 @@ namespace AudioNote.Platform.Droid.Activities
                 {
                     if (AudioView.CursorFollowsRecording)
                     {
-                        AudioView.ScrollCursorIntoView(animated: true);
+                        AudioView.ScrollCursorIntoView(animate: true);
                     }
                 });
             });
