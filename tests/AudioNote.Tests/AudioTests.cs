@@ -162,5 +162,160 @@ namespace AudioNote.Tests
 			Assert.Equal(recorder.Position, chunks[2].EndTimeOffset);
 			recorder.Dispose();
 		}
+
+		[Fact]
+		public void Recorder_PausedOverTheSecondBurst_LeavesThePausedPartOut()
+		{
+			AudioRecorder recorder = NewRecorderOnMicrophone(out string mic);
+			var store = EmbeddedAudioStore.CreateEmptyTempFile("rec.wav", AudioFormat.WAV);
+			var chunks = new List<Chunk>();
+			recorder.AddChunk += (s, e) => chunks.Add(e.Chunk);
+
+			recorder.Start(store, Rate, 1, 0);
+			var clock = Stopwatch.StartNew();
+			Pump(() => clock.ElapsedMilliseconds >= 1600);
+			recorder.Pause();
+			Pump(() => clock.ElapsedMilliseconds >= 2900);
+			recorder.Resume();
+			Pump(() => clock.ElapsedMilliseconds >= MicLengthMs + 200);
+			recorder.Stop();
+
+			short[] recorded = ReadSamples(store.TempFilePath);
+			var runs = ToneRuns(recorded);
+			Assert.Equal(2, runs.Count);
+			Assert.InRange(runs[0].StartMs, s_burstStartsMs[0] - 2, s_burstStartsMs[0] + 2);
+			int pausedMs = s_burstStartsMs[2] - runs[1].StartMs;
+			Assert.InRange(pausedMs, 1300 - 2 * ToleranceMs, 1300 + 2 * ToleranceMs);
+			Assert.InRange(recorded.Length * 1000 / Rate, MicLengthMs + 200 - pausedMs - ToleranceMs, MicLengthMs + 200 - pausedMs + ToleranceMs);
+			Assert.Equal(2, chunks.Count(c => !c.IsSilenceChunk));
+			recorder.Dispose();
+		}
+
+		[Fact]
+		public void RecordController_ColourSetWhileRecording_ColoursTheNextChunkOfTheSectionWithUndo()
+		{
+			AudioRecorder recorder = NewRecorderOnMicrophone(out string mic);
+			var store = EmbeddedAudioStore.CreateEmptyTempFile("rec.wav", AudioFormat.WAV);
+			var doc = new Document();
+			var history = new UndoHistory(doc);
+			var controller = new AudioRecordController(recorder, doc, history);
+
+			controller.Start(store, Rate, 1, 0);
+			Assert.Equal(RecordingState.RECORDING, controller.State);
+			Pump(() => recorder.Position.Milliseconds >= 1300);
+			controller.SetCurrentColour(Color.Red);
+			Pump(() => recorder.Position.Milliseconds >= MicLengthMs + 200);
+			controller.Stop();
+
+			Assert.Equal(RecordingState.STOPPED, controller.State);
+			Assert.Single(doc.Sections);
+			Section section = doc.Sections[0];
+			Assert.Equal(new[] { Color.Red.ToArgb(), 0, 0 },
+				section.Chunks.Select(c => c.IsDefaultColour ? 0 : c.OptColour.Colour.ToArgb()).ToArray());
+			Assert.All(section.Chunks, c => Assert.Same(store, c.AudioSegment.AudioStore));
+
+			history.Undo();
+			Assert.Equal(3, section.Chunks.Count);
+			Assert.True(section.Chunks.All(c => c.IsDefaultColour));
+			history.Undo();
+			Assert.Empty(doc.AllChunks);
+			history.Redo();
+			Assert.Equal(3, doc.AllChunks.Count);
+			controller.Dispose();
+			recorder.Dispose();
+		}
+
+		/// <summary>
+		/// A document of two chunks of the microphone file (the first and second bursts), 2 s in all.
+		/// </summary>
+		static Document TwoChunkDocument()
+		{
+			var store = new ExtFileAudioStore(MakeMicWav());
+			var section = new Section();
+			foreach (int startMs in new[] { 0, 1600 })
+			{
+				var segment = new AudioSegmentRef(store, TimeUnit.FromMilliseconds(startMs), TimeUnit.FromMilliseconds(1000));
+				section.Chunks.Add(new Chunk(segment, TimeUnit.FromMilliseconds(400), TimeUnit.FromMilliseconds(600), TimeUnit.Zero));
+			}
+			var doc = new Document();
+			doc.Sections.Add(section);
+			return doc;
+		}
+
+		[Fact]
+		public void DocumentPlayer_PlaysTheChunks_PositionAdvancesToTheEnd()
+		{
+			Document doc = TwoChunkDocument();
+			var player = new DocumentPlayer(doc);
+			var positions = new List<int>();
+			player.PositionUpdated += (s, e) => positions.Add(player.Position.Milliseconds);
+
+			var clock = Stopwatch.StartNew();
+			player.Play();
+			Assert.Equal(PlaybackState.PLAYING, player.State);
+			Pump(() => player.State == PlaybackState.STOPPED);
+
+			Assert.InRange(clock.ElapsedMilliseconds, 2000, 3000);
+			Assert.Equal(2000, positions.Last());
+			Assert.Contains(positions, p => p > 0 && p < 1000);
+			Assert.Contains(positions, p => p > 1000 && p < 2000);
+			Assert.Equal(positions.OrderBy(p => p), positions);
+			player.Dispose();
+		}
+
+		[Fact]
+		public void DocumentPlayer_SeekWhilePlaying_RestartsFromTheNewPosition()
+		{
+			Document doc = TwoChunkDocument();
+			var player = new DocumentPlayer(doc);
+			var positions = new List<int>();
+			player.PositionUpdated += (s, e) => positions.Add(player.Position.Milliseconds);
+
+			player.Play();
+			Pump(() => player.Position.Milliseconds >= 200);
+			var clock = Stopwatch.StartNew();
+			player.Seek(TimeUnit.FromMilliseconds(1500));
+			positions.Clear();
+			Pump(() => player.State == PlaybackState.STOPPED);
+
+			Assert.InRange(clock.ElapsedMilliseconds, 500 - ToleranceMs, 500 + 300);
+			Assert.All(positions, p => Assert.InRange(p, 1500, 2000));
+			Assert.Equal(2000, positions.Last());
+			player.Dispose();
+		}
+
+		[Fact]
+		public void AudioPlayer_UnreadableInputFile_ErrorIsAnAudioExceptionWithTheLibrarysCode()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "an-bad-" + Guid.NewGuid().ToString("N") + ".wav");
+			File.WriteAllText(path, "not a wave file");
+			var player = new AudioPlayer();
+			Exception error = null;
+			player.ErrorOccurred += (s, e) => error = e.Exception;
+
+			player.AddSegment(new AudioSegmentRef(new ExtFileAudioStore(path), TimeUnit.Zero, TimeUnit.FromMilliseconds(1000)));
+			player.Play();
+
+			Assert.Equal(PlaybackState.STOPPED, player.State);
+			var fileError = Assert.IsType<AudioFileException>(error);
+			Assert.Equal(path, fileError.FilePath);
+			var audioError = Assert.IsType<AudioException>(fileError.InnerException);
+			Assert.Equal(AudioLibError.ANT_ERR_UNSUPPORTED_FORMAT, audioError.ErrorCode);
+			player.Dispose();
+		}
+
+		[Fact]
+		public void Recorder_MicrophoneInputMissing_AudioExceptionWithTheInputDeviceError()
+		{
+			SetEnv("ZENREZA_MIC_WAV", Path.Combine(Path.GetTempPath(), "an-missing-" + Guid.NewGuid().ToString("N") + ".wav"), 1);
+			var recorder = new AudioRecorder();
+			var store = EmbeddedAudioStore.CreateEmptyTempFile("rec.wav", AudioFormat.WAV);
+
+			var error = Assert.Throws<AudioException>(() => recorder.Start(store, Rate, 1, 0));
+
+			Assert.Equal(AudioLibError.ANT_ERR_INPUT_DEVICE_ERROR, Assert.IsType<AudioException>(error.InnerException).ErrorCode);
+			Assert.Equal(RecordingState.STOPPED, recorder.State);
+			recorder.Dispose();
+		}
 	}
 }
