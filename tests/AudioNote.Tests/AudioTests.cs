@@ -317,5 +317,55 @@ namespace AudioNote.Tests
 			Assert.Equal(RecordingState.STOPPED, recorder.State);
 			recorder.Dispose();
 		}
+
+		[Fact]
+		public void SaveWithEmbeddedAudio_CompactsToTheUsedAudio_AndTheReopenedDocumentPlaysIt()
+		{
+			string mic = MakeMicWav();
+			string temp = EmbeddedAudioStore.GetTemporaryFileName(AudioFormat.WAV);
+			File.Copy(mic, temp, true);
+			var store = EmbeddedAudioStore.FromTemporaryFile("rec.wav", temp, AudioFormat.WAV);
+			var doc = new Document();
+			doc.Sections.Add(new Section());
+			foreach (int startMs in new[] { 0, 3200 })
+			{
+				var segment = new AudioSegmentRef(store, TimeUnit.FromMilliseconds(startMs), TimeUnit.FromMilliseconds(1600));
+				doc.Sections[0].Chunks.Add(new Chunk(segment, TimeUnit.FromMilliseconds(300), TimeUnit.FromMilliseconds(600), TimeUnit.FromMilliseconds(700)));
+			}
+			string path = Path.Combine(Path.GetTempPath(), "an-audio-" + Guid.NewGuid().ToString("N") + mRANFileFormat.Format.Extension);
+
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				IProgressiveOperation op = file.BeginWriteDocument(doc, false);
+				if (op != null)
+					op.StartSync();
+				file.EndWriteDocument();
+			}
+			var read = new Document();
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				IProgressiveOperation op = file.BeginReadDocument();
+				if (op != null)
+					op.StartSync();
+				file.EndReadDocument(read);
+
+				var readStore = Assert.IsType<EmbeddedAudioStore>(read.AllChunks[0].AudioSegment.AudioStore);
+				Assert.NotEqual(temp, readStore.TempFilePath);
+				short[] input = ReadSamples(mic);
+				int third = input.Length / 3;
+				Assert.Equal(input.Take(third).Concat(input.Skip(2 * third)), ReadSamples(readStore.TempFilePath));
+				Assert.Equal(new[] { 0, 1600 }, read.AllChunks.Select(c => c.AudioSegment.Offset.Milliseconds));
+
+				var player = new DocumentPlayer(read);
+				var positions = new List<int>();
+				player.PositionUpdated += (s, e) => positions.Add(player.Position.Milliseconds);
+				player.Play();
+				Pump(() => player.State == PlaybackState.STOPPED);
+				Assert.Null(player.AudioPlayer.CurrentSegment);
+				Assert.Contains(positions, p => p > 1600 && p < 3200);
+				Assert.Equal(3200, positions.Last());
+				player.Dispose();
+			}
+		}
 	}
 }
