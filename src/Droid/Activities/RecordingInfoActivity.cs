@@ -11,7 +11,6 @@ using Android.OS;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using AudioNote.Util.Analytics;
 
 namespace AudioNote.Platform.Droid.Activities
 {
@@ -50,7 +49,7 @@ namespace AudioNote.Platform.Droid.Activities
             if (Intent.Extras.ContainsKey(BundleKeys.FilePath_String))
             {
                 string filepath = Intent.Extras.GetString(BundleKeys.FilePath_String);
-                m_mdeController = new MetadataEditController(filepath, activity: this);
+                m_mdeController = new MetadataEditController(filepath, viewController: this);
             }
             else if (Intent.Extras.ContainsKey(BundleKeys.Metadata_MetadataParcelable))
             {

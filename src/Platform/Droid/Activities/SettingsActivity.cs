@@ -67,6 +67,7 @@ namespace AudioNote.Platform.Droid.Activities
             Preferences.SharedInstance.PropertyChanged -= Preferences_PropertyChanged;
             Preferences.SharedInstance.ZenrezaRec.PropertyChanged -= ZenrezaRecPreferences_PropertyChanged;
             Preferences.SharedInstance.PlaybackEffectsPrefs.PropertyChanged -= PlaybackEffectsSettings_PropertyChanged;
+            Preferences.SharedInstance.Save();
 
             base.OnDestroy();
         }
@@ -279,7 +280,7 @@ namespace AudioNote.Platform.Droid.Activities
 
         void UserGuideButton_Click(object? sender, EventArgs e)
         {
-            WebActivity.StartWebActivity(this, Resources.GetString(Resource.String.userGuideUrl), Resources.GetString(Resource.String.userGuideTitle));
+            WebActivity.StartWebActivity(this, Resources.GetString(Resource.String.userGuideTitle), Resources.GetString(Resource.String.userGuideUrl));
         }
 
         #endregion
