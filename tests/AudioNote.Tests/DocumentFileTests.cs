@@ -193,6 +193,22 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void FileManager_ListsADamagedFileByItsFileNameAsUnreadable()
+		{
+			var manager = new DocumentFileManager();
+			string name = "damaged " + Guid.NewGuid().ToString("N");
+			string path = Path.Combine(manager.SavedDocsDir, name + mRANFileFormat.Format.Extension);
+			File.WriteAllBytes(path, new byte[] { 0x6D, 0x52, 0x41, 0x4E, 1 });
+
+			manager.AddOrUpdateFile(path);
+
+			DocumentFileInfo info = manager.FileIndex.GetFileInfo(path);
+			Assert.False(info.FileIsReadable);
+			Assert.Equal(name, info.Metadata.Title);
+			manager.DeleteFile(path);
+		}
+
+		[Fact]
 		public void Preferences_SavedSettingAndColourTemplate_StandInAFreshInstance()
 		{
 			var prefs = new Preferences();
