@@ -291,6 +291,10 @@ namespace AudioNote.Controller
 			m_imagePaneController.MenuButtonDeleteContentTapped += ImagePaneController_MenuButtonDeleteContentTapped;
 			m_imagePaneController.ImagePlaceholderEnabled = true;
 
+			// the audio view shows at least one section: a new recording starts in an empty one
+			m_document.Sections.Add(new Section());
+			m_recordController.CurrentSection = m_document.Sections[0];
+
 			UpdateActions();
 		}
 
@@ -343,6 +347,8 @@ namespace AudioNote.Controller
 				{
 					SetActiveSection(m_document.Sections[0]);
 				}
+				// a recovered recording goes on in its last section
+				m_recordController.CurrentSection = m_document.HasSections ? m_document.Sections[m_document.Sections.Count - 1] : null;
 				m_recordingScreen?.UpdateNavigationTitle(DocumentTitle);
 				UpdateActions();
 
