@@ -9,13 +9,14 @@ namespace AudioNote.Util
 	internal static class UserData
 	{
 		/// <summary>
-		/// Gets the path of the data folder: "Audio Notetaker" in the platform's application data folder.
+		/// Gets the path of the data folder: "Audio Notetaker" in the platform's roaming data folder
+		/// (<see cref="PlatformUtilsBase.RoamingDataDirBase"/>).
 		/// </summary>
 		public static string DataDirectory
 		{
 			get
 			{
-				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Audio Notetaker");
+				return Path.Combine(PlatformUtilsBase.SharedInstance.RoamingDataDirBase, "Audio Notetaker");
 			}
 		}
 
