@@ -17,6 +17,8 @@ namespace AndroidX.ViewPager2.Widget
 		private readonly RecyclerView.Widget.RecyclerView m_pages;
 		private readonly List<OnPageChangeCallback> m_callbacks = new List<OnPageChangeCallback>();
 		private int m_current;
+		private RecyclerView.Widget.RecyclerView.Adapter m_adapter;
+		private bool m_pagesPending;
 
 		public ViewPager2(Context context) : this(context, null)
 		{
@@ -31,14 +33,29 @@ namespace AndroidX.ViewPager2.Widget
 
 		public RecyclerView.Widget.RecyclerView.Adapter Adapter
 		{
-			get => m_pages.GetAdapter();
+			get => m_adapter;
 			set
 			{
-				m_pages.SetAdapter(value);
+				m_adapter = value;
+				m_pagesPending = true;
+				m_pages.SetAdapter(null);
 				m_current = 0;
+				RequestLayout();
 				if (value != null && value.ItemCount > 0)
 					Selected(0);
 			}
+		}
+
+		/// <summary>As ViewPager2's RecyclerView does, the pages (and their fragments) are made in the layout pass, so an activity that sets the adapter in OnCreate finishes OnCreate first.</summary>
+		protected override void OnLayout(bool changed, int l, int t, int r, int b)
+		{
+			if (m_pagesPending)
+			{
+				m_pagesPending = false;
+				m_pages.SetAdapter(m_adapter);
+				m_pages.ScrollToPosition(m_current);
+			}
+			base.OnLayout(changed, l, t, r, b);
 		}
 
 		public int CurrentItem
