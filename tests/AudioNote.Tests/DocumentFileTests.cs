@@ -49,6 +49,7 @@ namespace AudioNote.Tests
 					doc.Sections[section].Chunks.Add(NewChunk(store, section * 2 + second));
 			}
 			doc.Sections[1].Chunks[0].OptColour = Color.FromArgb(255, 200, 0, 0);
+			doc.Sections[1].Chunks[1].RecordDateTimeOffset = TimeUnit.FromMilliseconds(3000);
 
 			// Imported slide text linked to a chunk, in the section that also has the scribble.
 			var link = new ContentLink();
@@ -104,7 +105,8 @@ namespace AudioNote.Tests
 			return string.Join("|", doc.Sections.Select(s => s.NotesText.PlainText + "#" +
 				string.Join(",", s.Chunks.Select(c => ((ExtFileAudioStore)c.AudioSegment.AudioStore).FullPath + "@" +
 					c.AudioSegment.Offset.Milliseconds + "+" + c.LeadingSilence.Milliseconds + "/" + c.Length.Milliseconds + "/" +
-					c.TrailingSilence.Milliseconds + (c.OptColour.IsDefault ? "" : "*" + c.OptColour.Colour.ToArgb()))) + "#" +
+					c.TrailingSilence.Milliseconds + (c.OptColour.IsDefault ? "" : "*" + c.OptColour.Colour.ToArgb()) +
+					"r" + c.RecordDateTimeOffset.RawValue + "x" + c.ExtendedData.Count)) + "#" +
 				string.Join(",", s.Scribble.AllAttributedPaths.Select(Describe))));
 		}
 
@@ -188,6 +190,22 @@ namespace AudioNote.Tests
 			Assert.Null(manager.FileIndex.GetFileInfo(paths[1]));
 			manager.DeleteFile(newPath);
 			manager.DeleteFile(paths[2]);
+		}
+
+		[Fact]
+		public void FileManager_ListsADamagedFileByItsFileNameAsUnreadable()
+		{
+			var manager = new DocumentFileManager();
+			string name = "damaged " + Guid.NewGuid().ToString("N");
+			string path = Path.Combine(manager.SavedDocsDir, name + mRANFileFormat.Format.Extension);
+			File.WriteAllBytes(path, new byte[] { 0x6D, 0x52, 0x41, 0x4E, 1 });
+
+			manager.AddOrUpdateFile(path);
+
+			DocumentFileInfo info = manager.FileIndex.GetFileInfo(path);
+			Assert.False(info.FileIsReadable);
+			Assert.Equal(name, info.Metadata.Title);
+			manager.DeleteFile(path);
 		}
 
 		[Fact]
