@@ -111,6 +111,14 @@ namespace AudioNote.Model
 		}
 
 		/// <summary>
+		/// Gets the name the key is shown by in lists.
+		/// </summary>
+		public string DisplayName
+		{
+			get { return m_name; }
+		}
+
+		/// <summary>
 		/// Gets or sets whether the key is one of the templates that come with the app.
 		/// </summary>
 		public bool PreDefined

@@ -115,9 +115,23 @@ namespace Android.Views
 
 		public virtual Drawable Background { get; set; }
 
-		public int ScrollX { get; protected set; }
+		private int m_scrollX, m_scrollY;
 
-		public int ScrollY { get; protected set; }
+		/// <summary>Setting it scrolls the view, as ScrollTo does.</summary>
+		public int ScrollX
+		{
+			get => m_scrollX;
+			set => ScrollTo(value, m_scrollY);
+		}
+
+		/// <summary>Setting it scrolls the view, as ScrollTo does.</summary>
+		public int ScrollY
+		{
+			get => m_scrollY;
+			set => ScrollTo(m_scrollX, value);
+		}
+
+		public bool HorizontalScrollBarEnabled { get; set; } = true;
 
 		public int PaddingLeft { get; private set; }
 
@@ -444,9 +458,9 @@ namespace Android.Views
 
 		public virtual void ScrollTo(int x, int y)
 		{
-			int oldX = ScrollX, oldY = ScrollY;
-			ScrollX = x;
-			ScrollY = y;
+			int oldX = m_scrollX, oldY = m_scrollY;
+			m_scrollX = x;
+			m_scrollY = y;
 			if (oldX != x || oldY != y)
 			{
 				OnScrollChanged(x, y, oldX, oldY);

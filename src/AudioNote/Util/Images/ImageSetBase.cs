@@ -1,11 +1,13 @@
 using System;
 using System.Drawing;
+using AudioNote.Platform.Droid.Util;
 
 namespace AudioNote.Util
 {
 	/// <summary>
 	/// The image or slide of a section (the platform-neutral part): the image data in a portable format, data in
 	/// a platform's own format that is kept to be saved again, or a page of a PDF document; and the slide's text.
+	/// The factories make the platform's <see cref="ImageSet"/>, which shows the image.
 	/// </summary>
 	internal class ImageSetBase : ICloneable
 	{
@@ -45,7 +47,7 @@ namespace AudioNote.Util
 		/// </summary>
 		public static ImageSetBase Create()
 		{
-			return new ImageSetBase();
+			return new ImageSet();
 		}
 
 		/// <summary>
@@ -72,7 +74,7 @@ namespace AudioNote.Util
 		/// </summary>
 		public static ImageSetBase Create(Format format, byte[] imageData, PlatformFormat platformFormat, byte[] platformData)
 		{
-			ImageSetBase result = new ImageSetBase();
+			ImageSetBase result = new ImageSet();
 			result.ImageFormat = imageData == null ? Format.None : format;
 			result.ImageData = imageData;
 			result.UnsupportedFormat = platformFormat;
@@ -87,12 +89,12 @@ namespace AudioNote.Util
 		/// <summary>
 		/// Gets the format of <see cref="ImageData"/>.
 		/// </summary>
-		public Format ImageFormat { get; private set; }
+		public Format ImageFormat { get; protected set; }
 
 		/// <summary>
 		/// Gets the portable image data, or null.
 		/// </summary>
-		public byte[] ImageData { get; private set; }
+		public byte[] ImageData { get; protected set; }
 
 		/// <summary>
 		/// Gets the format of the platform data this set holds without showing it (a PDF page is

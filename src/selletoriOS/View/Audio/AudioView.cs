@@ -1434,7 +1434,7 @@ namespace AudioNote.View.Mobile
 		
 		RectangleF GetChunkRectangle (float sectionHeight, RelChunkIndex relChunkIndex, bool includeSilence)
 		{
-			Chunk chunk = document.GetChunkAtIndex (relChunkIndex, silence: false);
+			Chunk chunk = document.GetChunkAtIndex (relChunkIndex, returnNull: false);
 			TimeUnit chunkStart = document.GetChunkTimeWithinSection (relChunkIndex);
 			TimeUnit chunkEnd;
 			if (!includeSilence) {

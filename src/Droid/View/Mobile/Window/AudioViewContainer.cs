@@ -244,7 +244,7 @@ namespace AudioNote.Platform.Droid.View.Mobile.Window
 
 				if (requestScrollToEnd)
 				{
-					scrollView.ScrollX = (int)Math.Ceiling(w - oldScrollViewWidth + sizeChange);
+					scrollView.ScrollX = (int)Math.Ceiling((double)(w - oldScrollViewWidth + sizeChange));
 				}
 			}
 

@@ -14,7 +14,6 @@ using Android.Widget;
 
 using AudioNote.Util;
 using AudioNote.View.Mobile;
-using AudioNote.View.Mobile.Control;
 using AudioNote.View.Mobile.Window;
 
 using Color = Android.Graphics.Color;
