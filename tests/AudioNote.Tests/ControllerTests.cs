@@ -1,11 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
 using AudioNote.Controller;
+using AudioNote.IO;
+using AudioNote.Model;
+using AudioNote.Platform.Droid;
+using AudioNote.Platform.Droid.Activities;
 using AudioNote.Platform.Droid.Forms;
 using Xunit;
 
+using Activity = Android.App.Activity;
+using Environment = System.Environment;
+
 namespace AudioNote.Tests
 {
+	/// <summary>
+	/// The controllers' jobs, through the app as it starts (its Application creates the app controller) and the
+	/// screens that drive them. In the microphone collection: the recording job reads the microphone stand-in,
+	/// whose WAV file is a process-wide setting.
+	/// </summary>
+	[Collection("Microphone")]
 	public class ControllerTests
 	{
+		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
+		[DllImport("libc", EntryPoint = "setenv")]
+		static extern int SetEnv(string name, string value, int overwrite);
+
+		/// <summary>
+		/// Starts the app's process once, as the system does before its first activity.
+		/// </summary>
+		static AppControllerBase StartApp()
+		{
+			if (AppControllerBase.SharedInstance == null)
+			{
+				Device.StartApplication(typeof(MainApplication));
+			}
+			Pump(() => true);
+			return AppControllerBase.SharedInstance;
+		}
+
+		/// <summary>
+		/// Runs the UI loop until <paramref name="done"/>.
+		/// </summary>
+		static void Pump(Func<bool> done, int timeoutMs = 20000)
+		{
+			var clock = Stopwatch.StartNew();
+			do
+			{
+				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
+				Looper.MainLooper.RunPending();
+				Thread.Sleep(10);
+			}
+			while (!done());
+		}
+
+		static void Wait(int ms)
+		{
+			var clock = Stopwatch.StartNew();
+			Pump(() => clock.ElapsedMilliseconds >= ms);
+		}
+
+		static void Back()
+		{
+			Activity activity = Device.CurrentActivity;
+			activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
+			if (!activity.IsFinishing)
+			{
+				activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
+			}
+		}
+
+		static string NextToast(Action action)
+		{
+			int count = Device.Toasts.Count;
+			action();
+			Pump(() => Device.Toasts.Count > count);
+			return Device.Toasts[count].Text;
+		}
+
+		/// <summary>
+		/// The licence server stand-in, run as its own program on a free port; the lines it prints (one per request) are kept.
+		/// </summary>
+		sealed class LicenceServer : IDisposable
+		{
+			readonly Process m_process;
+			readonly List<string> m_lines = new List<string>();
+
+			public LicenceServer()
+			{
+				var probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+
+				var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+				start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "LicenceServer.dll"));
+				start.ArgumentList.Add(port.ToString());
+				m_process = Process.Start(start);
+				m_process.OutputDataReceived += (s, e) =>
+				{
+					lock (m_lines)
+					{
+						if (e.Data != null)
+						{
+							m_lines.Add(e.Data);
+						}
+					}
+				};
+				m_process.BeginOutputReadLine();
+				Pump(() => Lines.Any(l => l.Contains("listening")));
+				Environment.SetEnvironmentVariable("SELLETOR_ACTIVATION_SERVER", "http://127.0.0.1:" + port + "/");
+			}
+
+			public string[] Lines
+			{
+				get
+				{
+					lock (m_lines)
+					{
+						return m_lines.ToArray();
+					}
+				}
+			}
+
+			public string[] Requests => Lines.Where(l => l.StartsWith("POST", StringComparison.Ordinal)).ToArray();
+
+			public void Dispose()
+			{
+				m_process.Kill();
+				m_process.WaitForExit();
+				m_process.Dispose();
+			}
+		}
+
+		static LoginActivity ShowLogin(string email, string pin)
+		{
+			StartApp();
+			var login = (LoginActivity)Device.Launch(typeof(LoginActivity));
+			Pump(() => true);
+			login.FindViewById<EditText>(Resource.Id.Email_EditText).Text = email;
+			login.FindViewById<EditText>(Resource.Id.Pin_EditText).Text = pin;
+			return login;
+		}
+
 		[Fact]
 		public void MenuItemAction_FollowsAndPerformsItsLinkedControllerAction()
 		{
@@ -30,6 +179,158 @@ namespace AudioNote.Tests
 			menuItem.LinkedAction = null;
 			menuItem.PerformAction();
 			Assert.Equal(1, performed);
+		}
+
+		[Fact]
+		public void Login_EmptyPin_SaysTheDetailsAreInvalidAndSendsNoRequest()
+		{
+			using (var server = new LicenceServer())
+			{
+				LoginActivity login = ShowLogin("student@example.org", "   ");
+
+				string toast = NextToast(() => login.FindViewById<Button>(Resource.Id.Login_Button).PerformClick());
+				Wait(300);
+
+				Assert.Equal("Email or PIN is invalid!", toast);
+				Assert.Empty(server.Requests);
+				Assert.Same(login, Device.CurrentActivity);
+				login.Finish();
+			}
+		}
+
+		[Fact]
+		public void Login_RefusedByTheLicenceServer_SaysNoLicenceWasFoundAndStaysOnLogin()
+		{
+			using (var server = new LicenceServer())
+			{
+				LoginActivity login = ShowLogin(" student@example.org ", "1234");
+				Button button = login.FindViewById<Button>(Resource.Id.Login_Button);
+
+				string toast = NextToast(() => button.PerformClick());
+
+				Assert.Equal("No licence was found matching these details.", toast);
+				string request = Assert.Single(server.Requests);
+				Assert.Contains("\"Email\":\"student@example.org\"", request);
+				Assert.Contains("\"PIN\":\"1234\"", request);
+				Assert.Same(login, Device.CurrentActivity);
+				Assert.Equal("Login", button.Text);
+				login.Finish();
+			}
+		}
+
+		/// <summary>
+		/// Writes a 16 kHz mono WAV for the microphone stand-in: a 1 kHz tone in the first 600 ms of every second.
+		/// </summary>
+		static string MakeMicWav(int seconds)
+		{
+			const int rate = 16000;
+			short[] samples = new short[rate * seconds];
+			for (int i = 0; i < samples.Length; i++)
+			{
+				samples[i] = i % rate < rate * 6 / 10 ? (short)(10000 * Math.Sin(2 * Math.PI * 1000 * i / rate)) : (short)0;
+			}
+			string path = Path.Combine(Path.GetTempPath(), "an-ctrl-mic-" + Guid.NewGuid().ToString("N") + ".wav");
+			using (var w = new BinaryWriter(File.Create(path)))
+			{
+				w.Write("RIFF".ToCharArray());
+				w.Write(36 + samples.Length * 2);
+				w.Write("WAVEfmt ".ToCharArray());
+				w.Write(16);
+				w.Write((short)1);
+				w.Write((short)1);
+				w.Write(rate);
+				w.Write(rate * 2);
+				w.Write((short)2);
+				w.Write((short)16);
+				w.Write("data".ToCharArray());
+				w.Write(samples.Length * 2);
+				foreach (short s in samples)
+				{
+					w.Write(s);
+				}
+			}
+			return path;
+		}
+
+		static Document ReadDocument(string path)
+		{
+			var doc = new Document();
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				file.BeginReadDocument()?.StartSync();
+				file.EndReadDocument(doc);
+			}
+			return doc;
+		}
+
+		[Fact]
+		public void RecordScreen_RecordSectionBreakStop_SavesTheRecordingUnderItsTitleWithTwoSections()
+		{
+			SetEnv("ZENREZA_MIC_WAV", MakeMicWav(6), 1);
+			AppControllerBase app = StartApp();
+			string title = "Lecture " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+			app.StartNewRecording();
+			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
+			ANRecordScreenController recording = app.CurrentRecording;
+			string recoveryFile = recording.DocFilePath;
+			Assert.Equal(recoveryFile, app.TryGetRecoveryFilePath());
+			Wait(1700);
+			recording.InsertSectionBreakBtn.PerformAction();
+			Assert.Equal(2, recording.Document.Sections.Count);
+			Wait(1700);
+			recording.StopBtn.PerformAction();
+
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Assert.Equal(RecordController.RecordState.Stopping, recording.RecordController.State);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Back();
+			Pump(() => app.CurrentRecording == null);
+
+			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			Assert.True(File.Exists(saved));
+			Assert.False(File.Exists(recoveryFile));
+			Document doc = ReadDocument(saved);
+			Assert.Equal(title, doc.Metadata.Title);
+			Assert.Equal(2, doc.Sections.Count);
+			Assert.All(doc.Sections, s => Assert.Contains(s.Chunks, c => !c.IsSilenceChunk));
+			foreach (Activity activity in Device.Activities.Reverse().ToList())
+			{
+				activity.Finish();
+			}
+			Pump(() => true);
+		}
+
+		[Fact]
+		public void RecordingInfo_TitleChangedAndBack_RewritesTheFileAndRenamesItToTheNewTitle()
+		{
+			AppControllerBase app = StartApp();
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			string ext = AppControllerBase.RecordDocumentFormat.Extension;
+			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, "Before " + tag + ext);
+			var doc = new Document();
+			doc.Metadata.Title = "Before " + tag;
+			doc.Metadata.Lecturer = "Dr Ohm";
+			doc.Sections.Add(new Section());
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				file.BeginWriteDocument(doc, false)?.StartSync();
+				file.EndWriteDocument();
+			}
+
+			var intent = new Intent(Application.Context, typeof(RecordingInfoActivity));
+			intent.PutExtra(RecordingInfoActivity.BundleKeys.FilePath_String, path);
+			Activity info = Device.Launch(typeof(RecordingInfoActivity), intent);
+			Pump(() => true);
+			info.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = "After " + tag;
+			Back();
+			Pump(() => info.IsFinishing);
+
+			string renamed = Path.Combine(app.DocFileMgr.SavedDocsDir, "After " + tag + ext);
+			Assert.False(File.Exists(path));
+			Document saved = ReadDocument(renamed);
+			Assert.Equal("After " + tag, saved.Metadata.Title);
+			Assert.Equal("Dr Ohm", saved.Metadata.Lecturer);
 		}
 	}
 }
