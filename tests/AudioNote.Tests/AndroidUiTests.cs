@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 
 using Android.App;
@@ -8,7 +9,10 @@ using AudioNote.Model;
 using AudioNote.Platform.Droid.Adapter;
 using AudioNote.Platform.Droid.Forms;
 using AudioNote.Platform.Droid.Model;
+using AudioNote.Platform.Droid.View.Mobile.Window;
 using AudioNote.Util;
+using AudioNote.View.Mobile;
+using AudioNote.View.Mobile.Window;
 using Xunit;
 
 namespace AudioNote.Tests
@@ -64,6 +68,58 @@ namespace AudioNote.Tests
 			Assert.Equal(4, list.ChildCount);
 			Assert.Equal(AudioSettings.Presets.Select(p => p.Description),
 				Enumerable.Range(0, 4).Select(i => list.GetChildAt(i).FindViewById<TextView>(Android.Resource.Id.Text1).Text));
+		}
+
+		[Fact]
+		public void AudioView_LaysOutOneChunkViewPerChunk_PositionsFollowTheTimes()
+		{
+			var store = new ExtFileAudioStore("rec.wav");
+			var doc = new Document();
+			doc.Sections.Add(new Section());
+			doc.Sections.Add(new Section());
+			int[][] lengths = { new[] { 1, 3, 2 }, new[] { 2 } };
+			for (int s = 0; s < lengths.Length; s++)
+			{
+				foreach (int seconds in lengths[s])
+				{
+					var segment = new AudioSegmentRef(store, TimeUnit.Zero, TimeUnit.FromSecondsDouble(seconds + 1));
+					doc.Sections[s].Chunks.Add(new Chunk(segment, TimeUnit.FromSecondsDouble(0.5), TimeUnit.FromSecondsDouble(seconds), TimeUnit.FromSecondsDouble(0.5)));
+				}
+			}
+			Preferences.SharedInstance.Load();
+			var window = new AudioViewWindow(Application.Context);
+			window.Layout(0, 0, 1080, 240);
+
+			var audioView = new AudioView();
+			audioView.Document = doc;
+			window.AudioViewContainer.AudioView = audioView;
+			audioView.Window = window.AudioViewContainer;
+
+			Assert.Equal(2, audioView.SectionElements.Count);
+			float pointsPerSecond = 0;
+			for (int s = 0; s < lengths.Length; s++)
+			{
+				IViewElement section = audioView.SectionElements[s];
+				var sectionView = (SectionElement)section.View;
+				ChunkElement[] chunkViews = Enumerable.Range(0, sectionView.ChildCount).Select(i => sectionView.GetChildAt(i)).OfType<ChunkElement>().ToArray();
+				Assert.Equal(lengths[s].Length, chunkViews.Length);
+				double start = 0;
+				for (int c = 0; c < lengths[s].Length; c++)
+				{
+					RectangleF bounds = section.ChildElements[c].Bounds;
+					var chunkView = (ChunkElement)section.ChildElements[c].View;
+					Assert.Contains(chunkView, chunkViews);
+					Assert.Equal(bounds, chunkView.RequestedBounds);
+					pointsPerSecond = pointsPerSecond == 0 ? bounds.Width / lengths[s][c] : pointsPerSecond;
+					Assert.Equal(lengths[s][c] * pointsPerSecond, bounds.Width, 0.5);
+					Assert.Equal(audioView.SectionPadding + (start + 0.5) * pointsPerSecond, bounds.X, 0.5);
+					start += lengths[s][c] + 1;
+				}
+			}
+			RectangleF first = audioView.SectionElements[0].Bounds, second = audioView.SectionElements[1].Bounds;
+			Assert.True(pointsPerSecond > 1);
+			Assert.Equal(first.Right, second.Left);
+			Assert.Equal(9 * pointsPerSecond + 2 * audioView.SectionPadding, first.Width, 0.5);
 		}
 	}
 }

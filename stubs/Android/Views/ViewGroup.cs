@@ -69,7 +69,8 @@ namespace Android.Views
 		{
 			if (child.Parent != null)
 				throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
-			child.LayoutParameters = @params ?? child.LayoutParameters ?? new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+			LayoutParams lp = @params ?? child.LayoutParameters ?? new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+			child.LayoutParameters = CheckLayoutParams(lp) ? lp : GenerateLayoutParams(lp);
 			if (index < 0 || index > m_children.Count)
 				m_children.Add(child);
 			else
@@ -80,6 +81,17 @@ namespace Android.Views
 				child.DispatchAttached(true);
 				RequestLayout();
 			}
+		}
+
+		/// <summary>Whether a child's layout params are of the kind this group lays out by; others are converted by GenerateLayoutParams when the child is added.</summary>
+		protected virtual bool CheckLayoutParams(LayoutParams p)
+		{
+			return true;
+		}
+
+		protected virtual LayoutParams GenerateLayoutParams(LayoutParams p)
+		{
+			return p;
 		}
 
 		public virtual void RemoveView(View view)

@@ -95,6 +95,22 @@ namespace Android.Widget
 		protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
+
+		protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
+
+		/// <summary>A child added with another group's layout params gets FrameLayout's, keeping size and margins.</summary>
+		protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
+
+		public new class LayoutParams : MarginLayoutParams
+		{
+			public LayoutParams(int width, int height) : base(width, height)
+			{
+			}
+
+			public LayoutParams(ViewGroup.LayoutParams source) : base(source)
+			{
+			}
+		}
 	}
 
 	public class TableLayout : LinearLayout
