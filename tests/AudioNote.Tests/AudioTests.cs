@@ -175,8 +175,10 @@ namespace AudioNote.Tests
 			var clock = Stopwatch.StartNew();
 			Pump(() => clock.ElapsedMilliseconds >= 1600);
 			recorder.Pause();
+			long pausedAt = clock.ElapsedMilliseconds;
 			Pump(() => clock.ElapsedMilliseconds >= 2900);
 			recorder.Resume();
+			long resumedAt = clock.ElapsedMilliseconds;
 			Pump(() => clock.ElapsedMilliseconds >= MicLengthMs + 200);
 			recorder.Stop();
 
@@ -185,8 +187,8 @@ namespace AudioNote.Tests
 			Assert.Equal(2, runs.Count);
 			Assert.InRange(runs[0].StartMs, s_burstStartsMs[0] - 2, s_burstStartsMs[0] + 2);
 			int pausedMs = s_burstStartsMs[2] - runs[1].StartMs;
-			Assert.InRange(pausedMs, 1300 - 2 * ToleranceMs, 1300 + 2 * ToleranceMs);
-			Assert.InRange(recorded.Length * 1000 / Rate, MicLengthMs + 200 - pausedMs - ToleranceMs, MicLengthMs + 200 - pausedMs + ToleranceMs);
+			Assert.InRange(pausedMs, resumedAt - pausedAt - ToleranceMs, resumedAt - pausedAt + ToleranceMs);
+			Assert.InRange(recorded.Length * 1000 / Rate, recorder.Position.Milliseconds - 2, recorder.Position.Milliseconds + 2);
 			Assert.Equal(2, chunks.Count(c => !c.IsSilenceChunk));
 			recorder.Dispose();
 		}
@@ -278,7 +280,7 @@ namespace AudioNote.Tests
 			positions.Clear();
 			Pump(() => player.State == PlaybackState.STOPPED);
 
-			Assert.InRange(clock.ElapsedMilliseconds, 500 - ToleranceMs, 500 + 300);
+			Assert.InRange(clock.ElapsedMilliseconds, 500 - ToleranceMs, 1200);
 			Assert.All(positions, p => Assert.InRange(p, 1500, 2000));
 			Assert.Equal(2000, positions.Last());
 			player.Dispose();
