@@ -19,6 +19,7 @@ using AudioNote.Model;
 using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Activities;
 using AudioNote.Platform.Droid.Forms;
+using AudioNote.Util;
 using Xunit;
 
 using Activity = Android.App.Activity;
@@ -218,6 +219,37 @@ namespace AudioNote.Tests
 			}
 		}
 
+		[Fact]
+		public void Login_AccessExpiredButton_ShowsOnlyWithAnInvalidLicenceFileAndOpensTheHelpPage()
+		{
+			StartApp();
+			string licenceFile = new ActivationController().LicenceFilePath;
+			File.Delete(licenceFile);
+			LoginActivity login = ShowLogin("", "");
+			Assert.Equal(ViewStates.Gone, login.FindViewById<Button>(Resource.Id.AccessExpired_Button).Visibility);
+			login.Finish();
+
+			// A licence whose signature the app's public key doesn't verify.
+			File.WriteAllText(licenceFile, "{\"SignedLicenceCore\":{\"MachineHash\":\"X\",\"ExpiryDate\":\"20990101\",\"LicenceType\":1,\"Signature\":\"AAAA\"}}");
+			try
+			{
+				login = ShowLogin("", "");
+				Button expired = login.FindViewById<Button>(Resource.Id.AccessExpired_Button);
+				Assert.Equal(ViewStates.Visible, expired.Visibility);
+				expired.PerformClick();
+				Pump(() => Device.CurrentActivity is WebActivity);
+
+				Assert.Equal("https://www.selletor.example/SelletorRecorder/AccessHelp",
+					Device.CurrentActivity.Intent.GetStringExtra(WebActivity.BundleKeys.URL_String));
+				Device.CurrentActivity.Finish();
+				login.Finish();
+			}
+			finally
+			{
+				File.Delete(licenceFile);
+			}
+		}
+
 		/// <summary>
 		/// Writes a 16 kHz mono WAV for the microphone stand-in: a 1 kHz tone in the first 600 ms of every second.
 		/// </summary>
@@ -294,6 +326,30 @@ namespace AudioNote.Tests
 			Assert.Equal(title, doc.Metadata.Title);
 			Assert.Equal(2, doc.Sections.Count);
 			Assert.All(doc.Sections, s => Assert.Contains(s.Chunks, c => !c.IsSilenceChunk));
+			FinishActivities();
+		}
+
+		/// <summary>
+		/// Writes a recording with two sections into the saved recordings' folder.
+		/// </summary>
+		static string SaveRecording(AppControllerBase app, string title)
+		{
+			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			var doc = new Document();
+			doc.Metadata.Title = title;
+			doc.Metadata.Lecturer = "Dr Ohm";
+			doc.Sections.Add(new Section());
+			doc.Sections.Add(new Section());
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				file.BeginWriteDocument(doc, false)?.StartSync();
+				file.EndWriteDocument();
+			}
+			return path;
+		}
+
+		static void FinishActivities()
+		{
 			foreach (Activity activity in Device.Activities.Reverse().ToList())
 			{
 				activity.Finish();
@@ -302,21 +358,55 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void OpenRecording_SavedFile_ShowsItForPlaybackAndClosingLeavesTheFile()
+		{
+			AppControllerBase app = StartApp();
+			string path = SaveRecording(app, "Open " + Guid.NewGuid().ToString("N").Substring(0, 8));
+			OperationCompletedEventArgs result = null;
+
+			app.TryOpenRecording(path, true, false, true, r => result = r);
+			Pump(() => result != null && Device.CurrentActivity is RecordActivity);
+
+			Assert.True(result.Succeeded);
+			ANRecordScreenController recording = app.CurrentRecording;
+			Assert.True(recording.IsInPlaybackMode);
+			Assert.Equal(path, recording.DocFilePath);
+			Assert.Equal(2, recording.Document.Sections.Count);
+			Assert.False(recording.RecordBtn.Enabled);
+			recording.CloseBtn.PerformAction();
+			Pump(() => app.CurrentRecording == null);
+			Assert.True(File.Exists(path));
+			FinishActivities();
+		}
+
+		[Fact]
+		public void OpenRecording_MissingFile_TellsTheUserItWasNotFoundAndOpensNothing()
+		{
+			AppControllerBase app = StartApp();
+			Device.Launch(typeof(MainActivity));
+			Pump(() => true);
+			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, "Gone " + Guid.NewGuid().ToString("N") + AppControllerBase.RecordDocumentFormat.Extension);
+			OperationCompletedEventArgs result = null;
+
+			app.TryOpenRecording(path, true, false, true, r => result = r);
+			Pump(() => result != null && Device.Dialogs.Count > 0);
+
+			Assert.False(result.Succeeded);
+			Assert.Null(app.CurrentRecording);
+			var alert = (AlertDialog)Device.Dialogs.Last();
+			Assert.Equal("Cannot Open Recording", alert.Title);
+			Assert.Equal("The selected recording could not be found.", alert.Message);
+			alert.PressButton(AlertDialog.ButtonNegative);
+			FinishActivities();
+		}
+
+		[Fact]
 		public void RecordingInfo_TitleChangedAndBack_RewritesTheFileAndRenamesItToTheNewTitle()
 		{
 			AppControllerBase app = StartApp();
 			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
 			string ext = AppControllerBase.RecordDocumentFormat.Extension;
-			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, "Before " + tag + ext);
-			var doc = new Document();
-			doc.Metadata.Title = "Before " + tag;
-			doc.Metadata.Lecturer = "Dr Ohm";
-			doc.Sections.Add(new Section());
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginWriteDocument(doc, false)?.StartSync();
-				file.EndWriteDocument();
-			}
+			string path = SaveRecording(app, "Before " + tag);
 
 			var intent = new Intent(Application.Context, typeof(RecordingInfoActivity));
 			intent.PutExtra(RecordingInfoActivity.BundleKeys.FilePath_String, path);
