@@ -286,6 +286,9 @@ namespace AudioNote.Platform.Droid.Activities
 
             m_tapGestureDetector = null;
 
+            if (m_serviceConnection.IsBound)
+                UnbindService (m_serviceConnection);
+
             base.OnDestroy ();
 		}
 
