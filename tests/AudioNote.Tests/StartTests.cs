@@ -20,8 +20,10 @@ namespace AudioNote.Tests
 {
 	/// <summary>
 	/// The app's start, as the host plays it: the Application, then an activity, then taps and typing.
+	/// The device's UI loop is one for the process, and the audio tests' players tick on it too: so these tests run in
+	/// their collection, one at a time.
 	/// </summary>
-	[Collection("Device")]
+	[Collection("Microphone")]
 	public class StartTests
 	{
 		[Fact]
@@ -81,6 +83,12 @@ namespace AudioNote.Tests
 		public void MainActivity_StartedDirectly_ShowsItsToolbar()
 		{
 			StartApp();
+			// No interrupted recording to bring back (a recording another test left would open over the list).
+			string recoveryFile = AudioNote.Controller.AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
+			if (recoveryFile != null)
+			{
+				File.Delete(recoveryFile);
+			}
 
 			Device.Launch(typeof(MainActivity));
 			Device.RunUiLoop(true);
