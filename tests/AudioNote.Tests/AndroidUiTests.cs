@@ -1,11 +1,18 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 
 using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
+using AudioNote.Controller;
+using AudioNote.Controller.FileManager;
+using AudioNote.IO;
 using AudioNote.Model;
+using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Adapter;
 using AudioNote.Platform.Droid.Forms;
 using AudioNote.Platform.Droid.Model;
@@ -19,6 +26,10 @@ namespace AudioNote.Tests
 {
 	public class AndroidUiTests
 	{
+		/// <summary>
+		/// The app's process, started once as the system starts it (preferences loaded, the app controller made).
+		/// </summary>
+		static readonly Lazy<Application> s_app = new Lazy<Application>(() => Device.StartApplication(typeof(MainApplication)));
 		[Fact]
 		public void ColourListAdapter_ListViewShowsOneRowPerChunkColourWithItsLabel()
 		{
@@ -86,7 +97,7 @@ namespace AudioNote.Tests
 					doc.Sections[s].Chunks.Add(new Chunk(segment, TimeUnit.FromSecondsDouble(0.5), TimeUnit.FromSecondsDouble(seconds), TimeUnit.FromSecondsDouble(0.5)));
 				}
 			}
-			Preferences.SharedInstance.Load();
+			_ = s_app.Value;
 			var window = new AudioViewWindow(Application.Context);
 			window.Layout(0, 0, 1080, 240);
 
@@ -120,6 +131,60 @@ namespace AudioNote.Tests
 			Assert.True(pointsPerSecond > 1);
 			Assert.Equal(first.Right, second.Left);
 			Assert.Equal(9 * pointsPerSecond + 2 * audioView.SectionPadding, first.Width, 0.5);
+		}
+
+		[Fact]
+		public void FileManagerAdapter_ListViewShowsOneRowPerFileUnderItsMonth()
+		{
+			_ = s_app.Value;
+			DocumentFileManager manager = AppControllerBase.SharedInstance.DocFileMgr;
+			string folder = Path.Combine(Path.GetTempPath(), "an-views-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			File.WriteAllBytes(Path.Combine(folder, "rec.wav"), new byte[4000]);
+			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			var paths = new List<string>();
+			foreach (var (title, month) in new[] { ("Alpha", 3), ("Beta", 3), ("Gamma", 4) })
+			{
+				var doc = new Document();
+				doc.Metadata.Title = title + tag;
+				doc.Metadata.DateTime = new DateTime(2021, month, 5, 9, 0, 0);
+				doc.Sections.Add(new Section());
+				var segment = new AudioSegmentRef(new ExtFileAudioStore(Path.Combine(folder, "rec.wav")), TimeUnit.Zero, TimeUnit.FromMilliseconds(100));
+				doc.Sections[0].Chunks.Add(new Chunk(segment, TimeUnit.Zero, TimeUnit.FromMilliseconds(100), TimeUnit.Zero));
+				string path = manager.GenerateFileName(doc.Metadata, mRANFileFormat.Format.Extension);
+				using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+				{
+					file.BeginWriteDocument(doc, false)?.StartSync();
+					file.EndWriteDocument();
+				}
+				paths.Add(path);
+			}
+
+			try
+			{
+				var activity = new Activity();
+				ListView list = activity.LayoutInflater.Inflate(Resource.Layout.main_layout, null).FindViewById<ListView>(Resource.Id.fileManListView);
+				list.Adapter = new FileManagerAdapter(activity);
+
+				// Each row as "heading" or the month heading above it and the row's title.
+				var rows = new List<string>();
+				string heading = null;
+				for (int i = 0; i < list.ChildCount; i++)
+				{
+					Android.Views.View row = list.GetChildAt(i);
+					string text = row.FindViewById<TextView>(Resource.Id.title).Text;
+					if (row.FindViewById(Resource.Id.info_button) == null)
+						heading = text;
+					else if (text.EndsWith(tag))
+						rows.Add(heading + ": " + text.Replace(tag, ""));
+				}
+				Assert.Equal(new[] { "April 2021: Gamma", "March 2021: Alpha", "March 2021: Beta" }, rows.OrderBy(r => r));
+			}
+			finally
+			{
+				foreach (string path in paths)
+					manager.DeleteFile(path);
+			}
 		}
 	}
 }
