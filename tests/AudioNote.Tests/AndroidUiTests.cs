@@ -6,6 +6,7 @@ using System.Linq;
 
 using Android.App;
 using Android.Content;
+using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AudioNote.Controller;
@@ -162,6 +163,8 @@ namespace AudioNote.Tests
 
 			try
 			{
+				// The list is built and refreshed on the UI thread, as on a device (other tests pump the UI loop).
+				Looper.Prepare();
 				var activity = new Activity();
 				ListView list = activity.LayoutInflater.Inflate(Resource.Layout.main_layout, null).FindViewById<ListView>(Resource.Id.fileManListView);
 				list.Adapter = new FileManagerAdapter(activity);
