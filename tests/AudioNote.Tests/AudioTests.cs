@@ -22,7 +22,7 @@ namespace AudioNote.Tests
 	/// tests run one at a time, in one collection) and playing documents through the native audio library stand-in.
 	/// </summary>
 	[Collection("Microphone")]
-	public class AudioTests
+	public class AudioTests : IDisposable
 	{
 		const int Rate = 16000;
 		const int MicLengthMs = 4800;
@@ -33,6 +33,17 @@ namespace AudioNote.Tests
 		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
 		[DllImport("libc", EntryPoint = "setenv")]
 		static extern int SetEnv(string name, string value, int overwrite);
+
+		[DllImport("libc", EntryPoint = "unsetenv")]
+		static extern int UnsetEnv(string name);
+
+		/// <summary>
+		/// After each test the microphone gives silence again.
+		/// </summary>
+		public void Dispose()
+		{
+			UnsetEnv("ZENREZA_MIC_WAV");
+		}
 
 		/// <summary>
 		/// Writes a 16 kHz mono PCM WAV: three 1 kHz tone bursts with silence between them.
