@@ -22,6 +22,7 @@ using AudioNote.Util;
 using AudioNote.View.Mobile;
 using AudioNote.View.Mobile.Window;
 using Xunit;
+using Range = AudioNote.Util.Range;
 
 namespace AudioNote.Tests
 {
@@ -188,6 +189,41 @@ namespace AudioNote.Tests
 				foreach (string path in paths)
 					manager.DeleteFile(path);
 			}
+		}
+
+		[Fact]
+		public void SlidePicker_ShowsEachPdfPageNumbered_UsedSlidesHighlighted_TapGivesTheSlide()
+		{
+			string pdf = "%PDF-1.4\n1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj\n" +
+				"2 0 obj << /Type /Pages /Kids [3 0 R 4 0 R 5 0 R] /Count 3 /MediaBox [0 0 612 792] >> endobj\n" +
+				"3 0 obj << /Type /Page /Parent 2 0 R >> endobj\n" +
+				"4 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 792 612] >> endobj\n" +
+				"5 0 obj << /Type /Page /Parent 2 0 R >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n";
+			PDFDocumentBase document = PDFDocumentBase.Create(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(pdf)));
+			List<ImageSetBase> slides = Enumerable.Range(0, document.PageCount).Select(p => ImageSetBase.Create(document, p)).ToList();
+			var recycler = LayoutInflater.From(Application.Context).Inflate(Resource.Layout.SlidePicker, null)
+				.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(Resource.Id.recyclerView);
+
+			var adapter = new SlidePickerRecyclerAdapter(slides, 300);
+			adapter.HighlightedSlidePositions = new Range(0, 2);
+			SlidePickerRecyclerAdapter.SlidePickerEventArgs picked = null;
+			adapter.ItemClicked += (sender, e) => picked = e;
+			recycler.SetAdapter(adapter);
+
+			Assert.Equal(3, recycler.ChildCount);
+			int[] heights = { 388, 232, 388 };
+			for (int i = 0; i < 3; i++)
+			{
+				Android.Views.View cell = recycler.GetChildAt(i);
+				Assert.Equal((i + 1).ToString(), cell.FindViewById<TextView>(Resource.Id.slide_number).Text);
+				Assert.Equal(i < 2 ? ViewStates.Visible : ViewStates.Gone, cell.FindViewById(Resource.Id.highlight_overlay).Visibility);
+				var bitmap = ((Android.Graphics.Drawables.BitmapDrawable)cell.FindViewById<ImageView>(Resource.Id.slide_name).Drawable).Bitmap;
+				Assert.Equal(300, bitmap.Width, 1.0);
+				Assert.Equal(heights[i], bitmap.Height, 1.0);
+			}
+			recycler.GetChildAt(2).PerformClick();
+			Assert.Equal(2, picked.Position);
+			Assert.Same(slides[2], picked.Slide);
 		}
 	}
 }
