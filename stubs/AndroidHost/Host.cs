@@ -33,7 +33,6 @@ namespace AndroidHost
 			"  key play|pause|playpause|stop|next|previous   a media key\n" +
 			"  back                       the back key\n" +
 			"  wait MS                    let the UI loop and background jobs run for MS milliseconds\n" +
-			"  start ACTIVITY             start an activity by class name, as `am start` does\n" +
 			"  print                      print the screen\n" +
 			"  help                       this list";
 
@@ -120,7 +119,6 @@ namespace AndroidHost
 				case "key": return args.Length == 0 ? "usage: key play|pause|playpause|stop|next|previous" : MediaKey(args[0]);
 				case "back": return Back();
 				case "wait": return args.Length == 0 || !int.TryParse(args[0], out int ms) || ms < 0 ? "usage: wait MS" : Wait(ms);
-				case "start": return args.Length == 0 ? "usage: start ACTIVITY" : StartActivity(args[0]);
 				case "print": case "screen": return null;
 				case "help": case "?": m_out.WriteLine(Help); return null;
 				default: return "unknown command " + command + " (help lists the commands)";
@@ -484,15 +482,6 @@ namespace AndroidHost
 			activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
 			if (!activity.IsFinishing)
 				activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
-			return null;
-		}
-
-		private static string StartActivity(string name)
-		{
-			Type type = FindActivity(name);
-			if (type == null)
-				return "the app has no activity " + name;
-			Launch(type);
 			return null;
 		}
 	}
