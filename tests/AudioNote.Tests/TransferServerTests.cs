@@ -11,6 +11,8 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 using Android.App;
+using Android.Content;
+using Android.Net.Nsd;
 using AudioNote.Controller;
 using AudioNote.Platform.Droid.Controller;
 using AudioNote.Platform.Droid;
@@ -44,7 +46,8 @@ namespace AudioNote.Tests
 			try
 			{
 				Assert.Equal(4, cache.Passcode.Length);
-				Assert.Contains("nsd registered: name: " + AndroidUtils.DeviceFriendlyName + ", type: _http._tcp., port: " + port, Device.Events);
+				NsdManager nsd = (NsdManager)Application.Context.GetSystemService(Context.NsdService);
+				Assert.Contains(nsd.RegisteredServices, s => s.ServiceName == AndroidUtils.DeviceFriendlyName && s.ServiceType == "_http._tcp." && s.Port == port);
 				using (HttpClient anonymous = new HttpClient())
 				{
 					HttpResponseMessage refused = await anonymous.GetAsync(url);
