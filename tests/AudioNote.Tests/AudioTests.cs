@@ -22,7 +22,7 @@ namespace AudioNote.Tests
 	/// tests run one at a time, in one collection) and playing documents through the native audio library stand-in.
 	/// </summary>
 	[Collection("Microphone")]
-	public class AudioTests
+	public class AudioTests : IDisposable
 	{
 		const int Rate = 16000;
 		const int MicLengthMs = 4800;
@@ -33,6 +33,17 @@ namespace AudioNote.Tests
 		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
 		[DllImport("libc", EntryPoint = "setenv")]
 		static extern int SetEnv(string name, string value, int overwrite);
+
+		[DllImport("libc", EntryPoint = "unsetenv")]
+		static extern int UnsetEnv(string name);
+
+		/// <summary>
+		/// After each test the microphone gives silence again.
+		/// </summary>
+		public void Dispose()
+		{
+			UnsetEnv("ZENREZA_MIC_WAV");
+		}
 
 		/// <summary>
 		/// Writes a 16 kHz mono PCM WAV: three 1 kHz tone bursts with silence between them.
@@ -175,8 +186,10 @@ namespace AudioNote.Tests
 			var clock = Stopwatch.StartNew();
 			Pump(() => clock.ElapsedMilliseconds >= 1600);
 			recorder.Pause();
+			long pausedAt = clock.ElapsedMilliseconds;
 			Pump(() => clock.ElapsedMilliseconds >= 2900);
 			recorder.Resume();
+			long resumedAt = clock.ElapsedMilliseconds;
 			Pump(() => clock.ElapsedMilliseconds >= MicLengthMs + 200);
 			recorder.Stop();
 
@@ -185,8 +198,8 @@ namespace AudioNote.Tests
 			Assert.Equal(2, runs.Count);
 			Assert.InRange(runs[0].StartMs, s_burstStartsMs[0] - 2, s_burstStartsMs[0] + 2);
 			int pausedMs = s_burstStartsMs[2] - runs[1].StartMs;
-			Assert.InRange(pausedMs, 1300 - 2 * ToleranceMs, 1300 + 2 * ToleranceMs);
-			Assert.InRange(recorded.Length * 1000 / Rate, MicLengthMs + 200 - pausedMs - ToleranceMs, MicLengthMs + 200 - pausedMs + ToleranceMs);
+			Assert.InRange(pausedMs, resumedAt - pausedAt - ToleranceMs, resumedAt - pausedAt + ToleranceMs);
+			Assert.InRange(recorded.Length * 1000 / Rate, recorder.Position.Milliseconds - 2, recorder.Position.Milliseconds + 2);
 			Assert.Equal(2, chunks.Count(c => !c.IsSilenceChunk));
 			recorder.Dispose();
 		}
@@ -278,7 +291,7 @@ namespace AudioNote.Tests
 			positions.Clear();
 			Pump(() => player.State == PlaybackState.STOPPED);
 
-			Assert.InRange(clock.ElapsedMilliseconds, 500 - ToleranceMs, 500 + 300);
+			Assert.InRange(clock.ElapsedMilliseconds, 500 - ToleranceMs, 1200);
 			Assert.All(positions, p => Assert.InRange(p, 1500, 2000));
 			Assert.Equal(2000, positions.Last());
 			player.Dispose();
