@@ -26,6 +26,8 @@ using Range = AudioNote.Util.Range;
 
 namespace AudioNote.Tests
 {
+	// These start the app and take the device's UI thread: in the collection of the other tests that run the app.
+	[Collection("Microphone")]
 	public class AndroidUiTests
 	{
 		/// <summary>
