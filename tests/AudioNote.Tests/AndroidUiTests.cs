@@ -15,8 +15,10 @@ using AudioNote.IO;
 using AudioNote.Model;
 using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Adapter;
+using AudioNote.Platform.Droid.Controls;
 using AudioNote.Platform.Droid.Forms;
 using AudioNote.Platform.Droid.Model;
+using AudioNote.Platform.Droid.View;
 using AudioNote.Platform.Droid.View.Mobile.Window;
 using AudioNote.Util;
 using AudioNote.View.Mobile;
@@ -224,6 +226,37 @@ namespace AudioNote.Tests
 			recycler.GetChildAt(2).PerformClick();
 			Assert.Equal(2, picked.Position);
 			Assert.Same(slides[2], picked.Slide);
+		}
+
+		[Fact]
+		public void ScribbleView_PenStrokeAndPinTap_BecomeAPathAndAPinWithTheirRenderers()
+		{
+			var view = LayoutInflater.From(Application.Context).Inflate(Resource.Layout.scribble, null)
+				.FindViewById<ScribbleView>(Resource.Id.scribbleScribbleView);
+			view.Layout(0, 0, 600, 900);
+			var scribble = new Scribble(new Size(view.Width, view.Height));
+			view.Controller.SetScribbleAndSlide(scribble, null);
+			view.Controller.UserInteractionEnabled = true;
+			view.Controller.UserEditingEnabled = true;
+
+			view.Controller.DrawingInstrument = new PenScribbleInstrument();
+			float[][] stroke = { new float[] { 60, 90 }, new float[] { 150, 180 }, new float[] { 240, 300 } };
+			for (int i = 0; i < stroke.Length; i++)
+			{
+				var action = i == 0 ? MotionEventActions.Down : i == stroke.Length - 1 ? MotionEventActions.Up : MotionEventActions.Move;
+				view.DispatchTouchEvent(MotionEvent.Obtain(0, i * 20, action, stroke[i][0], stroke[i][1], 0));
+			}
+			view.Controller.DrawingInstrument = new PinScribbleInstrument();
+			view.DispatchTouchEvent(MotionEvent.Obtain(100, 100, MotionEventActions.Down, 300, 450, 0));
+			view.DispatchTouchEvent(MotionEvent.Obtain(100, 120, MotionEventActions.Up, 300, 450, 0));
+
+			AttributedPath path = Assert.Single(scribble.Paths);
+			AttributedPath pin = Assert.Single(scribble.Pins);
+			// The scribble is the view's size in dp, so it keeps the touch positions, in dp.
+			Assert.Equal(stroke.Select(p => new PointF(AndroidUtils.ConvertPxToDp(p[0]), AndroidUtils.ConvertPxToDp(p[1]))), path.ControlPoints);
+			Assert.Equal(new PointF(AndroidUtils.ConvertPxToDp(300), AndroidUtils.ConvertPxToDp(450)), pin.ControlPoints[0]);
+			Assert.IsType<AttributedPathRenderer>(view.Controller.PathRenderers[path]);
+			Assert.IsType<AttributedPinRenderer>(view.Controller.PathRenderers[pin]);
 		}
 	}
 }
