@@ -6,6 +6,9 @@ using AudioNote.Util;
 using AudioNote.Util.Undo;
 using Xunit;
 
+// The tests share one process-wide Device (activity stack, UI loop) and the native library's environment: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace AudioNote.Tests
 {
 	public class UtilTests
