@@ -85,16 +85,17 @@ namespace AudioNote.Tests
 				Enumerable.Range(0, 4).Select(i => list.GetChildAt(i).FindViewById<TextView>(Android.Resource.Id.Text1).Text));
 		}
 
-		[Fact]
-		public void AudioView_LaysOutOneChunkViewPerChunk_PositionsFollowTheTimes()
+		/// <summary>
+		/// A document whose sections hold chunks of the given lengths (seconds), each with half a second of silence
+		/// before and after, shown in an audio view window as the record screen shows it.
+		/// </summary>
+		static AudioView ShowInAudioViewWindow(int[][] lengths, out AudioViewWindow window)
 		{
 			var store = new ExtFileAudioStore("rec.wav");
 			var doc = new Document();
-			doc.Sections.Add(new Section());
-			doc.Sections.Add(new Section());
-			int[][] lengths = { new[] { 1, 3, 2 }, new[] { 2 } };
 			for (int s = 0; s < lengths.Length; s++)
 			{
+				doc.Sections.Add(new Section());
 				foreach (int seconds in lengths[s])
 				{
 					var segment = new AudioSegmentRef(store, TimeUnit.Zero, TimeUnit.FromSecondsDouble(seconds + 1));
@@ -102,13 +103,22 @@ namespace AudioNote.Tests
 				}
 			}
 			_ = s_app.Value;
-			var window = new AudioViewWindow(Application.Context);
+			window = new AudioViewWindow(Application.Context);
 			window.Layout(0, 0, 1080, 240);
 
 			var audioView = new AudioView();
 			audioView.Document = doc;
 			window.AudioViewContainer.AudioView = audioView;
 			audioView.Window = window.AudioViewContainer;
+			return audioView;
+		}
+
+		[Fact]
+		public void AudioView_LaysOutOneChunkViewPerChunk_PositionsFollowTheTimes()
+		{
+			int[][] lengths = { new[] { 1, 3, 2 }, new[] { 2 } };
+			AudioViewWindow window;
+			AudioView audioView = ShowInAudioViewWindow(lengths, out window);
 
 			Assert.Equal(2, audioView.SectionElements.Count);
 			float pointsPerSecond = 0;
@@ -257,6 +267,28 @@ namespace AudioNote.Tests
 			Assert.Equal(new PointF(AndroidUtils.ConvertPxToDp(300), AndroidUtils.ConvertPxToDp(450)), pin.ControlPoints[0]);
 			Assert.IsType<AttributedPathRenderer>(view.Controller.PathRenderers[path]);
 			Assert.IsType<AttributedPinRenderer>(view.Controller.PathRenderers[pin]);
+		}
+
+		[Fact]
+		public void AudioView_TapMovesTheCursorToTheTappedTime()
+		{
+			AudioViewWindow window;
+			AudioView audioView = ShowInAudioViewWindow(new[] { new[] { 1, 3, 2 }, new[] { 2 } }, out window);
+			int moves = 0;
+			audioView.CursorMoved += (sender, e) => moves++;
+			double pointsPerSecond = audioView.SectionElements[0].ChildElements[0].Bounds.Width;
+
+			foreach (var (section, seconds) in new[] { (0, 5.0), (1, 1.5) })
+			{
+				float x = audioView.SectionElements[section].Bounds.Left + audioView.SectionPadding + (float)(seconds * pointsPerSecond);
+				float px = AndroidUtils.ConvertDpToPx(x), py = AndroidUtils.ConvertDpToPx(20);
+				window.DispatchTouchEvent(MotionEvent.Obtain(0, section * 1000, MotionEventActions.Down, px, py, 0));
+				window.DispatchTouchEvent(MotionEvent.Obtain(0, section * 1000 + 50, MotionEventActions.Up, px, py, 0));
+
+				Assert.Equal(section, audioView.CursorSection);
+				Assert.Equal(seconds, audioView.CursorTimeWithinSection.Seconds, 0.1);
+			}
+			Assert.Equal(2, moves);
 		}
 	}
 }
