@@ -21,9 +21,10 @@ namespace AndroidHost
 	internal sealed class Host
 	{
 		private const string Help =
-			"commands (ID is a view's id name as the screen shows it after #; N picks the Nth view with that id, or row N of a list):\n" +
+			"commands (ID is a view's id name as the screen shows it after #, or its tag; N picks the Nth view with that id, or row N of a list):\n" +
 			"  tap ID [N]                 tap a view (a list row: its ItemClick)\n" +
 			"  longtap ID [N]             long-tap a list row (ItemLongClick)\n" +
+			"  pull ID                    pull a refresh layout down (pull to refresh)\n" +
 			"  type ID TEXT               replace a text field's text (focuses it)\n" +
 			"  ime ID [done|next|go|search|send]   the keyboard's action key in a field (done by default)\n" +
 			"  menu ITEM                  choose a menu item by id name or title: action mode, toolbar, options menu; 'menu up' for Up\n" +
@@ -110,6 +111,7 @@ namespace AndroidHost
 			{
 				case "tap": return WithView(args, 0, v => Tap(v));
 				case "longtap": case "long-tap": case "longpress": return WithView(args, 0, v => LongTap(v));
+				case "pull": return WithView(args, -1, v => Pull(v));
 				case "type": return args.Length < 1 ? "usage: type ID TEXT" : Type(args[0], rest.Substring(args[0].Length).Trim());
 				case "ime": return WithView(args, -1, v => Ime(v, args.Length > 1 ? args[1] : "done"));
 				case "menu": return args.Length == 0 ? "usage: menu ITEM" : Menu(rest);
@@ -234,7 +236,7 @@ namespace AndroidHost
 				error = "not a number: " + indexText;
 				return null;
 			}
-			List<View> found = VisibleViews(root).Where(v => Screen.IdName(v) == name).ToList();
+			List<View> found = VisibleViews(root).Where(v => Screen.IdName(v) == name || Screen.TagName(v) == name).ToList();
 			if (found.Count == 0)
 			{
 				bool exists = root.FindViewById(Android.Content.Res.ResourceTable.GetIdentifier(name, "id")) != null;
@@ -274,6 +276,8 @@ namespace AndroidHost
 				if (v.Parent is AbsListView list)
 				{
 					int position = list.IndexOfChild(v);
+					if (!list.IsPositionEnabled(position))
+						return "row " + position + " of " + Screen.Describe(list) + " is disabled";
 					list.PerformItemClick(v, position, list.GetItemIdAtPosition(position));
 					return null;
 				}
@@ -299,11 +303,21 @@ namespace AndroidHost
 				if (v.Parent is AbsListView list)
 				{
 					int position = list.IndexOfChild(v);
+					if (!list.IsPositionEnabled(position))
+						return "row " + position + " of " + Screen.Describe(list) + " is disabled";
 					list.PerformItemLongClick(v, position, list.GetItemIdAtPosition(position));
 					return null;
 				}
 			}
 			return "nothing takes a long tap on " + Screen.Describe(target);
+		}
+
+		private static string Pull(View view)
+		{
+			if (!(view is AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout layout))
+				return Screen.Describe(view) + " can't be pulled to refresh";
+			layout.PullToRefresh();
+			return null;
 		}
 
 		private static string Type(string id, string text)

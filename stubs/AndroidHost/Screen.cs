@@ -44,11 +44,18 @@ namespace AndroidHost
 			return ResourceName(v.Id);
 		}
 
-		/// <summary>A view in a few words: its type and id.</summary>
+		/// <summary>A view's tag, when the layout gives it a text one (android:tag).</summary>
+		public static string TagName(View v)
+		{
+			return (v.Tag as Java.Lang.String)?.ToString();
+		}
+
+		/// <summary>A view in a few words: its type and id, or its text tag.</summary>
 		public static string Describe(View v)
 		{
 			string id = IdName(v);
-			return v.GetType().Name + (id != null ? " #" + id : "");
+			string tag = TagName(v);
+			return v.GetType().Name + (id != null ? " #" + id : "") + (tag != null ? " tag " + tag : "");
 		}
 
 		private static string Quote(string text)
@@ -205,11 +212,13 @@ namespace AndroidHost
 				line.Append(pb.Indeterminate ? " (busy)" : " " + pb.Progress + "/" + pb.Max);
 			if (v is ImageView iv && ResourceName(iv.ImageResource) != null)
 				line.Append(" image " + ResourceName(iv.ImageResource));
+			if (v is AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout refresh && refresh.Refreshing)
+				line.Append(" (refreshing)");
 			if (v is AndroidX.AppCompat.Widget.Toolbar toolbar && toolbar.Title != null)
 				line.Append(" title " + Quote(toolbar.Title));
 			if (!string.IsNullOrEmpty(v.ContentDescription))
 				line.Append(" description " + Quote(v.ContentDescription));
-			if (!v.Enabled)
+			if (!v.Enabled || (v.Parent is AbsListView list && !list.IsPositionEnabled(list.IndexOfChild(v))))
 				line.Append(" (disabled)");
 			if (v.Selected)
 				line.Append(" (selected)");

@@ -371,6 +371,13 @@ namespace Android.Widget
 			return base.PerformItemClick(view, position, id);
 		}
 
+		/// <summary>Whether the row at a position (headers counted) takes touches, as the list's touch handling asks: headers and footers do, an item as its adapter's IsEnabled says.</summary>
+		public bool IsPositionEnabled(int position)
+		{
+			int item = position - m_headers.Count;
+			return m_adapter == null || item < 0 || item >= m_adapter.Count || m_adapter.IsEnabled(item);
+		}
+
 		/// <summary>The id the adapter gives the item at a list position (headers counted).</summary>
 		public long GetItemIdAtPosition(int position)
 		{
