@@ -255,8 +255,10 @@ namespace Android.App
 		{
 		}
 
+		/// <summary>As Android's Activity.onStart, tells the application's lifecycle callbacks the activity has started.</summary>
 		protected virtual void OnStart()
 		{
+			Application.Dispatch(c => c.OnActivityStarted(this));
 		}
 
 		protected virtual void OnRestart()
@@ -342,7 +344,6 @@ namespace Android.App
 			OnStart();
 			LifecycleState = "started";
 			DispatchFragments("start");
-			Application.Dispatch(c => c.OnActivityStarted(this));
 		}
 
 		internal void PerformRestart()
