@@ -338,6 +338,7 @@ namespace AudioNote.Platform.Droid.Activities
 		void HelpDismissBtn_Click(object sender, EventArgs e)
 		{
 			Preferences.SharedInstance.ZenrezaRec.HelpNotificationDismissed = true;
+			Preferences.SharedInstance.Save();
 			m_helpNotificationLayout.Visibility = ViewStates.Gone;
 			AppControllerBase.SharedInstance.NotifyUser(
 				Properties.LocStrings.ToastTextHelpNotificationDismissedTitle,
