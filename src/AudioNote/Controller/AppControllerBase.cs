@@ -142,6 +142,13 @@ namespace AudioNote.Controller
 		{
 			PlatformNotifyAppLaunched();
 
+			// The first launch (no preferences saved yet) shows the intro slide show once.
+			if (!File.Exists(Preferences.PrefsFileName))
+			{
+				Preferences.SharedInstance.Save();
+				PlatformStartSlideShow(true);
+			}
+
 			var recoveryFilePath = TryGetRecoveryFilePath();
 			if (recoveryFilePath != null && CurrentRecording == null)
 			{
