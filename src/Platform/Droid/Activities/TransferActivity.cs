@@ -101,7 +101,7 @@ namespace AudioNote.Platform.Droid.Activities
         {
             WebActivity.StartWebActivity(
                 this,
-                Resources.GetString(Resource.String.selletorLink_aboutSelletorRecImportFullUrl)!,
+                Resources.GetString(Resource.String.transferInfoText)!,
                 Resources.GetString(Resource.String.selletorLink_aboutSelletorRecImportShorturl)!
             );
         }
