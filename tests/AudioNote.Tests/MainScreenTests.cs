@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+using Android.App;
+using Android.OS;
+using Android.Widget;
+using AndroidX.SwipeRefreshLayout.Widget;
+using AudioNote.Controller;
+using AudioNote.IO;
+using AudioNote.Model;
+using AudioNote.Platform.Droid;
+using AudioNote.Platform.Droid.Activities;
+using Xunit;
+
+using Activity = Android.App.Activity;
+
+namespace AudioNote.Tests
+{
+	/// <summary>
+	/// The main screen (issue 8): the recordings list of <see cref="MainActivity"/>, started in the app's process as the
+	/// system starts it. In the microphone collection: the app-driving tests share the device's activities and UI loop.
+	/// </summary>
+	[Collection("Microphone")]
+	public class MainScreenTests
+	{
+		/// <summary>
+		/// Starts the app's process once, as the system does before its first activity.
+		/// </summary>
+		static AppControllerBase StartApp()
+		{
+			if (AppControllerBase.SharedInstance == null)
+			{
+				Device.StartApplication(typeof(MainApplication));
+			}
+			Pump(() => true);
+			return AppControllerBase.SharedInstance;
+		}
+
+		/// <summary>
+		/// Runs the UI loop until <paramref name="done"/>.
+		/// </summary>
+		static void Pump(Func<bool> done, int timeoutMs = 20000)
+		{
+			var clock = Stopwatch.StartNew();
+			do
+			{
+				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
+				Looper.MainLooper.RunPending();
+				Thread.Sleep(10);
+			}
+			while (!done());
+		}
+
+		/// <summary>
+		/// Saves a recording in the recordings folder (Projects) as the app does, under its title.
+		/// </summary>
+		static string SaveRecording(AppControllerBase app, string title, DateTime dateTime)
+		{
+			var doc = new Document();
+			doc.Metadata.Title = title;
+			doc.Metadata.DateTime = dateTime;
+			doc.Sections.Add(new Section());
+			string path = app.DocFileMgr.GenerateFileName(doc.Metadata, AppControllerBase.RecordDocumentFormat.Extension);
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				file.BeginWriteDocument(doc, false)?.StartSync();
+				file.EndWriteDocument();
+			}
+			return path;
+		}
+
+		/// <summary>
+		/// Opens the main screen (the app's first screen behind the licence check); a first launch's intro slide show on
+		/// top of it is closed.
+		/// </summary>
+		static MainActivity ShowMainScreen()
+		{
+			var main = (MainActivity)Device.Launch(typeof(MainActivity));
+			Pump(() => true);
+			foreach (Activity above in Device.Activities.SkipWhile(a => a != main).Skip(1).Reverse().ToList())
+			{
+				above.Finish();
+			}
+			Pump(() => Device.CurrentActivity == main);
+			return main;
+		}
+
+		static void Close(Activity activity)
+		{
+			activity.Finish();
+			Pump(() => true);
+		}
+
+		/// <summary>
+		/// The list's rows that hold a recording whose title ends with <paramref name="tag"/>: "heading: title, subtitle",
+		/// in the list's order (a row's heading is the month heading above it).
+		/// </summary>
+		static List<string> Rows(MainActivity main, string tag)
+		{
+			ListView list = main.FindViewById<ListView>(Resource.Id.fileManListView);
+			var rows = new List<string>();
+			string heading = null;
+			for (int i = 1; i < list.ChildCount; i++)
+			{
+				Android.Views.View row = list.GetChildAt(i);
+				string title = row.FindViewById<TextView>(Resource.Id.title).Text;
+				if (row.FindViewById(Resource.Id.info_button) == null)
+				{
+					heading = title;
+				}
+				else if (title.EndsWith(tag, StringComparison.Ordinal))
+				{
+					rows.Add(heading + ": " + title.Replace(tag, "") + ", " + row.FindViewById<TextView>(Resource.Id.subtitle).Text);
+				}
+			}
+			return rows;
+		}
+
+		/// <summary>
+		/// A row as <see cref="Rows"/> gives it: under its month's heading, the title and the date and time.
+		/// </summary>
+		static string Row(string title, DateTime dateTime)
+		{
+			return dateTime.ToString("MMMM yyyy") + ": " + title + ", " + dateTime.ToString("g");
+		}
+
+		[Fact]
+		public void List_ShowsTheRecordingsUnderTheirMonthsNewestFirst_PullToRefreshAddsANewFile()
+		{
+			AppControllerBase app = StartApp();
+			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			DateTime march = new DateTime(2019, 3, 4, 9, 30, 0), may = new DateTime(2019, 5, 6, 14, 15, 0), april = new DateTime(2019, 4, 2, 11, 0, 0);
+			var paths = new List<string> { SaveRecording(app, "Lecture" + tag, march), SaveRecording(app, "Meeting" + tag, may) };
+			MainActivity main = ShowMainScreen();
+			try
+			{
+				Assert.Equal(new[] { Row("Meeting", may), Row("Lecture", march) }, Rows(main, tag));
+
+				paths.Add(SaveRecording(app, "Seminar" + tag, april));
+				Assert.Equal(2, Rows(main, tag).Count);
+				var refresh = main.FindViewById<SwipeRefreshLayout>(Resource.Id.swipeRefreshLayout);
+				refresh.PullToRefresh();
+				Pump(() => !refresh.Refreshing && Rows(main, tag).Count == 3);
+				Assert.Equal(new[] { Row("Meeting", may), Row("Seminar", april), Row("Lecture", march) },
+					Rows(main, tag));
+			}
+			finally
+			{
+				Close(main);
+				foreach (string path in paths)
+				{
+					app.DocFileMgr.DeleteFile(path);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Deletes a recording from its row's info menu ("Delete"), answering the confirmation with
+		/// <paramref name="confirm"/>; returns the confirmation's title.
+		/// </summary>
+		static string DeleteFromRowMenu(MainActivity main, string title, bool confirm)
+		{
+			ListView list = main.FindViewById<ListView>(Resource.Id.fileManListView);
+			Android.Views.View row = Enumerable.Range(0, list.ChildCount).Select(list.GetChildAt)
+				.Single(r => r.FindViewById<TextView>(Resource.Id.title)?.Text == title);
+			Assert.True(row.FindViewById(Resource.Id.info_button).PerformClick());
+			Dialog moreMenu = Device.Dialogs.Last();
+			Assert.True(moreMenu.ContentView.FindViewById(Resource.Id.moreMenuDelete).PerformClick());
+			Pump(() => Device.Dialogs.LastOrDefault() is AlertDialog);
+			var confirmation = (AlertDialog)Device.Dialogs.Last();
+			Assert.DoesNotContain(moreMenu, Device.Dialogs);
+			confirmation.PressButton(confirm ? AlertDialog.ButtonPositive : AlertDialog.ButtonNegative);
+			Pump(() => !Device.Dialogs.Contains(confirmation));
+			return confirmation.Title;
+		}
+
+		[Fact]
+		public void Delete_FromARowsMenuAfterTheConfirm_TheFileIsGoneFromDiskAndList()
+		{
+			AppControllerBase app = StartApp();
+			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			DateTime when = new DateTime(2019, 6, 7, 10, 0, 0);
+			string kept = SaveRecording(app, "Kept" + tag, when), deleted = SaveRecording(app, "Old notes" + tag, when);
+			MainActivity main = ShowMainScreen();
+			try
+			{
+				Assert.Equal("Delete Recording?", DeleteFromRowMenu(main, "Old notes" + tag, true));
+				Pump(() => Rows(main, tag).Count == 1);
+				Assert.Equal(new[] { Row("Kept", when) }, Rows(main, tag));
+				Assert.False(File.Exists(deleted));
+				Assert.True(File.Exists(kept));
+			}
+			finally
+			{
+				Close(main);
+				app.DocFileMgr.DeleteFile(kept);
+				app.DocFileMgr.DeleteFile(deleted);
+			}
+		}
+
+		[Fact]
+		public void Delete_ConfirmCancelled_KeepsTheFileAndItsRow()
+		{
+			AppControllerBase app = StartApp();
+			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			DateTime when = new DateTime(2019, 6, 7, 10, 0, 0);
+			string path = SaveRecording(app, "Draft" + tag, when);
+			MainActivity main = ShowMainScreen();
+			try
+			{
+				DeleteFromRowMenu(main, "Draft" + tag, false);
+				Pump(() => true);
+				Assert.True(File.Exists(path));
+				Assert.Equal(new[] { Row("Draft", when) }, Rows(main, tag));
+			}
+			finally
+			{
+				Close(main);
+				app.DocFileMgr.DeleteFile(path);
+			}
+		}
+	}
+}
