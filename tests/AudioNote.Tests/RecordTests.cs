@@ -1,0 +1,202 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+using Android.App;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using AndroidX.AppCompat.Widget;
+using AudioNote.Controller;
+using AudioNote.IO;
+using AudioNote.Model;
+using AudioNote.Platform.Droid;
+using AudioNote.Platform.Droid.Activities;
+using AudioNote.Platform.Droid.Services;
+using Xunit;
+
+using Color = System.Drawing.Color;
+
+using Activity = Android.App.Activity;
+
+namespace AudioNote.Tests
+{
+	/// <summary>
+	/// Issue 9: a new recording, from the main screen's record button to the saved file, through the screens as the
+	/// app joins them. In the microphone collection: the microphone stand-in's WAV file is a process-wide setting.
+	/// </summary>
+	[Collection("Microphone")]
+	public class RecordTests
+	{
+		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
+		[DllImport("libc", EntryPoint = "setenv")]
+		static extern int SetEnv(string name, string value, int overwrite);
+
+		static void Pump(Func<bool> done, int timeoutMs = 20000)
+		{
+			var clock = Stopwatch.StartNew();
+			do
+			{
+				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
+				Looper.MainLooper.RunPending();
+				Thread.Sleep(10);
+			}
+			while (!done());
+		}
+
+		static void Wait(int ms)
+		{
+			var clock = Stopwatch.StartNew();
+			Pump(() => clock.ElapsedMilliseconds >= ms);
+		}
+
+		/// <summary>
+		/// A finger down and up on a view, as the touch screen delivers it.
+		/// </summary>
+		static void Touch(Android.Views.View view)
+		{
+			long now = System.Environment.TickCount64;
+			view.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 1, 1, 0));
+			view.DispatchTouchEvent(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, 1, 1, 0));
+		}
+
+		/// <summary>
+		/// Chooses an item of the record screen's toolbar.
+		/// </summary>
+		static void Choose(Activity screen, int itemId)
+		{
+			IMenuItem item = screen.FindViewById<ActionMenuView>(Resource.Id.actionMenuView).Menu.FindItem(itemId);
+			Assert.True(item.IsEnabled);
+			((Android.Views.MenuItem)item).PerformClick();
+		}
+
+		/// <summary>
+		/// Writes a 16 kHz mono WAV for the microphone: speech-like bursts (a warbling tone) of 700 ms, each followed
+		/// by 500 ms of silence.
+		/// </summary>
+		static string MakeMicWav(int seconds)
+		{
+			const int rate = 16000;
+			short[] samples = new short[rate * seconds];
+			for (int i = 0; i < samples.Length; i++)
+			{
+				int inBurst = i % (rate * 12 / 10);
+				double t = (double)i / rate;
+				samples[i] = inBurst < rate * 7 / 10 ? (short)(9000 * Math.Sin(2 * Math.PI * (300 + 80 * Math.Sin(2 * Math.PI * 5 * t)) * t)) : (short)0;
+			}
+			string path = Path.Combine(Path.GetTempPath(), "an-rec-mic-" + Guid.NewGuid().ToString("N") + ".wav");
+			using (var w = new BinaryWriter(File.Create(path)))
+			{
+				w.Write("RIFF".ToCharArray());
+				w.Write(36 + samples.Length * 2);
+				w.Write("WAVEfmt ".ToCharArray());
+				w.Write(16);
+				w.Write((short)1);
+				w.Write((short)1);
+				w.Write(rate);
+				w.Write(rate * 2);
+				w.Write((short)2);
+				w.Write((short)16);
+				w.Write("data".ToCharArray());
+				w.Write(samples.Length * 2);
+				foreach (short s in samples)
+				{
+					w.Write(s);
+				}
+			}
+			return path;
+		}
+
+		static Document ReadDocument(string path)
+		{
+			var doc = new Document();
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				file.BeginReadDocument()?.StartSync();
+				file.EndReadDocument(doc);
+			}
+			return doc;
+		}
+
+		[Fact]
+		public void RecordButton_RecordColourSectionBreakStopAndSave_SavesTheRecordingInProjectsAndShowsItSaved()
+		{
+			string mic = MakeMicWav(12);
+			SetEnv("ZENREZA_MIC_WAV", mic, 1);
+			if (AppControllerBase.SharedInstance == null)
+			{
+				Device.StartApplication(typeof(MainApplication));
+			}
+			AppControllerBase app = AppControllerBase.SharedInstance;
+			string title = "Optics " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			Activity main = Device.Launch(typeof(MainActivity));
+			Pump(() => true);
+
+			Touch(main.FindViewById<RelativeLayout>(Resource.Id.toolbarRecordBtn));
+			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
+			Activity screen = Device.CurrentActivity;
+			Assert.IsType<RecordActivity>(screen);
+			Assert.True(Device.Services.ContainsKey(typeof(RecorderService)));
+			Assert.True(Device.Notifications.ContainsKey(int.MaxValue));
+			ANRecordScreenController recording = app.CurrentRecording;
+			string recoveryFile = recording.DocFilePath;
+			Wait(2500);
+			Assert.NotEqual("0:00:00", screen.FindViewById<TextView>(Resource.Id.MainActivityTimeDisplay).Text);
+			Choose(screen, Resource.Id.Action_InsertSectionBreak);
+			ListView colours = screen.FindViewById<ListView>(Resource.Id.RightPane_Tags_ListView);
+			colours.PerformItemClick(colours.GetChildAt(1), 1, 1);
+			Color review = recording.Document.ColourKey.ChunkColours[1].Colour;
+			Wait(3000);
+			Choose(screen, Resource.Id.Action_RecordStop);
+
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Activity finish = Device.CurrentActivity;
+			finish.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			finish.FindViewById<EditText>(Resource.Id.NoteModuleEditText).Text = "Physics";
+			finish.FindViewById<EditText>(Resource.Id.NoteLecturerEditText).Text = "Dr Snell";
+			Device.Back();
+			Pump(() => Device.CurrentActivity is SavedRecordingActivity);
+
+			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			Assert.False(File.Exists(recoveryFile));
+			Device.Back();
+			Pump(() => Device.CurrentActivity is MainActivity);
+			ListView files = Device.CurrentActivity.FindViewById<ListView>(Resource.Id.fileManListView);
+			Assert.Contains(Enumerable.Range(0, files.ChildCount), i => files.GetChildAt(i).FindViewById<TextView>(Resource.Id.title)?.Text == title);
+
+			Document doc = ReadDocument(saved);
+			Assert.Equal(title, doc.Metadata.Title);
+			Assert.Equal("Physics", doc.Metadata.Module);
+			Assert.Equal("Dr Snell", doc.Metadata.Lecturer);
+			Assert.Equal(2, doc.Sections.Count);
+			Assert.All(doc.Sections, s => Assert.Contains(s.Chunks, c => !c.IsSilenceChunk));
+			Assert.All(doc.Sections[0].Chunks, c => Assert.True(c.IsDefaultColour));
+			Assert.All(doc.Sections[1].Chunks, c => Assert.Equal(review, c.OptColour.Colour));
+			TimeUnit end = TimeUnit.Zero;
+			foreach (Chunk chunk in doc.AllChunks)
+			{
+				Assert.Equal(end, chunk.AudioSegment.Offset);
+				Assert.Equal(chunk.TotalLength, chunk.AudioSegment.Length);
+				end += chunk.TotalLength;
+			}
+			Assert.InRange(end.Seconds, 5, 7);
+			var audio = (EmbeddedAudioStore)doc.AllChunks[0].AudioSegment.AudioStore;
+			using (var wav = new BinaryReader(File.OpenRead(audio.TempFilePath)))
+			{
+				wav.BaseStream.Position = 22;
+				int channels = wav.ReadInt16();
+				int rate = wav.ReadInt32();
+				Assert.InRange((wav.BaseStream.Length - 44) / (2.0 * channels * rate), end.Seconds - 0.2, end.Seconds + 0.2);
+			}
+			foreach (Activity activity in Device.Activities.Reverse().ToList())
+			{
+				activity.Finish();
+			}
+			Pump(() => true);
+			File.Delete(mic);
+		}
+	}
+}
