@@ -31,6 +31,31 @@ namespace AudioNote.Tests
 			Assert.NotNull(View("Email_EditText"));
 			Assert.NotNull(View("Pin_EditText"));
 			Assert.NotNull(View("Login_Button"));
+			Assert.Equal(ViewStates.Gone, View("AccessExpired_Button").Visibility);
+		}
+
+		[Fact]
+		public void Splash_WithALicenceThatDoesNotValidate_OpensLoginWithTheAccessExpiredHelp()
+		{
+			StartApp();
+			// A licence whose signature is not the maker's (and long expired).
+			string licenceFile = new AudioNote.Controller.ActivationController().LicenceFilePath;
+			File.WriteAllText(licenceFile, "{\"SignedLicenceCore\":{\"MachineHash\":\"0\",\"ExpiryDate\":\"20200101\",\"LicenceType\":1,\"Signature\":\"AAAA\"}}");
+			try
+			{
+				Device.Launch(Device.MainLauncher);
+				Device.RunUiLoop(true);
+
+				Assert.IsType<LoginActivity>(Device.CurrentActivity);
+				Assert.Equal(ViewStates.Visible, View("AccessExpired_Button").Visibility);
+				View("AccessExpired_Button").PerformClick();
+				Device.RunUiLoop(true);
+				Assert.IsType<WebActivity>(Device.CurrentActivity);
+			}
+			finally
+			{
+				File.Delete(licenceFile);
+			}
 		}
 
 		[Fact]
