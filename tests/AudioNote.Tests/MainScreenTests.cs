@@ -14,6 +14,7 @@ using AudioNote.IO;
 using AudioNote.Model;
 using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Activities;
+using AudioNote.Util;
 using Xunit;
 
 using Activity = Android.App.Activity;
@@ -221,6 +222,31 @@ namespace AudioNote.Tests
 			{
 				Close(main);
 				app.DocFileMgr.DeleteFile(path);
+			}
+		}
+		[Fact]
+		public void HelpBanner_NoThanks_HidesItAndTheSavedPreferenceKeepsItHiddenAfterARestart()
+		{
+			StartApp();
+			Preferences.SharedInstance.ZenrezaRec.HelpNotificationDismissed = false;
+			MainActivity main = ShowMainScreen(), restarted = null;
+			try
+			{
+				Android.Views.View banner = main.FindViewById(Resource.Id.helpNotificationLayout);
+				Assert.Equal(Android.Views.ViewStates.Visible, banner.Visibility);
+				Assert.True(main.FindViewById(Resource.Id.dontWantBtn).PerformClick());
+				Assert.Equal(Android.Views.ViewStates.Gone, banner.Visibility);
+
+				var saved = new Preferences();
+				Assert.True(saved.Load());
+				Assert.True(saved.ZenrezaRec.HelpNotificationDismissed);
+				Close(main);
+				restarted = ShowMainScreen();
+				Assert.Equal(Android.Views.ViewStates.Gone, restarted.FindViewById(Resource.Id.helpNotificationLayout).Visibility);
+			}
+			finally
+			{
+				Close(restarted ?? main);
 			}
 		}
 	}
