@@ -1,9 +1,14 @@
+using System;
 using System.IO;
 using System.Linq;
 
 using Android.App;
 using Android.OS;
 using Android.Views;
+using Android.Widget;
+using AudioNote.Controller;
+using AudioNote.IO;
+using AudioNote.Util;
 using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Activities;
 using Xunit;
@@ -11,7 +16,8 @@ using Xunit;
 namespace AudioNote.Tests
 {
 	/// <summary>
-	/// The app's start, as the host plays it: the Application, then the launcher activity (or one named, as a try may).
+	/// The app's start and its screens, as the host plays them: the Application, then the launcher activity (or one
+	/// named, as a try may), then taps and typing.
 	/// The device's UI loop is one for the process, and the audio tests' players tick on it too: so these tests run in
 	/// their collection, one at a time.
 	/// </summary>
@@ -39,7 +45,7 @@ namespace AudioNote.Tests
 		{
 			StartApp();
 			// A licence whose signature is not the maker's (and long expired).
-			string licenceFile = new AudioNote.Controller.ActivationController().LicenceFilePath;
+			string licenceFile = new ActivationController().LicenceFilePath;
 			File.WriteAllText(licenceFile, "{\"SignedLicenceCore\":{\"MachineHash\":\"0\",\"ExpiryDate\":\"20200101\",\"LicenceType\":1,\"Signature\":\"AAAA\"}}");
 			try
 			{
@@ -63,7 +69,7 @@ namespace AudioNote.Tests
 		{
 			StartApp();
 			// No interrupted recording to bring back (a recording another test left would open over the list).
-			string recoveryFile = AudioNote.Controller.AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
+			string recoveryFile = AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
 			if (recoveryFile != null)
 			{
 				File.Delete(recoveryFile);
@@ -76,6 +82,88 @@ namespace AudioNote.Tests
 			Assert.Equal(ViewStates.Visible, View("toolbarRecordBtn").Visibility);
 			Assert.Equal(ViewStates.Visible, View("transferBtn").Visibility);
 			Assert.Equal(ViewStates.Visible, View("settingsBtn").Visibility);
+		}
+
+		[Fact]
+		public void ColourKeys_NewKeyWithANameAndAChunkColour_JoinsTheColourKeys()
+		{
+			StartApp();
+			var templates = Preferences.SharedInstance.ColourTemplates;
+			int count = templates.Count;
+			var keysScreen = Device.Launch(typeof(ColourTemplatesActivity));
+			Device.RunUiLoop(true);
+
+			keysScreen.PerformOptionsItemSelected(keysScreen.OptionsMenu.FindItem(Resource.Id.colourTemplatesMenuNew));
+			Device.RunUiLoop(true);
+			Assert.IsType<EditColourTemplateActivity>(Device.CurrentActivity);
+			((EditText)View("colourTemplateNameEditText")).Text = "Seminar";
+			var colours = (ListView)View("colourTemplateColoursListView");
+			colours.PerformItemClick(colours.GetChildAt(0), 0, 0);
+			Android.Views.View entryEditor = Device.Dialogs.Last().ContentView;
+			entryEditor.FindViewById<EditText>(Resource.Id.colourEntryLabelEditText).Text = "Key point";
+			entryEditor.FindViewById(Resource.Id.colourEntryPaletteButton).PerformClick();
+			Device.Back();
+			Device.RunUiLoop(true);
+
+			int index = templates.FindByName("Seminar");
+			try
+			{
+				Assert.Same(keysScreen, Device.CurrentActivity);
+				Assert.Equal(count + 1, templates.Count);
+				Assert.Equal("Key point", Assert.Single(templates[index].ChunkColours).Label);
+			}
+			finally
+			{
+				if (index >= 0)
+				{
+					templates.RemoveAt(index);
+				}
+			}
+		}
+
+		[Fact]
+		public void AnnotationSettings_AnotherColourKeyChosen_GoesToTheRecording()
+		{
+			StartApp();
+			AppControllerBase app = AppControllerBase.SharedInstance;
+			string[] savedBefore = Directory.GetFiles(app.DocFileMgr.SavedDocsDir);
+			app.StartNewRecording();
+			WaitUntil(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
+			ANRecordScreenController recording = app.CurrentRecording;
+
+			recording.AnnotationSettingsBtn.PerformAction();
+			Device.RunUiLoop(true);
+			Assert.IsType<AnnotationSettingsActivity>(Device.CurrentActivity);
+			var keys = (ListView)View("annotationColourKeysListView");
+			keys.PerformItemClick(keys.GetChildAt(1), 1, 1);
+			Device.Back();
+			Device.RunUiLoop(true);
+
+			Assert.IsType<RecordActivity>(Device.CurrentActivity);
+			Assert.Equal(Preferences.SharedInstance.ColourTemplates[1].Name, recording.Document.Metadata.ColourKey.Name);
+
+			recording.StopBtn.PerformAction();
+			WaitUntil(() => Device.CurrentActivity is FinishRecordingActivity);
+			Device.Back();
+			WaitUntil(() => app.CurrentRecording == null);
+			foreach (string file in Directory.GetFiles(app.DocFileMgr.SavedDocsDir).Except(savedBefore))
+			{
+				app.DocFileMgr.DeleteFile(file);
+			}
+		}
+
+		/// <summary>
+		/// Runs the UI loop until <paramref name="done"/> (the recorder and the saving run in the background).
+		/// </summary>
+		static void WaitUntil(Func<bool> done)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!done())
+			{
+				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+				Device.RunUiLoop();
+				System.Threading.Thread.Sleep(10);
+			}
 		}
 
 		/// <summary>
