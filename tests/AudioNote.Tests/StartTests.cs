@@ -74,6 +74,8 @@ namespace AudioNote.Tests
 			{
 				File.Delete(recoveryFile);
 			}
+			// Not the first launch (that one shows the intro slide show over the list).
+			Preferences.SharedInstance.Save();
 
 			Device.Launch(typeof(MainActivity));
 			Device.RunUiLoop(true);
