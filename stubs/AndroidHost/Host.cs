@@ -21,7 +21,8 @@ namespace AndroidHost
 	internal sealed class Host
 	{
 		private const string Help =
-			"commands (ID is a view's id name as the screen shows it after #; N picks the Nth view with that id, or row N of a list):\n" +
+			"commands (ID is a view's id name as the screen shows it after #, or the type name of a view without an id; N picks the Nth\n" +
+			"such view, or row N of a list):\n" +
 			"  tap ID [N]                 tap a view (a list row: its ItemClick)\n" +
 			"  longtap ID [N]             long-tap a list row (ItemLongClick)\n" +
 			"  type ID TEXT               replace a text field's text (focuses it)\n" +
@@ -236,6 +237,8 @@ namespace AndroidHost
 			}
 			List<View> found = VisibleViews(root).Where(v => Screen.IdName(v) == name).ToList();
 			if (found.Count == 0)
+				found = VisibleViews(root).Where(v => Screen.IdName(v) == null && v.GetType().Name == name).ToList();
+			if (found.Count == 0)
 			{
 				bool exists = root.FindViewById(Android.Content.Res.ResourceTable.GetIdentifier(name, "id")) != null;
 				error = exists ? name + " is not visible" : "no view " + name + " on screen";
@@ -267,9 +270,10 @@ namespace AndroidHost
 		{
 			if (!target.Enabled)
 				return Screen.Describe(target) + " is disabled";
+			float x = target.Width / 2f, y = target.Height / 2f;
 			for (View v = target; v != null; v = v.Parent as View)
 			{
-				if (Touch(v))
+				if (Touch(v, x, y))
 					return null;
 				if (v.Parent is AbsListView list)
 				{
@@ -277,14 +281,19 @@ namespace AndroidHost
 					list.PerformItemClick(v, position, list.GetItemIdAtPosition(position));
 					return null;
 				}
+				// the same point, in the parent's coordinates
+				if (v.Parent is View parent)
+				{
+					x += v.GetX() - parent.ScrollX;
+					y += v.GetY() - parent.ScrollY;
+				}
 			}
 			return "nothing takes a tap on " + Screen.Describe(target);
 		}
 
-		private static bool Touch(View v)
+		private static bool Touch(View v, float x, float y)
 		{
 			long now = Environment.TickCount64;
-			float x = v.Width / 2f, y = v.Height / 2f;
 			Func<MotionEvent, bool> dispatch = e => v is ViewGroup ? v.DispatchTouchEventToSelf(e) : v.DispatchTouchEvent(e);
 			if (!dispatch(MotionEvent.Obtain(now, now, MotionEventActions.Down, x, y, 0)))
 				return false;

@@ -179,7 +179,7 @@ namespace Android.Views
 				child.DispatchAttached(attached);
 		}
 
-		/// <summary>A plain layout: each child gets its fixed size, or the group's size for match_parent/wrap_content, stacked as the subclass arranges.</summary>
+		/// <summary>A plain layout: each child gets its fixed size, or the group's size for match_parent/wrap_content, stacked as the subclass arranges, moved by its margins.</summary>
 		protected override void OnLayout(bool changed, int l, int t, int r, int b)
 		{
 			int offset = 0;
@@ -193,10 +193,11 @@ namespace Android.Views
 				LayoutParams lp = child.LayoutParameters ?? new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
 				int w = lp.Width >= 0 ? lp.Width : r - l;
 				int h = lp.Height >= 0 ? lp.Height : lp.Height == LayoutParams.MatchParent ? b - t : Math.Min(b - t, WrapHeight(child));
-				int x = StacksHorizontally ? offset : 0;
-				int y = StacksVertically ? offset : 0;
+				MarginLayoutParams m = lp as MarginLayoutParams;
+				int x = (StacksHorizontally ? offset : 0) + (m?.LeftMargin ?? 0);
+				int y = (StacksVertically ? offset : 0) + (m?.TopMargin ?? 0);
 				child.Layout(x, y, x + w, y + h);
-				offset += StacksHorizontally ? w : StacksVertically ? h : 0;
+				offset += StacksHorizontally ? w + (m == null ? 0 : m.LeftMargin + m.RightMargin) : StacksVertically ? h + (m == null ? 0 : m.TopMargin + m.BottomMargin) : 0;
 			}
 		}
 
