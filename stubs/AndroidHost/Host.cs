@@ -32,6 +32,7 @@ namespace AndroidHost
 			"  seek ID VALUE [N]          drag a seek bar to VALUE\n" +
 			"  notification ID [ACTION]   tap notification ID, or its action (by index or title)\n" +
 			"  key play|pause|playpause|stop|next|previous   a media key\n" +
+			"  focus loss|transient|duck|gain   another app takes audio focus (for good, for a while, letting us duck) or gives it back\n" +
 			"  back                       the back key\n" +
 			"  wait MS                    let the UI loop and background jobs run for MS milliseconds\n" +
 			"  print                      print the screen\n" +
@@ -118,6 +119,7 @@ namespace AndroidHost
 				case "seek": return args.Length < 2 || !int.TryParse(args[1], out int value) ? "usage: seek ID VALUE [N]" : WithView(new[] { args[0] }.Concat(args.Skip(2)).ToArray(), 0, v => Seek(v, value));
 				case "notification": case "notify": return args.Length == 0 ? "usage: notification ID [ACTION]" : Notification(args[0], string.Join(" ", args.Skip(1)));
 				case "key": return args.Length == 0 ? "usage: key play|pause|playpause|stop|next|previous" : MediaKey(args[0]);
+				case "focus": return args.Length == 0 ? "usage: focus loss|transient|duck|gain" : Focus(args[0]);
 				case "back": return Back();
 				case "wait": return args.Length == 0 || !int.TryParse(args[0], out int ms) || ms < 0 ? "usage: wait MS" : Wait(ms);
 				case "print": case "screen": return null;
@@ -472,6 +474,25 @@ namespace AndroidHost
 				default: return "no media key " + name + " (play, pause, playpause, stop, next, previous)";
 			}
 			return Device.MediaKey(key) ? null : "no media session is active: the key goes nowhere";
+		}
+
+		/// <summary>Another app takes audio focus, or gives it back: the app's focus holder is told.</summary>
+		private static string Focus(string name)
+		{
+			Android.Media.AudioFocus change;
+			switch (name.ToLowerInvariant())
+			{
+				case "loss": change = Android.Media.AudioFocus.Loss; break;
+				case "transient": change = Android.Media.AudioFocus.LossTransient; break;
+				case "duck": change = Android.Media.AudioFocus.LossTransientCanDuck; break;
+				case "gain": change = Android.Media.AudioFocus.Gain; break;
+				default: return "no focus change " + name + " (loss, transient, duck, gain)";
+			}
+			var audio = (Android.Media.AudioManager)Application.Context.GetSystemService(Context.AudioService);
+			if (audio.FocusHolder == null)
+				return "nothing in the app holds audio focus";
+			audio.TakeFocus(change);
+			return null;
 		}
 
 		/// <summary>The back key: cancels the dialog on top, else goes to the activity as a key event (which finishes an action mode, else calls OnBackPressed).</summary>

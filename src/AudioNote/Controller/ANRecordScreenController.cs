@@ -276,6 +276,10 @@ namespace AudioNote.Controller
 			m_recordController.ChunkAdded += (s, e) => UpdateActions();
 			m_docPlayer.StateChanged += DocPlayer_StateChanged;
 			m_docPlayer.PositionUpdated += DocPlayer_PositionUpdated;
+			AudioSessionManagerBase.SharedInstance.RegisterRecorder(m_audioRecorder);
+			AudioSessionManagerBase.SharedInstance.RegisterPlayer(m_docPlayer.AudioPlayer);
+			AudioSessionManagerBase.SharedInstance.ShouldRestartRecording += AudioSession_ShouldRestartRecording;
+			AudioSessionManagerBase.SharedInstance.ShouldRestartPlayback += AudioSession_ShouldRestartPlayback;
 			m_audioView.CursorMoved += AudioView_CursorMoved;
 			m_audioView.CursorSectionChanged += AudioView_CursorSectionChanged;
 			m_textPaneController.ChunkColourChosen += TextPaneController_ChunkColourChosen;
@@ -437,6 +441,10 @@ namespace AudioNote.Controller
 			m_docPlayer.Stop();
 			m_remoteEventsMan.RemoteControlEnabled = false;
 			m_remoteEventsMan.Dispose();
+			AudioSessionManagerBase.SharedInstance.ShouldRestartRecording -= AudioSession_ShouldRestartRecording;
+			AudioSessionManagerBase.SharedInstance.ShouldRestartPlayback -= AudioSession_ShouldRestartPlayback;
+			AudioSessionManagerBase.SharedInstance.UnregisterRecorder(m_audioRecorder);
+			AudioSessionManagerBase.SharedInstance.UnregisterPlayer(m_docPlayer.AudioPlayer);
 
 			m_textPaneController.TextPaneView = null;
 			m_imagePaneController.ImagePaneView = null;
@@ -824,6 +832,28 @@ namespace AudioNote.Controller
 				m_audioView.MoveCursor(m_docPlayer.Position);
 			}
 			m_textPaneController.TimeDisplaySeconds = (int)m_docPlayer.Position.Seconds;
+		}
+
+		/// <summary>
+		/// Audio focus is back after an interruption that stopped this session's recording: records on.
+		/// </summary>
+		void AudioSession_ShouldRestartRecording(object sender, EventArgs e)
+		{
+			if (AudioSessionManagerBase.SharedInstance.InterruptedRecorder == m_audioRecorder)
+			{
+				StartRecording();
+			}
+		}
+
+		/// <summary>
+		/// Audio focus is back after an interruption that stopped this session's playback: plays on from where it stopped.
+		/// </summary>
+		void AudioSession_ShouldRestartPlayback(object sender, EventArgs e)
+		{
+			if (AudioSessionManagerBase.SharedInstance.InterruptedPlayer == m_docPlayer.AudioPlayer)
+			{
+				StartPlaying();
+			}
 		}
 
 		void AudioView_CursorMoved(object sender, EventArgs e)

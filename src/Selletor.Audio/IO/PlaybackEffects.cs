@@ -179,7 +179,7 @@ namespace AudioNote.IO
             this.voiceEffect = AudioProcessNativeMethods.VoiceEffect.None;
             this.enableMono = false;
 
-            m_prefs = AudioNote.Model.PlaybackEffectsPrefs.Create();
+            m_prefs = AudioNote.Util.Preferences.SharedInstance.PlaybackEffectsPrefs;
 			m_prefs.PropertyChanged += Prefs_PropertyChanged;
 		}
 
