@@ -152,6 +152,38 @@ namespace AudioNote.Tests
 			}
 		}
 
+		[Fact]
+		public void RecordingMenu_Delete_RemovesTheRecordingOnlyOnceConfirmed()
+		{
+			StartApp();
+			AppControllerBase app = AppControllerBase.SharedInstance;
+			string title = "Talk " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			app.StartNewRecording();
+			WaitUntil(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
+			app.CurrentRecording.StopBtn.PerformAction();
+			WaitUntil(() => Device.CurrentActivity is FinishRecordingActivity);
+			((EditText)View("NoteTitleEditText")).Text = title;
+			Device.Back();
+			WaitUntil(() => app.CurrentRecording == null);
+			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			StartApp();
+			Device.Launch(typeof(MainActivity));
+			Device.RunUiLoop(true);
+			var list = (ListView)View("fileManListView");
+			var row = Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i))
+				.First(r => r.FindViewById<TextView>(Resource.Id.title)?.Text == title && r.FindViewById(Resource.Id.info_button) != null);
+
+			row.FindViewById(Resource.Id.info_button).PerformClick();
+			Device.Dialogs.Last().ContentView.FindViewById(Resource.Id.moreMenuDelete).PerformClick();
+			Device.RunUiLoop(true);
+			Assert.True(File.Exists(saved));
+			((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);
+			Device.RunUiLoop(true);
+
+			Assert.False(File.Exists(saved));
+			Assert.Empty(Device.Dialogs);
+		}
+
 		/// <summary>
 		/// Runs the UI loop until <paramref name="done"/> (the recorder and the saving run in the background).
 		/// </summary>
