@@ -295,37 +295,99 @@ namespace AudioNote.Tests
 			return doc;
 		}
 
+		/// <summary>
+		/// Starts a new recording as the main screen's record button does, from the microphone stand-in.
+		/// </summary>
+		static ANRecordScreenController StartRecording(AppControllerBase app)
+		{
+			SetEnv("ZENREZA_MIC_WAV", MakeMicWav(8), 1);
+			app.StartNewRecording();
+			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING && Device.CurrentActivity is RecordActivity);
+			return app.CurrentRecording;
+		}
+
+		/// <summary>
+		/// Stops the recording and gives it a title on the finish screen; returns the saved file.
+		/// </summary>
+		static string StopAndSave(AppControllerBase app, ANRecordScreenController recording, string title)
+		{
+			recording.StopBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Assert.Equal(RecordController.RecordState.Stopping, recording.RecordController.State);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Back();
+			Pump(() => app.CurrentRecording == null);
+			return Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+		}
+
 		[Fact]
 		public void RecordScreen_RecordSectionBreakStop_SavesTheRecordingUnderItsTitleWithTwoSections()
 		{
-			SetEnv("ZENREZA_MIC_WAV", MakeMicWav(6), 1);
 			AppControllerBase app = StartApp();
 			string title = "Lecture " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-			app.StartNewRecording();
-			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
-			ANRecordScreenController recording = app.CurrentRecording;
+			ANRecordScreenController recording = StartRecording(app);
 			string recoveryFile = recording.DocFilePath;
 			Assert.Equal(recoveryFile, app.TryGetRecoveryFilePath());
 			Wait(1700);
 			recording.InsertSectionBreakBtn.PerformAction();
 			Assert.Equal(2, recording.Document.Sections.Count);
 			Wait(1700);
-			recording.StopBtn.PerformAction();
+			string saved = StopAndSave(app, recording, title);
 
-			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
-			Assert.Equal(RecordController.RecordState.Stopping, recording.RecordController.State);
-			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
-			Back();
-			Pump(() => app.CurrentRecording == null);
-
-			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-			Assert.True(File.Exists(saved));
 			Assert.False(File.Exists(recoveryFile));
 			Document doc = ReadDocument(saved);
 			Assert.Equal(title, doc.Metadata.Title);
 			Assert.Equal(2, doc.Sections.Count);
 			Assert.All(doc.Sections, s => Assert.Contains(s.Chunks, c => !c.IsSilenceChunk));
+			FinishActivities();
+		}
+
+		[Fact]
+		public void ContentLinks_NotesTypedWhileRecording_LinkToTheChunkBeingRecorded()
+		{
+			AppControllerBase app = StartApp();
+			ANRecordScreenController recording = StartRecording(app);
+			Wait(1100);
+			int chunksBefore = recording.Document.AllChunks.Count;
+			EditText notes = Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NotesTextView);
+			foreach (char c in "Snell law")
+			{
+				notes.Text += c;
+			}
+			Pump(() => recording.Document.AllChunks.Count > chunksBefore);
+
+			var text = recording.Document.Sections[0].NotesText;
+			Assert.Equal("Snell law", text.PlainText);
+			ContentLink link = text.Attributes.GetAttributeAtPos<ContentLink>(0);
+			Assert.NotNull(link);
+			Assert.Same(link, text.Attributes.GetAttributeAtPos<ContentLink>(6));
+			Assert.Same(link, recording.Document.AllChunks[chunksBefore].Link);
+			StopAndSave(app, recording, "Links " + Guid.NewGuid().ToString("N").Substring(0, 8));
+			FinishActivities();
+		}
+
+		[Fact]
+		public void GlanceMode_TapsWhileRecording_BreakTheSectionAndColourTheChunk()
+		{
+			AppControllerBase app = StartApp();
+			ANRecordScreenController recording = StartRecording(app);
+			recording.GlanceModeBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is GlanceModeActivity);
+			var glance = (GlanceModeActivity)Device.CurrentActivity;
+			Pump(() => glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text != "");
+			Assert.Equal("Section 1", glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text);
+
+			glance.OnSingleTap(null);
+			glance.OnDoubleTap(null);
+			Wait(300);
+
+			Assert.Equal(2, recording.Document.Sections.Count);
+			Assert.Equal("Section 2", glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text);
+			Assert.Equal(recording.GlanceModeChunkColour.Colour.ToArgb(), recording.RecordController.CurrentColour.Colour.ToArgb());
+			glance.Finish();
+			Pump(() => Device.CurrentActivity is RecordActivity);
+			StopAndSave(app, recording, "Glance " + Guid.NewGuid().ToString("N").Substring(0, 8));
 			FinishActivities();
 		}
 
