@@ -24,6 +24,7 @@ namespace AndroidHost
 			"commands (ID is a view's id name as the screen shows it after #; N picks the Nth view with that id, or row N of a list):\n" +
 			"  tap ID [N]                 tap a view (a list row: its ItemClick)\n" +
 			"  longtap ID [N]             long-tap a list row (ItemLongClick)\n" +
+			"  drop ID [N]                lift the finger of a drag (a long tap started it) over a view, or over row N of a list\n" +
 			"  type ID TEXT               replace a text field's text (focuses it)\n" +
 			"  ime ID [done|next|go|search|send]   the keyboard's action key in a field (done by default)\n" +
 			"  menu ITEM                  choose a menu item by id name or title: action mode, toolbar, options menu; 'menu up' for Up\n" +
@@ -110,6 +111,7 @@ namespace AndroidHost
 			{
 				case "tap": return WithView(args, 0, v => Tap(v));
 				case "longtap": case "long-tap": case "longpress": return WithView(args, 0, v => LongTap(v));
+				case "drop": return WithView(args, 0, v => Drop(v));
 				case "type": return args.Length < 1 ? "usage: type ID TEXT" : Type(args[0], rest.Substring(args[0].Length).Trim());
 				case "ime": return WithView(args, -1, v => Ime(v, args.Length > 1 ? args[1] : "done"));
 				case "menu": return args.Length == 0 ? "usage: menu ITEM" : Menu(rest);
@@ -304,6 +306,15 @@ namespace AndroidHost
 				}
 			}
 			return "nothing takes a long tap on " + Screen.Describe(target);
+		}
+
+		/// <summary>Drops the drag in progress at the middle of a view; a list row's drop goes to its list, at the row's place.</summary>
+		private static string Drop(View target)
+		{
+			bool dropped = target.Parent is AbsListView list
+				? list.DropDrag(target.Left - list.ScrollX + target.Width / 2f, target.Top - list.ScrollY + target.Height / 2f)
+				: target.DropDrag(target.Width / 2f, target.Height / 2f);
+			return dropped ? null : "nothing is being dragged";
 		}
 
 		private static string Type(string id, string text)

@@ -408,7 +408,7 @@ namespace AudioNote.Forms
 
 		protected ColourKey.ColourType GetColourTypeForGroupIndex(int section)
 		{
-			if (section > m_enabledColourTypes.Length)
+			if (section >= m_enabledColourTypes.Length)
 				throw new NotImplementedException();
 			return m_enabledColourTypes[section];
 		}

@@ -406,7 +406,27 @@ namespace Android.Views
 		public bool StartDragAndDrop(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
 		{
 			DragEvent e = new DragEvent(DragAction.Started, 0, 0, myLocalState, data);
+			s_drag = e;
 			RootView.DispatchDragEventToTree(e);
+			return true;
+		}
+
+		/// <summary>The drag in progress (its Started event), until it is dropped.</summary>
+		private static DragEvent s_drag;
+
+		/// <summary>
+		/// The user lifts the finger of the drag in progress over this view at (x, y) in its coordinates: the view gets
+		/// Location and Drop, then every view of its window gets Ended with the drop's result. False if no drag is in progress.
+		/// </summary>
+		public bool DropDrag(float x, float y)
+		{
+			DragEvent drag = s_drag;
+			if (drag == null)
+				return false;
+			s_drag = null;
+			DispatchDragEvent(new DragEvent(DragAction.Location, x, y, drag.LocalState, drag.ClipData));
+			bool result = DispatchDragEvent(new DragEvent(DragAction.Drop, x, y, drag.LocalState, drag.ClipData));
+			RootView.DispatchDragEventToTree(new DragEvent(DragAction.Ended, x, y, drag.LocalState, drag.ClipData) { Result = result });
 			return true;
 		}
 

@@ -18,11 +18,11 @@ namespace AudioNote.Util.Prefs
 		}
 
 		/// <summary>
-		/// Sets the state before any upgrade.
+		/// Sets the state of fresh preferences: their defaults are current, so no upgrade is pending.
 		/// </summary>
 		public void Reset()
 		{
-			IphPaidMinimalProcessingUpdated = false;
+			IphPaidMinimalProcessingUpdated = true;
 		}
 	}
 }
