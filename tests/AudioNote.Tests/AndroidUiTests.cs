@@ -15,13 +15,16 @@ using AudioNote.IO;
 using AudioNote.Model;
 using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Adapter;
+using AudioNote.Platform.Droid.Controls;
 using AudioNote.Platform.Droid.Forms;
 using AudioNote.Platform.Droid.Model;
+using AudioNote.Platform.Droid.View;
 using AudioNote.Platform.Droid.View.Mobile.Window;
 using AudioNote.Util;
 using AudioNote.View.Mobile;
 using AudioNote.View.Mobile.Window;
 using Xunit;
+using Range = AudioNote.Util.Range;
 
 namespace AudioNote.Tests
 {
@@ -188,6 +191,72 @@ namespace AudioNote.Tests
 				foreach (string path in paths)
 					manager.DeleteFile(path);
 			}
+		}
+
+		[Fact]
+		public void SlidePicker_ShowsEachPdfPageNumbered_UsedSlidesHighlighted_TapGivesTheSlide()
+		{
+			string pdf = "%PDF-1.4\n1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj\n" +
+				"2 0 obj << /Type /Pages /Kids [3 0 R 4 0 R 5 0 R] /Count 3 /MediaBox [0 0 612 792] >> endobj\n" +
+				"3 0 obj << /Type /Page /Parent 2 0 R >> endobj\n" +
+				"4 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 792 612] >> endobj\n" +
+				"5 0 obj << /Type /Page /Parent 2 0 R >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n";
+			PDFDocumentBase document = PDFDocumentBase.Create(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(pdf)));
+			List<ImageSetBase> slides = Enumerable.Range(0, document.PageCount).Select(p => ImageSetBase.Create(document, p)).ToList();
+			var recycler = LayoutInflater.From(Application.Context).Inflate(Resource.Layout.SlidePicker, null)
+				.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(Resource.Id.recyclerView);
+
+			var adapter = new SlidePickerRecyclerAdapter(slides, 300);
+			adapter.HighlightedSlidePositions = new Range(0, 2);
+			SlidePickerRecyclerAdapter.SlidePickerEventArgs picked = null;
+			adapter.ItemClicked += (sender, e) => picked = e;
+			recycler.SetAdapter(adapter);
+
+			Assert.Equal(3, recycler.ChildCount);
+			int[] heights = { 388, 232, 388 };
+			for (int i = 0; i < 3; i++)
+			{
+				Android.Views.View cell = recycler.GetChildAt(i);
+				Assert.Equal((i + 1).ToString(), cell.FindViewById<TextView>(Resource.Id.slide_number).Text);
+				Assert.Equal(i < 2 ? ViewStates.Visible : ViewStates.Gone, cell.FindViewById(Resource.Id.highlight_overlay).Visibility);
+				var bitmap = ((Android.Graphics.Drawables.BitmapDrawable)cell.FindViewById<ImageView>(Resource.Id.slide_name).Drawable).Bitmap;
+				Assert.Equal(300, bitmap.Width, 1.0);
+				Assert.Equal(heights[i], bitmap.Height, 1.0);
+			}
+			recycler.GetChildAt(2).PerformClick();
+			Assert.Equal(2, picked.Position);
+			Assert.Same(slides[2], picked.Slide);
+		}
+
+		[Fact]
+		public void ScribbleView_PenStrokeAndPinTap_BecomeAPathAndAPinWithTheirRenderers()
+		{
+			var view = LayoutInflater.From(Application.Context).Inflate(Resource.Layout.scribble, null)
+				.FindViewById<ScribbleView>(Resource.Id.scribbleScribbleView);
+			view.Layout(0, 0, 600, 900);
+			var scribble = new Scribble(new Size(view.Width, view.Height));
+			view.Controller.SetScribbleAndSlide(scribble, null);
+			view.Controller.UserInteractionEnabled = true;
+			view.Controller.UserEditingEnabled = true;
+
+			view.Controller.DrawingInstrument = new PenScribbleInstrument();
+			float[][] stroke = { new float[] { 60, 90 }, new float[] { 150, 180 }, new float[] { 240, 300 } };
+			for (int i = 0; i < stroke.Length; i++)
+			{
+				var action = i == 0 ? MotionEventActions.Down : i == stroke.Length - 1 ? MotionEventActions.Up : MotionEventActions.Move;
+				view.DispatchTouchEvent(MotionEvent.Obtain(0, i * 20, action, stroke[i][0], stroke[i][1], 0));
+			}
+			view.Controller.DrawingInstrument = new PinScribbleInstrument();
+			view.DispatchTouchEvent(MotionEvent.Obtain(100, 100, MotionEventActions.Down, 300, 450, 0));
+			view.DispatchTouchEvent(MotionEvent.Obtain(100, 120, MotionEventActions.Up, 300, 450, 0));
+
+			AttributedPath path = Assert.Single(scribble.Paths);
+			AttributedPath pin = Assert.Single(scribble.Pins);
+			// The scribble is the view's size in dp, so it keeps the touch positions, in dp.
+			Assert.Equal(stroke.Select(p => new PointF(AndroidUtils.ConvertPxToDp(p[0]), AndroidUtils.ConvertPxToDp(p[1]))), path.ControlPoints);
+			Assert.Equal(new PointF(AndroidUtils.ConvertPxToDp(300), AndroidUtils.ConvertPxToDp(450)), pin.ControlPoints[0]);
+			Assert.IsType<AttributedPathRenderer>(view.Controller.PathRenderers[path]);
+			Assert.IsType<AttributedPinRenderer>(view.Controller.PathRenderers[pin]);
 		}
 	}
 }
