@@ -1,0 +1,233 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+using Android.App;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using AudioNote.Controller;
+using AudioNote.IO;
+using AudioNote.Model;
+using AudioNote.Platform.Droid;
+using AudioNote.Platform.Droid.Activities;
+using AudioNote.Util;
+using Xunit;
+using Activity = Android.App.Activity;
+using Switch = Android.Widget.Switch;
+
+namespace AudioNote.Tests
+{
+	/// <summary>
+	/// The settings screen and the screens it opens, from the main screen as the host plays them. They share the
+	/// device's UI loop and activities with the other screen tests, so they run in their collection, one at a time;
+	/// each puts back the preferences it changed.
+	/// </summary>
+	[Collection("Microphone")]
+	public class SettingsTests
+	{
+		[Fact]
+		public void NoiseCancellationSwitchedOff_StillOffAfterARestart()
+		{
+			OpenSettings();
+			var noiseSwitch = (Switch)View("noiseCancellationSwitch");
+			bool before = noiseSwitch.Checked;
+			try
+			{
+				if (noiseSwitch.Checked)
+				{
+					noiseSwitch.PerformClick();
+				}
+				Device.Back();
+				Device.RunUiLoop(true);
+
+				// The next start of the app loads the saved preferences.
+				var restarted = new Preferences();
+				Assert.True(restarted.Load());
+				Assert.False(restarted.PlaybackEffectsPrefs.EnableNoiseCancellation);
+			}
+			finally
+			{
+				Preferences.SharedInstance.PlaybackEffectsPrefs.EnableNoiseCancellation = before;
+				Preferences.SharedInstance.Save();
+				CloseAll();
+			}
+		}
+
+		[Fact]
+		public void ColourKeyRenamedAndGivenAColour_ListShowsItAndItIsSaved()
+		{
+			string name = "Key " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			try
+			{
+				OpenEditor(0);
+				((EditText)View("colourTemplateNameEditText")).Text = name;
+				var colours = (ListView)View("colourTemplateColoursListView");
+				int newColourRow = Preferences.SharedInstance.ColourTemplates[0].ChunkColours.Count;
+				TapRow(colours, newColourRow);
+				Android.Views.View entryEditor = Device.Dialogs.Last().ContentView;
+				entryEditor.FindViewById<EditText>(Resource.Id.colourEntryLabelEditText).Text = "Later";
+				entryEditor.FindViewById<LinearLayout>(Resource.Id.colourEntryPaletteLayout).GetChildAt(0).PerformClick();
+				Device.Back();
+				Device.RunUiLoop(true);
+
+				Assert.IsType<ColourTemplatesActivity>(Device.CurrentActivity);
+				var templates = (ListView)View("colourTemplatesListView");
+				Assert.Equal(name, templates.GetChildAt(0).FindViewById<TextView>(Resource.Id.templateHeading).Text);
+				Device.Back();
+				Device.Back();
+				Device.RunUiLoop(true);
+
+				var restarted = new Preferences();
+				restarted.Load();
+				Assert.Equal(name, restarted.ColourTemplates[0].Name);
+				Assert.Equal("Later", restarted.ColourTemplates[0].ChunkColours.Last().Label);
+			}
+			finally
+			{
+				Preferences.SharedInstance.ResetColourTemplates(true);
+				Preferences.SharedInstance.Save();
+				CloseAll();
+			}
+		}
+
+		[Fact]
+		public void ColourKeyGivenTheNameOfAnother_IsRefusedWithTheCodesMessage()
+		{
+			try
+			{
+				OpenEditor(0);
+				string otherName = Preferences.SharedInstance.ColourTemplates[1].Name;
+				((EditText)View("colourTemplateNameEditText")).Text = otherName;
+				int toasts = Device.Toasts.Count;
+
+				Device.Back();
+				Device.RunUiLoop(true);
+
+				Assert.IsType<EditColourTemplateActivity>(Device.CurrentActivity);
+				Assert.Equal(otherName + " already exists! Please choose a unique name.", Device.Toasts.Skip(toasts).Single().Text);
+				Assert.NotEqual(otherName, Preferences.SharedInstance.ColourTemplates[0].Name);
+			}
+			finally
+			{
+				CloseAll();
+			}
+		}
+
+		[Fact]
+		public void RecordingQualityHQChosen_TheNextRecordingUsesItsBitrate()
+		{
+			string title = "Quality " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			AppControllerBase app = null;
+			try
+			{
+				OpenSettings();
+				View("recordingQualityRow").PerformClick();
+				Device.RunUiLoop(true);
+				TapRow((ListView)View("recQualityListView"), 3);
+				Device.Back();
+				Device.RunUiLoop(true);
+				Assert.Equal("HQ", ((TextView)View("recordingQualityTextView")).Text);
+				Device.Back();
+				Device.RunUiLoop(true);
+
+				app = AppControllerBase.SharedInstance;
+				app.StartNewRecording();
+				Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
+				ANRecordScreenController recording = app.CurrentRecording;
+
+				Assert.Equal(48000, recording.RecordController.Recorder.Bitrate);
+
+				recording.StopBtn.PerformAction();
+				Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+				Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+				Device.Back();
+				Pump(() => app.CurrentRecording == null);
+			}
+			finally
+			{
+				Preferences.SharedInstance.RecordSettings = AudioSettings.DefaultSettings;
+				Preferences.SharedInstance.Save();
+				CloseAll();
+				if (app != null)
+				{
+					File.Delete(Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Starts the app's process as the host does (once), opens the main screen (without an interrupted recording
+		/// that would open over it) and taps its Settings button.
+		/// </summary>
+		static void OpenSettings()
+		{
+			Looper.Prepare();
+			if (!(Device.Application is MainApplication))
+			{
+				Device.StartApplication(typeof(MainApplication));
+			}
+			CloseAll();
+			string recoveryFile = AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
+			if (recoveryFile != null)
+			{
+				File.Delete(recoveryFile);
+			}
+			Device.Launch(typeof(MainActivity));
+			Device.RunUiLoop(true);
+			// The main screen's toolbar buttons act on the touch's lift.
+			Android.Views.View settingsBtn = View("settingsBtn");
+			settingsBtn.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 10, 10, 0));
+			settingsBtn.DispatchTouchEvent(MotionEvent.Obtain(0, 80, MotionEventActions.Up, 10, 10, 0));
+			Device.RunUiLoop(true);
+			Assert.IsType<SettingsActivity>(Device.CurrentActivity);
+		}
+
+		/// <summary>
+		/// Opens the colour key list from the settings and taps the key in row <paramref name="row"/>.
+		/// </summary>
+		static void OpenEditor(int row)
+		{
+			OpenSettings();
+			View("editColourTemplatesButton").PerformClick();
+			Device.RunUiLoop(true);
+			TapRow((ListView)View("colourTemplatesListView"), row);
+			Assert.IsType<EditColourTemplateActivity>(Device.CurrentActivity);
+		}
+
+		static void TapRow(ListView list, int row)
+		{
+			list.PerformItemClick(list.GetChildAt(row), row, list.GetItemIdAtPosition(row));
+			Device.RunUiLoop(true);
+		}
+
+		static void CloseAll()
+		{
+			foreach (Activity activity in Device.Activities.Reverse().ToList())
+			{
+				activity.Finish();
+			}
+			Device.RunUiLoop(true);
+		}
+
+		static void Pump(Func<bool> done, int timeoutMs = 20000)
+		{
+			var clock = Stopwatch.StartNew();
+			do
+			{
+				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
+				Looper.MainLooper.RunPending();
+				Thread.Sleep(10);
+			}
+			while (!done());
+		}
+
+		static Android.Views.View View(string idName)
+		{
+			int id = Android.Content.Res.ResourceTable.GetIdentifier(idName, "id");
+			return Device.CurrentActivity.FindViewById(id);
+		}
+	}
+}
