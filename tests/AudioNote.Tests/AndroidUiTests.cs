@@ -21,6 +21,7 @@ using AudioNote.Platform.Droid.Model;
 using AudioNote.Platform.Droid.View;
 using AudioNote.Platform.Droid.View.Mobile.Window;
 using AudioNote.Util;
+using AudioNote.Util.Prefs;
 using AudioNote.View.Mobile;
 using AudioNote.View.Mobile.Window;
 using Xunit;
@@ -289,6 +290,28 @@ namespace AudioNote.Tests
 				Assert.Equal(seconds, audioView.CursorTimeWithinSection.Seconds, 0.1);
 			}
 			Assert.Equal(2, moves);
+		}
+
+		[Fact]
+		public void ColourTemplateListAdapter_ShowsEachTemplateByNameWithItsColours_DefaultMarked()
+		{
+			_ = s_app.Value;
+			ColourTemplateList templates = Preferences.SharedInstance.ColourTemplates;
+			var activity = new Activity();
+			ListView list = activity.LayoutInflater.Inflate(Resource.Layout.colour_templates, null).FindViewById<ListView>(Resource.Id.colourTemplatesListView);
+
+			list.Adapter = new ColourTemplateListAdapter(activity, templates);
+
+			Assert.Equal(templates.Count, list.ChildCount);
+			for (int i = 0; i < templates.Count; i++)
+			{
+				Android.Views.View row = list.GetChildAt(i);
+				var colours = row.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(Resource.Id.templateList);
+				Assert.Equal(templates[i].Name, row.FindViewById<TextView>(Resource.Id.templateHeading).Text);
+				Assert.Equal(templates[i].ChunkColours.Count + templates[i].SectionBGColours.Count, colours.ChildCount);
+				Assert.Equal(templates[i].Equals(templates.DefaultTemplate) ? ViewStates.Visible : ViewStates.Gone,
+					row.FindViewById(Resource.Id.defaultIndicator).Visibility);
+			}
 		}
 	}
 }
