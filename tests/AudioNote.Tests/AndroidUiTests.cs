@@ -34,9 +34,15 @@ namespace AudioNote.Tests
 	public class AndroidUiTests
 	{
 		/// <summary>
-		/// The app's process, started once as the system starts it (preferences loaded, the app controller made).
+		/// Starts the app's process once (if no other test has), as the system does: preferences loaded, the app controller made.
 		/// </summary>
-		static readonly Lazy<Application> s_app = new Lazy<Application>(() => Device.StartApplication(typeof(MainApplication)));
+		static void StartApp()
+		{
+			if (AppControllerBase.SharedInstance == null)
+			{
+				Device.StartApplication(typeof(MainApplication));
+			}
+		}
 		[Fact]
 		public void ColourListAdapter_ListViewShowsOneRowPerChunkColourWithItsLabel()
 		{
@@ -105,7 +111,7 @@ namespace AudioNote.Tests
 					doc.Sections[s].Chunks.Add(new Chunk(segment, TimeUnit.FromSecondsDouble(0.5), TimeUnit.FromSecondsDouble(seconds), TimeUnit.FromSecondsDouble(0.5)));
 				}
 			}
-			_ = s_app.Value;
+			StartApp();
 			window = new AudioViewWindow(Application.Context);
 			window.Layout(0, 0, 1080, 240);
 
@@ -153,7 +159,7 @@ namespace AudioNote.Tests
 		[Fact]
 		public void FileManagerAdapter_ListViewShowsOneRowPerFileUnderItsMonth()
 		{
-			_ = s_app.Value;
+			StartApp();
 			DocumentFileManager manager = AppControllerBase.SharedInstance.DocFileMgr;
 			string folder = Path.Combine(Path.GetTempPath(), "an-views-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
@@ -297,7 +303,7 @@ namespace AudioNote.Tests
 		[Fact]
 		public void ColourTemplateListAdapter_ShowsEachTemplateByNameWithItsColours_DefaultMarked()
 		{
-			_ = s_app.Value;
+			StartApp();
 			ColourTemplateList templates = Preferences.SharedInstance.ColourTemplates;
 			var activity = new Activity();
 			ListView list = activity.LayoutInflater.Inflate(Resource.Layout.colour_templates, null).FindViewById<ListView>(Resource.Id.colourTemplatesListView);
