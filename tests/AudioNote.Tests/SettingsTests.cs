@@ -57,7 +57,7 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void ColourKeyRenamedAndGivenAColour_ListShowsItAndItIsSaved()
+		public void ColourKeyRenamedGivenAColourAndOneDraggedOff_ListShowsItAndItIsSaved()
 		{
 			string name = "Key " + Guid.NewGuid().ToString("N").Substring(0, 6);
 			try
@@ -70,6 +70,9 @@ namespace AudioNote.Tests
 				Android.Views.View entryEditor = Device.Dialogs.Last().ContentView;
 				entryEditor.FindViewById<EditText>(Resource.Id.colourEntryLabelEditText).Text = "Later";
 				entryEditor.FindViewById<LinearLayout>(Resource.Id.colourEntryPaletteLayout).GetChildAt(0).PerformClick();
+				string removed = Preferences.SharedInstance.ColourTemplates[0].ChunkColours[0].Label;
+				colours.PerformItemLongClick(colours.GetChildAt(0), 0, 0);
+				View("colourTemplateRemoveDropTarget").DropDrag(10, 10);
 				Device.Back();
 				Device.RunUiLoop(true);
 
@@ -84,6 +87,7 @@ namespace AudioNote.Tests
 				restarted.Load();
 				Assert.Equal(name, restarted.ColourTemplates[0].Name);
 				Assert.Equal("Later", restarted.ColourTemplates[0].ChunkColours.Last().Label);
+				Assert.DoesNotContain(restarted.ColourTemplates[0].ChunkColours, c => c.Label == removed);
 			}
 			finally
 			{
@@ -160,7 +164,7 @@ namespace AudioNote.Tests
 
 		/// <summary>
 		/// Starts the app's process as the host does (once), opens the main screen (without an interrupted recording
-		/// that would open over it) and taps its Settings button.
+		/// that would open over it, or the first launch's slide show) and taps its Settings button.
 		/// </summary>
 		static void OpenSettings()
 		{
@@ -175,7 +179,13 @@ namespace AudioNote.Tests
 			{
 				File.Delete(recoveryFile);
 			}
-			Device.Launch(typeof(MainActivity));
+			Activity main = Device.Launch(typeof(MainActivity));
+			Device.RunUiLoop(true);
+			// A first launch's intro slide show opens over it.
+			foreach (Activity above in Device.Activities.SkipWhile(a => a != main).Skip(1).Reverse().ToList())
+			{
+				above.Finish();
+			}
 			Device.RunUiLoop(true);
 			// The main screen's toolbar buttons act on the touch's lift.
 			Android.Views.View settingsBtn = View("settingsBtn");

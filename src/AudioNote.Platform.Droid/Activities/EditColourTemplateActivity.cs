@@ -51,6 +51,16 @@ namespace AudioNote.Platform.Droid.Activities
 			coloursListView.Adapter = m_colourListAdapter;
 			coloursListView.ItemClick += m_colourListAdapter.HandleListItemClicked;
 
+			// While a colour is dragged, dropping it here removes it from the key (the list puts it back on any other drop).
+			var removeDropTarget = FindViewById<TextView>(Resource.Id.colourTemplateRemoveDropTarget);
+			removeDropTarget.SetOnDragListener(new RemoveDropTarget());
+			m_colourListController.DragStarted += (sender, e) => removeDropTarget.Visibility = ViewStates.Visible;
+			m_colourListController.DragEnded += (sender, e) =>
+			{
+				removeDropTarget.Visibility = ViewStates.Gone;
+				m_colourListAdapter.NotifyDataSetChanged();
+			};
+
 			m_controller.OriginalColourKey = colourKey;
 			m_controller.ColourKey = colourKey;
 			m_controller.ColourListController = m_colourListController;
@@ -84,6 +94,17 @@ namespace AudioNote.Platform.Droid.Activities
 			result.PutExtra(BundleKeys.IsDefault_bool, m_controller.IsDefault);
 			SetResult(Result.Ok, result);
 			Finish();
+		}
+
+		/// <summary>
+		/// Takes the dragged colour: a drop here is handled, so the list doesn't put the colour back.
+		/// </summary>
+		class RemoveDropTarget : Java.Lang.Object, Android.Views.View.IOnDragListener
+		{
+			public bool OnDrag(Android.Views.View v, DragEvent e)
+			{
+				return true;
+			}
 		}
 
 		#region IEditColourTemplateScreen
