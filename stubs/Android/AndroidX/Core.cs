@@ -1,5 +1,9 @@
 // Stand-in for AndroidX's androidx.core (Xamarin binding): ContextCompat, ActivityCompat, NotificationCompat, FileProvider, DrawableCompat.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -31,15 +35,67 @@ namespace AndroidX.Core.Content
 		}
 	}
 
-	/// <summary>Gives content:// URIs for the app's files: content://&lt;authority&gt;/root/&lt;absolute path&gt;.</summary>
+	/// <summary>
+	/// Gives content:// URIs for the app's files as the provider the manifest declares for the authority does: its
+	/// FILE_PROVIDER_PATHS resource names folders (files-path, cache-path, external-files-path...), and a file's URI is
+	/// content://&lt;authority&gt;/&lt;the folder's name&gt;/&lt;the file's path below it&gt;.
+	/// </summary>
 	public class FileProvider : ContentProvider
 	{
+		private static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
+
 		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
 		{
-			string path = file.AbsolutePath.Replace('\\', '/');
-			if (!path.StartsWith("/", StringComparison.Ordinal))
-				path = "/" + path;
-			return Android.Net.Uri.Parse("content://" + authority + "/root" + Uri.EscapeUriString(path));
+			string path = Path.GetFullPath(file.AbsolutePath);
+			foreach (KeyValuePair<string, string> root in Roots(context, authority))
+			{
+				string dir = Path.GetFullPath(root.Value).TrimEnd('/') + "/";
+				if (path.StartsWith(dir, StringComparison.Ordinal))
+				{
+					string rest = string.Join("/", path.Substring(dir.Length).Split('/').Select(Uri.EscapeDataString));
+					return Android.Net.Uri.Parse("content://" + authority + "/" + Uri.EscapeDataString(root.Key) + "/" + rest);
+				}
+			}
+			throw new ArgumentException("Failed to find configured root that contains " + path);
+		}
+
+		/// <summary>The file a URI from <see cref="GetUriForFile"/> stands for, or null if it isn't one.</summary>
+		internal static string GetFilePath(Context context, Android.Net.Uri uri)
+		{
+			string[] parts = uri.Path.TrimStart('/').Split('/', 2);
+			if (parts.Length < 2)
+				return null;
+			foreach (KeyValuePair<string, string> root in Roots(context, uri.Authority))
+			{
+				if (root.Key == parts[0])
+					return Path.Combine(root.Value, parts[1]);
+			}
+			return null;
+		}
+
+		/// <summary>The named folders of the manifest's provider for the authority (none if it declares none).</summary>
+		private static IEnumerable<KeyValuePair<string, string>> Roots(Context context, string authority)
+		{
+			XDocument manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
+			XElement provider = manifest.Descendants("provider").FirstOrDefault(p => (string)p.Attribute(AndroidNs + "authorities") == authority);
+			string paths = (string)provider?.Elements("meta-data").FirstOrDefault(m => (string)m.Attribute(AndroidNs + "name") == "android.support.FILE_PROVIDER_PATHS")?.Attribute(AndroidNs + "resource");
+			if (paths == null)
+				yield break;
+			foreach (XElement e in XDocument.Load(ResourceTable.GetFilePath(ResourceTable.GetIdentifier(paths))).Root.Elements())
+			{
+				Java.IO.File dir;
+				switch (e.Name.LocalName)
+				{
+					case "root-path": dir = new Java.IO.File("/"); break;
+					case "files-path": dir = context.FilesDir; break;
+					case "cache-path": dir = context.CacheDir; break;
+					case "external-path": dir = Android.OS.Environment.ExternalStorageDirectory; break;
+					case "external-files-path": dir = context.GetExternalFilesDir(null); break;
+					case "external-cache-path": dir = context.ExternalCacheDir; break;
+					default: continue;
+				}
+				yield return new KeyValuePair<string, string>((string)e.Attribute("name"), Path.Combine(dir.AbsolutePath, (string)e.Attribute("path") ?? ""));
+			}
 		}
 	}
 }

@@ -20,8 +20,8 @@ namespace Android.Content
 				if (m_inserted.TryGetValue(uri.ToString(), out string path))
 					return path;
 			}
-			if (uri.Scheme == "content" && uri.Path.StartsWith("/root/", StringComparison.Ordinal))
-				return uri.Path.Substring("/root".Length);
+			if (uri.Scheme == "content")
+				return AndroidX.Core.Content.FileProvider.GetFilePath(Android.App.Application.Context, uri) ?? uri.Path;
 			return uri.Path;
 		}
 
