@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Android.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
@@ -224,6 +225,36 @@ namespace AudioNote.Tests
 				app.DocFileMgr.DeleteFile(path);
 			}
 		}
+		[Fact]
+		public void Share_FromARowsMenu_SendsTheFileByItsFileProviderUri()
+		{
+			AppControllerBase app = StartApp();
+			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string path = SaveRecording(app, "Shared" + tag, new DateTime(2019, 8, 9, 16, 0, 0));
+			MainActivity main = ShowMainScreen();
+			try
+			{
+				ListView list = main.FindViewById<ListView>(Resource.Id.fileManListView);
+				Android.Views.View row = Enumerable.Range(0, list.ChildCount).Select(list.GetChildAt)
+					.Single(r => r.FindViewById<TextView>(Resource.Id.title)?.Text == "Shared" + tag);
+				int started = Device.StartedIntents.Count;
+				Assert.True(row.FindViewById(Resource.Id.info_button).PerformClick());
+				Assert.True(Device.Dialogs.Last().ContentView.FindViewById(Resource.Id.moreMenuShare).PerformClick());
+
+				Intent chooser = Device.StartedIntents.Skip(started).Single();
+				Assert.Equal(Intent.ActionChooser, chooser.Action);
+				var send = (Intent)chooser.GetParcelableExtra(Intent.ExtraIntent);
+				Assert.Equal(Intent.ActionSend, send.Action);
+				Assert.Equal("content://com.selletor.selletorrecorder.fileprovider/projects/" + Uri.EscapeDataString(Path.GetFileName(path)),
+					send.GetParcelableExtra(Intent.ExtraStream).ToString());
+			}
+			finally
+			{
+				Close(main);
+				app.DocFileMgr.DeleteFile(path);
+			}
+		}
+
 		[Fact]
 		public void HelpBanner_NoThanks_HidesItAndTheSavedPreferenceKeepsItHiddenAfterARestart()
 		{
