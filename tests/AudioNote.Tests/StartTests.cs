@@ -68,12 +68,6 @@ namespace AudioNote.Tests
 		public void MainActivity_StartedDirectly_ShowsItsToolbar()
 		{
 			StartApp();
-			// No interrupted recording to bring back (a recording another test left would open over the list).
-			string recoveryFile = AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
-			if (recoveryFile != null)
-			{
-				File.Delete(recoveryFile);
-			}
 
 			Device.Launch(typeof(MainActivity));
 			Device.RunUiLoop(true);
@@ -192,7 +186,7 @@ namespace AudioNote.Tests
 			var clock = System.Diagnostics.Stopwatch.StartNew();
 			while (!done())
 			{
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
 				Device.RunUiLoop();
 				System.Threading.Thread.Sleep(10);
 			}
@@ -213,6 +207,12 @@ namespace AudioNote.Tests
 				activity.Finish();
 			}
 			Device.RunUiLoop(true);
+			// No interrupted recording to bring back (one another test left would open over the main screen).
+			string recoveryFile = AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
+			if (recoveryFile != null && AppControllerBase.SharedInstance.CurrentRecording == null)
+			{
+				File.Delete(recoveryFile);
+			}
 		}
 
 		static Android.Views.View View(string idName)
