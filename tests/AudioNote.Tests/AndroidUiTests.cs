@@ -21,6 +21,7 @@ using AudioNote.Platform.Droid.Model;
 using AudioNote.Platform.Droid.View;
 using AudioNote.Platform.Droid.View.Mobile.Window;
 using AudioNote.Util;
+using AudioNote.Util.Prefs;
 using AudioNote.View.Mobile;
 using AudioNote.View.Mobile.Window;
 using Xunit;
@@ -33,9 +34,15 @@ namespace AudioNote.Tests
 	public class AndroidUiTests
 	{
 		/// <summary>
-		/// The app's process, started once as the system starts it (preferences loaded, the app controller made).
+		/// Starts the app's process once (if no other test has), as the system does: preferences loaded, the app controller made.
 		/// </summary>
-		static readonly Lazy<Application> s_app = new Lazy<Application>(() => Device.StartApplication(typeof(MainApplication)));
+		static void StartApp()
+		{
+			if (AppControllerBase.SharedInstance == null)
+			{
+				Device.StartApplication(typeof(MainApplication));
+			}
+		}
 		[Fact]
 		public void ColourListAdapter_ListViewShowsOneRowPerChunkColourWithItsLabel()
 		{
@@ -104,7 +111,7 @@ namespace AudioNote.Tests
 					doc.Sections[s].Chunks.Add(new Chunk(segment, TimeUnit.FromSecondsDouble(0.5), TimeUnit.FromSecondsDouble(seconds), TimeUnit.FromSecondsDouble(0.5)));
 				}
 			}
-			_ = s_app.Value;
+			StartApp();
 			window = new AudioViewWindow(Application.Context);
 			window.Layout(0, 0, 1080, 240);
 
@@ -152,7 +159,7 @@ namespace AudioNote.Tests
 		[Fact]
 		public void FileManagerAdapter_ListViewShowsOneRowPerFileUnderItsMonth()
 		{
-			_ = s_app.Value;
+			StartApp();
 			DocumentFileManager manager = AppControllerBase.SharedInstance.DocFileMgr;
 			string folder = Path.Combine(Path.GetTempPath(), "an-views-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
@@ -291,6 +298,28 @@ namespace AudioNote.Tests
 				Assert.Equal(seconds, audioView.CursorTimeWithinSection.Seconds, 0.1);
 			}
 			Assert.Equal(2, moves);
+		}
+
+		[Fact]
+		public void ColourTemplateListAdapter_ShowsEachTemplateByNameWithItsColours_DefaultMarked()
+		{
+			StartApp();
+			ColourTemplateList templates = Preferences.SharedInstance.ColourTemplates;
+			var activity = new Activity();
+			ListView list = activity.LayoutInflater.Inflate(Resource.Layout.colour_templates, null).FindViewById<ListView>(Resource.Id.colourTemplatesListView);
+
+			list.Adapter = new ColourTemplateListAdapter(activity, templates);
+
+			Assert.Equal(templates.Count, list.ChildCount);
+			for (int i = 0; i < templates.Count; i++)
+			{
+				Android.Views.View row = list.GetChildAt(i);
+				var colours = row.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(Resource.Id.templateList);
+				Assert.Equal(templates[i].Name, row.FindViewById<TextView>(Resource.Id.templateHeading).Text);
+				Assert.Equal(templates[i].ChunkColours.Count + templates[i].SectionBGColours.Count, colours.ChildCount);
+				Assert.Equal(templates[i].Equals(templates.DefaultTemplate) ? ViewStates.Visible : ViewStates.Gone,
+					row.FindViewById(Resource.Id.defaultIndicator).Visibility);
+			}
 		}
 	}
 }

@@ -207,6 +207,8 @@ namespace AudioNote.Tests
 				activity.Finish();
 			}
 			Device.RunUiLoop(true);
+			// Not the first launch (that one shows the intro slide show over the main screen).
+			Preferences.SharedInstance.Save();
 			// No interrupted recording to bring back (one another test left would open over the main screen).
 			string recoveryFile = AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
 			if (recoveryFile != null && AppControllerBase.SharedInstance.CurrentRecording == null)
