@@ -463,6 +463,29 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void EditColourKey_DuplicateNameOrNoChunkColour_SaysWhyAndStaysInTheEditor()
+		{
+			StartApp();
+			var templates = Preferences.SharedInstance.ColourTemplates;
+			int count = templates.Count;
+			Activity keysScreen = Device.Launch(typeof(ColourTemplatesActivity));
+			Pump(() => true);
+			keysScreen.PerformOptionsItemSelected(keysScreen.OptionsMenu.FindItem(Resource.Id.colourTemplatesMenuNew));
+			Pump(() => Device.CurrentActivity is EditColourTemplateActivity);
+			Activity editor = Device.CurrentActivity;
+			EditText name = editor.FindViewById<EditText>(Resource.Id.colourTemplateNameEditText);
+
+			name.Text = templates[0].Name;
+			Assert.Equal(templates[0].Name + " already exists! Please choose a unique name.", NextToast(Back));
+			name.Text = "Seminar " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			Assert.Equal("The colour key needs at least one chunk colour!", NextToast(Back));
+
+			Assert.Same(editor, Device.CurrentActivity);
+			Assert.Equal(count, templates.Count);
+			FinishActivities();
+		}
+
+		[Fact]
 		public void RecordingInfo_TitleChangedAndBack_RewritesTheFileAndRenamesItToTheNewTitle()
 		{
 			AppControllerBase app = StartApp();
