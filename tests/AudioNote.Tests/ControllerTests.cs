@@ -463,6 +463,35 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void ScribbleEditor_PinWithText_AddsTheNumberedTextToTheSectionNotesLinkedToThePin()
+		{
+			AppControllerBase app = StartApp();
+			ANRecordScreenController recording = StartRecording(app);
+			recording.RecordingScreen.StartScribbleEditor();
+			Pump(() => Device.CurrentActivity is ScribbleActivity);
+			Activity editor = Device.CurrentActivity;
+			IMenuItem pinTool = editor.FindViewById<AndroidX.AppCompat.Widget.ActionMenuView>(Resource.Id.actionMenuView).Menu.FindItem(Resource.Id.scribbleMenuPin);
+			((Android.Views.MenuItem)pinTool).PerformClick();
+			Android.Views.View scribbleView = editor.FindViewById(Resource.Id.scribbleScribbleView);
+			long now = Environment.TickCount64;
+			scribbleView.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 40, 60, 0));
+			scribbleView.DispatchTouchEvent(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, 40, 60, 0));
+			editor.FindViewById<EditText>(Resource.Id.pinText).Text = "Focal point";
+
+			string toast = NextToast(() => editor.FindViewById(Resource.Id.pinTextDoneButton).PerformClick());
+
+			Section section = recording.Document.Sections[0];
+			Assert.Equal("Label Saved to Notes View", toast);
+			Assert.Equal("1. Focal point", section.NotesText.PlainText);
+			AttributedPath pin = Assert.Single(section.Scribble.Pins);
+			Assert.Same(pin.Link, section.NotesText.Attributes.GetAttributeAtPos<ContentLink>(3));
+			editor.Finish();
+			Pump(() => Device.CurrentActivity is RecordActivity);
+			StopAndSave(app, recording, "Pins " + Guid.NewGuid().ToString("N").Substring(0, 8));
+			FinishActivities();
+		}
+
+		[Fact]
 		public void EditColourKey_DuplicateNameOrNoChunkColour_SaysWhyAndStaysInTheEditor()
 		{
 			StartApp();
