@@ -79,6 +79,8 @@ namespace AudioNote.Platform.Droid.Activities
 			if (handler != null)
 			{
 				service.FinishRecordingActivityStartedHandler = null;
+				// this screen shows the session now: the controller's alerts (a failed save) come here
+				service.RecordController.Window = this;
 				handler(this);
 			}
 		}

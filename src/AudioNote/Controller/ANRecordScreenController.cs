@@ -52,6 +52,7 @@ namespace AudioNote.Controller
 
 		IWindow m_window;
 		IRecordScreen m_recordingScreen;
+		IRecordScreen m_finishingScreen;
 		ColourKeyEntry m_glanceModeChunkColour;
 		bool m_modified;
 
@@ -420,7 +421,9 @@ namespace AudioNote.Controller
 		public void OnClosed(EventArgs e)
 		{
 			m_finishController = null;
-			var screen = m_recordingScreen;
+			// the finish screen covers the record screen, which lets go of the session meanwhile: close it too
+			var screen = m_recordingScreen ?? m_finishingScreen;
+			m_finishingScreen = null;
 
 			CleanUp();
 			screen?.CleanUp();
@@ -720,6 +723,7 @@ namespace AudioNote.Controller
 
 			if (m_recordingScreen != null)
 			{
+				m_finishingScreen = m_recordingScreen;
 				m_recordingScreen.CreateShowFinishRecordingViewController(viewController =>
 				{
 					m_finishController = new FinishRecordingController(this, viewController, true, FinishRecording_Completed);
