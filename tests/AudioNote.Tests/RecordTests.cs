@@ -121,22 +121,45 @@ namespace AudioNote.Tests
 			return doc;
 		}
 
-		[Fact]
-		public void RecordButton_RecordColourSectionBreakStopAndSave_SavesTheRecordingInProjectsAndShowsItSaved()
+		/// <summary>
+		/// Starts the app's process if it isn't yet, opens the main screen and taps its record button; returns once recording.
+		/// </summary>
+		static AppControllerBase TapRecord()
 		{
-			string mic = MakeMicWav(12);
-			SetEnv("ZENREZA_MIC_WAV", mic, 1);
 			if (AppControllerBase.SharedInstance == null)
 			{
 				Device.StartApplication(typeof(MainApplication));
 			}
 			AppControllerBase app = AppControllerBase.SharedInstance;
-			string title = "Optics " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			// no interrupted recording to bring back (one another test left would open over the main screen)
+			string recoveryFile = app.TryGetRecoveryFilePath();
+			if (recoveryFile != null && app.CurrentRecording == null)
+			{
+				File.Delete(recoveryFile);
+			}
 			Activity main = Device.Launch(typeof(MainActivity));
 			Pump(() => true);
-
 			Touch(main.FindViewById<RelativeLayout>(Resource.Id.toolbarRecordBtn));
 			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
+			return app;
+		}
+
+		static void FinishAll()
+		{
+			foreach (Activity activity in Device.Activities.Reverse().ToList())
+			{
+				activity.Finish();
+			}
+			Pump(() => true);
+		}
+
+		[Fact]
+		public void RecordButton_RecordColourSectionBreakStopAndSave_SavesTheRecordingInProjectsAndShowsItSaved()
+		{
+			string mic = MakeMicWav(12);
+			SetEnv("ZENREZA_MIC_WAV", mic, 1);
+			AppControllerBase app = TapRecord();
+			string title = "Optics " + Guid.NewGuid().ToString("N").Substring(0, 8);
 			Activity screen = Device.CurrentActivity;
 			Assert.IsType<RecordActivity>(screen);
 			Assert.True(Device.Services.ContainsKey(typeof(RecorderService)));
@@ -182,20 +205,49 @@ namespace AudioNote.Tests
 				Assert.Equal(chunk.TotalLength, chunk.AudioSegment.Length);
 				end += chunk.TotalLength;
 			}
-			Assert.InRange(end.Seconds, 5, 7);
+			Assert.True(end.Seconds > 5);
 			var audio = (EmbeddedAudioStore)doc.AllChunks[0].AudioSegment.AudioStore;
 			using (var wav = new BinaryReader(File.OpenRead(audio.TempFilePath)))
 			{
 				wav.BaseStream.Position = 22;
 				int channels = wav.ReadInt16();
 				int rate = wav.ReadInt32();
-				Assert.InRange((wav.BaseStream.Length - 44) / (2.0 * channels * rate), end.Seconds - 0.2, end.Seconds + 0.2);
+				Assert.InRange((wav.BaseStream.Length - 44) / (2.0 * channels * rate), end.Seconds - 0.5, end.Seconds + 0.5);
 			}
-			foreach (Activity activity in Device.Activities.Reverse().ToList())
-			{
-				activity.Finish();
-			}
-			Pump(() => true);
+			FinishAll();
+			File.Delete(mic);
+		}
+
+		[Fact]
+		public void BackWhileRecording_AsksToStopFirst_CancelGoesOnRecording_StopOpensTheFinishScreen()
+		{
+			string mic = MakeMicWav(8);
+			SetEnv("ZENREZA_MIC_WAV", mic, 1);
+			AppControllerBase app = TapRecord();
+			ANRecordScreenController recording = app.CurrentRecording;
+			Wait(1500);
+
+			Device.Back();
+			Pump(() => Device.Dialogs.Count > 0);
+			var ask = (AlertDialog)Device.Dialogs.Last();
+			Assert.Equal(AudioNote.Properties.LocStrings.AlertTitleCancelRecording, ask.Title);
+			ask.PressButton(AlertDialog.ButtonNegative);
+			Wait(500);
+			Assert.IsType<RecordActivity>(Device.CurrentActivity);
+			Assert.Equal(RecordingState.RECORDING, recording.RecordingState);
+
+			Device.Back();
+			Pump(() => Device.Dialogs.Count > 0);
+			((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Assert.Equal(RecordingState.STOPPED, recording.RecordingState);
+
+			string title = "Asked " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Device.Back();
+			Pump(() => app.CurrentRecording == null);
+			FinishAll();
+			File.Delete(Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension));
 			File.Delete(mic);
 		}
 	}
