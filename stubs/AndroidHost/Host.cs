@@ -21,9 +21,11 @@ namespace AndroidHost
 	internal sealed class Host
 	{
 		private const string Help =
-			"commands (ID is a view's id name as the screen shows it after #, or its tag; N picks the Nth view with that id, or row N of a list):\n" +
+			"commands (ID is a view's id name as the screen shows it after #, or its tag, or the type name of a view without an id;\n" +
+			"N picks the Nth such view, or row N of a list):\n" +
 			"  tap ID [N]                 tap a view (a list row: its ItemClick)\n" +
 			"  longtap ID [N]             long-tap a list row (ItemLongClick)\n" +
+			"  drop ID [N]                lift the finger of a drag (a long tap started it) over a view, or over row N of a list\n" +
 			"  pull ID                    pull a refresh layout down (pull to refresh)\n" +
 			"  type ID TEXT               replace a text field's text (focuses it)\n" +
 			"  ime ID [done|next|go|search|send]   the keyboard's action key in a field (done by default)\n" +
@@ -32,6 +34,7 @@ namespace AndroidHost
 			"  seek ID VALUE [N]          drag a seek bar to VALUE\n" +
 			"  notification ID [ACTION]   tap notification ID, or its action (by index or title)\n" +
 			"  key play|pause|playpause|stop|next|previous   a media key\n" +
+			"  focus loss|transient|duck|gain   another app takes audio focus (for good, for a while, letting us duck) or gives it back\n" +
 			"  back                       the back key\n" +
 			"  wait MS                    let the UI loop and background jobs run for MS milliseconds\n" +
 			"  print                      print the screen\n" +
@@ -111,6 +114,7 @@ namespace AndroidHost
 			{
 				case "tap": return WithView(args, 0, v => Tap(v));
 				case "longtap": case "long-tap": case "longpress": return WithView(args, 0, v => LongTap(v));
+				case "drop": return WithView(args, 0, v => Drop(v));
 				case "pull": return WithView(args, -1, v => Pull(v));
 				case "type": return args.Length < 1 ? "usage: type ID TEXT" : Type(args[0], rest.Substring(args[0].Length).Trim());
 				case "ime": return WithView(args, -1, v => Ime(v, args.Length > 1 ? args[1] : "done"));
@@ -119,6 +123,7 @@ namespace AndroidHost
 				case "seek": return args.Length < 2 || !int.TryParse(args[1], out int value) ? "usage: seek ID VALUE [N]" : WithView(new[] { args[0] }.Concat(args.Skip(2)).ToArray(), 0, v => Seek(v, value));
 				case "notification": case "notify": return args.Length == 0 ? "usage: notification ID [ACTION]" : Notification(args[0], string.Join(" ", args.Skip(1)));
 				case "key": return args.Length == 0 ? "usage: key play|pause|playpause|stop|next|previous" : MediaKey(args[0]);
+				case "focus": return args.Length == 0 ? "usage: focus loss|transient|duck|gain" : Focus(args[0]);
 				case "back": return Back();
 				case "wait": return args.Length == 0 || !int.TryParse(args[0], out int ms) || ms < 0 ? "usage: wait MS" : Wait(ms);
 				case "print": case "screen": return null;
@@ -238,6 +243,8 @@ namespace AndroidHost
 			}
 			List<View> found = VisibleViews(root).Where(v => Screen.IdName(v) == name || Screen.TagName(v) == name).ToList();
 			if (found.Count == 0)
+				found = VisibleViews(root).Where(v => Screen.IdName(v) == null && v.GetType().Name == name).ToList();
+			if (found.Count == 0)
 			{
 				bool exists = root.FindViewById(Android.Content.Res.ResourceTable.GetIdentifier(name, "id")) != null;
 				error = exists ? name + " is not visible" : "no view " + name + " on screen";
@@ -269,9 +276,10 @@ namespace AndroidHost
 		{
 			if (!target.Enabled)
 				return Screen.Describe(target) + " is disabled";
+			float x = target.Width / 2f, y = target.Height / 2f;
 			for (View v = target; v != null; v = v.Parent as View)
 			{
-				if (Touch(v))
+				if (Touch(v, x, y))
 					return null;
 				if (v.Parent is AbsListView list)
 				{
@@ -281,14 +289,19 @@ namespace AndroidHost
 					list.PerformItemClick(v, position, list.GetItemIdAtPosition(position));
 					return null;
 				}
+				// the same point, in the parent's coordinates
+				if (v.Parent is View parent)
+				{
+					x += v.GetX() - parent.ScrollX;
+					y += v.GetY() - parent.ScrollY;
+				}
 			}
 			return "nothing takes a tap on " + Screen.Describe(target);
 		}
 
-		private static bool Touch(View v)
+		private static bool Touch(View v, float x, float y)
 		{
 			long now = Environment.TickCount64;
-			float x = v.Width / 2f, y = v.Height / 2f;
 			Func<MotionEvent, bool> dispatch = e => v is ViewGroup ? v.DispatchTouchEventToSelf(e) : v.DispatchTouchEvent(e);
 			if (!dispatch(MotionEvent.Obtain(now, now, MotionEventActions.Down, x, y, 0)))
 				return false;
@@ -310,6 +323,15 @@ namespace AndroidHost
 				}
 			}
 			return "nothing takes a long tap on " + Screen.Describe(target);
+		}
+
+		/// <summary>Drops the drag in progress at the middle of a view; a list row's drop goes to its list, at the row's place.</summary>
+		private static string Drop(View target)
+		{
+			bool dropped = target.Parent is AbsListView list
+				? list.DropDrag(target.Left - list.ScrollX + target.Width / 2f, target.Top - list.ScrollY + target.Height / 2f)
+				: target.DropDrag(target.Width / 2f, target.Height / 2f);
+			return dropped ? null : "nothing is being dragged";
 		}
 
 		private static string Pull(View view)
@@ -477,6 +499,25 @@ namespace AndroidHost
 				default: return "no media key " + name + " (play, pause, playpause, stop, next, previous)";
 			}
 			return Device.MediaKey(key) ? null : "no media session is active: the key goes nowhere";
+		}
+
+		/// <summary>Another app takes audio focus, or gives it back: the app's focus holder is told.</summary>
+		private static string Focus(string name)
+		{
+			Android.Media.AudioFocus change;
+			switch (name.ToLowerInvariant())
+			{
+				case "loss": change = Android.Media.AudioFocus.Loss; break;
+				case "transient": change = Android.Media.AudioFocus.LossTransient; break;
+				case "duck": change = Android.Media.AudioFocus.LossTransientCanDuck; break;
+				case "gain": change = Android.Media.AudioFocus.Gain; break;
+				default: return "no focus change " + name + " (loss, transient, duck, gain)";
+			}
+			var audio = (Android.Media.AudioManager)Application.Context.GetSystemService(Context.AudioService);
+			if (audio.FocusHolder == null)
+				return "nothing in the app holds audio focus";
+			audio.TakeFocus(change);
+			return null;
 		}
 
 		/// <summary>The back key: cancels the dialog on top, else goes to the activity as a key event (which finishes an action mode, else calls OnBackPressed).</summary>

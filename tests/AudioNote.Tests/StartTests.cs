@@ -1,9 +1,14 @@
+using System;
 using System.IO;
 using System.Linq;
 
 using Android.App;
 using Android.OS;
 using Android.Views;
+using Android.Widget;
+using AudioNote.Controller;
+using AudioNote.IO;
+using AudioNote.Util;
 using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Activities;
 using Xunit;
@@ -11,7 +16,8 @@ using Xunit;
 namespace AudioNote.Tests
 {
 	/// <summary>
-	/// The app's start, as the host plays it: the Application, then the launcher activity (or one named, as a try may).
+	/// The app's start and its screens, as the host plays them: the Application, then the launcher activity (or one
+	/// named, as a try may), then taps and typing.
 	/// The device's UI loop is one for the process, and the audio tests' players tick on it too: so these tests run in
 	/// their collection, one at a time.
 	/// </summary>
@@ -31,18 +37,37 @@ namespace AudioNote.Tests
 			Assert.NotNull(View("Email_EditText"));
 			Assert.NotNull(View("Pin_EditText"));
 			Assert.NotNull(View("Login_Button"));
+			Assert.Equal(ViewStates.Gone, View("AccessExpired_Button").Visibility);
+		}
+
+		[Fact]
+		public void Splash_WithALicenceThatDoesNotValidate_OpensLoginWithTheAccessExpiredHelp()
+		{
+			StartApp();
+			// A licence whose signature is not the maker's (and long expired).
+			string licenceFile = new ActivationController().LicenceFilePath;
+			File.WriteAllText(licenceFile, "{\"SignedLicenceCore\":{\"MachineHash\":\"0\",\"ExpiryDate\":\"20200101\",\"LicenceType\":1,\"Signature\":\"AAAA\"}}");
+			try
+			{
+				Device.Launch(Device.MainLauncher);
+				Device.RunUiLoop(true);
+
+				Assert.IsType<LoginActivity>(Device.CurrentActivity);
+				Assert.Equal(ViewStates.Visible, View("AccessExpired_Button").Visibility);
+				View("AccessExpired_Button").PerformClick();
+				Device.RunUiLoop(true);
+				Assert.IsType<WebActivity>(Device.CurrentActivity);
+			}
+			finally
+			{
+				File.Delete(licenceFile);
+			}
 		}
 
 		[Fact]
 		public void MainActivity_StartedDirectly_ShowsItsToolbar()
 		{
 			StartApp();
-			// No interrupted recording to bring back (a recording another test left would open over the list).
-			string recoveryFile = AudioNote.Controller.AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
-			if (recoveryFile != null)
-			{
-				File.Delete(recoveryFile);
-			}
 
 			Device.Launch(typeof(MainActivity));
 			Device.RunUiLoop(true);
@@ -51,6 +76,120 @@ namespace AudioNote.Tests
 			Assert.Equal(ViewStates.Visible, View("toolbarRecordBtn").Visibility);
 			Assert.Equal(ViewStates.Visible, View("transferBtn").Visibility);
 			Assert.Equal(ViewStates.Visible, View("settingsBtn").Visibility);
+		}
+
+		[Fact]
+		public void ColourKeys_NewKeyWithANameAndAChunkColour_JoinsTheColourKeys()
+		{
+			StartApp();
+			var templates = Preferences.SharedInstance.ColourTemplates;
+			int count = templates.Count;
+			var keysScreen = Device.Launch(typeof(ColourTemplatesActivity));
+			Device.RunUiLoop(true);
+
+			keysScreen.PerformOptionsItemSelected(keysScreen.OptionsMenu.FindItem(Resource.Id.colourTemplatesMenuNew));
+			Device.RunUiLoop(true);
+			Assert.IsType<EditColourTemplateActivity>(Device.CurrentActivity);
+			((EditText)View("colourTemplateNameEditText")).Text = "Seminar";
+			var colours = (ListView)View("colourTemplateColoursListView");
+			colours.PerformItemClick(colours.GetChildAt(0), 0, 0);
+			Android.Views.View entryEditor = Device.Dialogs.Last().ContentView;
+			entryEditor.FindViewById<EditText>(Resource.Id.colourEntryLabelEditText).Text = "Key point";
+			entryEditor.FindViewById(Resource.Id.colourEntryPaletteButton).PerformClick();
+			Device.Back();
+			Device.RunUiLoop(true);
+
+			int index = templates.FindByName("Seminar");
+			try
+			{
+				Assert.Same(keysScreen, Device.CurrentActivity);
+				Assert.Equal(count + 1, templates.Count);
+				Assert.Equal("Key point", Assert.Single(templates[index].ChunkColours).Label);
+			}
+			finally
+			{
+				if (index >= 0)
+				{
+					templates.RemoveAt(index);
+				}
+			}
+		}
+
+		[Fact]
+		public void AnnotationSettings_AnotherColourKeyChosen_GoesToTheRecording()
+		{
+			StartApp();
+			AppControllerBase app = AppControllerBase.SharedInstance;
+			string[] savedBefore = Directory.GetFiles(app.DocFileMgr.SavedDocsDir);
+			app.StartNewRecording();
+			WaitUntil(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
+			ANRecordScreenController recording = app.CurrentRecording;
+
+			recording.AnnotationSettingsBtn.PerformAction();
+			Device.RunUiLoop(true);
+			Assert.IsType<AnnotationSettingsActivity>(Device.CurrentActivity);
+			var keys = (ListView)View("annotationColourKeysListView");
+			keys.PerformItemClick(keys.GetChildAt(1), 1, 1);
+			Device.Back();
+			Device.RunUiLoop(true);
+
+			Assert.IsType<RecordActivity>(Device.CurrentActivity);
+			Assert.Equal(Preferences.SharedInstance.ColourTemplates[1].Name, recording.Document.Metadata.ColourKey.Name);
+
+			recording.StopBtn.PerformAction();
+			WaitUntil(() => Device.CurrentActivity is FinishRecordingActivity);
+			Device.Back();
+			WaitUntil(() => app.CurrentRecording == null);
+			foreach (string file in Directory.GetFiles(app.DocFileMgr.SavedDocsDir).Except(savedBefore))
+			{
+				app.DocFileMgr.DeleteFile(file);
+			}
+		}
+
+		[Fact]
+		public void RecordingMenu_Delete_RemovesTheRecordingOnlyOnceConfirmed()
+		{
+			StartApp();
+			AppControllerBase app = AppControllerBase.SharedInstance;
+			string title = "Talk " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			app.StartNewRecording();
+			WaitUntil(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
+			app.CurrentRecording.StopBtn.PerformAction();
+			WaitUntil(() => Device.CurrentActivity is FinishRecordingActivity);
+			((EditText)View("NoteTitleEditText")).Text = title;
+			Device.Back();
+			WaitUntil(() => app.CurrentRecording == null);
+			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			StartApp();
+			Device.Launch(typeof(MainActivity));
+			Device.RunUiLoop(true);
+			var list = (ListView)View("fileManListView");
+			var row = Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i))
+				.First(r => r.FindViewById<TextView>(Resource.Id.title)?.Text == title && r.FindViewById(Resource.Id.info_button) != null);
+
+			row.FindViewById(Resource.Id.info_button).PerformClick();
+			Device.Dialogs.Last().ContentView.FindViewById(Resource.Id.moreMenuDelete).PerformClick();
+			Device.RunUiLoop(true);
+			Assert.True(File.Exists(saved));
+			((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);
+			Device.RunUiLoop(true);
+
+			Assert.False(File.Exists(saved));
+			Assert.Empty(Device.Dialogs);
+		}
+
+		/// <summary>
+		/// Runs the UI loop until <paramref name="done"/> (the recorder and the saving run in the background).
+		/// </summary>
+		static void WaitUntil(Func<bool> done)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!done())
+			{
+				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
+				Device.RunUiLoop();
+				System.Threading.Thread.Sleep(10);
+			}
 		}
 
 		/// <summary>
@@ -68,6 +207,14 @@ namespace AudioNote.Tests
 				activity.Finish();
 			}
 			Device.RunUiLoop(true);
+			// Not the first launch (that one shows the intro slide show over the main screen).
+			Preferences.SharedInstance.Save();
+			// No interrupted recording to bring back (one another test left would open over the main screen).
+			string recoveryFile = AppControllerBase.SharedInstance.TryGetRecoveryFilePath();
+			if (recoveryFile != null && AppControllerBase.SharedInstance.CurrentRecording == null)
+			{
+				File.Delete(recoveryFile);
+			}
 		}
 
 		static Android.Views.View View(string idName)
