@@ -321,5 +321,29 @@ namespace AudioNote.Tests
 					row.FindViewById(Resource.Id.defaultIndicator).Visibility);
 			}
 		}
+
+		[Fact]
+		public void AudioView_LongSection_OnlyChunksNearTheVisibleAreaHaveViews_ScrollingMovesThem()
+		{
+			AudioViewWindow window;
+			int[] lengths = Enumerable.Repeat(10, 60).ToArray();
+			AudioView audioView = ShowInAudioViewWindow(new[] { lengths }, out window);
+			IViewElement section = audioView.SectionElements[0];
+			var sectionView = (SectionElement)section.View;
+			Func<int[]> chunksWithViews = () => Enumerable.Range(0, lengths.Length).Where(c => section.ChildElements[c].View != null).ToArray();
+
+			int[] atStart = chunksWithViews();
+			Assert.Contains(0, atStart);
+			Assert.DoesNotContain(lengths.Length - 1, atStart);
+
+			var scrollView = (ANHorizontalScrollView)((Android.Views.View)window.AudioViewContainer).Parent;
+			scrollView.ScrollTo(AndroidUtils.ConvertDpToPxInt(section.Bounds.Right) - scrollView.Width, 0);
+
+			int[] atEnd = chunksWithViews();
+			Assert.Contains(lengths.Length - 1, atEnd);
+			Assert.DoesNotContain(0, atEnd);
+			Assert.Equal(atEnd.Length, Enumerable.Range(0, sectionView.ChildCount).Count(i => sectionView.GetChildAt(i) is ChunkElement));
+			Assert.All(atEnd, c => Assert.Same(sectionView, ((Android.Views.View)section.ChildElements[c].View).Parent));
+		}
 	}
 }
