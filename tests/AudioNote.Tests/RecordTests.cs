@@ -250,5 +250,51 @@ namespace AudioNote.Tests
 			File.Delete(Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension));
 			File.Delete(mic);
 		}
+
+		[Fact]
+		public void RecordingInterrupted_OnTheNextStartTheMainScreenOpensItFromItsRecoveryFile_AndItCanBeSaved()
+		{
+			string mic = MakeMicWav(8);
+			SetEnv("ZENREZA_MIC_WAV", mic, 1);
+			AppControllerBase app = TapRecord();
+			string recoveryFile = app.CurrentRecording.DocFilePath;
+			Wait(2000);
+			Choose(Device.CurrentActivity, Resource.Id.Action_InsertSectionBreak);
+			// the process ends here: what it leaves is the recovery file as the section break wrote it
+			string leftBehind = Path.Combine(Path.GetTempPath(), "an-rec-recovery-" + Guid.NewGuid().ToString("N") + ".ran");
+			File.Copy(recoveryFile, leftBehind);
+			Choose(Device.CurrentActivity, Resource.Id.Action_RecordStop);
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			string first = "Before " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = first;
+			Device.Back();
+			Pump(() => app.CurrentRecording == null);
+			FinishAll();
+			File.Move(leftBehind, recoveryFile);
+
+			Device.Launch(typeof(MainActivity));
+			Pump(() => Device.CurrentActivity is RecordActivity && app.CurrentRecording != null);
+			ANRecordScreenController recovered = app.CurrentRecording;
+			Assert.True(recovered.IsNew);
+			Assert.False(recovered.IsInPlaybackMode);
+			Assert.Equal(2, recovered.Document.Sections.Count);
+			Assert.Contains(recovered.Document.Sections[0].Chunks, c => !c.IsSilenceChunk);
+
+			Device.Back();
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			string title = "Recovered " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Device.Back();
+			Pump(() => Device.CurrentActivity is SavedRecordingActivity);
+			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			Document doc = ReadDocument(saved);
+			Assert.False(File.Exists(recoveryFile));
+			Assert.Equal(2, doc.Sections.Count);
+			Assert.Equal(recovered.Document.Sections[0].Chunks.Count, doc.Sections[0].Chunks.Count);
+			FinishAll();
+			File.Delete(saved);
+			File.Delete(Path.Combine(app.DocFileMgr.SavedDocsDir, first + AppControllerBase.RecordDocumentFormat.Extension));
+			File.Delete(mic);
+		}
 	}
 }
