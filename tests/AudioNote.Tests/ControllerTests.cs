@@ -13,6 +13,7 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using AndroidX.AppCompat.App;
 using AudioNote.Controller;
 using AudioNote.IO;
 using AudioNote.Model;
@@ -511,6 +512,31 @@ namespace AudioNote.Tests
 
 			Assert.Same(editor, Device.CurrentActivity);
 			Assert.Equal(count, templates.Count);
+			FinishActivities();
+		}
+
+		[Fact]
+		public void MainScreenActionMode_LongTapThenDeleteConfirmed_DeletesTheRecordingAndItsRow()
+		{
+			AppControllerBase app = StartApp();
+			string title = "Old " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string path = SaveRecording(app, title);
+			app.DocFileMgr.AddOrUpdateFile(path);
+			Preferences.SharedInstance.Save();
+			var main = (AppCompatActivity)Device.Launch(typeof(MainActivity));
+			Pump(() => true);
+			ListView files = main.FindViewById<ListView>(Resource.Id.fileManListView);
+			Func<int> row = () => Enumerable.Range(0, files.ChildCount).FirstOrDefault(i => files.GetChildAt(i).FindViewById<TextView>(Resource.Id.title)?.Text == title, -1);
+			Assert.NotEqual(-1, row());
+
+			files.PerformItemLongClick(files.GetChildAt(row()), row(), files.GetItemIdAtPosition(row()));
+			((Android.Views.MenuItem)main.CurrentActionMode.Menu.FindItem(Resource.Id.al_fmanager_menu_delete)).PerformClick();
+			Pump(() => Device.Dialogs.Count > 0);
+			((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);
+			Pump(() => !File.Exists(path));
+			Pump(() => row() == -1);
+
+			Assert.Null(main.CurrentActionMode);
 			FinishActivities();
 		}
 
