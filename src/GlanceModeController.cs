@@ -260,7 +260,7 @@ namespace AudioNote.Controller
             {
                 curColour = RecordScreenController.RecordController.CurrentColour;
             }
-            if (!GlanceModeScreen.ChunkColouringIndicatorColour.Equals(curColour))
+            if (!curColour.Equals((OptionalColour)GlanceModeScreen.ChunkColouringIndicatorColour))
             {
                 // colour has changed
                 GlanceModeScreen.ChunkColouringIndicatorColour = curColour.Colour;
@@ -343,7 +343,7 @@ namespace AudioNote.Controller
         private bool CloseIfNotRecording()
         {
             if (m_recScreenController == null) return true;
-            if (m_recScreenController.RecordController.State == RecordController.RecordState.Stopping)
+            if (m_recScreenController.RecordController.State != RecordController.RecordState.Recording)
             {
                 GlanceModeScreen?.CloseGlanceMode();
                 return true;

@@ -24,6 +24,7 @@ namespace AndroidHost
 			"commands (ID is a view's id name as the screen shows it after #, or its tag, or the type name of a view without an id;\n" +
 			"N picks the Nth such view, or row N of a list):\n" +
 			"  tap ID [N]                 tap a view (a list row: its ItemClick)\n" +
+			"  doubletap ID [N]           tap a view twice in quick succession (a double tap)\n" +
 			"  longtap ID [N]             long-tap a list row (ItemLongClick)\n" +
 			"  drop ID [N]                lift the finger of a drag (a long tap started it) over a view, or over row N of a list\n" +
 			"  pull ID                    pull a refresh layout down (pull to refresh)\n" +
@@ -112,7 +113,8 @@ namespace AndroidHost
 		{
 			switch (command)
 			{
-				case "tap": return WithView(args, 0, v => Tap(v));
+				case "tap": return WithView(args, 0, v => Tap(v, Environment.TickCount64));
+				case "doubletap": case "double-tap": return WithView(args, 0, v => Tap(v, Environment.TickCount64) ?? Tap(v, Environment.TickCount64 + 150));
 				case "longtap": case "long-tap": case "longpress": return WithView(args, 0, v => LongTap(v));
 				case "drop": return WithView(args, 0, v => Drop(v));
 				case "pull": return WithView(args, -1, v => Pull(v));
@@ -272,14 +274,14 @@ namespace AndroidHost
 		/// whose Up clicks a clickable view); if the view doesn't take the touch it goes to the row of the list that holds it
 		/// (ItemClick), else to the view's parent.
 		/// </summary>
-		private string Tap(View target)
+		private string Tap(View target, long time)
 		{
 			if (!target.Enabled)
 				return Screen.Describe(target) + " is disabled";
 			float x = target.Width / 2f, y = target.Height / 2f;
 			for (View v = target; v != null; v = v.Parent as View)
 			{
-				if (Touch(v, x, y))
+				if (Touch(v, x, y, time))
 					return null;
 				if (v.Parent is AbsListView list)
 				{
@@ -296,12 +298,19 @@ namespace AndroidHost
 					y += v.GetY() - parent.ScrollY;
 				}
 			}
+			// a touch no view takes goes to the activity, as on a device
+			Activity activity = Device.CurrentActivity;
+			if (activity != null && activity.GetType().GetMethod("OnTouchEvent", new[] { typeof(MotionEvent) }).DeclaringType != typeof(Activity))
+			{
+				activity.OnTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, x, y, 0));
+				activity.OnTouchEvent(MotionEvent.Obtain(time, time + 80, MotionEventActions.Up, x, y, 0));
+				return null;
+			}
 			return "nothing takes a tap on " + Screen.Describe(target);
 		}
 
-		private static bool Touch(View v, float x, float y)
+		private static bool Touch(View v, float x, float y, long now)
 		{
-			long now = Environment.TickCount64;
 			Func<MotionEvent, bool> dispatch = e => v is ViewGroup ? v.DispatchTouchEventToSelf(e) : v.DispatchTouchEvent(e);
 			if (!dispatch(MotionEvent.Obtain(now, now, MotionEventActions.Down, x, y, 0)))
 				return false;

@@ -311,9 +311,20 @@ namespace Android.Views
 						}
 						else
 						{
+							// a single tap is confirmed once the double-tap timeout passes without a second tap
+							MotionEvent up = MotionEvent.Obtain(e);
+							m_previousUp = up;
 							if (dt != null)
-								handled |= dt.OnSingleTapConfirmed(e);
-							m_previousUp = MotionEvent.Obtain(e);
+							{
+								new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(() =>
+								{
+									if (m_previousUp == up)
+									{
+										m_previousUp = null;
+										dt.OnSingleTapConfirmed(up);
+									}
+								}, DoubleTapTimeout);
+							}
 						}
 					}
 					m_down = null;
