@@ -293,6 +293,9 @@ namespace AudioNote.Tests
 				float px = AndroidUtils.ConvertDpToPx(x), py = AndroidUtils.ConvertDpToPx(20);
 				window.DispatchTouchEvent(MotionEvent.Obtain(0, section * 1000, MotionEventActions.Down, px, py, 0));
 				window.DispatchTouchEvent(MotionEvent.Obtain(0, section * 1000 + 50, MotionEventActions.Up, px, py, 0));
+				// the tap is confirmed once the double-tap timeout has passed
+				System.Threading.Thread.Sleep(350);
+				Looper.MainLooper.RunPending();
 
 				Assert.Equal(section, audioView.CursorSection);
 				Assert.Equal(seconds, audioView.CursorTimeWithinSection.Seconds, 0.1);
