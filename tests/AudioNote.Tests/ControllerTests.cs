@@ -395,9 +395,9 @@ namespace AudioNote.Tests
 		/// <summary>
 		/// Writes a recording with two sections into the saved recordings' folder.
 		/// </summary>
-		static string SaveRecording(AppControllerBase app, string title)
+		static string SaveRecording(AppControllerBase app, string title, string path = null)
 		{
-			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			path = path ?? Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
 			var doc = new Document();
 			doc.Metadata.Title = title;
 			doc.Metadata.Lecturer = "Dr Ohm";
@@ -537,6 +537,53 @@ namespace AudioNote.Tests
 			Pump(() => row() == -1);
 
 			Assert.Null(main.CurrentActionMode);
+			FinishActivities();
+		}
+
+		[Fact]
+		public void RecordingInfo_FileChangedWhileEditing_RefusesToSaveAndKeepsTheOtherChange()
+		{
+			AppControllerBase app = StartApp();
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			string path = SaveRecording(app, "Before " + tag);
+			var intent = new Intent(Application.Context, typeof(RecordingInfoActivity));
+			intent.PutExtra(RecordingInfoActivity.BundleKeys.FilePath_String, path);
+			Activity info = Device.Launch(typeof(RecordingInfoActivity), intent);
+			Pump(() => true);
+			SaveRecording(app, "Elsewhere " + tag, path);
+
+			info.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = "After " + tag;
+			Back();
+			Pump(() => Device.Dialogs.Count > 0);
+
+			var alert = (AlertDialog)Device.Dialogs.Last();
+			Assert.Equal("Cannot Save Changes", alert.Title);
+			Assert.StartsWith("Your changes could not be saved because another app changed the recording info", alert.Message);
+			alert.PressButton(AlertDialog.ButtonNegative);
+			Pump(() => info.IsFinishing);
+			Assert.Equal("Elsewhere " + tag, ReadDocument(path).Metadata.Title);
+		}
+
+		[Fact]
+		public void Recovery_InterruptedRecording_OpensAgainOnLaunchAndClosingItUnrecordedDropsIt()
+		{
+			AppControllerBase app = StartApp();
+			string recoveryFile = app.DocFileMgr.GetNewFilePath(AppControllerBase.RecordDocumentFormat.Extension);
+			Directory.CreateDirectory(Path.GetDirectoryName(recoveryFile));
+			SaveRecording(app, "Interrupted", recoveryFile);
+			Preferences.SharedInstance.Save();
+
+			Device.Launch(typeof(MainActivity));
+			Pump(() => app.CurrentRecording != null && Device.CurrentActivity is RecordActivity);
+
+			ANRecordScreenController recording = app.CurrentRecording;
+			Assert.True(recording.IsNew);
+			Assert.False(recording.IsInPlaybackMode);
+			Assert.True(recording.RecordBtn.Enabled);
+			Assert.Equal(2, recording.Document.Sections.Count);
+			recording.CloseBtn.PerformAction();
+			Pump(() => app.CurrentRecording == null);
+			Assert.False(File.Exists(recoveryFile));
 			FinishActivities();
 		}
 
