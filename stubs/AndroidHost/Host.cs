@@ -32,6 +32,7 @@ namespace AndroidHost
 			"  menu ITEM                  choose a menu item by id name or title: action mode, toolbar, options menu; 'menu up' for Up\n" +
 			"  button positive|negative|neutral|TEXT   press a button of the dialog on top\n" +
 			"  seek ID VALUE [N]          drag a seek bar to VALUE\n" +
+			"  stroke ID X,Y [X,Y ...]    a finger stroke on a view: down at the first point, moves, up at the last (view pixels)\n" +
 			"  notification ID [ACTION]   tap notification ID, or its action (by index or title)\n" +
 			"  key play|pause|playpause|stop|next|previous   a media key\n" +
 			"  focus loss|transient|duck|gain   another app takes audio focus (for good, for a while, letting us duck) or gives it back\n" +
@@ -121,6 +122,7 @@ namespace AndroidHost
 				case "menu": return args.Length == 0 ? "usage: menu ITEM" : Menu(rest);
 				case "button": return args.Length == 0 ? "usage: button positive|negative|neutral|TEXT" : DialogButton(rest);
 				case "seek": return args.Length < 2 || !int.TryParse(args[1], out int value) ? "usage: seek ID VALUE [N]" : WithView(new[] { args[0] }.Concat(args.Skip(2)).ToArray(), 0, v => Seek(v, value));
+				case "stroke": return args.Length < 2 ? "usage: stroke ID X,Y [X,Y ...]" : WithView(args, -1, v => Stroke(v, args.Skip(1).ToArray()));
 				case "notification": case "notify": return args.Length == 0 ? "usage: notification ID [ACTION]" : Notification(args[0], string.Join(" ", args.Skip(1)));
 				case "key": return args.Length == 0 ? "usage: key play|pause|playpause|stop|next|previous" : MediaKey(args[0]);
 				case "focus": return args.Length == 0 ? "usage: focus loss|transient|duck|gain" : Focus(args[0]);
@@ -307,6 +309,29 @@ namespace AndroidHost
 				return false;
 			dispatch(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, x, y, 0));
 			return true;
+		}
+
+		/// <summary>A finger stroke on a view, as the touch screen delivers it: down at the first point, a move to each next, up at the last.</summary>
+		private static string Stroke(View target, string[] points)
+		{
+			List<(float X, float Y)> path = new List<(float X, float Y)>();
+			foreach (string point in points)
+			{
+				string[] xy = point.Split(',');
+				if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+					|| !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+					return "not a point X,Y: " + point;
+				path.Add((x, y));
+			}
+			long start = Environment.TickCount64;
+			for (int i = 0; i < path.Count; i++)
+			{
+				MotionEventActions action = i == 0 ? MotionEventActions.Down : MotionEventActions.Move;
+				target.DispatchTouchEvent(MotionEvent.Obtain(start, start + i * 20, action, path[i].X, path[i].Y, 0));
+			}
+			(float X, float Y) last = path[path.Count - 1];
+			target.DispatchTouchEvent(MotionEvent.Obtain(start, start + path.Count * 20, MotionEventActions.Up, last.X, last.Y, 0));
+			return null;
 		}
 
 		private static string LongTap(View target)
