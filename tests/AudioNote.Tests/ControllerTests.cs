@@ -345,6 +345,42 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void FinishRecording_SaveFailsAndUserCancels_KeepsTheRecordingOpenInItsRecoveryFile()
+		{
+			AppControllerBase app = StartApp();
+			string title = "Blocked " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string target = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			Directory.CreateDirectory(target);
+			ANRecordScreenController recording = StartRecording(app);
+			string recoveryFile = recording.DocFilePath;
+			Wait(1200);
+
+			recording.StopBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Back();
+			Pump(() => Device.Dialogs.Count > 0);
+			var alert = (AlertDialog)Device.Dialogs.Last();
+			Assert.Equal("Cannot Save Changes", alert.Title);
+			alert.PressButton(AlertDialog.ButtonNegative);
+			Pump(() => Device.CurrentActivity is RecordActivity);
+
+			Assert.Same(recording, app.CurrentRecording);
+			Assert.True(recording.IsNew);
+			Assert.Equal(RecordController.RecordState.Stopped, recording.RecordController.State);
+			Assert.True(File.Exists(recoveryFile));
+			Assert.True(Directory.Exists(target));
+			Directory.Delete(target);
+			recording.CloseBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Back();
+			Pump(() => app.CurrentRecording == null);
+			Assert.True(File.Exists(target));
+			FinishActivities();
+		}
+
+		[Fact]
 		public void ContentLinks_NotesTypedWhileRecording_LinkToTheChunkBeingRecorded()
 		{
 			AppControllerBase app = StartApp();
