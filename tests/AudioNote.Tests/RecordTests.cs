@@ -296,5 +296,41 @@ namespace AudioNote.Tests
 			File.Delete(Path.Combine(app.DocFileMgr.SavedDocsDir, first + AppControllerBase.RecordDocumentFormat.Extension));
 			File.Delete(mic);
 		}
+
+		[Fact]
+		public void SaveFails_DiscardChanges_DeletesTheRecoveryFileAndTheRecordedAudioAndGoesBackToTheMainScreen()
+		{
+			string mic = MakeMicWav(6);
+			SetEnv("ZENREZA_MIC_WAV", mic, 1);
+			AppControllerBase app = TapRecord();
+			ANRecordScreenController recording = app.CurrentRecording;
+			string recoveryFile = recording.DocFilePath;
+			Wait(1500);
+			Choose(Device.CurrentActivity, Resource.Id.Action_RecordStop);
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			string audio = ((EmbeddedAudioStore)recording.Document.GetAudioStores().Single()).TempFilePath;
+			Assert.True(File.Exists(audio));
+			// a folder where the recording's file would go: it can't be written
+			string title = "Blocked " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string target = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			Directory.CreateDirectory(target);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+
+			Device.Back();
+			Pump(() => Device.Dialogs.Count > 0);
+			var alert = (AlertDialog)Device.Dialogs.Last();
+			Assert.Equal(AudioNote.Properties.LocStrings.AlertTitleCannotSaveChanges, alert.Title);
+			alert.PressButton(AlertDialog.ButtonPositive);
+			Pump(() => app.CurrentRecording == null);
+			Pump(() => true);
+
+			Assert.IsType<MainActivity>(Device.CurrentActivity);
+			Assert.False(File.Exists(recoveryFile));
+			Assert.False(File.Exists(audio));
+			Assert.Empty(Directory.GetFileSystemEntries(target));
+			FinishAll();
+			Directory.Delete(target);
+			File.Delete(mic);
+		}
 	}
 }

@@ -459,6 +459,12 @@ namespace AudioNote.Controller
 			m_audioRecorder.Dispose();
 
 			CloseDocFile();
+
+			// the audio's working copies: a saved recording holds its own, a discarded one needs none
+			foreach (AudioStore store in m_document.GetAudioStores())
+			{
+				(store as EmbeddedAudioStore)?.Dispose();
+			}
 		}
 
 		/// <summary>
