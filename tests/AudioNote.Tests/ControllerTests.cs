@@ -221,6 +221,22 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void Login_LicenceServerUnreachable_AsksToCheckTheInternetConnection()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Environment.SetEnvironmentVariable("SELLETOR_ACTIVATION_SERVER", "http://127.0.0.1:" + closedPort + "/");
+			LoginActivity login = ShowLogin("student@example.org", "1234");
+
+			string toast = NextToast(() => login.FindViewById<Button>(Resource.Id.Login_Button).PerformClick());
+
+			Assert.Equal("Login failed, please check your internet connection and try again.", toast);
+			login.Finish();
+		}
+
+		[Fact]
 		public void Login_AccessExpiredButton_ShowsOnlyWithAnInvalidLicenceFileAndOpensTheHelpPage()
 		{
 			StartApp();
