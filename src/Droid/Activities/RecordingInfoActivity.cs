@@ -49,7 +49,15 @@ namespace AudioNote.Platform.Droid.Activities
             if (Intent.Extras.ContainsKey(BundleKeys.FilePath_String))
             {
                 string filepath = Intent.Extras.GetString(BundleKeys.FilePath_String);
-                m_mdeController = new MetadataEditController(filepath, viewController: this);
+                try
+                {
+                    m_mdeController = new MetadataEditController(filepath, viewController: this);
+                }
+                catch (Exception)
+                {
+                    // the controller tells the user why and closes the screen
+                    return;
+                }
             }
             else if (Intent.Extras.ContainsKey(BundleKeys.Metadata_MetadataParcelable))
             {
