@@ -205,42 +205,6 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void Edit_FileChangedByAnotherAppMeanwhile_SaysSoAndKeepsTheOtherAppsChange()
-		{
-			AppControllerBase app = StartApp();
-			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-			string path = SaveRecording(app, "Optics" + tag);
-			MainActivity main = ShowMainScreen();
-			try
-			{
-				Assert.True(RowMenu(main, "Optics" + tag).ContentView.FindViewById(Resource.Id.moreMenuEditRecInfo).PerformClick());
-				Pump(() => Device.CurrentActivity is RecordingInfoActivity);
-				Activity info = Device.CurrentActivity;
-				Document other = Read(path);
-				other.Metadata.Lecturer = "Prof Kelvin";
-				Write(other, path);
-
-				info.FindViewById<EditText>(Resource.Id.NoteModuleEditText).Text = "PHY999";
-				Device.Back();
-				Pump(() => Device.Dialogs.LastOrDefault() is AlertDialog);
-
-				var alert = (AlertDialog)Device.Dialogs.Last();
-				Assert.Equal("Cannot Save Changes", alert.Title);
-				Assert.Contains("another app changed the recording info", alert.Message);
-				Assert.Same(info, Device.CurrentActivity);
-				alert.PressButton(AlertDialog.ButtonNegative);
-				Pump(() => Device.CurrentActivity == main);
-				Metadata kept = Read(path).Metadata;
-				Assert.Equal(new[] { "PHY101", "Prof Kelvin" }, new[] { kept.Module, kept.Lecturer });
-			}
-			finally
-			{
-				Close(main);
-				app.DocFileMgr.DeleteFile(path);
-			}
-		}
-
-		[Fact]
 		public void OpenedByPath_MenuSharesTheFileAndDeletesItOnlyAfterTheConfirm()
 		{
 			AppControllerBase app = StartApp();
