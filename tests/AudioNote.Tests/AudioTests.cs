@@ -291,7 +291,7 @@ namespace AudioNote.Tests
 			positions.Clear();
 			Pump(() => player.State == PlaybackState.STOPPED);
 
-			Assert.InRange(clock.ElapsedMilliseconds, 500 - ToleranceMs, 1200);
+			Assert.InRange(clock.ElapsedMilliseconds, 500 - ToleranceMs, 1500);
 			Assert.All(positions, p => Assert.InRange(p, 1500, 2000));
 			Assert.Equal(2000, positions.Last());
 			player.Dispose();

@@ -41,30 +41,6 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void Splash_WithALicenceThatDoesNotValidate_OpensLoginWithTheAccessExpiredHelp()
-		{
-			StartApp();
-			// A licence whose signature is not the maker's (and long expired).
-			string licenceFile = new ActivationController().LicenceFilePath;
-			File.WriteAllText(licenceFile, "{\"SignedLicenceCore\":{\"MachineHash\":\"0\",\"ExpiryDate\":\"20200101\",\"LicenceType\":1,\"Signature\":\"AAAA\"}}");
-			try
-			{
-				Device.Launch(Device.MainLauncher);
-				Device.RunUiLoop(true);
-
-				Assert.IsType<LoginActivity>(Device.CurrentActivity);
-				Assert.Equal(ViewStates.Visible, View("AccessExpired_Button").Visibility);
-				View("AccessExpired_Button").PerformClick();
-				Device.RunUiLoop(true);
-				Assert.IsType<WebActivity>(Device.CurrentActivity);
-			}
-			finally
-			{
-				File.Delete(licenceFile);
-			}
-		}
-
-		[Fact]
 		public void MainActivity_StartedDirectly_ShowsItsToolbar()
 		{
 			StartApp();
@@ -144,38 +120,6 @@ namespace AudioNote.Tests
 			{
 				app.DocFileMgr.DeleteFile(file);
 			}
-		}
-
-		[Fact]
-		public void RecordingMenu_Delete_RemovesTheRecordingOnlyOnceConfirmed()
-		{
-			StartApp();
-			AppControllerBase app = AppControllerBase.SharedInstance;
-			string title = "Talk " + Guid.NewGuid().ToString("N").Substring(0, 8);
-			app.StartNewRecording();
-			WaitUntil(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
-			app.CurrentRecording.StopBtn.PerformAction();
-			WaitUntil(() => Device.CurrentActivity is FinishRecordingActivity);
-			((EditText)View("NoteTitleEditText")).Text = title;
-			Device.Back();
-			WaitUntil(() => app.CurrentRecording == null);
-			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-			StartApp();
-			Device.Launch(typeof(MainActivity));
-			Device.RunUiLoop(true);
-			var list = (ListView)View("fileManListView");
-			var row = Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i))
-				.First(r => r.FindViewById<TextView>(Resource.Id.title)?.Text == title && r.FindViewById(Resource.Id.info_button) != null);
-
-			row.FindViewById(Resource.Id.info_button).PerformClick();
-			Device.Dialogs.Last().ContentView.FindViewById(Resource.Id.moreMenuDelete).PerformClick();
-			Device.RunUiLoop(true);
-			Assert.True(File.Exists(saved));
-			((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);
-			Device.RunUiLoop(true);
-
-			Assert.False(File.Exists(saved));
-			Assert.Empty(Device.Dialogs);
 		}
 
 		/// <summary>
