@@ -380,7 +380,7 @@ namespace AudioNote.Platform.Droid.Activities
 
         public async void AddImageDecide()
         {
-            var result = await MobilePlatformUtilsBase.SharedInstance.ShowAlert(this, Resources.GetString(Resource.String.photosAndVideosAlbumSelectionTitle), Resources.GetString(Resource.String.photosAndVideosAlbumSelectionMessage), Resources.GetString(Resource.String.CameraButton), Resources.GetString(Resource.String.LibraryButton), Resources.GetString(Resource.String.CancelDialogButton));
+            var result = await MobilePlatformUtilsBase.SharedInstance.ShowAlert(this, Resources.GetString(Resource.String.photosAndVideosAlbumSelectionTitle), Resources.GetString(Resource.String.photosAndVideosAlbumSelectionMessage), Resources.GetString(Resource.String.CancelDialogButton), Resources.GetString(Resource.String.CameraButton), Resources.GetString(Resource.String.LibraryButton));
 
             switch (result)
             {
@@ -800,7 +800,7 @@ namespace AudioNote.Platform.Droid.Activities
         {
             if (Preferences.SharedInstance.ZenrezaRec.AddPhotosToLibrary && AndroidX.Core.App.ActivityCompat.ShouldShowRequestPermissionRationale(this, Android.Manifest.Permission.WriteExternalStorage))
             {
-                var result = await MobilePlatformUtilsBase.SharedInstance.ShowAlert(this, Resources.GetString(Resource.String.storagePermissionTitle), Resources.GetString(Resource.String.storagePermissionMessage), Resources.GetString(Resource.String.CameraButton), Resources.GetString(Resource.String.GrantButton), Resources.GetString(Resource.String.DisableButton));
+                var result = await MobilePlatformUtilsBase.SharedInstance.ShowAlert(this, Resources.GetString(Resource.String.storagePermissionTitle), Resources.GetString(Resource.String.storagePermissionMessage), Resources.GetString(Resource.String.CancelDialogButton), Resources.GetString(Resource.String.GrantButton), Resources.GetString(Resource.String.DisableButton));
 
                 switch (result)
                 {
