@@ -25,12 +25,14 @@ namespace AndroidHost
 			"  tap ID [N]                 tap a view (a list row: its ItemClick)\n" +
 			"  longtap ID [N]             long-tap a list row (ItemLongClick)\n" +
 			"  type ID TEXT               replace a text field's text (focuses it)\n" +
+			"  keys ID TEXT               type TEXT on the keyboard at the field's cursor, one key at a time (focuses it)\n" +
 			"  ime ID [done|next|go|search|send]   the keyboard's action key in a field (done by default)\n" +
 			"  menu ITEM                  choose a menu item by id name or title: action mode, toolbar, options menu; 'menu up' for Up\n" +
 			"  button positive|negative|neutral|TEXT   press a button of the dialog on top\n" +
 			"  seek ID VALUE [N]          drag a seek bar to VALUE\n" +
 			"  notification ID [ACTION]   tap notification ID, or its action (by index or title)\n" +
 			"  key play|pause|playpause|stop|next|previous   a media key\n" +
+			"  pick [FILE]                the other app the app asked for a result (camera, picker) hands back FILE; no FILE: backs out\n" +
 			"  back                       the back key\n" +
 			"  wait MS                    let the UI loop and background jobs run for MS milliseconds\n" +
 			"  print                      print the screen\n" +
@@ -111,12 +113,14 @@ namespace AndroidHost
 				case "tap": return WithView(args, 0, v => Tap(v));
 				case "longtap": case "long-tap": case "longpress": return WithView(args, 0, v => LongTap(v));
 				case "type": return args.Length < 1 ? "usage: type ID TEXT" : Type(args[0], rest.Substring(args[0].Length).Trim());
+				case "keys": return args.Length < 1 ? "usage: keys ID TEXT" : Keys(args[0], rest.Substring(args[0].Length).Trim());
 				case "ime": return WithView(args, -1, v => Ime(v, args.Length > 1 ? args[1] : "done"));
 				case "menu": return args.Length == 0 ? "usage: menu ITEM" : Menu(rest);
 				case "button": return args.Length == 0 ? "usage: button positive|negative|neutral|TEXT" : DialogButton(rest);
 				case "seek": return args.Length < 2 || !int.TryParse(args[1], out int value) ? "usage: seek ID VALUE [N]" : WithView(new[] { args[0] }.Concat(args.Skip(2)).ToArray(), 0, v => Seek(v, value));
 				case "notification": case "notify": return args.Length == 0 ? "usage: notification ID [ACTION]" : Notification(args[0], string.Join(" ", args.Skip(1)));
 				case "key": return args.Length == 0 ? "usage: key play|pause|playpause|stop|next|previous" : MediaKey(args[0]);
+				case "pick": return Device.AnswerRequest(rest.Length == 0 ? null : rest);
 				case "back": return Back();
 				case "wait": return args.Length == 0 || !int.TryParse(args[0], out int ms) || ms < 0 ? "usage: wait MS" : Wait(ms);
 				case "print": case "screen": return null;
@@ -317,6 +321,24 @@ namespace AndroidHost
 				return Screen.Describe(view) + " is disabled";
 			field.RequestFocus();
 			field.Text = text;
+			return null;
+		}
+
+		private string Keys(string id, string text)
+		{
+			View view = FindView(id, null, out string error);
+			if (view == null)
+				return error;
+			if (!(view is EditText field))
+				return Screen.Describe(view) + " is not a text field";
+			if (!field.Enabled)
+				return Screen.Describe(view) + " is disabled";
+			field.RequestFocus();
+			foreach (char c in text)
+			{
+				field.CommitText(c.ToString());
+				Settle();
+			}
 			return null;
 		}
 

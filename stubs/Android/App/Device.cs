@@ -180,7 +180,11 @@ namespace Android.App
 			StartedIntents.Add(intent);
 			Type type = Resolve(intent, typeof(Activity));
 			if (type == null)
+			{
+				if (requestCode >= 0 && from is Activity caller)
+					s_outsideRequests.Add(new OutsideRequest { Caller = caller, RequestCode = requestCode, Intent = new Intent(intent) });
 				return;
+			}
 			Intent copy = new Intent(intent);
 			Looper.MainLooper.Enqueue(() => LaunchActivity(type, copy, from as Activity, requestCode), 0);
 		}

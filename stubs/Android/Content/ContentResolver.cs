@@ -25,6 +25,15 @@ namespace Android.Content
 			return uri.Path;
 		}
 
+		/// <summary>Another app's provider hands out a content URI for one of its files (as the system picker does for a picked file).</summary>
+		public Android.Net.Uri Publish(string path)
+		{
+			Android.Net.Uri uri = Android.Net.Uri.Parse("content://com.android.providers.media.documents/document/" + Guid.NewGuid().ToString("N"));
+			lock (m_inserted)
+				m_inserted[uri.ToString()] = path;
+			return uri;
+		}
+
 		public Stream OpenInputStream(Android.Net.Uri uri)
 		{
 			return File.OpenRead(GetFilePath(uri));

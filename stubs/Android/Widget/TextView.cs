@@ -110,13 +110,20 @@ namespace Android.Widget
 
 		private void SetTextInternal(string text, Java.Lang.ICharSequence formatted)
 		{
+			Replace(0, m_text.Length, text, formatted);
+		}
+
+		/// <summary>Replaces the characters from start to end with the inserted text (the cursor after it); the text events carry the edit's start and lengths.</summary>
+		private protected void Replace(int start, int end, string inserted, Java.Lang.ICharSequence formatted)
+		{
 			string old = m_text;
-			BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(old), 0, old.Length, text.Length));
+			string text = old.Substring(0, start) + inserted + old.Substring(end);
+			BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(old), start, end - start, inserted.Length));
 			m_text = text;
 			m_formatted = formatted;
-			SelectionStart = SelectionEnd = text.Length;
-			OnTextChanged(new Java.Lang.String(text), 0, old.Length, text.Length);
-			TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(text), 0, old.Length, text.Length));
+			SelectionStart = SelectionEnd = start + inserted.Length;
+			OnTextChanged(new Java.Lang.String(text), start, end - start, inserted.Length);
+			TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(text), start, end - start, inserted.Length));
 			AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new SpannableStringBuilder(text)));
 		}
 
@@ -268,6 +275,14 @@ namespace Android.Widget
 		}
 
 		public IEditable EditableText => new SpannableStringBuilder(Text);
+
+		/// <summary>The keyboard (input method) commits text at the cursor, replacing the selection, as one edit.</summary>
+		public void CommitText(string text)
+		{
+			int start = Math.Clamp(Math.Min(SelectionStart, SelectionEnd), 0, Length());
+			int end = Math.Clamp(Math.Max(SelectionStart, SelectionEnd), 0, Length());
+			Replace(start, end, text, null);
+		}
 	}
 
 	public class Button : TextView
