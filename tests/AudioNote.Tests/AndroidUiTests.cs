@@ -15,8 +15,10 @@ using AudioNote.IO;
 using AudioNote.Model;
 using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Adapter;
+using AudioNote.Platform.Droid.Controls;
 using AudioNote.Platform.Droid.Forms;
 using AudioNote.Platform.Droid.Model;
+using AudioNote.Platform.Droid.View;
 using AudioNote.Platform.Droid.View.Mobile.Window;
 using AudioNote.Util;
 using AudioNote.View.Mobile;
@@ -83,16 +85,17 @@ namespace AudioNote.Tests
 				Enumerable.Range(0, 4).Select(i => list.GetChildAt(i).FindViewById<TextView>(Android.Resource.Id.Text1).Text));
 		}
 
-		[Fact]
-		public void AudioView_LaysOutOneChunkViewPerChunk_PositionsFollowTheTimes()
+		/// <summary>
+		/// A document whose sections hold chunks of the given lengths (seconds), each with half a second of silence
+		/// before and after, shown in an audio view window as the record screen shows it.
+		/// </summary>
+		static AudioView ShowInAudioViewWindow(int[][] lengths, out AudioViewWindow window)
 		{
 			var store = new ExtFileAudioStore("rec.wav");
 			var doc = new Document();
-			doc.Sections.Add(new Section());
-			doc.Sections.Add(new Section());
-			int[][] lengths = { new[] { 1, 3, 2 }, new[] { 2 } };
 			for (int s = 0; s < lengths.Length; s++)
 			{
+				doc.Sections.Add(new Section());
 				foreach (int seconds in lengths[s])
 				{
 					var segment = new AudioSegmentRef(store, TimeUnit.Zero, TimeUnit.FromSecondsDouble(seconds + 1));
@@ -100,13 +103,22 @@ namespace AudioNote.Tests
 				}
 			}
 			_ = s_app.Value;
-			var window = new AudioViewWindow(Application.Context);
+			window = new AudioViewWindow(Application.Context);
 			window.Layout(0, 0, 1080, 240);
 
 			var audioView = new AudioView();
 			audioView.Document = doc;
 			window.AudioViewContainer.AudioView = audioView;
 			audioView.Window = window.AudioViewContainer;
+			return audioView;
+		}
+
+		[Fact]
+		public void AudioView_LaysOutOneChunkViewPerChunk_PositionsFollowTheTimes()
+		{
+			int[][] lengths = { new[] { 1, 3, 2 }, new[] { 2 } };
+			AudioViewWindow window;
+			AudioView audioView = ShowInAudioViewWindow(lengths, out window);
 
 			Assert.Equal(2, audioView.SectionElements.Count);
 			float pointsPerSecond = 0;
@@ -224,6 +236,59 @@ namespace AudioNote.Tests
 			recycler.GetChildAt(2).PerformClick();
 			Assert.Equal(2, picked.Position);
 			Assert.Same(slides[2], picked.Slide);
+		}
+
+		[Fact]
+		public void ScribbleView_PenStrokeAndPinTap_BecomeAPathAndAPinWithTheirRenderers()
+		{
+			var view = LayoutInflater.From(Application.Context).Inflate(Resource.Layout.scribble, null)
+				.FindViewById<ScribbleView>(Resource.Id.scribbleScribbleView);
+			view.Layout(0, 0, 600, 900);
+			var scribble = new Scribble(new Size(view.Width, view.Height));
+			view.Controller.SetScribbleAndSlide(scribble, null);
+			view.Controller.UserInteractionEnabled = true;
+			view.Controller.UserEditingEnabled = true;
+
+			view.Controller.DrawingInstrument = new PenScribbleInstrument();
+			float[][] stroke = { new float[] { 60, 90 }, new float[] { 150, 180 }, new float[] { 240, 300 } };
+			for (int i = 0; i < stroke.Length; i++)
+			{
+				var action = i == 0 ? MotionEventActions.Down : i == stroke.Length - 1 ? MotionEventActions.Up : MotionEventActions.Move;
+				view.DispatchTouchEvent(MotionEvent.Obtain(0, i * 20, action, stroke[i][0], stroke[i][1], 0));
+			}
+			view.Controller.DrawingInstrument = new PinScribbleInstrument();
+			view.DispatchTouchEvent(MotionEvent.Obtain(100, 100, MotionEventActions.Down, 300, 450, 0));
+			view.DispatchTouchEvent(MotionEvent.Obtain(100, 120, MotionEventActions.Up, 300, 450, 0));
+
+			AttributedPath path = Assert.Single(scribble.Paths);
+			AttributedPath pin = Assert.Single(scribble.Pins);
+			// The scribble is the view's size in dp, so it keeps the touch positions, in dp.
+			Assert.Equal(stroke.Select(p => new PointF(AndroidUtils.ConvertPxToDp(p[0]), AndroidUtils.ConvertPxToDp(p[1]))), path.ControlPoints);
+			Assert.Equal(new PointF(AndroidUtils.ConvertPxToDp(300), AndroidUtils.ConvertPxToDp(450)), pin.ControlPoints[0]);
+			Assert.IsType<AttributedPathRenderer>(view.Controller.PathRenderers[path]);
+			Assert.IsType<AttributedPinRenderer>(view.Controller.PathRenderers[pin]);
+		}
+
+		[Fact]
+		public void AudioView_TapMovesTheCursorToTheTappedTime()
+		{
+			AudioViewWindow window;
+			AudioView audioView = ShowInAudioViewWindow(new[] { new[] { 1, 3, 2 }, new[] { 2 } }, out window);
+			int moves = 0;
+			audioView.CursorMoved += (sender, e) => moves++;
+			double pointsPerSecond = audioView.SectionElements[0].ChildElements[0].Bounds.Width;
+
+			foreach (var (section, seconds) in new[] { (0, 5.0), (1, 1.5) })
+			{
+				float x = audioView.SectionElements[section].Bounds.Left + audioView.SectionPadding + (float)(seconds * pointsPerSecond);
+				float px = AndroidUtils.ConvertDpToPx(x), py = AndroidUtils.ConvertDpToPx(20);
+				window.DispatchTouchEvent(MotionEvent.Obtain(0, section * 1000, MotionEventActions.Down, px, py, 0));
+				window.DispatchTouchEvent(MotionEvent.Obtain(0, section * 1000 + 50, MotionEventActions.Up, px, py, 0));
+
+				Assert.Equal(section, audioView.CursorSection);
+				Assert.Equal(seconds, audioView.CursorTimeWithinSection.Seconds, 0.1);
+			}
+			Assert.Equal(2, moves);
 		}
 	}
 }
