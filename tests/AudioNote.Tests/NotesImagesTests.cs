@@ -222,6 +222,8 @@ namespace AudioNote.Tests
 				ImageSetBase image = recording.Document.Sections[1].ImageSet;
 				Assert.Equal(ImageSetBase.Format.PNG, image.ImageFormat);
 				Assert.Equal(new System.Drawing.Size(64, 48), image.Size);
+				Back();
+				Pump(() => app.CurrentRecording == null);
 			}
 			finally
 			{
@@ -282,6 +284,8 @@ namespace AudioNote.Tests
 				Assert.Equal("The PDF file could not be read. Please ensure you have selected a valid PDF file.", alert.Message);
 				Assert.Null(recording.SelectedSlideDeck);
 				alert.PressButton(AlertDialog.ButtonNegative);
+				Back();
+				Pump(() => app.CurrentRecording == null);
 			}
 			finally
 			{
