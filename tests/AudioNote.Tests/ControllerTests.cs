@@ -19,6 +19,7 @@ using AudioNote.Model;
 using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Activities;
 using AudioNote.Platform.Droid.Forms;
+using AudioNote.Util;
 using Xunit;
 
 using Activity = Android.App.Activity;
@@ -218,6 +219,37 @@ namespace AudioNote.Tests
 			}
 		}
 
+		[Fact]
+		public void Login_AccessExpiredButton_ShowsOnlyWithAnInvalidLicenceFileAndOpensTheHelpPage()
+		{
+			StartApp();
+			string licenceFile = new ActivationController().LicenceFilePath;
+			File.Delete(licenceFile);
+			LoginActivity login = ShowLogin("", "");
+			Assert.Equal(ViewStates.Gone, login.FindViewById<Button>(Resource.Id.AccessExpired_Button).Visibility);
+			login.Finish();
+
+			// A licence whose signature the app's public key doesn't verify.
+			File.WriteAllText(licenceFile, "{\"SignedLicenceCore\":{\"MachineHash\":\"X\",\"ExpiryDate\":\"20990101\",\"LicenceType\":1,\"Signature\":\"AAAA\"}}");
+			try
+			{
+				login = ShowLogin("", "");
+				Button expired = login.FindViewById<Button>(Resource.Id.AccessExpired_Button);
+				Assert.Equal(ViewStates.Visible, expired.Visibility);
+				expired.PerformClick();
+				Pump(() => Device.CurrentActivity is WebActivity);
+
+				Assert.Equal("https://www.selletor.example/SelletorRecorder/AccessHelp",
+					Device.CurrentActivity.Intent.GetStringExtra(WebActivity.BundleKeys.URL_String));
+				Device.CurrentActivity.Finish();
+				login.Finish();
+			}
+			finally
+			{
+				File.Delete(licenceFile);
+			}
+		}
+
 		/// <summary>
 		/// Writes a 16 kHz mono WAV for the microphone stand-in: a 1 kHz tone in the first 600 ms of every second.
 		/// </summary>
@@ -263,37 +295,123 @@ namespace AudioNote.Tests
 			return doc;
 		}
 
+		/// <summary>
+		/// Starts a new recording as the main screen's record button does, from the microphone stand-in.
+		/// </summary>
+		static ANRecordScreenController StartRecording(AppControllerBase app)
+		{
+			SetEnv("ZENREZA_MIC_WAV", MakeMicWav(8), 1);
+			app.StartNewRecording();
+			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING && Device.CurrentActivity is RecordActivity);
+			return app.CurrentRecording;
+		}
+
+		/// <summary>
+		/// Stops the recording and gives it a title on the finish screen; returns the saved file.
+		/// </summary>
+		static string StopAndSave(AppControllerBase app, ANRecordScreenController recording, string title)
+		{
+			recording.StopBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Assert.Equal(RecordController.RecordState.Stopping, recording.RecordController.State);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Back();
+			Pump(() => app.CurrentRecording == null);
+			return Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+		}
+
 		[Fact]
 		public void RecordScreen_RecordSectionBreakStop_SavesTheRecordingUnderItsTitleWithTwoSections()
 		{
-			SetEnv("ZENREZA_MIC_WAV", MakeMicWav(6), 1);
 			AppControllerBase app = StartApp();
 			string title = "Lecture " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-			app.StartNewRecording();
-			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
-			ANRecordScreenController recording = app.CurrentRecording;
+			ANRecordScreenController recording = StartRecording(app);
 			string recoveryFile = recording.DocFilePath;
 			Assert.Equal(recoveryFile, app.TryGetRecoveryFilePath());
 			Wait(1700);
 			recording.InsertSectionBreakBtn.PerformAction();
 			Assert.Equal(2, recording.Document.Sections.Count);
 			Wait(1700);
-			recording.StopBtn.PerformAction();
+			string saved = StopAndSave(app, recording, title);
 
-			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
-			Assert.Equal(RecordController.RecordState.Stopping, recording.RecordController.State);
-			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
-			Back();
-			Pump(() => app.CurrentRecording == null);
-
-			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-			Assert.True(File.Exists(saved));
 			Assert.False(File.Exists(recoveryFile));
 			Document doc = ReadDocument(saved);
 			Assert.Equal(title, doc.Metadata.Title);
 			Assert.Equal(2, doc.Sections.Count);
 			Assert.All(doc.Sections, s => Assert.Contains(s.Chunks, c => !c.IsSilenceChunk));
+			FinishActivities();
+		}
+
+		[Fact]
+		public void ContentLinks_NotesTypedWhileRecording_LinkToTheChunkBeingRecorded()
+		{
+			AppControllerBase app = StartApp();
+			ANRecordScreenController recording = StartRecording(app);
+			Wait(1100);
+			int chunksBefore = recording.Document.AllChunks.Count;
+			EditText notes = Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NotesTextView);
+			foreach (char c in "Snell law")
+			{
+				notes.Text += c;
+			}
+			Pump(() => recording.Document.AllChunks.Count > chunksBefore);
+
+			var text = recording.Document.Sections[0].NotesText;
+			Assert.Equal("Snell law", text.PlainText);
+			ContentLink link = text.Attributes.GetAttributeAtPos<ContentLink>(0);
+			Assert.NotNull(link);
+			Assert.Same(link, text.Attributes.GetAttributeAtPos<ContentLink>(6));
+			Assert.Same(link, recording.Document.AllChunks[chunksBefore].Link);
+			StopAndSave(app, recording, "Links " + Guid.NewGuid().ToString("N").Substring(0, 8));
+			FinishActivities();
+		}
+
+		[Fact]
+		public void GlanceMode_TapsWhileRecording_BreakTheSectionAndColourTheChunk()
+		{
+			AppControllerBase app = StartApp();
+			ANRecordScreenController recording = StartRecording(app);
+			recording.GlanceModeBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is GlanceModeActivity);
+			var glance = (GlanceModeActivity)Device.CurrentActivity;
+			Pump(() => glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text != "");
+			Assert.Equal("Section 1", glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text);
+
+			glance.OnSingleTap(null);
+			glance.OnDoubleTap(null);
+			Wait(300);
+
+			Assert.Equal(2, recording.Document.Sections.Count);
+			Assert.Equal("Section 2", glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text);
+			Assert.Equal(recording.GlanceModeChunkColour.Colour.ToArgb(), recording.RecordController.CurrentColour.Colour.ToArgb());
+			glance.Finish();
+			Pump(() => Device.CurrentActivity is RecordActivity);
+			StopAndSave(app, recording, "Glance " + Guid.NewGuid().ToString("N").Substring(0, 8));
+			FinishActivities();
+		}
+
+		/// <summary>
+		/// Writes a recording with two sections into the saved recordings' folder.
+		/// </summary>
+		static string SaveRecording(AppControllerBase app, string title)
+		{
+			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			var doc = new Document();
+			doc.Metadata.Title = title;
+			doc.Metadata.Lecturer = "Dr Ohm";
+			doc.Sections.Add(new Section());
+			doc.Sections.Add(new Section());
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				file.BeginWriteDocument(doc, false)?.StartSync();
+				file.EndWriteDocument();
+			}
+			return path;
+		}
+
+		static void FinishActivities()
+		{
 			foreach (Activity activity in Device.Activities.Reverse().ToList())
 			{
 				activity.Finish();
@@ -302,21 +420,55 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void OpenRecording_SavedFile_ShowsItForPlaybackAndClosingLeavesTheFile()
+		{
+			AppControllerBase app = StartApp();
+			string path = SaveRecording(app, "Open " + Guid.NewGuid().ToString("N").Substring(0, 8));
+			OperationCompletedEventArgs result = null;
+
+			app.TryOpenRecording(path, true, false, true, r => result = r);
+			Pump(() => result != null && Device.CurrentActivity is RecordActivity);
+
+			Assert.True(result.Succeeded);
+			ANRecordScreenController recording = app.CurrentRecording;
+			Assert.True(recording.IsInPlaybackMode);
+			Assert.Equal(path, recording.DocFilePath);
+			Assert.Equal(2, recording.Document.Sections.Count);
+			Assert.False(recording.RecordBtn.Enabled);
+			recording.CloseBtn.PerformAction();
+			Pump(() => app.CurrentRecording == null);
+			Assert.True(File.Exists(path));
+			FinishActivities();
+		}
+
+		[Fact]
+		public void OpenRecording_MissingFile_TellsTheUserItWasNotFoundAndOpensNothing()
+		{
+			AppControllerBase app = StartApp();
+			Device.Launch(typeof(MainActivity));
+			Pump(() => true);
+			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, "Gone " + Guid.NewGuid().ToString("N") + AppControllerBase.RecordDocumentFormat.Extension);
+			OperationCompletedEventArgs result = null;
+
+			app.TryOpenRecording(path, true, false, true, r => result = r);
+			Pump(() => result != null && Device.Dialogs.Count > 0);
+
+			Assert.False(result.Succeeded);
+			Assert.Null(app.CurrentRecording);
+			var alert = (AlertDialog)Device.Dialogs.Last();
+			Assert.Equal("Cannot Open Recording", alert.Title);
+			Assert.Equal("The selected recording could not be found.", alert.Message);
+			alert.PressButton(AlertDialog.ButtonNegative);
+			FinishActivities();
+		}
+
+		[Fact]
 		public void RecordingInfo_TitleChangedAndBack_RewritesTheFileAndRenamesItToTheNewTitle()
 		{
 			AppControllerBase app = StartApp();
 			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
 			string ext = AppControllerBase.RecordDocumentFormat.Extension;
-			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, "Before " + tag + ext);
-			var doc = new Document();
-			doc.Metadata.Title = "Before " + tag;
-			doc.Metadata.Lecturer = "Dr Ohm";
-			doc.Sections.Add(new Section());
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginWriteDocument(doc, false)?.StartSync();
-				file.EndWriteDocument();
-			}
+			string path = SaveRecording(app, "Before " + tag);
 
 			var intent = new Intent(Application.Context, typeof(RecordingInfoActivity));
 			intent.PutExtra(RecordingInfoActivity.BundleKeys.FilePath_String, path);
