@@ -13,6 +13,7 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using AndroidX.AppCompat.App;
 using AudioNote.Controller;
 using AudioNote.IO;
 using AudioNote.Model;
@@ -220,6 +221,22 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void Login_LicenceServerUnreachable_AsksToCheckTheInternetConnection()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Environment.SetEnvironmentVariable("SELLETOR_ACTIVATION_SERVER", "http://127.0.0.1:" + closedPort + "/");
+			LoginActivity login = ShowLogin("student@example.org", "1234");
+
+			string toast = NextToast(() => login.FindViewById<Button>(Resource.Id.Login_Button).PerformClick());
+
+			Assert.Equal("Login failed, please check your internet connection and try again.", toast);
+			login.Finish();
+		}
+
+		[Fact]
 		public void Login_AccessExpiredButton_ShowsOnlyWithAnInvalidLicenceFileAndOpensTheHelpPage()
 		{
 			StartApp();
@@ -344,6 +361,42 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void FinishRecording_SaveFailsAndUserCancels_KeepsTheRecordingOpenInItsRecoveryFile()
+		{
+			AppControllerBase app = StartApp();
+			string title = "Blocked " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string target = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			Directory.CreateDirectory(target);
+			ANRecordScreenController recording = StartRecording(app);
+			string recoveryFile = recording.DocFilePath;
+			Wait(1200);
+
+			recording.StopBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Back();
+			Pump(() => Device.Dialogs.Count > 0);
+			var alert = (AlertDialog)Device.Dialogs.Last();
+			Assert.Equal("Cannot Save Changes", alert.Title);
+			alert.PressButton(AlertDialog.ButtonNegative);
+			Pump(() => Device.CurrentActivity is RecordActivity);
+
+			Assert.Same(recording, app.CurrentRecording);
+			Assert.True(recording.IsNew);
+			Assert.Equal(RecordController.RecordState.Stopped, recording.RecordController.State);
+			Assert.True(File.Exists(recoveryFile));
+			Assert.True(Directory.Exists(target));
+			Directory.Delete(target);
+			recording.CloseBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Back();
+			Pump(() => app.CurrentRecording == null);
+			Assert.True(File.Exists(target));
+			FinishActivities();
+		}
+
+		[Fact]
 		public void ContentLinks_NotesTypedWhileRecording_LinkToTheChunkBeingRecorded()
 		{
 			AppControllerBase app = StartApp();
@@ -394,9 +447,9 @@ namespace AudioNote.Tests
 		/// <summary>
 		/// Writes a recording with two sections into the saved recordings' folder.
 		/// </summary>
-		static string SaveRecording(AppControllerBase app, string title)
+		static string SaveRecording(AppControllerBase app, string title, string path = null)
 		{
-			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+			path = path ?? Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
 			var doc = new Document();
 			doc.Metadata.Title = title;
 			doc.Metadata.Lecturer = "Dr Ohm";
@@ -511,6 +564,78 @@ namespace AudioNote.Tests
 
 			Assert.Same(editor, Device.CurrentActivity);
 			Assert.Equal(count, templates.Count);
+			FinishActivities();
+		}
+
+		[Fact]
+		public void MainScreenActionMode_LongTapThenDeleteConfirmed_DeletesTheRecordingAndItsRow()
+		{
+			AppControllerBase app = StartApp();
+			string title = "Old " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string path = SaveRecording(app, title);
+			app.DocFileMgr.AddOrUpdateFile(path);
+			Preferences.SharedInstance.Save();
+			var main = (AppCompatActivity)Device.Launch(typeof(MainActivity));
+			Pump(() => true);
+			ListView files = main.FindViewById<ListView>(Resource.Id.fileManListView);
+			Func<int> row = () => Enumerable.Range(0, files.ChildCount).FirstOrDefault(i => files.GetChildAt(i).FindViewById<TextView>(Resource.Id.title)?.Text == title, -1);
+			Assert.NotEqual(-1, row());
+
+			files.PerformItemLongClick(files.GetChildAt(row()), row(), files.GetItemIdAtPosition(row()));
+			((Android.Views.MenuItem)main.CurrentActionMode.Menu.FindItem(Resource.Id.al_fmanager_menu_delete)).PerformClick();
+			Pump(() => Device.Dialogs.Count > 0);
+			((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);
+			Pump(() => !File.Exists(path));
+			Pump(() => row() == -1);
+
+			Assert.Null(main.CurrentActionMode);
+			FinishActivities();
+		}
+
+		[Fact]
+		public void RecordingInfo_FileChangedWhileEditing_RefusesToSaveAndKeepsTheOtherChange()
+		{
+			AppControllerBase app = StartApp();
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			string path = SaveRecording(app, "Before " + tag);
+			var intent = new Intent(Application.Context, typeof(RecordingInfoActivity));
+			intent.PutExtra(RecordingInfoActivity.BundleKeys.FilePath_String, path);
+			Activity info = Device.Launch(typeof(RecordingInfoActivity), intent);
+			Pump(() => true);
+			SaveRecording(app, "Elsewhere " + tag, path);
+
+			info.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = "After " + tag;
+			Back();
+			Pump(() => Device.Dialogs.Count > 0);
+
+			var alert = (AlertDialog)Device.Dialogs.Last();
+			Assert.Equal("Cannot Save Changes", alert.Title);
+			Assert.StartsWith("Your changes could not be saved because another app changed the recording info", alert.Message);
+			alert.PressButton(AlertDialog.ButtonNegative);
+			Pump(() => info.IsFinishing);
+			Assert.Equal("Elsewhere " + tag, ReadDocument(path).Metadata.Title);
+		}
+
+		[Fact]
+		public void Recovery_InterruptedRecording_OpensAgainOnLaunchAndClosingItUnrecordedDropsIt()
+		{
+			AppControllerBase app = StartApp();
+			string recoveryFile = app.DocFileMgr.GetNewFilePath(AppControllerBase.RecordDocumentFormat.Extension);
+			Directory.CreateDirectory(Path.GetDirectoryName(recoveryFile));
+			SaveRecording(app, "Interrupted", recoveryFile);
+			Preferences.SharedInstance.Save();
+
+			Device.Launch(typeof(MainActivity));
+			Pump(() => app.CurrentRecording != null && Device.CurrentActivity is RecordActivity);
+
+			ANRecordScreenController recording = app.CurrentRecording;
+			Assert.True(recording.IsNew);
+			Assert.False(recording.IsInPlaybackMode);
+			Assert.True(recording.RecordBtn.Enabled);
+			Assert.Equal(2, recording.Document.Sections.Count);
+			recording.CloseBtn.PerformAction();
+			Pump(() => app.CurrentRecording == null);
+			Assert.False(File.Exists(recoveryFile));
 			FinishActivities();
 		}
 
