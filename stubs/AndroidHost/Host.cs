@@ -29,6 +29,7 @@ namespace AndroidHost
 			"  drop ID [N]                lift the finger of a drag (a long tap started it) over a view, or over row N of a list\n" +
 			"  pull ID                    pull a refresh layout down (pull to refresh)\n" +
 			"  type ID TEXT               replace a text field's text (focuses it)\n" +
+			"  keys ID TEXT               type TEXT on the keyboard at the field's cursor, one key at a time (focuses it)\n" +
 			"  ime ID [done|next|go|search|send]   the keyboard's action key in a field (done by default)\n" +
 			"  menu ITEM                  choose a menu item by id name or title: action mode, toolbar, options menu; 'menu up' for Up\n" +
 			"  button positive|negative|neutral|TEXT   press a button of the dialog on top\n" +
@@ -36,6 +37,7 @@ namespace AndroidHost
 			"  stroke ID X,Y [X,Y ...]    a finger stroke on a view: down at the first point, moves, up at the last (view pixels)\n" +
 			"  notification ID [ACTION]   tap notification ID, or its action (by index or title)\n" +
 			"  key play|pause|playpause|stop|next|previous   a media key\n" +
+			"  pick [FILE]                the other app the app asked for a result (camera, picker) hands back FILE; no FILE: backs out\n" +
 			"  focus loss|transient|duck|gain   another app takes audio focus (for good, for a while, letting us duck) or gives it back\n" +
 			"  back                       the back key\n" +
 			"  wait MS                    let the UI loop and background jobs run for MS milliseconds\n" +
@@ -120,6 +122,7 @@ namespace AndroidHost
 				case "drop": return WithView(args, 0, v => Drop(v));
 				case "pull": return WithView(args, -1, v => Pull(v));
 				case "type": return args.Length < 1 ? "usage: type ID TEXT" : Type(args[0], rest.Substring(args[0].Length).Trim());
+				case "keys": return args.Length < 1 ? "usage: keys ID TEXT" : Keys(args[0], rest.Substring(args[0].Length).Trim());
 				case "ime": return WithView(args, -1, v => Ime(v, args.Length > 1 ? args[1] : "done"));
 				case "menu": return args.Length == 0 ? "usage: menu ITEM" : Menu(rest);
 				case "button": return args.Length == 0 ? "usage: button positive|negative|neutral|TEXT" : DialogButton(rest);
@@ -127,6 +130,7 @@ namespace AndroidHost
 				case "stroke": return args.Length < 2 ? "usage: stroke ID X,Y [X,Y ...]" : WithView(args, -1, v => Stroke(v, args.Skip(1).ToArray()));
 				case "notification": case "notify": return args.Length == 0 ? "usage: notification ID [ACTION]" : Notification(args[0], string.Join(" ", args.Skip(1)));
 				case "key": return args.Length == 0 ? "usage: key play|pause|playpause|stop|next|previous" : MediaKey(args[0]);
+				case "pick": return Device.AnswerRequest(rest.Length == 0 ? null : rest);
 				case "focus": return args.Length == 0 ? "usage: focus loss|transient|duck|gain" : Focus(args[0]);
 				case "back": return Back();
 				case "wait": return args.Length == 0 || !int.TryParse(args[0], out int ms) || ms < 0 ? "usage: wait MS" : Wait(ms);
@@ -387,6 +391,24 @@ namespace AndroidHost
 				return Screen.Describe(view) + " is disabled";
 			field.RequestFocus();
 			field.Text = text;
+			return null;
+		}
+
+		private string Keys(string id, string text)
+		{
+			View view = FindView(id, null, out string error);
+			if (view == null)
+				return error;
+			if (!(view is EditText field))
+				return Screen.Describe(view) + " is not a text field";
+			if (!field.Enabled)
+				return Screen.Describe(view) + " is disabled";
+			field.RequestFocus();
+			foreach (char c in text)
+			{
+				field.CommitText(c.ToString());
+				Settle();
+			}
 			return null;
 		}
 
