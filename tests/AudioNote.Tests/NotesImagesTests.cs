@@ -117,7 +117,7 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void Notes_TypedWhileRecording_AreLinkedToTheRecordedChunksSavedAndShownOnOpening()
+		public void Notes_TypedWhileRecording_AreLinkedToTheRecordedChunksSavedAndShownOnOpening_EditedInPlaybackSavedAgain()
 		{
 			string wav = Path.Combine(Path.GetTempPath(), "an-notes-mic-" + Guid.NewGuid().ToString("N") + ".wav");
 			using (var w = new BinaryWriter(File.Create(wav)))
@@ -177,9 +177,12 @@ namespace AudioNote.Tests
 				CloseAll();
 				app.OpenRecording(saved, true, false, false, null);
 				Pump(() => Device.CurrentActivity is RecordActivity && app.CurrentRecording?.Window != null);
-				Assert.Equal("Second part", Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NotesTextView).Text);
+				notes = Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NotesTextView);
+				Assert.Equal("Second part", notes.Text);
+				Keys(notes, ", and more");
 				Back();
 				Pump(() => app.CurrentRecording == null);
+				Assert.Equal("Second part, and more", ReadDocument(saved).Sections[1].NotesText.PlainText);
 			}
 			finally
 			{

@@ -270,6 +270,7 @@ namespace AudioNote.Controller
 			HighlightChunkAction = CreateAction(HighlightChunkAction_ActionPerformed);
 
 			m_undoHistory.StateChanged += (s, e) => m_modified = true;
+			m_document.TextChanged += (s, e) => m_modified = true;
 			m_document.MetadataUpdated += Document_MetadataUpdated;
 			m_recordController.StateChanged += RecordController_StateChanged;
 			m_recordController.VirtualChunkUpdated += RecordController_VirtualChunkUpdated;
