@@ -373,9 +373,13 @@ namespace Android.App
 
 		internal void PerformStop()
 		{
-			Bundle outState = new Bundle();
-			OnSaveInstanceState(outState);
-			Application.Dispatch(c => c.OnActivitySaveInstanceState(this, outState));
+			// as the platform does: an activity that is finishing (back, Finish) keeps no instance state
+			if (!IsFinishing)
+			{
+				Bundle outState = new Bundle();
+				OnSaveInstanceState(outState);
+				Application.Dispatch(c => c.OnActivitySaveInstanceState(this, outState));
+			}
 			DispatchFragments("stop");
 			OnStop();
 			LifecycleState = "stopped";
