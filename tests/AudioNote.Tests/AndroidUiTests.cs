@@ -25,6 +25,8 @@ using AudioNote.Util.Prefs;
 using AudioNote.View.Mobile;
 using AudioNote.View.Mobile.Window;
 using Xunit;
+
+using static AudioNote.Tests.TestHelpers;
 using Range = AudioNote.Util.Range;
 
 namespace AudioNote.Tests
@@ -175,11 +177,7 @@ namespace AudioNote.Tests
 				var segment = new AudioSegmentRef(new ExtFileAudioStore(Path.Combine(folder, "rec.wav")), TimeUnit.Zero, TimeUnit.FromMilliseconds(100));
 				doc.Sections[0].Chunks.Add(new Chunk(segment, TimeUnit.Zero, TimeUnit.FromMilliseconds(100), TimeUnit.Zero));
 				string path = manager.GenerateFileName(doc.Metadata, mRANFileFormat.Format.Extension);
-				using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-				{
-					file.BeginWriteDocument(doc, false)?.StartSync();
-					file.EndWriteDocument();
-				}
+				WriteDocument(doc, path);
 				paths.Add(path);
 			}
 

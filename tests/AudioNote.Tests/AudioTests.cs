@@ -15,6 +15,8 @@ using AudioNote.Util;
 using AudioNote.Util.Undo;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 namespace AudioNote.Tests
 {
 	/// <summary>
@@ -29,13 +31,6 @@ namespace AudioNote.Tests
 		const int BurstLengthMs = 600;
 		static readonly int[] s_burstStartsMs = { 500, 2000, 3500 };
 		const int ToleranceMs = 60;
-
-		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
-		[DllImport("libc", EntryPoint = "setenv")]
-		static extern int SetEnv(string name, string value, int overwrite);
-
-		[DllImport("libc", EntryPoint = "unsetenv")]
-		static extern int UnsetEnv(string name);
 
 		/// <summary>
 		/// After each test the microphone gives silence again.
@@ -58,27 +53,7 @@ namespace AudioNote.Tests
 					samples[Rate * startMs / 1000 + i] = (short)(10000 * Math.Sin(2 * Math.PI * 1000 * i / Rate));
 				}
 			}
-			string path = Path.Combine(Path.GetTempPath(), "an-mic-" + Guid.NewGuid().ToString("N") + ".wav");
-			using (var w = new BinaryWriter(File.Create(path)))
-			{
-				w.Write("RIFF".ToCharArray());
-				w.Write(36 + samples.Length * 2);
-				w.Write("WAVEfmt ".ToCharArray());
-				w.Write(16);
-				w.Write((short)1);
-				w.Write((short)1);
-				w.Write(Rate);
-				w.Write(Rate * 2);
-				w.Write((short)2);
-				w.Write((short)16);
-				w.Write("data".ToCharArray());
-				w.Write(samples.Length * 2);
-				foreach (short s in samples)
-				{
-					w.Write(s);
-				}
-			}
-			return path;
+			return WriteMicWav(samples, Rate);
 		}
 
 		static short[] ReadSamples(string wavPath)
@@ -122,20 +97,6 @@ namespace AudioNote.Tests
 				runs.Add((start * 1000 / Rate, (last - start) * 1000 / Rate));
 			}
 			return runs;
-		}
-
-		/// <summary>
-		/// Runs the UI loop (timers post their ticks to it) until <paramref name="done"/>.
-		/// </summary>
-		static void Pump(Func<bool> done, int timeoutMs = 15000)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
 		}
 
 		static AudioRecorder NewRecorderOnMicrophone(out string micPath)
@@ -347,13 +308,7 @@ namespace AudioNote.Tests
 			}
 			string path = Path.Combine(Path.GetTempPath(), "an-audio-" + Guid.NewGuid().ToString("N") + mRANFileFormat.Format.Extension);
 
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				IProgressiveOperation op = file.BeginWriteDocument(doc, false);
-				if (op != null)
-					op.StartSync();
-				file.EndWriteDocument();
-			}
+			WriteDocument(doc, path);
 			var read = new Document();
 			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
 			{

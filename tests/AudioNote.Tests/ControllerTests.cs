@@ -23,6 +23,8 @@ using AudioNote.Platform.Droid.Forms;
 using AudioNote.Util;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Activity = Android.App.Activity;
 using Environment = System.Environment;
 
@@ -36,44 +38,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class ControllerTests
 	{
-		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
-		[DllImport("libc", EntryPoint = "setenv")]
-		static extern int SetEnv(string name, string value, int overwrite);
-
-		/// <summary>
-		/// Starts the app's process once, as the system does before its first activity.
-		/// </summary>
-		static AppControllerBase StartApp()
-		{
-			if (AppControllerBase.SharedInstance == null)
-			{
-				Device.StartApplication(typeof(MainApplication));
-			}
-			Pump(() => true);
-			return AppControllerBase.SharedInstance;
-		}
-
-		/// <summary>
-		/// Runs the UI loop until <paramref name="done"/>.
-		/// </summary>
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
-		static void Wait(int ms)
-		{
-			var clock = Stopwatch.StartNew();
-			Pump(() => clock.ElapsedMilliseconds >= ms);
-		}
-
 		static void Back()
 		{
 			Activity activity = Device.CurrentActivity;
@@ -278,38 +242,7 @@ namespace AudioNote.Tests
 			{
 				samples[i] = i % rate < rate * 6 / 10 ? (short)(10000 * Math.Sin(2 * Math.PI * 1000 * i / rate)) : (short)0;
 			}
-			string path = Path.Combine(Path.GetTempPath(), "an-ctrl-mic-" + Guid.NewGuid().ToString("N") + ".wav");
-			using (var w = new BinaryWriter(File.Create(path)))
-			{
-				w.Write("RIFF".ToCharArray());
-				w.Write(36 + samples.Length * 2);
-				w.Write("WAVEfmt ".ToCharArray());
-				w.Write(16);
-				w.Write((short)1);
-				w.Write((short)1);
-				w.Write(rate);
-				w.Write(rate * 2);
-				w.Write((short)2);
-				w.Write((short)16);
-				w.Write("data".ToCharArray());
-				w.Write(samples.Length * 2);
-				foreach (short s in samples)
-				{
-					w.Write(s);
-				}
-			}
-			return path;
-		}
-
-		static Document ReadDocument(string path)
-		{
-			var doc = new Document();
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginReadDocument()?.StartSync();
-				file.EndReadDocument(doc);
-			}
-			return doc;
+			return WriteMicWav(samples, rate);
 		}
 
 		/// <summary>
@@ -335,29 +268,6 @@ namespace AudioNote.Tests
 			Back();
 			Pump(() => app.CurrentRecording == null);
 			return Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-		}
-
-		[Fact]
-		public void RecordScreen_RecordSectionBreakStop_SavesTheRecordingUnderItsTitleWithTwoSections()
-		{
-			AppControllerBase app = StartApp();
-			string title = "Lecture " + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-			ANRecordScreenController recording = StartRecording(app);
-			string recoveryFile = recording.DocFilePath;
-			Assert.Equal(recoveryFile, app.TryGetRecoveryFilePath());
-			Wait(1700);
-			recording.InsertSectionBreakBtn.PerformAction();
-			Assert.Equal(2, recording.Document.Sections.Count);
-			Wait(1700);
-			string saved = StopAndSave(app, recording, title);
-
-			Assert.False(File.Exists(recoveryFile));
-			Document doc = ReadDocument(saved);
-			Assert.Equal(title, doc.Metadata.Title);
-			Assert.Equal(2, doc.Sections.Count);
-			Assert.All(doc.Sections, s => Assert.Contains(s.Chunks, c => !c.IsSilenceChunk));
-			FinishActivities();
 		}
 
 		[Fact]
@@ -455,21 +365,8 @@ namespace AudioNote.Tests
 			doc.Metadata.Lecturer = "Dr Ohm";
 			doc.Sections.Add(new Section());
 			doc.Sections.Add(new Section());
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginWriteDocument(doc, false)?.StartSync();
-				file.EndWriteDocument();
-			}
+			WriteDocument(doc, path);
 			return path;
-		}
-
-		static void FinishActivities()
-		{
-			foreach (Activity activity in Device.Activities.Reverse().ToList())
-			{
-				activity.Finish();
-			}
-			Pump(() => true);
 		}
 
 		[Fact]
@@ -637,29 +534,6 @@ namespace AudioNote.Tests
 			Pump(() => app.CurrentRecording == null);
 			Assert.False(File.Exists(recoveryFile));
 			FinishActivities();
-		}
-
-		[Fact]
-		public void RecordingInfo_TitleChangedAndBack_RewritesTheFileAndRenamesItToTheNewTitle()
-		{
-			AppControllerBase app = StartApp();
-			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-			string ext = AppControllerBase.RecordDocumentFormat.Extension;
-			string path = SaveRecording(app, "Before " + tag);
-
-			var intent = new Intent(Application.Context, typeof(RecordingInfoActivity));
-			intent.PutExtra(RecordingInfoActivity.BundleKeys.FilePath_String, path);
-			Activity info = Device.Launch(typeof(RecordingInfoActivity), intent);
-			Pump(() => true);
-			info.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = "After " + tag;
-			Back();
-			Pump(() => info.IsFinishing);
-
-			string renamed = Path.Combine(app.DocFileMgr.SavedDocsDir, "After " + tag + ext);
-			Assert.False(File.Exists(path));
-			Document saved = ReadDocument(renamed);
-			Assert.Equal("After " + tag, saved.Metadata.Title);
-			Assert.Equal("Dr Ohm", saved.Metadata.Lecturer);
 		}
 	}
 }

@@ -11,6 +11,8 @@ using AudioNote.Util;
 using AudioNote.Util.Prefs;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 namespace AudioNote.Tests
 {
 	public class DocumentFileTests
@@ -69,30 +71,6 @@ namespace AudioNote.Tests
 			return doc;
 		}
 
-		static void Save(Document doc, string path)
-		{
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				IProgressiveOperation op = file.BeginWriteDocument(doc, false);
-				if (op != null)
-					op.StartSync();
-				file.EndWriteDocument();
-			}
-		}
-
-		static Document Open(string path)
-		{
-			var doc = new Document();
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				IProgressiveOperation op = file.BeginReadDocument();
-				if (op != null)
-					op.StartSync();
-				file.EndReadDocument(doc);
-			}
-			return doc;
-		}
-
 		static string Describe(AttributedPath path)
 		{
 			var pin = path.DrawingInstrument as PinScribbleInstrument;
@@ -117,8 +95,8 @@ namespace AudioNote.Tests
 			Document doc = NewDocument(folder);
 			string path = Path.Combine(folder, "Physics 1" + mRANFileFormat.Format.Extension);
 
-			Save(doc, path);
-			Document read = Open(path);
+			WriteDocument(doc, path);
+			Document read = ReadDocument(path);
 
 			Assert.True(read.Metadata.Equals(doc.Metadata, true));
 			Assert.Equal(2, read.Sections.Count);
@@ -136,7 +114,7 @@ namespace AudioNote.Tests
 		{
 			string folder = NewFolder();
 			string path = Path.Combine(folder, "damaged.ran");
-			Save(NewDocument(folder), path);
+			WriteDocument(NewDocument(folder), path);
 			byte[] bytes = File.ReadAllBytes(path);
 			if (wrongMagic)
 				bytes[0] = (byte)'X';
@@ -144,7 +122,7 @@ namespace AudioNote.Tests
 				Array.Resize(ref bytes, bytes.Length / 2);
 			File.WriteAllBytes(path, bytes);
 
-			var ex = Assert.Throws<FileFormatException>(() => Open(path));
+			var ex = Assert.Throws<FileFormatException>(() => ReadDocument(path));
 			Assert.Equal(wrongMagic ? AudioNote.Properties.Resources.ErrIncorrectFormat : AudioNote.Properties.Resources.ErrFileDamaged, ex.Message);
 		}
 
@@ -162,7 +140,7 @@ namespace AudioNote.Tests
 				doc.Metadata.Title = title + tag;
 				doc.Metadata.DateTime = new DateTime(2019, month, 10, 9, 0, 0);
 				string path = manager.GenerateFileName(doc.Metadata, ext);
-				Save(doc, path);
+				WriteDocument(doc, path);
 				paths.Add(path);
 			}
 
@@ -177,9 +155,9 @@ namespace AudioNote.Tests
 			Assert.Equal(new[] { "February 2019: Gamma", "January 2019: Alpha", "January 2019: Beta" },
 				paths.Select(listed).OrderBy(l => l.Item1).ThenBy(l => l.Item2).Select(l => l.Item3));
 
-			Document renamed = Open(paths[0]);
+			Document renamed = ReadDocument(paths[0]);
 			renamed.Metadata.Title = "Delta" + tag;
-			Save(renamed, paths[0]);
+			WriteDocument(renamed, paths[0]);
 			string newPath = manager.GenerateFileName(paths[0], manager.SavedDocsDir, renamed.Metadata, ext);
 			manager.RenameFile(paths[0], newPath);
 			manager.DeleteFile(paths[1]);

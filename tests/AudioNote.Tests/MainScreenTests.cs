@@ -18,6 +18,8 @@ using AudioNote.Platform.Droid.Activities;
 using AudioNote.Util;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Activity = Android.App.Activity;
 
 namespace AudioNote.Tests
@@ -30,34 +32,6 @@ namespace AudioNote.Tests
 	public class MainScreenTests
 	{
 		/// <summary>
-		/// Starts the app's process once, as the system does before its first activity.
-		/// </summary>
-		static AppControllerBase StartApp()
-		{
-			if (AppControllerBase.SharedInstance == null)
-			{
-				Device.StartApplication(typeof(MainApplication));
-			}
-			Pump(() => true);
-			return AppControllerBase.SharedInstance;
-		}
-
-		/// <summary>
-		/// Runs the UI loop until <paramref name="done"/>.
-		/// </summary>
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
-		/// <summary>
 		/// Saves a recording in the recordings folder (Projects) as the app does, under its title.
 		/// </summary>
 		static string SaveRecording(AppControllerBase app, string title, DateTime dateTime)
@@ -67,11 +41,7 @@ namespace AudioNote.Tests
 			doc.Metadata.DateTime = dateTime;
 			doc.Sections.Add(new Section());
 			string path = app.DocFileMgr.GenerateFileName(doc.Metadata, AppControllerBase.RecordDocumentFormat.Extension);
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginWriteDocument(doc, false)?.StartSync();
-				file.EndWriteDocument();
-			}
+			WriteDocument(doc, path);
 			return path;
 		}
 

@@ -18,6 +18,8 @@ using AudioNote.Platform.Droid.Activities;
 using AudioNote.Platform.Droid.Services;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Color = System.Drawing.Color;
 
 using Activity = Android.App.Activity;
@@ -31,28 +33,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class RecordTests
 	{
-		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
-		[DllImport("libc", EntryPoint = "setenv")]
-		static extern int SetEnv(string name, string value, int overwrite);
-
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
-		static void Wait(int ms)
-		{
-			var clock = Stopwatch.StartNew();
-			Pump(() => clock.ElapsedMilliseconds >= ms);
-		}
-
 		/// <summary>
 		/// A finger down and up on a view, as the touch screen delivers it.
 		/// </summary>
@@ -87,38 +67,7 @@ namespace AudioNote.Tests
 				double t = (double)i / rate;
 				samples[i] = inBurst < rate * 7 / 10 ? (short)(9000 * Math.Sin(2 * Math.PI * (300 + 80 * Math.Sin(2 * Math.PI * 5 * t)) * t)) : (short)0;
 			}
-			string path = Path.Combine(Path.GetTempPath(), "an-rec-mic-" + Guid.NewGuid().ToString("N") + ".wav");
-			using (var w = new BinaryWriter(File.Create(path)))
-			{
-				w.Write("RIFF".ToCharArray());
-				w.Write(36 + samples.Length * 2);
-				w.Write("WAVEfmt ".ToCharArray());
-				w.Write(16);
-				w.Write((short)1);
-				w.Write((short)1);
-				w.Write(rate);
-				w.Write(rate * 2);
-				w.Write((short)2);
-				w.Write((short)16);
-				w.Write("data".ToCharArray());
-				w.Write(samples.Length * 2);
-				foreach (short s in samples)
-				{
-					w.Write(s);
-				}
-			}
-			return path;
-		}
-
-		static Document ReadDocument(string path)
-		{
-			var doc = new Document();
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginReadDocument()?.StartSync();
-				file.EndReadDocument(doc);
-			}
-			return doc;
+			return WriteMicWav(samples, rate);
 		}
 
 		/// <summary>
@@ -142,15 +91,6 @@ namespace AudioNote.Tests
 			Touch(main.FindViewById<RelativeLayout>(Resource.Id.toolbarRecordBtn));
 			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
 			return app;
-		}
-
-		static void FinishAll()
-		{
-			foreach (Activity activity in Device.Activities.Reverse().ToList())
-			{
-				activity.Finish();
-			}
-			Pump(() => true);
 		}
 
 		[Fact]
@@ -214,7 +154,7 @@ namespace AudioNote.Tests
 				int rate = wav.ReadInt32();
 				Assert.InRange((wav.BaseStream.Length - 44) / (2.0 * channels * rate), end.Seconds - 0.5, end.Seconds + 0.5);
 			}
-			FinishAll();
+			FinishActivities();
 			File.Delete(mic);
 		}
 
@@ -246,7 +186,7 @@ namespace AudioNote.Tests
 			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
 			Device.Back();
 			Pump(() => app.CurrentRecording == null);
-			FinishAll();
+			FinishActivities();
 			File.Delete(Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension));
 			File.Delete(mic);
 		}
@@ -269,7 +209,7 @@ namespace AudioNote.Tests
 			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = first;
 			Device.Back();
 			Pump(() => app.CurrentRecording == null);
-			FinishAll();
+			FinishActivities();
 			File.Move(leftBehind, recoveryFile);
 
 			Device.Launch(typeof(MainActivity));
@@ -291,7 +231,7 @@ namespace AudioNote.Tests
 			Assert.False(File.Exists(recoveryFile));
 			Assert.Equal(2, doc.Sections.Count);
 			Assert.Equal(recovered.Document.Sections[0].Chunks.Count, doc.Sections[0].Chunks.Count);
-			FinishAll();
+			FinishActivities();
 			File.Delete(saved);
 			File.Delete(Path.Combine(app.DocFileMgr.SavedDocsDir, first + AppControllerBase.RecordDocumentFormat.Extension));
 			File.Delete(mic);
@@ -328,7 +268,7 @@ namespace AudioNote.Tests
 			Assert.False(File.Exists(recoveryFile));
 			Assert.False(File.Exists(audio));
 			Assert.Empty(Directory.GetFileSystemEntries(target));
-			FinishAll();
+			FinishActivities();
 			Directory.Delete(target);
 			File.Delete(mic);
 		}

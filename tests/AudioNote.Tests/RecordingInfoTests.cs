@@ -17,6 +17,8 @@ using AudioNote.Platform.Droid.Activities;
 using AudioNote.Util;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Activity = Android.App.Activity;
 
 namespace AudioNote.Tests
@@ -31,51 +33,6 @@ namespace AudioNote.Tests
 	{
 		static readonly DateTime Recorded = new DateTime(2019, 9, 3, 10, 15, 0);
 
-		static AppControllerBase StartApp()
-		{
-			if (AppControllerBase.SharedInstance == null)
-			{
-				Device.StartApplication(typeof(MainApplication));
-			}
-			Pump(() => true);
-			return AppControllerBase.SharedInstance;
-		}
-
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
-		/// <summary>
-		/// Writes <paramref name="doc"/> to <paramref name="path"/> as the app saves a recording.
-		/// </summary>
-		static void Write(Document doc, string path)
-		{
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginWriteDocument(doc, false)?.StartSync();
-				file.EndWriteDocument();
-			}
-		}
-
-		static Document Read(string path)
-		{
-			var doc = new Document();
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginReadDocument()?.StartSync();
-				file.EndReadDocument(doc);
-			}
-			return doc;
-		}
-
 		/// <summary>
 		/// Saves a recording in the recordings folder (Projects) under its title, as the app does.
 		/// </summary>
@@ -88,7 +45,7 @@ namespace AudioNote.Tests
 			doc.Metadata.DateTime = Recorded;
 			doc.Sections.Add(new Section());
 			string path = app.DocFileMgr.GenerateFileName(doc.Metadata, AppControllerBase.RecordDocumentFormat.Extension);
-			Write(doc, path);
+			WriteDocument(doc, path);
 			return path;
 		}
 
@@ -167,7 +124,7 @@ namespace AudioNote.Tests
 
 				Assert.DoesNotContain("Thermo" + tag, Titles(main));
 				Assert.False(File.Exists(path));
-				Metadata saved = Read(renamed).Metadata;
+				Metadata saved = ReadDocument(renamed).Metadata;
 				Assert.Equal(new[] { "Heat Engines" + tag, "PHY202", "Dr Ohm" }, new[] { saved.Title, saved.Module, saved.Lecturer });
 			}
 			finally

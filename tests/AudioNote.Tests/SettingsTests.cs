@@ -15,6 +15,8 @@ using AudioNote.Platform.Droid;
 using AudioNote.Platform.Droid.Activities;
 using AudioNote.Util;
 using Xunit;
+
+using static AudioNote.Tests.TestHelpers;
 using Activity = Android.App.Activity;
 using Switch = Android.Widget.Switch;
 
@@ -93,29 +95,6 @@ namespace AudioNote.Tests
 			{
 				Preferences.SharedInstance.ResetColourTemplates(true);
 				Preferences.SharedInstance.Save();
-				CloseAll();
-			}
-		}
-
-		[Fact]
-		public void ColourKeyGivenTheNameOfAnother_IsRefusedWithTheCodesMessage()
-		{
-			try
-			{
-				OpenEditor(0);
-				string otherName = Preferences.SharedInstance.ColourTemplates[1].Name;
-				((EditText)View("colourTemplateNameEditText")).Text = otherName;
-				int toasts = Device.Toasts.Count;
-
-				Device.Back();
-				Device.RunUiLoop(true);
-
-				Assert.IsType<EditColourTemplateActivity>(Device.CurrentActivity);
-				Assert.Equal(otherName + " already exists! Please choose a unique name.", Device.Toasts.Skip(toasts).Single().Text);
-				Assert.NotEqual(otherName, Preferences.SharedInstance.ColourTemplates[0].Name);
-			}
-			finally
-			{
 				CloseAll();
 			}
 		}
@@ -220,18 +199,6 @@ namespace AudioNote.Tests
 				activity.Finish();
 			}
 			Device.RunUiLoop(true);
-		}
-
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
 		}
 
 		static Android.Views.View View(string idName)

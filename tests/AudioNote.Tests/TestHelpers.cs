@@ -1,0 +1,136 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+using Android.App;
+using Android.OS;
+using AudioNote.Controller;
+using AudioNote.IO;
+using AudioNote.Model;
+using AudioNote.Platform.Droid;
+using Xunit;
+
+using Activity = Android.App.Activity;
+
+namespace AudioNote.Tests
+{
+	/// <summary>
+	/// What the tests share to drive the app as the device does: the app's start, the UI loop, the microphone
+	/// stand-in's WAV file and the recordings' files. The test classes take it in with <c>using static</c>.
+	/// </summary>
+	static class TestHelpers
+	{
+		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
+		[DllImport("libc", EntryPoint = "setenv")]
+		internal static extern int SetEnv(string name, string value, int overwrite);
+
+		[DllImport("libc", EntryPoint = "unsetenv")]
+		internal static extern int UnsetEnv(string name);
+
+		/// <summary>
+		/// Starts the app's process once, as the system does before its first activity.
+		/// </summary>
+		internal static AppControllerBase StartApp()
+		{
+			if (AppControllerBase.SharedInstance == null)
+			{
+				Device.StartApplication(typeof(MainApplication));
+			}
+			Pump(() => true);
+			return AppControllerBase.SharedInstance;
+		}
+
+		/// <summary>
+		/// Runs the UI loop (timers and the background work post to it) at least once, until <paramref name="done"/>.
+		/// </summary>
+		internal static void Pump(Func<bool> done, int timeoutMs = 20000)
+		{
+			var clock = Stopwatch.StartNew();
+			do
+			{
+				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
+				Looper.MainLooper.RunPending();
+				Thread.Sleep(10);
+			}
+			while (!done());
+		}
+
+		/// <summary>
+		/// Runs the UI loop for <paramref name="ms"/> milliseconds.
+		/// </summary>
+		internal static void Wait(int ms)
+		{
+			var clock = Stopwatch.StartNew();
+			Pump(() => clock.ElapsedMilliseconds >= ms);
+		}
+
+		/// <summary>
+		/// Finishes every open activity, the top one first.
+		/// </summary>
+		internal static void FinishActivities()
+		{
+			foreach (Activity activity in Device.Activities.Reverse().ToList())
+			{
+				activity.Finish();
+			}
+			Pump(() => true);
+		}
+
+		/// <summary>
+		/// Writes <paramref name="samples"/> as a mono 16-bit PCM WAV file for the microphone stand-in; returns its path.
+		/// </summary>
+		internal static string WriteMicWav(short[] samples, int rate)
+		{
+			string path = Path.Combine(Path.GetTempPath(), "an-mic-" + Guid.NewGuid().ToString("N") + ".wav");
+			using (var w = new BinaryWriter(File.Create(path)))
+			{
+				w.Write("RIFF".ToCharArray());
+				w.Write(36 + samples.Length * 2);
+				w.Write("WAVEfmt ".ToCharArray());
+				w.Write(16);
+				w.Write((short)1);
+				w.Write((short)1);
+				w.Write(rate);
+				w.Write(rate * 2);
+				w.Write((short)2);
+				w.Write((short)16);
+				w.Write("data".ToCharArray());
+				w.Write(samples.Length * 2);
+				foreach (short s in samples)
+				{
+					w.Write(s);
+				}
+			}
+			return path;
+		}
+
+		/// <summary>
+		/// Writes <paramref name="doc"/> to <paramref name="path"/> as the app saves a recording.
+		/// </summary>
+		internal static void WriteDocument(Document doc, string path)
+		{
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				file.BeginWriteDocument(doc, false)?.StartSync();
+				file.EndWriteDocument();
+			}
+		}
+
+		/// <summary>
+		/// Reads the recording at <paramref name="path"/> as the app opens one.
+		/// </summary>
+		internal static Document ReadDocument(string path)
+		{
+			var doc = new Document();
+			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
+			{
+				file.BeginReadDocument()?.StartSync();
+				file.EndReadDocument(doc);
+			}
+			return doc;
+		}
+	}
+}
