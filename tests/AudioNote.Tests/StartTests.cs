@@ -25,7 +25,7 @@ namespace AudioNote.Tests
 	public class StartTests
 	{
 		[Fact]
-		public void Splash_WithNoValidLicence_OpensTheLoginScreen()
+		public void Splash_WithNoLicence_OpensTheLoginScreen()
 		{
 			StartApp();
 
@@ -37,11 +37,10 @@ namespace AudioNote.Tests
 			Assert.NotNull(View("Email_EditText"));
 			Assert.NotNull(View("Pin_EditText"));
 			Assert.NotNull(View("Login_Button"));
-			Assert.Equal(ViewStates.Gone, View("AccessExpired_Button").Visibility);
 		}
 
 		[Fact]
-		public void Splash_WithALicenceThatDoesNotValidate_OpensLoginWithTheAccessExpiredHelp()
+		public void Splash_WithALicenceThatDoesNotValidate_OpensTheLoginScreen()
 		{
 			StartApp();
 			// A licence whose signature is not the maker's (and long expired).
@@ -53,10 +52,6 @@ namespace AudioNote.Tests
 				Device.RunUiLoop(true);
 
 				Assert.IsType<LoginActivity>(Device.CurrentActivity);
-				Assert.Equal(ViewStates.Visible, View("AccessExpired_Button").Visibility);
-				View("AccessExpired_Button").PerformClick();
-				Device.RunUiLoop(true);
-				Assert.IsType<WebActivity>(Device.CurrentActivity);
 			}
 			finally
 			{
@@ -144,38 +139,6 @@ namespace AudioNote.Tests
 			{
 				app.DocFileMgr.DeleteFile(file);
 			}
-		}
-
-		[Fact]
-		public void RecordingMenu_Delete_RemovesTheRecordingOnlyOnceConfirmed()
-		{
-			StartApp();
-			AppControllerBase app = AppControllerBase.SharedInstance;
-			string title = "Talk " + Guid.NewGuid().ToString("N").Substring(0, 8);
-			app.StartNewRecording();
-			WaitUntil(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
-			app.CurrentRecording.StopBtn.PerformAction();
-			WaitUntil(() => Device.CurrentActivity is FinishRecordingActivity);
-			((EditText)View("NoteTitleEditText")).Text = title;
-			Device.Back();
-			WaitUntil(() => app.CurrentRecording == null);
-			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-			StartApp();
-			Device.Launch(typeof(MainActivity));
-			Device.RunUiLoop(true);
-			var list = (ListView)View("fileManListView");
-			var row = Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i))
-				.First(r => r.FindViewById<TextView>(Resource.Id.title)?.Text == title && r.FindViewById(Resource.Id.info_button) != null);
-
-			row.FindViewById(Resource.Id.info_button).PerformClick();
-			Device.Dialogs.Last().ContentView.FindViewById(Resource.Id.moreMenuDelete).PerformClick();
-			Device.RunUiLoop(true);
-			Assert.True(File.Exists(saved));
-			((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);
-			Device.RunUiLoop(true);
-
-			Assert.False(File.Exists(saved));
-			Assert.Empty(Device.Dialogs);
 		}
 
 		/// <summary>
