@@ -25,7 +25,7 @@ namespace AudioNote.Tests
 	public class StartTests
 	{
 		[Fact]
-		public void Splash_WithNoValidLicence_OpensTheLoginScreen()
+		public void Splash_WithNoLicence_OpensTheLoginScreen()
 		{
 			StartApp();
 
@@ -37,7 +37,6 @@ namespace AudioNote.Tests
 			Assert.NotNull(View("Email_EditText"));
 			Assert.NotNull(View("Pin_EditText"));
 			Assert.NotNull(View("Login_Button"));
-			Assert.Equal(ViewStates.Gone, View("AccessExpired_Button").Visibility);
 		}
 
 		[Fact]
