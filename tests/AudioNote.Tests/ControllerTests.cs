@@ -38,16 +38,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class ControllerTests
 	{
-		static void Back()
-		{
-			Activity activity = Device.CurrentActivity;
-			activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
-			if (!activity.IsFinishing)
-			{
-				activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
-			}
-		}
-
 		static string NextToast(Action action)
 		{
 			int count = Device.Toasts.Count;
@@ -256,20 +246,6 @@ namespace AudioNote.Tests
 			return app.CurrentRecording;
 		}
 
-		/// <summary>
-		/// Stops the recording and gives it a title on the finish screen; returns the saved file.
-		/// </summary>
-		static string StopAndSave(AppControllerBase app, ANRecordScreenController recording, string title)
-		{
-			recording.StopBtn.PerformAction();
-			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
-			Assert.Equal(RecordController.RecordState.Stopping, recording.RecordController.State);
-			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
-			Back();
-			Pump(() => app.CurrentRecording == null);
-			return Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-		}
-
 		[Fact]
 		public void FinishRecording_SaveFailsAndUserCancels_KeepsTheRecordingOpenInItsRecoveryFile()
 		{
@@ -303,54 +279,6 @@ namespace AudioNote.Tests
 			Back();
 			Pump(() => app.CurrentRecording == null);
 			Assert.True(File.Exists(target));
-			FinishActivities();
-		}
-
-		[Fact]
-		public void ContentLinks_NotesTypedWhileRecording_LinkToTheChunkBeingRecorded()
-		{
-			AppControllerBase app = StartApp();
-			ANRecordScreenController recording = StartRecording(app);
-			Wait(1100);
-			int chunksBefore = recording.Document.AllChunks.Count;
-			EditText notes = Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NotesTextView);
-			foreach (char c in "Snell law")
-			{
-				notes.Text += c;
-			}
-			Pump(() => recording.Document.AllChunks.Count > chunksBefore);
-
-			var text = recording.Document.Sections[0].NotesText;
-			Assert.Equal("Snell law", text.PlainText);
-			ContentLink link = text.Attributes.GetAttributeAtPos<ContentLink>(0);
-			Assert.NotNull(link);
-			Assert.Same(link, text.Attributes.GetAttributeAtPos<ContentLink>(6));
-			Assert.Same(link, recording.Document.AllChunks[chunksBefore].Link);
-			StopAndSave(app, recording, "Links " + Guid.NewGuid().ToString("N").Substring(0, 8));
-			FinishActivities();
-		}
-
-		[Fact]
-		public void GlanceMode_TapsWhileRecording_BreakTheSectionAndColourTheChunk()
-		{
-			AppControllerBase app = StartApp();
-			ANRecordScreenController recording = StartRecording(app);
-			recording.GlanceModeBtn.PerformAction();
-			Pump(() => Device.CurrentActivity is GlanceModeActivity);
-			var glance = (GlanceModeActivity)Device.CurrentActivity;
-			Pump(() => glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text != "");
-			Assert.Equal("Section 1", glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text);
-
-			glance.OnSingleTap(null);
-			glance.OnDoubleTap(null);
-			Wait(300);
-
-			Assert.Equal(2, recording.Document.Sections.Count);
-			Assert.Equal("Section 2", glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text);
-			Assert.Equal(recording.GlanceModeChunkColour.Colour.ToArgb(), recording.RecordController.CurrentColour.Colour.ToArgb());
-			glance.Finish();
-			Pump(() => Device.CurrentActivity is RecordActivity);
-			StopAndSave(app, recording, "Glance " + Guid.NewGuid().ToString("N").Substring(0, 8));
 			FinishActivities();
 		}
 
@@ -409,35 +337,6 @@ namespace AudioNote.Tests
 			Assert.Equal("Cannot Open Recording", alert.Title);
 			Assert.Equal("The selected recording could not be found.", alert.Message);
 			alert.PressButton(AlertDialog.ButtonNegative);
-			FinishActivities();
-		}
-
-		[Fact]
-		public void ScribbleEditor_PinWithText_AddsTheNumberedTextToTheSectionNotesLinkedToThePin()
-		{
-			AppControllerBase app = StartApp();
-			ANRecordScreenController recording = StartRecording(app);
-			recording.RecordingScreen.StartScribbleEditor();
-			Pump(() => Device.CurrentActivity is ScribbleActivity);
-			Activity editor = Device.CurrentActivity;
-			IMenuItem pinTool = editor.FindViewById<AndroidX.AppCompat.Widget.ActionMenuView>(Resource.Id.actionMenuView).Menu.FindItem(Resource.Id.scribbleMenuPin);
-			((Android.Views.MenuItem)pinTool).PerformClick();
-			Android.Views.View scribbleView = editor.FindViewById(Resource.Id.scribbleScribbleView);
-			long now = Environment.TickCount64;
-			scribbleView.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 40, 60, 0));
-			scribbleView.DispatchTouchEvent(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, 40, 60, 0));
-			editor.FindViewById<EditText>(Resource.Id.pinText).Text = "Focal point";
-
-			string toast = NextToast(() => editor.FindViewById(Resource.Id.pinTextDoneButton).PerformClick());
-
-			Section section = recording.Document.Sections[0];
-			Assert.Equal("Label Saved to Notes View", toast);
-			Assert.Equal("1. Focal point", section.NotesText.PlainText);
-			AttributedPath pin = Assert.Single(section.Scribble.Pins);
-			Assert.Same(pin.Link, section.NotesText.Attributes.GetAttributeAtPos<ContentLink>(3));
-			editor.Finish();
-			Pump(() => Device.CurrentActivity is RecordActivity);
-			StopAndSave(app, recording, "Pins " + Guid.NewGuid().ToString("N").Substring(0, 8));
 			FinishActivities();
 		}
 

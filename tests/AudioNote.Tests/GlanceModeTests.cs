@@ -18,6 +18,8 @@ using AudioNote.Platform.Droid.Activities;
 using AudioNote.Util;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Activity = Android.App.Activity;
 
 namespace AudioNote.Tests
@@ -30,10 +32,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class GlanceModeTests
 	{
-		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
-		[DllImport("libc", EntryPoint = "setenv")]
-		static extern int SetEnv(string name, string value, int overwrite);
-
 		static void Pump(Func<bool> done, int timeoutMs = 20000, Func<string> state = null)
 		{
 			var clock = Stopwatch.StartNew();
@@ -44,12 +42,6 @@ namespace AudioNote.Tests
 				Thread.Sleep(10);
 			}
 			while (!done());
-		}
-
-		static void Wait(int ms)
-		{
-			var clock = Stopwatch.StartNew();
-			Pump(() => clock.ElapsedMilliseconds >= ms);
 		}
 
 		/// <summary>
@@ -99,27 +91,7 @@ namespace AudioNote.Tests
 			{
 				samples[i] = i % rate < rate * 6 / 10 ? (short)(10000 * Math.Sin(2 * Math.PI * 440 * i / rate)) : (short)0;
 			}
-			string path = Path.Combine(Path.GetTempPath(), "an-glance-mic-" + Guid.NewGuid().ToString("N") + ".wav");
-			using (var w = new BinaryWriter(File.Create(path)))
-			{
-				w.Write("RIFF".ToCharArray());
-				w.Write(36 + samples.Length * 2);
-				w.Write("WAVEfmt ".ToCharArray());
-				w.Write(16);
-				w.Write((short)1);
-				w.Write((short)1);
-				w.Write(rate);
-				w.Write(rate * 2);
-				w.Write((short)2);
-				w.Write((short)16);
-				w.Write("data".ToCharArray());
-				w.Write(samples.Length * 2);
-				foreach (short s in samples)
-				{
-					w.Write(s);
-				}
-			}
-			return path;
+			return WriteMicWav(samples, rate);
 		}
 
 		[Fact]
@@ -127,11 +99,7 @@ namespace AudioNote.Tests
 		{
 			string mic = MakeMicWav(20);
 			SetEnv("ZENREZA_MIC_WAV", mic, 1);
-			if (AppControllerBase.SharedInstance == null)
-			{
-				Device.StartApplication(typeof(MainApplication));
-			}
-			AppControllerBase app = AppControllerBase.SharedInstance;
+			AppControllerBase app = StartApp();
 			Activity main = Device.Launch(typeof(MainActivity));
 			Pump(() => true);
 			if (Device.CurrentActivity is IntroSlideShowActivity intro)
@@ -192,11 +160,7 @@ namespace AudioNote.Tests
 			Open<FinishRecordingActivity>(Device.Back);
 			Device.Back();
 			Pump(() => app.CurrentRecording == null);
-			foreach (Activity activity in Device.Activities.Reverse().ToList())
-			{
-				activity.Finish();
-			}
-			Pump(() => true);
+			FinishActivities();
 			File.Delete(mic);
 		}
 	}

@@ -18,6 +18,8 @@ using AudioNote.Platform.Droid.Activities;
 using AudioNote.Util;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Activity = Android.App.Activity;
 
 namespace AudioNote.Tests
@@ -29,47 +31,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class NotesImagesTests
 	{
-		[DllImport("libc", EntryPoint = "setenv")]
-		static extern int SetEnv(string name, string value, int overwrite);
-
-		static AppControllerBase StartApp()
-		{
-			if (AppControllerBase.SharedInstance == null)
-			{
-				Device.StartApplication(typeof(MainApplication));
-			}
-			Pump(() => true);
-			return AppControllerBase.SharedInstance;
-		}
-
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
-		static void Wait(int ms)
-		{
-			var clock = Stopwatch.StartNew();
-			Pump(() => clock.ElapsedMilliseconds >= ms);
-		}
-
-		static void Back()
-		{
-			Activity activity = Device.CurrentActivity;
-			activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
-			if (!activity.IsFinishing)
-			{
-				activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
-			}
-		}
-
 		static void Keys(EditText field, string text)
 		{
 			foreach (char c in text)
@@ -79,17 +40,6 @@ namespace AudioNote.Tests
 			}
 		}
 
-		static Document ReadDocument(string path)
-		{
-			var doc = new Document();
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginReadDocument()?.StartSync();
-				file.EndReadDocument(doc);
-			}
-			return doc;
-		}
-
 		/// <summary>A saved recording of two sections, opened for playback on the record screen.</summary>
 		static ANRecordScreenController OpenSavedRecording(AppControllerBase app, out string path)
 		{
@@ -97,46 +47,16 @@ namespace AudioNote.Tests
 			var doc = new Document();
 			doc.Sections.Add(new Section());
 			doc.Sections.Add(new Section());
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginWriteDocument(doc, false)?.StartSync();
-				file.EndWriteDocument();
-			}
+			WriteDocument(doc, path);
 			app.OpenRecording(path, true, false, false, null);
 			Pump(() => Device.CurrentActivity is RecordActivity && app.CurrentRecording?.Window != null);
 			return app.CurrentRecording;
 		}
 
-		static void CloseAll()
-		{
-			foreach (Activity activity in Device.Activities.Reverse().ToList())
-			{
-				activity.Finish();
-			}
-			Pump(() => true);
-		}
-
 		[Fact]
 		public void Notes_TypedWhileRecording_AreLinkedToTheRecordedChunksSavedAndShownOnOpening_EditedInPlaybackSavedAgain()
 		{
-			string wav = Path.Combine(Path.GetTempPath(), "an-notes-mic-" + Guid.NewGuid().ToString("N") + ".wav");
-			using (var w = new BinaryWriter(File.Create(wav)))
-			{
-				short[] samples = Enumerable.Range(0, 16000 * 6).Select(i => (short)(i % 16000 < 9600 ? 10000 * Math.Sin(i * 0.4) : 0)).ToArray();
-				w.Write(Encoding.ASCII.GetBytes("RIFF"));
-				w.Write(36 + samples.Length * 2);
-				w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-				w.Write(16);
-				w.Write((short)1);
-				w.Write((short)1);
-				w.Write(16000);
-				w.Write(32000);
-				w.Write((short)2);
-				w.Write((short)16);
-				w.Write(Encoding.ASCII.GetBytes("data"));
-				w.Write(samples.Length * 2);
-				samples.ToList().ForEach(w.Write);
-			}
+			string wav = WriteMicWav(Enumerable.Range(0, 16000 * 6).Select(i => (short)(i % 16000 < 9600 ? 10000 * Math.Sin(i * 0.4) : 0)).ToArray(), 16000);
 			SetEnv("ZENREZA_MIC_WAV", wav, 1);
 			try
 			{
@@ -174,7 +94,7 @@ namespace AudioNote.Tests
 				}
 				Assert.Contains(doc.Sections[1].Chunks, c => !c.OptColour.IsDefault);
 
-				CloseAll();
+				FinishActivities();
 				app.OpenRecording(saved, true, false, false, null);
 				Pump(() => Device.CurrentActivity is RecordActivity && app.CurrentRecording?.Window != null);
 				notes = Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NotesTextView);
@@ -187,7 +107,7 @@ namespace AudioNote.Tests
 			finally
 			{
 				SetEnv("ZENREZA_MIC_WAV", "", 1);
-				CloseAll();
+				FinishActivities();
 			}
 		}
 
@@ -230,7 +150,7 @@ namespace AudioNote.Tests
 			}
 			finally
 			{
-				CloseAll();
+				FinishActivities();
 			}
 		}
 
@@ -267,7 +187,7 @@ namespace AudioNote.Tests
 			}
 			finally
 			{
-				CloseAll();
+				FinishActivities();
 			}
 		}
 
@@ -292,7 +212,7 @@ namespace AudioNote.Tests
 			}
 			finally
 			{
-				CloseAll();
+				FinishActivities();
 			}
 		}
 	}

@@ -19,6 +19,8 @@ using AudioNote.Platform.Droid.Activities;
 using AudioNote.Platform.Droid.Controls;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Activity = Android.App.Activity;
 
 namespace AudioNote.Tests
@@ -31,21 +33,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class ScribbleTests
 	{
-		[DllImport("libc", EntryPoint = "setenv")]
-		static extern int SetEnv(string name, string value, int overwrite);
-
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
 		static void Back()
 		{
 			Activity activity = Device.CurrentActivity;
@@ -84,25 +71,7 @@ namespace AudioNote.Tests
 
 		static string MakeMicWav()
 		{
-			string wav = Path.Combine(Path.GetTempPath(), "an-scribble-mic-" + Guid.NewGuid().ToString("N") + ".wav");
-			short[] samples = Enumerable.Range(0, 16000 * 20).Select(i => (short)(i % 16000 < 9600 ? 10000 * Math.Sin(i * 0.4) : 0)).ToArray();
-			using (var w = new BinaryWriter(File.Create(wav)))
-			{
-				w.Write(Encoding.ASCII.GetBytes("RIFF"));
-				w.Write(36 + samples.Length * 2);
-				w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-				w.Write(16);
-				w.Write((short)1);
-				w.Write((short)1);
-				w.Write(16000);
-				w.Write(32000);
-				w.Write((short)2);
-				w.Write((short)16);
-				w.Write(Encoding.ASCII.GetBytes("data"));
-				w.Write(samples.Length * 2);
-				samples.ToList().ForEach(w.Write);
-			}
-			return wav;
+			return WriteMicWav(Enumerable.Range(0, 16000 * 20).Select(i => (short)(i % 16000 < 9600 ? 10000 * Math.Sin(i * 0.4) : 0)).ToArray(), 16000);
 		}
 
 		[Fact]

@@ -7,6 +7,7 @@ using System.Threading;
 
 using Android.App;
 using Android.OS;
+using Android.Views;
 using AudioNote.Controller;
 using AudioNote.IO;
 using AudioNote.Model;
@@ -65,6 +66,19 @@ namespace AudioNote.Tests
 		{
 			var clock = Stopwatch.StartNew();
 			Pump(() => clock.ElapsedMilliseconds >= ms);
+		}
+
+		/// <summary>
+		/// The back key pressed and let go on the screen on top, as the device delivers it.
+		/// </summary>
+		internal static void Back()
+		{
+			Activity activity = Device.CurrentActivity;
+			activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
+			if (!activity.IsFinishing)
+			{
+				activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
+			}
 		}
 
 		/// <summary>
