@@ -25,6 +25,7 @@ namespace AndroidHost
 			"N picks the Nth such view, or row N of a list):\n" +
 			"  tap ID [N]                 tap a view (a list row: its ItemClick)\n" +
 			"  longtap ID [N]             long-tap a list row (ItemLongClick)\n" +
+			"  drop ID [N]                lift the finger of a drag (a long tap started it) over a view, or over row N of a list\n" +
 			"  pull ID                    pull a refresh layout down (pull to refresh)\n" +
 			"  type ID TEXT               replace a text field's text (focuses it)\n" +
 			"  ime ID [done|next|go|search|send]   the keyboard's action key in a field (done by default)\n" +
@@ -113,6 +114,7 @@ namespace AndroidHost
 			{
 				case "tap": return WithView(args, 0, v => Tap(v));
 				case "longtap": case "long-tap": case "longpress": return WithView(args, 0, v => LongTap(v));
+				case "drop": return WithView(args, 0, v => Drop(v));
 				case "pull": return WithView(args, -1, v => Pull(v));
 				case "type": return args.Length < 1 ? "usage: type ID TEXT" : Type(args[0], rest.Substring(args[0].Length).Trim());
 				case "ime": return WithView(args, -1, v => Ime(v, args.Length > 1 ? args[1] : "done"));
@@ -321,6 +323,15 @@ namespace AndroidHost
 				}
 			}
 			return "nothing takes a long tap on " + Screen.Describe(target);
+		}
+
+		/// <summary>Drops the drag in progress at the middle of a view; a list row's drop goes to its list, at the row's place.</summary>
+		private static string Drop(View target)
+		{
+			bool dropped = target.Parent is AbsListView list
+				? list.DropDrag(target.Left - list.ScrollX + target.Width / 2f, target.Top - list.ScrollY + target.Height / 2f)
+				: target.DropDrag(target.Width / 2f, target.Height / 2f);
+			return dropped ? null : "nothing is being dragged";
 		}
 
 		private static string Pull(View view)
