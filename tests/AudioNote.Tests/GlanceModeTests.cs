@@ -24,7 +24,7 @@ namespace AudioNote.Tests
 {
 	/// <summary>
 	/// Issue 14: glance mode while recording, the glance chunk colour chosen in the settings, and the annotation
-	/// settings opened from glance mode, through the screens as the app joins them. In the microphone collection: the
+	/// settings opened from glance mode and from the record screen, through the screens as the app joins them. In the microphone collection: the
 	/// microphone stand-in's WAV file is a process-wide setting.
 	/// </summary>
 	[Collection("Microphone")]
@@ -188,6 +188,14 @@ namespace AudioNote.Tests
 			ColourKey lecture = Preferences.SharedInstance.ColourTemplates[1];
 			Assert.Equal(lecture.Name, recording.Document.ColourKey.Name);
 			Assert.Equal(lecture.ChunkColours[0].Colour.ToArgb(), recording.GlanceModeChunkColour.Colour.ToArgb());
+
+			// the annotation settings from the record screen: its colour list shows the new colour key's colours
+			IMenuItem annotationsItem = record.FindViewById<ActionMenuView>(Resource.Id.actionMenuView).Menu.FindItem(Resource.Id.Action_Annotations);
+			Open<AnnotationSettingsActivity>(() => ((Android.Views.MenuItem)annotationsItem).PerformClick());
+			PickRow(Resource.Id.annotationColourKeysListView, 2);
+			Open<RecordActivity>(Device.Back);
+			ColourKey meeting = Preferences.SharedInstance.ColourTemplates[2];
+			Assert.Equal(meeting.ChunkColours.Count + meeting.SectionBGColours.Count, record.FindViewById<ListView>(Resource.Id.RightPane_Tags_ListView).Count);
 
 			Open<FinishRecordingActivity>(Device.Back);
 			Device.Back();

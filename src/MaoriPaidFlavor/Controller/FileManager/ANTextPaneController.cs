@@ -46,6 +46,7 @@ namespace AudioNote.Controller.FileManager
                     ANColourListBase colourListMgr = m_textPaneView.ColoursTableViewManager;
                     colourListMgr.ChunkColourTapped -= colourListMgr_ChunkColourTapped;
                     colourListMgr.SectionColourTapped -= colourListMgr_SectionColourTapped;
+                    m_owner.Document.ColourKeyReplaced -= Document_ColourKeyReplaced;
                 }
 
                 m_textPaneView = value;
@@ -64,6 +65,7 @@ namespace AudioNote.Controller.FileManager
                         colourListMgr.ColourKey = m_owner.Document.ColourKey;
                         colourListMgr.ChunkColourTapped += colourListMgr_ChunkColourTapped;
                         colourListMgr.SectionColourTapped += colourListMgr_SectionColourTapped;
+                        m_owner.Document.ColourKeyReplaced += Document_ColourKeyReplaced;
                         colourListMgr.ShowDefaultChunkColour = false;
                         colourListMgr.ShowDefaultSectionColour = false;
                         colourListMgr.Enabled = this.ColoursTableEnabled;
@@ -233,6 +235,11 @@ namespace AudioNote.Controller.FileManager
         {
             if (this.SectionColourChosen != null)
                 this.SectionColourChosen(sender, e);
+        }
+
+        private void Document_ColourKeyReplaced(object? sender, PropertyChangedEventArgs e)
+        {
+            m_textPaneView!.ColoursTableViewManager.ColourKey = m_owner.Document.ColourKey;
         }
 
         private void TextPaneView_TextEditingStarted(object? sender, EventArgs e)
