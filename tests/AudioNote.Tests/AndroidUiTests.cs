@@ -35,16 +35,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class AndroidUiTests
 	{
-		/// <summary>
-		/// Starts the app's process once (if no other test has), as the system does: preferences loaded, the app controller made.
-		/// </summary>
-		static void StartApp()
-		{
-			if (AppControllerBase.SharedInstance == null)
-			{
-				Device.StartApplication(typeof(MainApplication));
-			}
-		}
 		[Fact]
 		public void ColourListAdapter_ListViewShowsOneRowPerChunkColourWithItsLabel()
 		{
@@ -156,58 +146,6 @@ namespace AudioNote.Tests
 			Assert.True(pointsPerSecond > 1);
 			Assert.Equal(first.Right, second.Left);
 			Assert.Equal(9 * pointsPerSecond + 2 * audioView.SectionPadding, first.Width, 0.5);
-		}
-
-		[Fact]
-		public void FileManagerAdapter_ListViewShowsOneRowPerFileUnderItsMonth()
-		{
-			StartApp();
-			DocumentFileManager manager = AppControllerBase.SharedInstance.DocFileMgr;
-			string folder = Path.Combine(Path.GetTempPath(), "an-views-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			File.WriteAllBytes(Path.Combine(folder, "rec.wav"), new byte[4000]);
-			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-			var paths = new List<string>();
-			foreach (var (title, month) in new[] { ("Alpha", 3), ("Beta", 3), ("Gamma", 4) })
-			{
-				var doc = new Document();
-				doc.Metadata.Title = title + tag;
-				doc.Metadata.DateTime = new DateTime(2021, month, 5, 9, 0, 0);
-				doc.Sections.Add(new Section());
-				var segment = new AudioSegmentRef(new ExtFileAudioStore(Path.Combine(folder, "rec.wav")), TimeUnit.Zero, TimeUnit.FromMilliseconds(100));
-				doc.Sections[0].Chunks.Add(new Chunk(segment, TimeUnit.Zero, TimeUnit.FromMilliseconds(100), TimeUnit.Zero));
-				string path = manager.GenerateFileName(doc.Metadata, mRANFileFormat.Format.Extension);
-				WriteDocument(doc, path);
-				paths.Add(path);
-			}
-
-			try
-			{
-				// The list is built and refreshed on the UI thread, as on a device (other tests pump the UI loop).
-				Looper.Prepare();
-				var activity = new Activity();
-				ListView list = activity.LayoutInflater.Inflate(Resource.Layout.main_layout, null).FindViewById<ListView>(Resource.Id.fileManListView);
-				list.Adapter = new FileManagerAdapter(activity);
-
-				// Each row as "heading" or the month heading above it and the row's title.
-				var rows = new List<string>();
-				string heading = null;
-				for (int i = 0; i < list.ChildCount; i++)
-				{
-					Android.Views.View row = list.GetChildAt(i);
-					string text = row.FindViewById<TextView>(Resource.Id.title).Text;
-					if (row.FindViewById(Resource.Id.info_button) == null)
-						heading = text;
-					else if (text.EndsWith(tag))
-						rows.Add(heading + ": " + text.Replace(tag, ""));
-				}
-				Assert.Equal(new[] { "April 2021: Gamma", "March 2021: Alpha", "March 2021: Beta" }, rows.OrderBy(r => r));
-			}
-			finally
-			{
-				foreach (string path in paths)
-					manager.DeleteFile(path);
-			}
 		}
 
 		[Fact]

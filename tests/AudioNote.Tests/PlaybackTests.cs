@@ -21,6 +21,8 @@ using AudioNote.Platform.Droid.View.Mobile.Window;
 using AudioNote.Util;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Activity = Android.App.Activity;
 
 namespace AudioNote.Tests
@@ -38,28 +40,6 @@ namespace AudioNote.Tests
 		const int LeadingMs = 100;
 		const int SpeechMs = 500;
 
-		static AppControllerBase StartApp()
-		{
-			if (AppControllerBase.SharedInstance == null)
-			{
-				Device.StartApplication(typeof(MainApplication));
-			}
-			Pump(() => true);
-			return AppControllerBase.SharedInstance;
-		}
-
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
 		/// <summary>
 		/// Saves, with the app's document writer, a recording of two sections of two chunks (a 1 kHz tone in each chunk's
 		/// speech) into the recordings folder.
@@ -73,25 +53,7 @@ namespace AudioNote.Tests
 				samples[i] = inChunkMs >= LeadingMs && inChunkMs < LeadingMs + SpeechMs ? (short)(10000 * Math.Sin(2 * Math.PI * 1000 * i / Rate)) : (short)0;
 			}
 			string temp = EmbeddedAudioStore.GetTemporaryFileName(AudioFormat.WAV);
-			using (var w = new BinaryWriter(File.Create(temp)))
-			{
-				w.Write("RIFF".ToCharArray());
-				w.Write(36 + samples.Length * 2);
-				w.Write("WAVEfmt ".ToCharArray());
-				w.Write(16);
-				w.Write((short)1);
-				w.Write((short)1);
-				w.Write(Rate);
-				w.Write(Rate * 2);
-				w.Write((short)2);
-				w.Write((short)16);
-				w.Write("data".ToCharArray());
-				w.Write(samples.Length * 2);
-				foreach (short s in samples)
-				{
-					w.Write(s);
-				}
-			}
+			WriteMicWav(samples, Rate, temp);
 			var store = EmbeddedAudioStore.FromTemporaryFile("Recording.wav", temp, AudioFormat.WAV);
 			var doc = new Document();
 			doc.Metadata.Title = title;
@@ -106,11 +68,7 @@ namespace AudioNote.Tests
 					TimeUnit.FromMilliseconds(ChunkMs - LeadingMs - SpeechMs)));
 			}
 			string path = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginWriteDocument(doc, false)?.StartSync();
-				file.EndWriteDocument();
-			}
+			WriteDocument(doc, path);
 			return path;
 		}
 

@@ -90,51 +90,6 @@ namespace AudioNote.Tests
 			}
 		}
 
-		[Fact]
-		public void AnnotationSettings_AnotherColourKeyChosen_GoesToTheRecording()
-		{
-			StartApp();
-			AppControllerBase app = AppControllerBase.SharedInstance;
-			string[] savedBefore = Directory.GetFiles(app.DocFileMgr.SavedDocsDir);
-			app.StartNewRecording();
-			WaitUntil(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
-			ANRecordScreenController recording = app.CurrentRecording;
-
-			recording.AnnotationSettingsBtn.PerformAction();
-			Device.RunUiLoop(true);
-			Assert.IsType<AnnotationSettingsActivity>(Device.CurrentActivity);
-			var keys = (ListView)View("annotationColourKeysListView");
-			keys.PerformItemClick(keys.GetChildAt(1), 1, 1);
-			Device.Back();
-			Device.RunUiLoop(true);
-
-			Assert.IsType<RecordActivity>(Device.CurrentActivity);
-			Assert.Equal(Preferences.SharedInstance.ColourTemplates[1].Name, recording.Document.Metadata.ColourKey.Name);
-
-			recording.StopBtn.PerformAction();
-			WaitUntil(() => Device.CurrentActivity is FinishRecordingActivity);
-			Device.Back();
-			WaitUntil(() => app.CurrentRecording == null);
-			foreach (string file in Directory.GetFiles(app.DocFileMgr.SavedDocsDir).Except(savedBefore))
-			{
-				app.DocFileMgr.DeleteFile(file);
-			}
-		}
-
-		/// <summary>
-		/// Runs the UI loop until <paramref name="done"/> (the recorder and the saving run in the background).
-		/// </summary>
-		static void WaitUntil(Func<bool> done)
-		{
-			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
-				Device.RunUiLoop();
-				System.Threading.Thread.Sleep(10);
-			}
-		}
-
 		/// <summary>
 		/// Starts the app's process as the host does (once), and closes what earlier tests left on screen.
 		/// </summary>

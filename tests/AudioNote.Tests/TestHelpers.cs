@@ -94,11 +94,12 @@ namespace AudioNote.Tests
 		}
 
 		/// <summary>
-		/// Writes <paramref name="samples"/> as a mono 16-bit PCM WAV file for the microphone stand-in; returns its path.
+		/// Writes <paramref name="samples"/> as a mono 16-bit PCM WAV file (for the microphone stand-in, or at
+		/// <paramref name="path"/>); returns its path.
 		/// </summary>
-		internal static string WriteMicWav(short[] samples, int rate)
+		internal static string WriteMicWav(short[] samples, int rate, string path = null)
 		{
-			string path = Path.Combine(Path.GetTempPath(), "an-mic-" + Guid.NewGuid().ToString("N") + ".wav");
+			path = path ?? Path.Combine(Path.GetTempPath(), "an-mic-" + Guid.NewGuid().ToString("N") + ".wav");
 			using (var w = new BinaryWriter(File.Create(path)))
 			{
 				w.Write("RIFF".ToCharArray());
