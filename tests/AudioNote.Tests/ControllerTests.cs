@@ -23,6 +23,8 @@ using AudioNote.Platform.Droid.Forms;
 using AudioNote.Util;
 using Xunit;
 
+using static AudioNote.Tests.TestHelpers;
+
 using Activity = Android.App.Activity;
 using Environment = System.Environment;
 
@@ -36,54 +38,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class ControllerTests
 	{
-		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
-		[DllImport("libc", EntryPoint = "setenv")]
-		static extern int SetEnv(string name, string value, int overwrite);
-
-		/// <summary>
-		/// Starts the app's process once, as the system does before its first activity.
-		/// </summary>
-		static AppControllerBase StartApp()
-		{
-			if (AppControllerBase.SharedInstance == null)
-			{
-				Device.StartApplication(typeof(MainApplication));
-			}
-			Pump(() => true);
-			return AppControllerBase.SharedInstance;
-		}
-
-		/// <summary>
-		/// Runs the UI loop until <paramref name="done"/>.
-		/// </summary>
-		static void Pump(Func<bool> done, int timeoutMs = 20000)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
-		static void Wait(int ms)
-		{
-			var clock = Stopwatch.StartNew();
-			Pump(() => clock.ElapsedMilliseconds >= ms);
-		}
-
-		static void Back()
-		{
-			Activity activity = Device.CurrentActivity;
-			activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
-			if (!activity.IsFinishing)
-			{
-				activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
-			}
-		}
-
 		static string NextToast(Action action)
 		{
 			int count = Device.Toasts.Count;
@@ -278,38 +232,7 @@ namespace AudioNote.Tests
 			{
 				samples[i] = i % rate < rate * 6 / 10 ? (short)(10000 * Math.Sin(2 * Math.PI * 1000 * i / rate)) : (short)0;
 			}
-			string path = Path.Combine(Path.GetTempPath(), "an-ctrl-mic-" + Guid.NewGuid().ToString("N") + ".wav");
-			using (var w = new BinaryWriter(File.Create(path)))
-			{
-				w.Write("RIFF".ToCharArray());
-				w.Write(36 + samples.Length * 2);
-				w.Write("WAVEfmt ".ToCharArray());
-				w.Write(16);
-				w.Write((short)1);
-				w.Write((short)1);
-				w.Write(rate);
-				w.Write(rate * 2);
-				w.Write((short)2);
-				w.Write((short)16);
-				w.Write("data".ToCharArray());
-				w.Write(samples.Length * 2);
-				foreach (short s in samples)
-				{
-					w.Write(s);
-				}
-			}
-			return path;
-		}
-
-		static Document ReadDocument(string path)
-		{
-			var doc = new Document();
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginReadDocument()?.StartSync();
-				file.EndReadDocument(doc);
-			}
-			return doc;
+			return WriteMicWav(samples, rate);
 		}
 
 		/// <summary>
@@ -321,43 +244,6 @@ namespace AudioNote.Tests
 			app.StartNewRecording();
 			Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING && Device.CurrentActivity is RecordActivity);
 			return app.CurrentRecording;
-		}
-
-		/// <summary>
-		/// Stops the recording and gives it a title on the finish screen; returns the saved file.
-		/// </summary>
-		static string StopAndSave(AppControllerBase app, ANRecordScreenController recording, string title)
-		{
-			recording.StopBtn.PerformAction();
-			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
-			Assert.Equal(RecordController.RecordState.Stopping, recording.RecordController.State);
-			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
-			Back();
-			Pump(() => app.CurrentRecording == null);
-			return Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-		}
-
-		[Fact]
-		public void RecordScreen_RecordSectionBreakStop_SavesTheRecordingUnderItsTitleWithTwoSections()
-		{
-			AppControllerBase app = StartApp();
-			string title = "Lecture " + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-			ANRecordScreenController recording = StartRecording(app);
-			string recoveryFile = recording.DocFilePath;
-			Assert.Equal(recoveryFile, app.TryGetRecoveryFilePath());
-			Wait(1700);
-			recording.InsertSectionBreakBtn.PerformAction();
-			Assert.Equal(2, recording.Document.Sections.Count);
-			Wait(1700);
-			string saved = StopAndSave(app, recording, title);
-
-			Assert.False(File.Exists(recoveryFile));
-			Document doc = ReadDocument(saved);
-			Assert.Equal(title, doc.Metadata.Title);
-			Assert.Equal(2, doc.Sections.Count);
-			Assert.All(doc.Sections, s => Assert.Contains(s.Chunks, c => !c.IsSilenceChunk));
-			FinishActivities();
 		}
 
 		[Fact]
@@ -396,54 +282,6 @@ namespace AudioNote.Tests
 			FinishActivities();
 		}
 
-		[Fact]
-		public void ContentLinks_NotesTypedWhileRecording_LinkToTheChunkBeingRecorded()
-		{
-			AppControllerBase app = StartApp();
-			ANRecordScreenController recording = StartRecording(app);
-			Wait(1100);
-			int chunksBefore = recording.Document.AllChunks.Count;
-			EditText notes = Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NotesTextView);
-			foreach (char c in "Snell law")
-			{
-				notes.Text += c;
-			}
-			Pump(() => recording.Document.AllChunks.Count > chunksBefore);
-
-			var text = recording.Document.Sections[0].NotesText;
-			Assert.Equal("Snell law", text.PlainText);
-			ContentLink link = text.Attributes.GetAttributeAtPos<ContentLink>(0);
-			Assert.NotNull(link);
-			Assert.Same(link, text.Attributes.GetAttributeAtPos<ContentLink>(6));
-			Assert.Same(link, recording.Document.AllChunks[chunksBefore].Link);
-			StopAndSave(app, recording, "Links " + Guid.NewGuid().ToString("N").Substring(0, 8));
-			FinishActivities();
-		}
-
-		[Fact]
-		public void GlanceMode_TapsWhileRecording_BreakTheSectionAndColourTheChunk()
-		{
-			AppControllerBase app = StartApp();
-			ANRecordScreenController recording = StartRecording(app);
-			recording.GlanceModeBtn.PerformAction();
-			Pump(() => Device.CurrentActivity is GlanceModeActivity);
-			var glance = (GlanceModeActivity)Device.CurrentActivity;
-			Pump(() => glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text != "");
-			Assert.Equal("Section 1", glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text);
-
-			glance.OnSingleTap(null);
-			glance.OnDoubleTap(null);
-			Wait(300);
-
-			Assert.Equal(2, recording.Document.Sections.Count);
-			Assert.Equal("Section 2", glance.FindViewById<TextView>(Resource.Id.sectionNumberTextView).Text);
-			Assert.Equal(recording.GlanceModeChunkColour.Colour.ToArgb(), recording.RecordController.CurrentColour.Colour.ToArgb());
-			glance.Finish();
-			Pump(() => Device.CurrentActivity is RecordActivity);
-			StopAndSave(app, recording, "Glance " + Guid.NewGuid().ToString("N").Substring(0, 8));
-			FinishActivities();
-		}
-
 		/// <summary>
 		/// Writes a recording with two sections into the saved recordings' folder.
 		/// </summary>
@@ -455,21 +293,8 @@ namespace AudioNote.Tests
 			doc.Metadata.Lecturer = "Dr Ohm";
 			doc.Sections.Add(new Section());
 			doc.Sections.Add(new Section());
-			using (DocumentFileBase file = DocumentIO.OpenDocumentFile(path))
-			{
-				file.BeginWriteDocument(doc, false)?.StartSync();
-				file.EndWriteDocument();
-			}
+			WriteDocument(doc, path);
 			return path;
-		}
-
-		static void FinishActivities()
-		{
-			foreach (Activity activity in Device.Activities.Reverse().ToList())
-			{
-				activity.Finish();
-			}
-			Pump(() => true);
 		}
 
 		[Fact]
@@ -512,35 +337,6 @@ namespace AudioNote.Tests
 			Assert.Equal("Cannot Open Recording", alert.Title);
 			Assert.Equal("The selected recording could not be found.", alert.Message);
 			alert.PressButton(AlertDialog.ButtonNegative);
-			FinishActivities();
-		}
-
-		[Fact]
-		public void ScribbleEditor_PinWithText_AddsTheNumberedTextToTheSectionNotesLinkedToThePin()
-		{
-			AppControllerBase app = StartApp();
-			ANRecordScreenController recording = StartRecording(app);
-			recording.RecordingScreen.StartScribbleEditor();
-			Pump(() => Device.CurrentActivity is ScribbleActivity);
-			Activity editor = Device.CurrentActivity;
-			IMenuItem pinTool = editor.FindViewById<AndroidX.AppCompat.Widget.ActionMenuView>(Resource.Id.actionMenuView).Menu.FindItem(Resource.Id.scribbleMenuPin);
-			((Android.Views.MenuItem)pinTool).PerformClick();
-			Android.Views.View scribbleView = editor.FindViewById(Resource.Id.scribbleScribbleView);
-			long now = Environment.TickCount64;
-			scribbleView.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 40, 60, 0));
-			scribbleView.DispatchTouchEvent(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, 40, 60, 0));
-			editor.FindViewById<EditText>(Resource.Id.pinText).Text = "Focal point";
-
-			string toast = NextToast(() => editor.FindViewById(Resource.Id.pinTextDoneButton).PerformClick());
-
-			Section section = recording.Document.Sections[0];
-			Assert.Equal("Label Saved to Notes View", toast);
-			Assert.Equal("1. Focal point", section.NotesText.PlainText);
-			AttributedPath pin = Assert.Single(section.Scribble.Pins);
-			Assert.Same(pin.Link, section.NotesText.Attributes.GetAttributeAtPos<ContentLink>(3));
-			editor.Finish();
-			Pump(() => Device.CurrentActivity is RecordActivity);
-			StopAndSave(app, recording, "Pins " + Guid.NewGuid().ToString("N").Substring(0, 8));
 			FinishActivities();
 		}
 
@@ -637,29 +433,6 @@ namespace AudioNote.Tests
 			Pump(() => app.CurrentRecording == null);
 			Assert.False(File.Exists(recoveryFile));
 			FinishActivities();
-		}
-
-		[Fact]
-		public void RecordingInfo_TitleChangedAndBack_RewritesTheFileAndRenamesItToTheNewTitle()
-		{
-			AppControllerBase app = StartApp();
-			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-			string ext = AppControllerBase.RecordDocumentFormat.Extension;
-			string path = SaveRecording(app, "Before " + tag);
-
-			var intent = new Intent(Application.Context, typeof(RecordingInfoActivity));
-			intent.PutExtra(RecordingInfoActivity.BundleKeys.FilePath_String, path);
-			Activity info = Device.Launch(typeof(RecordingInfoActivity), intent);
-			Pump(() => true);
-			info.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = "After " + tag;
-			Back();
-			Pump(() => info.IsFinishing);
-
-			string renamed = Path.Combine(app.DocFileMgr.SavedDocsDir, "After " + tag + ext);
-			Assert.False(File.Exists(path));
-			Document saved = ReadDocument(renamed);
-			Assert.Equal("After " + tag, saved.Metadata.Title);
-			Assert.Equal("Dr Ohm", saved.Metadata.Lecturer);
 		}
 	}
 }

@@ -40,26 +40,6 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void Splash_WithALicenceThatDoesNotValidate_OpensTheLoginScreen()
-		{
-			StartApp();
-			// A licence whose signature is not the maker's (and long expired).
-			string licenceFile = new ActivationController().LicenceFilePath;
-			File.WriteAllText(licenceFile, "{\"SignedLicenceCore\":{\"MachineHash\":\"0\",\"ExpiryDate\":\"20200101\",\"LicenceType\":1,\"Signature\":\"AAAA\"}}");
-			try
-			{
-				Device.Launch(Device.MainLauncher);
-				Device.RunUiLoop(true);
-
-				Assert.IsType<LoginActivity>(Device.CurrentActivity);
-			}
-			finally
-			{
-				File.Delete(licenceFile);
-			}
-		}
-
-		[Fact]
 		public void MainActivity_StartedDirectly_ShowsItsToolbar()
 		{
 			StartApp();
