@@ -45,22 +45,6 @@ namespace AudioNote.Tests
 			return path;
 		}
 
-		/// <summary>
-		/// Opens the main screen (the app's first screen behind the licence check); a first launch's intro slide show on
-		/// top of it is closed.
-		/// </summary>
-		static MainActivity ShowMainScreen()
-		{
-			var main = (MainActivity)Device.Launch(typeof(MainActivity));
-			Pump(() => true);
-			foreach (Activity above in Device.Activities.SkipWhile(a => a != main).Skip(1).Reverse().ToList())
-			{
-				above.Finish();
-			}
-			Pump(() => Device.CurrentActivity == main);
-			return main;
-		}
-
 		static void Close(Activity activity)
 		{
 			activity.Finish();

@@ -12,6 +12,7 @@ using AudioNote.Controller;
 using AudioNote.IO;
 using AudioNote.Model;
 using AudioNote.Platform.Droid;
+using AudioNote.Platform.Droid.Activities;
 using Xunit;
 
 using Activity = Android.App.Activity;
@@ -79,6 +80,22 @@ namespace AudioNote.Tests
 			{
 				activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
 			}
+		}
+
+		/// <summary>
+		/// Opens the main screen (the app's first screen behind the licence check); a first launch's intro slide show on
+		/// top of it is closed.
+		/// </summary>
+		internal static MainActivity ShowMainScreen()
+		{
+			var main = (MainActivity)Device.Launch(typeof(MainActivity));
+			Pump(() => true);
+			foreach (Activity above in Device.Activities.SkipWhile(a => a != main).Skip(1).Reverse().ToList())
+			{
+				above.Finish();
+			}
+			Pump(() => Device.CurrentActivity == main);
+			return main;
 		}
 
 		/// <summary>
