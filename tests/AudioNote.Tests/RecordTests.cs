@@ -199,10 +199,11 @@ namespace AudioNote.Tests
 			AppControllerBase app = TapRecord();
 			string recoveryFile = app.CurrentRecording.DocFilePath;
 			Wait(2000);
-			Choose(Device.CurrentActivity, Resource.Id.Action_InsertSectionBreak);
-			// the process ends here: what it leaves is the recovery file as the section break wrote it
+			// the process ends here: what it leaves is the recovery file and the recording's temp audio as they stand
+			string audio = ((EmbeddedAudioStore)app.CurrentRecording.Document.GetAudioStores().Single()).TempFilePath;
 			string leftBehind = Path.Combine(Path.GetTempPath(), "an-rec-recovery-" + Guid.NewGuid().ToString("N") + ".ran");
 			File.Copy(recoveryFile, leftBehind);
+			File.Copy(audio, leftBehind + ".audio");
 			Choose(Device.CurrentActivity, Resource.Id.Action_RecordStop);
 			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
 			string first = "Before " + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -211,13 +212,13 @@ namespace AudioNote.Tests
 			Pump(() => app.CurrentRecording == null);
 			FinishActivities();
 			File.Move(leftBehind, recoveryFile);
+			File.Move(leftBehind + ".audio", audio, true);
 
 			Device.Launch(typeof(MainActivity));
 			Pump(() => Device.CurrentActivity is RecordActivity && app.CurrentRecording != null);
 			ANRecordScreenController recovered = app.CurrentRecording;
 			Assert.True(recovered.IsNew);
 			Assert.False(recovered.IsInPlaybackMode);
-			Assert.Equal(2, recovered.Document.Sections.Count);
 			Assert.Contains(recovered.Document.Sections[0].Chunks, c => !c.IsSilenceChunk);
 
 			Device.Back();
@@ -229,8 +230,9 @@ namespace AudioNote.Tests
 			string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
 			Document doc = ReadDocument(saved);
 			Assert.False(File.Exists(recoveryFile));
-			Assert.Equal(2, doc.Sections.Count);
 			Assert.Equal(recovered.Document.Sections[0].Chunks.Count, doc.Sections[0].Chunks.Count);
+			// the saved file holds the audio itself, not the temp file the recovery file referred to
+			Assert.NotEqual(audio, ((EmbeddedAudioStore)doc.GetAudioStores().Single()).TempFilePath);
 			FinishActivities();
 			File.Delete(saved);
 			File.Delete(Path.Combine(app.DocFileMgr.SavedDocsDir, first + AppControllerBase.RecordDocumentFormat.Extension));

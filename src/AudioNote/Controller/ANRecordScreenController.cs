@@ -276,6 +276,7 @@ namespace AudioNote.Controller
 			m_recordController.VirtualChunkUpdated += RecordController_VirtualChunkUpdated;
 			m_recordController.CurrentSectionChanged += RecordController_CurrentSectionChanged;
 			m_recordController.ChunkAdded += (s, e) => UpdateActions();
+			m_recordController.ChunkAdded += (s, e) => SaveRecoveryFile();
 			m_docPlayer.StateChanged += DocPlayer_StateChanged;
 			m_docPlayer.PositionUpdated += DocPlayer_PositionUpdated;
 			AudioSessionManagerBase.SharedInstance.RegisterRecorder(m_audioRecorder);
@@ -335,6 +336,7 @@ namespace AudioNote.Controller
 			try
 			{
 				DocFile = DocumentIO.OpenDocumentFile(filePath);
+				((RANDocumentFile)DocFile).RecoveryMode = recoveryMode;
 				IProgressiveOperation readOp = DocFile.BeginReadDocument();
 				if (readOp != null)
 				{
@@ -777,6 +779,8 @@ namespace AudioNote.Controller
 				{
 					Directory.CreateDirectory(Path.GetDirectoryName(DocFilePath));
 					DocFile = DocumentIO.OpenDocumentFile(DocFilePath);
+					// the recording's audio stays in its temp files: the recovery file only refers to them
+					((RANDocumentFile)DocFile).RecoveryMode = true;
 				}
 				WriteDocument(DocFile, true);
 			}
