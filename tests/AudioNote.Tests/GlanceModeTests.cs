@@ -32,18 +32,6 @@ namespace AudioNote.Tests
 	[Collection("Microphone")]
 	public class GlanceModeTests
 	{
-		static void Pump(Func<bool> done, int timeoutMs = 20000, Func<string> state = null)
-		{
-			var clock = Stopwatch.StartNew();
-			do
-			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out " + state?.Invoke());
-				Looper.MainLooper.RunPending();
-				Thread.Sleep(10);
-			}
-			while (!done());
-		}
-
 		/// <summary>
 		/// A finger down and up on a view, as the touch screen delivers it.
 		/// </summary>

@@ -76,13 +76,7 @@ namespace AudioNote.Tests
 				var tags = Device.CurrentActivity.FindViewById<ListView>(Resource.Id.RightPane_Tags_ListView);
 				tags.PerformItemClick(tags.GetChildAt(0), 0, 0);
 				Wait(600);
-				recording.StopBtn.PerformAction();
-				Pump(() => Device.CurrentActivity is FinishRecordingActivity);
-				Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
-				Back();
-				Pump(() => app.CurrentRecording == null);
-
-				string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+				string saved = StopAndSave(app, recording, title);
 				Document doc = ReadDocument(saved);
 				Assert.Equal(new[] { "Intro to waves", "Second part" }, doc.Sections.Select(s => s.NotesText.PlainText));
 				foreach (Section section in doc.Sections)

@@ -177,13 +177,7 @@ namespace AudioNote.Tests
 				Assert.Same(section.Scribble, thumbnail.Controller.Scribble);
 				Assert.Equal(4, thumbnail.Controller.PathRenderers.Count);
 
-				recording.StopBtn.PerformAction();
-				Pump(() => Device.CurrentActivity is FinishRecordingActivity);
-				Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
-				Back();
-				Pump(() => app.CurrentRecording == null);
-
-				string saved = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
+				string saved = StopAndSave(app, recording, title);
 				app.OpenRecording(saved, true, false, false, null);
 				Pump(() => Device.CurrentActivity is RecordActivity && app.CurrentRecording?.Window != null);
 				Scribble reopened = app.CurrentRecording.Document.Sections.Last().Scribble;

@@ -8,6 +8,7 @@ using System.Threading;
 using Android.App;
 using Android.OS;
 using Android.Views;
+using Android.Widget;
 using AudioNote.Controller;
 using AudioNote.IO;
 using AudioNote.Model;
@@ -46,14 +47,15 @@ namespace AudioNote.Tests
 		}
 
 		/// <summary>
-		/// Runs the UI loop (timers and the background work post to it) at least once, until <paramref name="done"/>.
+		/// Runs the UI loop (timers and the background work post to it) at least once, until <paramref name="done"/>;
+		/// a time-out says what <paramref name="state"/> gives.
 		/// </summary>
-		internal static void Pump(Func<bool> done, int timeoutMs = 20000)
+		internal static void Pump(Func<bool> done, int timeoutMs = 20000, Func<string> state = null)
 		{
 			var clock = Stopwatch.StartNew();
 			do
 			{
-				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out");
+				Assert.True(clock.ElapsedMilliseconds < timeoutMs, "timed out " + state?.Invoke());
 				Looper.MainLooper.RunPending();
 				Thread.Sleep(10);
 			}
@@ -80,6 +82,19 @@ namespace AudioNote.Tests
 			{
 				activity.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
 			}
+		}
+
+		/// <summary>
+		/// Stops the recording and saves it under <paramref name="title"/> from the finish screen; returns the saved file.
+		/// </summary>
+		internal static string StopAndSave(AppControllerBase app, ANRecordScreenController recording, string title)
+		{
+			recording.StopBtn.PerformAction();
+			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
+			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
+			Back();
+			Pump(() => app.CurrentRecording == null);
+			return Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
 		}
 
 		/// <summary>
