@@ -102,6 +102,36 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void Scribble_AddPathsAndPinRemoveOne_Undo()
+		{
+			var section = new Section();
+			var history = new UndoHistory(section.Scribble);
+			var paths = new List<AttributedPath>();
+			foreach (var instrument in new DrawableScribbleInstrument[] { new PenScribbleInstrument(), new HighlighterScribbleInstrument() })
+			{
+				var path = new AttributedPath { DrawingInstrument = instrument };
+				path.AddPoint(new PointF(1, 2));
+				path.AddPoint(new PointF(3, 4));
+				path.Finish();
+				section.Scribble.AddPath(path);
+				paths.Add(path);
+			}
+			var pin = new AttributedPath { DrawingInstrument = new PinScribbleInstrument { Text = "1" } };
+			pin.AddPoint(new PointF(5, 5));
+			section.Scribble.AddPin(pin);
+
+			section.Scribble.RemovePath(paths[0]);
+			Assert.Equal(new[] { paths[1], pin }, section.Scribble.AllAttributedPaths);
+
+			history.Undo();
+			Assert.Equal(new[] { paths[0], paths[1], pin }, section.Scribble.AllAttributedPaths);
+			history.Undo();
+			history.Undo();
+			history.Undo();
+			Assert.False(section.HasScribble);
+		}
+
+		[Fact]
 		public void Notes_AppendText_ReportsAffectedRangeAndTypingLink()
 		{
 			var section = new Section();
