@@ -36,6 +36,17 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void Resources_ReturnStringsFromTheOneTable()
+		{
+			Assert.Equal("The file is damaged and cannot be read.", Resources.ErrFileDamaged);
+			Assert.Equal("MB", Resources.UnitMegabytes);
+			Assert.Equal("GB", Resources.UnitGigabytes);
+			Assert.Equal("Section {0}: {1} - {2} ({3}) ", Resources.AudioPaneTimecode);
+			Assert.Equal("Untitled", LocStrings.FileNameUntitled);
+			Assert.Equal(new[] { "Extra LP", "LP", "Standard", "HQ" }, AudioSettings.Presets.Select(s => s.Description));
+		}
+
+		[Fact]
 		public void ObservableList_ReportsInsertsRemovalsAndReplacements()
 		{
 			var list = new ObservableList<string>();
