@@ -33,16 +33,6 @@ namespace AudioNote.Tests
 	public class GlanceModeTests
 	{
 		/// <summary>
-		/// A finger down and up on a view, as the touch screen delivers it.
-		/// </summary>
-		static void Touch(Android.Views.View view)
-		{
-			long now = System.Environment.TickCount64;
-			view.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 1, 1, 0));
-			view.DispatchTouchEvent(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, 1, 1, 0));
-		}
-
-		/// <summary>
 		/// A finger down and up on a screen whose views take no touch: the activity gets it, as on a device.
 		/// </summary>
 		static void TapScreen(Activity screen)

@@ -34,16 +34,6 @@ namespace AudioNote.Tests
 	public class RecordTests
 	{
 		/// <summary>
-		/// A finger down and up on a view, as the touch screen delivers it.
-		/// </summary>
-		static void Touch(Android.Views.View view)
-		{
-			long now = System.Environment.TickCount64;
-			view.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 1, 1, 0));
-			view.DispatchTouchEvent(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, 1, 1, 0));
-		}
-
-		/// <summary>
 		/// Chooses an item of the record screen's toolbar.
 		/// </summary>
 		static void Choose(Activity screen, int itemId)

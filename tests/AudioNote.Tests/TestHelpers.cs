@@ -26,6 +26,16 @@ namespace AudioNote.Tests
 	/// </summary>
 	static class TestHelpers
 	{
+		/// <summary>
+		/// A finger down and up on a view, as the touch screen delivers it.
+		/// </summary>
+		public static void Touch(Android.Views.View view)
+		{
+			long now = System.Environment.TickCount64;
+			view.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 1, 1, 0));
+			view.DispatchTouchEvent(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, 1, 1, 0));
+		}
+
 		// The native library reads the process environment; Environment.SetEnvironmentVariable keeps its own copy.
 		[DllImport("libc", EntryPoint = "setenv")]
 		internal static extern int SetEnv(string name, string value, int overwrite);
