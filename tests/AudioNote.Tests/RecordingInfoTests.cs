@@ -183,7 +183,7 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void EditFromTheRecordScreen_ChangedMetadataComesBackAndTheTitleFollows()
+		public void EditFromTheRecordScreen_ChangedMetadataComesBackAndTheTitleFollows_SavedOnClosingUnderTheNewTitle()
 		{
 			AppControllerBase app = StartApp();
 			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -208,10 +208,18 @@ namespace AudioNote.Tests
 				Assert.Equal("Optics" + tag, screen.Title);
 				Assert.Equal(new[] { "Optics" + tag, "PHY101", "Prof Young" },
 					new[] { recording.Document.Metadata.Title, recording.Document.Metadata.Module, recording.Document.Metadata.Lecturer });
+
+				recording.CloseBtn.PerformAction();
+				Pump(() => app.CurrentRecording == null);
+				Assert.False(File.Exists(path));
+				Assert.Equal("Prof Young", ReadDocument(Path.Combine(app.DocFileMgr.SavedDocsDir, "Optics" + tag + AppControllerBase.RecordDocumentFormat.Extension)).Metadata.Lecturer);
 			}
 			finally
 			{
-				recording.CloseBtn.PerformAction();
+				if (app.CurrentRecording != null)
+				{
+					recording.CloseBtn.PerformAction();
+				}
 				Pump(() => app.CurrentRecording == null);
 				Close(screen);
 				foreach (string file in Directory.GetFiles(app.DocFileMgr.SavedDocsDir, "*" + tag + "*"))

@@ -272,6 +272,7 @@ namespace AudioNote.Controller
 			m_undoHistory.StateChanged += (s, e) => m_modified = true;
 			m_document.TextChanged += (s, e) => m_modified = true;
 			m_document.MetadataUpdated += Document_MetadataUpdated;
+			m_document.ColourKeyReplaced += (s, e) => m_modified |= !Equals(e.OldValue, e.NewValue);
 			m_recordController.StateChanged += RecordController_StateChanged;
 			m_recordController.VirtualChunkUpdated += RecordController_VirtualChunkUpdated;
 			m_recordController.CurrentSectionChanged += RecordController_CurrentSectionChanged;
@@ -893,6 +894,7 @@ namespace AudioNote.Controller
 
 		void Document_MetadataUpdated(object sender, PropertyChangedEventArgs e)
 		{
+			m_modified = true;
 			m_recordingScreen?.UpdateNavigationTitle(DocumentTitle);
 		}
 
