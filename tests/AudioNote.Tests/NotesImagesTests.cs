@@ -92,11 +92,12 @@ namespace AudioNote.Tests
 				app.OpenRecording(saved, true, false, false, null);
 				Pump(() => Device.CurrentActivity is RecordActivity && app.CurrentRecording?.Window != null);
 				notes = Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NotesTextView);
-				Assert.Equal("Second part", notes.Text);
+				// a saved recording opens at its first section
+				Assert.Equal("Intro to waves", notes.Text);
 				Keys(notes, ", and more");
 				Back();
 				Pump(() => app.CurrentRecording == null);
-				Assert.Equal("Second part, and more", ReadDocument(saved).Sections[1].NotesText.PlainText);
+				Assert.Equal("Intro to waves, and more", ReadDocument(saved).Sections[0].NotesText.PlainText);
 			}
 			finally
 			{
@@ -136,7 +137,7 @@ namespace AudioNote.Tests
 				Assert.Equal(Android.Content.Intent.ActionGetContent, ((Android.Content.Intent)library.GetParcelableExtra(Android.Content.Intent.ExtraIntent)).Action);
 				Assert.Null(Device.AnswerRequest(png));
 				Pump(() => true);
-				ImageSetBase image = recording.Document.Sections[1].ImageSet;
+				ImageSetBase image = recording.Document.Sections[0].ImageSet;
 				Assert.Equal(ImageSetBase.Format.PNG, image.ImageFormat);
 				Assert.Equal(new System.Drawing.Size(64, 48), image.Size);
 				Back();
@@ -170,11 +171,11 @@ namespace AudioNote.Tests
 				Assert.Equal(3, grid.ChildCount);
 				grid.GetChildAt(1).PerformClick();
 				Pump(() => Device.CurrentActivity is RecordActivity);
-				Assert.Equal(1, recording.Document.Sections[1].ImageSet.PDFPageIndex);
+				Assert.Equal(1, recording.Document.Sections[0].ImageSet.PDFPageIndex);
 				Back();
 				Pump(() => app.CurrentRecording == null);
 
-				Section section = ReadDocument(path).Sections[1];
+				Section section = ReadDocument(path).Sections[0];
 				Assert.Equal(1, section.ImageSet.PDFPageIndex);
 				Assert.Equal(3, section.ImageSet.PDFSourceDocument.PageCount);
 				Assert.Equal(new System.Drawing.Size(792, 612), section.ImageSet.PDFSourceDocument.GetPageSizeInPoints(1));

@@ -356,8 +356,8 @@ namespace AudioNote.Controller
 				{
 					SetActiveSection(m_document.Sections[0]);
 				}
-				// a recovered recording goes on in its last section
-				m_recordController.CurrentSection = m_document.HasSections ? m_document.Sections[m_document.Sections.Count - 1] : null;
+				// a recovered recording goes on in its last section, a saved one opens at its first
+				m_recordController.CurrentSection = m_document.HasSections ? m_document.Sections[recoveryMode ? m_document.Sections.Count - 1 : 0] : null;
 				m_recordingScreen?.UpdateNavigationTitle(DocumentTitle);
 				UpdateActions();
 
