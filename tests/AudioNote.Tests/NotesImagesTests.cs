@@ -119,7 +119,7 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void Photo_EachAddImageButtonDoesWhatItSays_ThePickedImageBecomesTheSectionsImage()
+		public void Photo_EachAddImageButtonDoesWhatItSays_ThePickedImageBecomesTheSectionsImage_AFileThatIsNotAnImageLeavesIt()
 		{
 			AppControllerBase app = StartApp();
 			string png = Path.Combine(Path.GetTempPath(), "an-photo-" + Guid.NewGuid().ToString("N") + ".png");
@@ -140,6 +140,16 @@ namespace AudioNote.Tests
 				ImageSetBase image = recording.Document.Sections[0].ImageSet;
 				Assert.Equal(ImageSetBase.Format.PNG, image.ImageFormat);
 				Assert.Equal(new System.Drawing.Size(64, 48), image.Size);
+
+				// a file that is not an image: the message, and the photo stays
+				File.WriteAllText(png, "not an image\n");
+				ChooseAddImage(recording, "Library");
+				Assert.Null(Device.AnswerRequest(png));
+				Pump(() => Device.Dialogs.Count > 0);
+				var alert = (AlertDialog)Device.Dialogs.Last();
+				Assert.Equal("Cannot Add Image", alert.Title);
+				Assert.Same(image, recording.Document.Sections[0].ImageSet);
+				alert.PressButton(AlertDialog.ButtonNegative);
 				Back();
 				Pump(() => app.CurrentRecording == null);
 			}

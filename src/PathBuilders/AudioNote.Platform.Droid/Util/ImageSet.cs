@@ -42,8 +42,14 @@ namespace AudioNote.Platform.Droid.Util
 				format = Format.JPEG;
 			}
 
+			if (format == Format.None)
+			{
+				// neither PNG nor JPEG: the caller tells the user the image could not be added
+				throw new InvalidDataException("The data is not a PNG or JPEG image.");
+			}
+
 			ImageFormat = format;
-			ImageData = format == Format.None ? null : data;
+			ImageData = data;
 		}
 
 		/// <summary>
