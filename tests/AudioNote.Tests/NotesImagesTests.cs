@@ -159,6 +159,25 @@ namespace AudioNote.Tests
 			}
 		}
 
+		[Fact]
+		public void ThumbnailSwitchedOffInSettings_TheNotesPaneShowsNoImageThumbnail()
+		{
+			AppControllerBase app = StartApp();
+			Preferences.SharedInstance.ZenrezaRec.ShowTextPaneImageThumbnail = false;
+			try
+			{
+				OpenSavedRecording(app, out _);
+				Assert.Equal(ViewStates.Gone, Device.CurrentActivity.FindViewById(Resource.Id.NotePaneHeaderContainer).Visibility);
+				Back();
+				Pump(() => app.CurrentRecording == null);
+			}
+			finally
+			{
+				Preferences.SharedInstance.ZenrezaRec.ShowTextPaneImageThumbnail = true;
+				FinishActivities();
+			}
+		}
+
 		static readonly string ThreePagePdf = "%PDF-1.4\n1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj\n" +
 			"2 0 obj << /Type /Pages /Kids [3 0 R 4 0 R 5 0 R] /Count 3 >> endobj\n" +
 			"3 0 obj << /Type /Page /Parent 2 0 R /MediaBox [0 0 792 612] >> endobj\n" +

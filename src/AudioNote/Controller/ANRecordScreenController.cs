@@ -170,7 +170,7 @@ namespace AudioNote.Controller
 		}
 
 		/// <summary>
-		/// Gets or sets the record screen showing the session; it gets the audio view.
+		/// Gets or sets the record screen showing the session; it gets the audio view, and the notes' image thumbnail as the setting says.
 		/// </summary>
 		public IRecordScreen RecordingScreen
 		{
@@ -202,6 +202,7 @@ namespace AudioNote.Controller
 					}
 					m_recordingScreen.UpdateNavigationTitle(DocumentTitle);
 					m_recordingScreen.UpdateToolbarContents();
+					m_recordingScreen.TextPaneImageThumbnailVisible = Preferences.SharedInstance.ZenrezaRec.ShowTextPaneImageThumbnail;
 				}
 			}
 		}
