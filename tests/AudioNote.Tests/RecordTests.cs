@@ -230,7 +230,7 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void SaveFails_DiscardChanges_DeletesTheRecoveryFileAndTheRecordedAudioAndGoesBackToTheMainScreen()
+		public void SaveFails_DiscardChanges_LeavesNoFileInProjects_DeletesTheRecoveryFileAndTheRecordedAudioAndGoesBackToTheMainScreen()
 		{
 			string mic = MakeMicWav(6);
 			SetEnv("ZENREZA_MIC_WAV", mic, 1);
@@ -242,10 +242,10 @@ namespace AudioNote.Tests
 			Pump(() => Device.CurrentActivity is FinishRecordingActivity);
 			string audio = ((EmbeddedAudioStore)recording.Document.GetAudioStores().Single()).TempFilePath;
 			Assert.True(File.Exists(audio));
-			// a folder where the recording's file would go: it can't be written
-			string title = "Blocked " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			// the recorded audio is damaged: the recording's file is created, then writing it fails
+			File.WriteAllText(audio, "not audio");
+			string title = "Damaged " + Guid.NewGuid().ToString("N").Substring(0, 8);
 			string target = Path.Combine(app.DocFileMgr.SavedDocsDir, title + AppControllerBase.RecordDocumentFormat.Extension);
-			Directory.CreateDirectory(target);
 			Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
 
 			Device.Back();
@@ -259,9 +259,8 @@ namespace AudioNote.Tests
 			Assert.IsType<MainActivity>(Device.CurrentActivity);
 			Assert.False(File.Exists(recoveryFile));
 			Assert.False(File.Exists(audio));
-			Assert.Empty(Directory.GetFileSystemEntries(target));
+			Assert.False(File.Exists(target));
 			FinishActivities();
-			Directory.Delete(target);
 			File.Delete(mic);
 		}
 	}

@@ -405,7 +405,17 @@ namespace AudioNote.Controller
 						stream.Dispose();
 						throw;
 					}
-					WriteDocument(newFile, allowClone);
+					try
+					{
+						WriteDocument(newFile, allowClone);
+					}
+					catch
+					{
+						// a failed save leaves no file
+						newFile.Dispose();
+						File.Delete(filePath);
+						throw;
+					}
 
 					CloseDocFile();
 					DocFile = newFile;
