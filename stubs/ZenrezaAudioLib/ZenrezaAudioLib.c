@@ -3,10 +3,13 @@
  * AudioProcessNativeMethods (src/PelnoVel/IO/Audio/AudioProcess.cs) loads.
  * Only the entry points the app calls are here, each doing its work plainly.
  *
- * Formats: WAV only. PCM 16-bit, PCM 8-bit and mu-law are read; PCM 16-bit and
- * mu-law (bitrate flag 7) are written; any WAV encoding is copied as it is in
- * copy mode. Compressed formats (MP3, M4A, AAC, OGG, ...) are not handed on to a
- * codec library: opening them answers ANT_ERR_UNSUPPORTED_FORMAT (-10).
+ * Formats: WAV and Ogg Opus. PCM 16-bit, PCM 8-bit and mu-law are read; PCM 16-bit
+ * and mu-law (bitrate flag 7) are written; any WAV encoding is copied as it is in
+ * copy mode. Ogg Opus is handed on to Debian's codec libraries: libopusfile decodes
+ * it (to 16-bit PCM at 48 kHz) wherever audio is read, libopusenc encodes it (CBR at
+ * the bitrate given, kept in a BITRATE tag); its copy mode decodes and encodes again
+ * at the input's bitrate. Other compressed formats (MP3, M4A, AAC, OGG, ...) answer
+ * ANT_ERR_UNSUPPORTED_FORMAT (-10).
  *
  * Devices: the microphone reads the WAV file named by the environment variable
  * ZENREZA_MIC_WAV at real-time pace (silence without one, and after its end);
@@ -27,6 +30,9 @@
 #include <string.h>
 #include <time.h>
 #include <wchar.h>
+
+#include <opusenc.h>
+#include <opusfile.h>
 
 #define EXPORT __attribute__((visibility("default")))
 
@@ -54,6 +60,7 @@
 
 /* AudioLibFormat, AudioOutputBitrateFlag, AntMediaSupport, AudioLibState, AudioLibRecFeatures */
 #define FMT_WAV 0
+#define FMT_OPUS 8
 #define FMT_UNKNOWN 255
 #define FLAG_ADPCM 2
 #define FLAG_ALAW 6
@@ -71,6 +78,9 @@
 #define TAG_PCM 1
 #define TAG_MULAW 7
 #define TAG_EXTENSIBLE 0xFFFE
+/* not a WAV tag: Ogg Opus, decoded by opusfile */
+#define TAG_OPUS 0x4F50
+#define OPUS_RATE 48000
 #define MAX_CH 8
 #define BLOCK_FRAMES 4096
 #define TICK_NS 10000000L
@@ -87,12 +97,14 @@ typedef void (*StoppedCallback)(void *hSender);
 
 typedef struct
 {
-	int tag, ch, rate, bits, block;
+	int tag, ch, rate, bits, block, bitrate;
 } WavFmt;
 
 typedef struct
 {
 	FILE *f;
+	OggOpusFile *of;
+	unsigned char *ogg;
 	WavFmt fmt;
 	uint64_t dataOff, dataLen, frames, sizePos, factPos, riffEnd, fileEnd;
 	int truncated;
@@ -108,8 +120,9 @@ typedef struct
 typedef struct
 {
 	FILE *f;
+	OggOpusEnc *enc;
 	WavFmt fmt;
-	int reqRate, reqCh, flag, ready;
+	int reqRate, reqCh, flag, ready, opus;
 	long hdrLen;
 	uint64_t dataLen;
 	Resampler rs;
@@ -286,8 +299,8 @@ static uint8_t MulawEncode(int16_t s)
 
 static int Decodable(const WavFmt *f)
 {
-	return ((f->tag == TAG_PCM && (f->bits == 16 || f->bits == 8)) || (f->tag == TAG_MULAW && f->bits == 8))
-		&& f->block == f->ch * f->bits / 8;
+	return ((f->tag == TAG_PCM && (f->bits == 16 || f->bits == 8)) || (f->tag == TAG_MULAW && f->bits == 8)
+		|| f->tag == TAG_OPUS) && f->block == f->ch * f->bits / 8;
 }
 
 /* Parses the WAV that lies in [start, end) of f (end 0: to the end of the file). */
@@ -369,9 +382,36 @@ static int ParseWav(FILE *f, uint64_t start, uint64_t end, WavIn *w)
 	return ERR_READING_FILE;
 }
 
+/* Opens the Ogg Opus stream in [start, end) of f (end 0: to the end of the file), read into memory, with opusfile. */
+static int ParseOpus(FILE *f, uint64_t start, uint64_t end, WavIn *w)
+{
+	memset(w, 0, sizeof(*w));
+	if (fseeko(f, 0, SEEK_END) != 0)
+	{
+		return ERR_READING_FILE;
+	}
+	uint64_t size = (uint64_t)ftello(f);
+	size_t len = (size_t)((end == 0 || end > size ? size : end) - start);
+	w->ogg = malloc(len + 1);
+	if (fseeko(f, (off_t)start, SEEK_SET) != 0 || fread(w->ogg, 1, len, f) != len
+		|| (w->of = op_open_memory(w->ogg, len, NULL)) == NULL || op_channel_count(w->of, -1) > MAX_CH)
+	{
+		return ERR_UNSUPPORTED_FORMAT;
+	}
+	const char *bitrate = opus_tags_query(op_tags(w->of, -1), "BITRATE", 0);
+	WavFmt fmt = { TAG_OPUS, op_channel_count(w->of, -1), OPUS_RATE, 16, 2 * op_channel_count(w->of, -1),
+		bitrate != NULL ? atoi(bitrate) : op_bitrate(w->of, -1) };
+	w->fmt = fmt;
+	w->frames = op_pcm_total(w->of, -1) > 0 ? (uint64_t)op_pcm_total(w->of, -1) : 0;
+	w->f = f;
+	return ERR_OK;
+}
+
+static void CloseWav(WavIn *w);
+
 static int OpenWav(const wchar_t *path, uint64_t start, uint64_t end, int format, WavIn *w)
 {
-	if (format != FMT_WAV && format != FMT_UNKNOWN)
+	if (format != FMT_WAV && format != FMT_UNKNOWN && format != FMT_OPUS)
 	{
 		return ERR_UNSUPPORTED_FORMAT;
 	}
@@ -380,9 +420,10 @@ static int OpenWav(const wchar_t *path, uint64_t start, uint64_t end, int format
 	{
 		return ERR_OPENING_FILE;
 	}
-	int err = ParseWav(f, start, end, w);
+	int err = format == FMT_OPUS ? ParseOpus(f, start, end, w) : ParseWav(f, start, end, w);
 	if (err != ERR_OK)
 	{
+		CloseWav(w);
 		fclose(f);
 	}
 	return err;
@@ -394,7 +435,14 @@ static void CloseWav(WavIn *w)
 	{
 		fclose(w->f);
 	}
+	if (w->of != NULL)
+	{
+		op_free(w->of);
+	}
+	free(w->ogg);
 	w->f = NULL;
+	w->of = NULL;
+	w->ogg = NULL;
 }
 
 /* Reads n frames from frame index `frame` as 16-bit samples; returns the frames read. */
@@ -408,6 +456,19 @@ static int ReadFrames(WavIn *w, uint64_t frame, int n, int16_t *dst)
 	if ((uint64_t)n > w->frames - frame)
 	{
 		n = (int)(w->frames - frame);
+	}
+	if (w->of != NULL)
+	{
+		int got = 0, r;
+		if (op_pcm_tell(w->of) != (ogg_int64_t)frame && op_pcm_seek(w->of, (ogg_int64_t)frame) != 0)
+		{
+			return 0;
+		}
+		while (got < n && (r = op_read(w->of, dst + got * w->fmt.ch, (n - got) * w->fmt.ch, NULL)) > 0)
+		{
+			got += r;
+		}
+		return got;
 	}
 	if (fseeko(w->f, (off_t)(w->dataOff + frame * w->fmt.block), SEEK_SET) != 0)
 	{
@@ -438,7 +499,7 @@ static int ReadFrames(WavIn *w, uint64_t frame, int n, int16_t *dst)
 static int OpenOut(Handle *h, int which, const wchar_t *path, int format, int rate, int ch, int flag)
 {
 	WavOut *o = &h->out[which];
-	if (format != FMT_WAV)
+	if (format != FMT_WAV && format != FMT_OPUS)
 	{
 		return ERR_UNSUPPORTED_FORMAT;
 	}
@@ -460,7 +521,44 @@ static int OpenOut(Handle *h, int which, const wchar_t *path, int format, int ra
 	o->reqRate = rate;
 	o->reqCh = ch;
 	o->flag = flag;
+	o->opus = format == FMT_OPUS;
 	h->outOpen[which] = 1;
+	return ERR_OK;
+}
+
+static int OpusWrite(void *f, const unsigned char *data, opus_int32 len)
+{
+	return fwrite(data, 1, (size_t)len, f) != (size_t)len;
+}
+
+/* The file is closed by CloseOut. */
+static int OpusClose(void *f)
+{
+	return 0;
+}
+
+/* Starts libopusenc's Ogg Opus encoder on the output's file: CBR at the format's bitrate, kept in a BITRATE tag. */
+static int StartOpus(WavOut *o)
+{
+	static const OpusEncCallbacks cb = { OpusWrite, OpusClose };
+	char bitrate[16];
+	int err;
+	OggOpusComments *tags = ope_comments_create();
+	snprintf(bitrate, sizeof(bitrate), "%d", o->fmt.bitrate);
+	ope_comments_add(tags, "BITRATE", bitrate);
+	o->enc = ope_encoder_create_callbacks(&cb, o->f, tags, o->fmt.rate, o->fmt.ch, o->fmt.ch > 2, &err);
+	ope_comments_destroy(tags);
+	if (o->enc == NULL)
+	{
+		return ERR_UNSUPPORTED_ENCODING_PROFILE;
+	}
+	/* audio is encoded as it comes (not held back for decisions), so a killed recorder leaves all but its last page */
+	ope_encoder_ctl(o->enc, OPE_SET_DECISION_DELAY(0));
+	ope_encoder_ctl(o->enc, OPUS_SET_VBR(0));
+	if (o->fmt.bitrate > 0 && ope_encoder_ctl(o->enc, OPUS_SET_BITRATE(o->fmt.bitrate)) != OPE_OK)
+	{
+		return ERR_UNSUPPORTED_ENCODING_PROFILE;
+	}
 	return ERR_OK;
 }
 
@@ -513,6 +611,7 @@ static int SetUpOut(WavOut *o, const WavFmt *input, int copy)
 		f.bits = f.tag == TAG_MULAW ? 8 : 16;
 		f.block = f.ch * f.bits / 8;
 	}
+	f.bitrate = o->opus && o->flag > 0 ? o->flag : input->bitrate;
 	if (o->ready)
 	{
 		if (copy && memcmp(&f, &o->fmt, sizeof(f)) != 0)
@@ -523,12 +622,14 @@ static int SetUpOut(WavOut *o, const WavFmt *input, int copy)
 	}
 	o->fmt = f;
 	o->ready = 1;
-	return WriteHeader(o);
+	return o->opus ? StartOpus(o) : WriteHeader(o);
 }
 
+/* Writes the data bytes (for Ogg Opus: 16-bit PCM, encoded). */
 static int WriteRaw(WavOut *o, const void *data, size_t len)
 {
-	if (fseeko(o->f, (off_t)(o->hdrLen + o->dataLen), SEEK_SET) != 0 || fwrite(data, 1, len, o->f) != len)
+	if (o->enc != NULL ? ope_encoder_write(o->enc, data, (int)(len / (size_t)o->fmt.block)) != OPE_OK
+		: fseeko(o->f, (off_t)(o->hdrLen + o->dataLen), SEEK_SET) != 0 || fwrite(data, 1, len, o->f) != len)
 	{
 		return ERR_WRITING_FILE;
 	}
@@ -668,6 +769,17 @@ static int CloseOut(Handle *h, int which)
 		WavFmt f = { TAG_PCM, o->reqCh != 0 ? o->reqCh : 1, o->reqRate != 0 ? o->reqRate : DEFAULT_RATE, 16, 0 };
 		f.block = f.ch * 2;
 		SetUpOut(o, &f, 0);
+	}
+	if (o->enc != NULL)
+	{
+		/* the encoder writes its last pages, which end the stream */
+		err = ope_encoder_drain(o->enc) == OPE_OK ? ERR_OK : ERR_WRITING_FILE;
+		ope_encoder_destroy(o->enc);
+		o->enc = NULL;
+		fclose(o->f);
+		o->f = NULL;
+		h->outOpen[which] = 0;
+		return err;
 	}
 	fseeko(o->f, (off_t)(o->hdrLen + o->dataLen), SEEK_SET);
 	if (o->dataLen & 1)
@@ -924,7 +1036,8 @@ static void *PlayJob(void *arg)
 	return NULL;
 }
 
-/* Copy (raw bytes), conversion (decode, convert, encode) and analysis (chunking only), at full speed. */
+/* Copy (raw bytes; Ogg Opus is decoded and encoded again), conversion (decode, convert, encode) and analysis
+ * (chunking only), at full speed. */
 static void *ProcessJob(void *arg)
 {
 	Handle *h = arg;
@@ -935,7 +1048,7 @@ static void *ProcessJob(void *arg)
 	{
 		int n = h->jobTo - pos < BLOCK_FRAMES ? (int)(h->jobTo - pos) : BLOCK_FRAMES;
 		int err = ERR_OK;
-		if (h->copyMode)
+		if (h->copyMode && w->of == NULL)
 		{
 			uint8_t raw[BLOCK_FRAMES * MAX_CH * 4];
 			size_t want = (size_t)n * (size_t)w->fmt.block;
