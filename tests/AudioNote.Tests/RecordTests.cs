@@ -137,13 +137,7 @@ namespace AudioNote.Tests
 			}
 			Assert.True(end.Seconds > 5);
 			var audio = (EmbeddedAudioStore)doc.AllChunks[0].AudioSegment.AudioStore;
-			using (var wav = new BinaryReader(File.OpenRead(audio.TempFilePath)))
-			{
-				wav.BaseStream.Position = 22;
-				int channels = wav.ReadInt16();
-				int rate = wav.ReadInt32();
-				Assert.InRange((wav.BaseStream.Length - 44) / (2.0 * channels * rate), end.Seconds - 0.5, end.Seconds + 0.5);
-			}
+			Assert.InRange(AudioFileProcessor.GetFileDuration(audio).Seconds, end.Seconds - 0.5, end.Seconds + 0.5);
 			FinishActivities();
 			File.Delete(mic);
 		}

@@ -100,7 +100,7 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
-		public void RecordingQualityHQChosen_TheNextRecordingUsesItsBitrate()
+		public void RecordingQualityHQChosen_TheNextRecordingIsSavedAsOpusAtItsBitrate()
 		{
 			string title = "Quality " + Guid.NewGuid().ToString("N").Substring(0, 8);
 			AppControllerBase app = null;
@@ -119,15 +119,15 @@ namespace AudioNote.Tests
 				app = AppControllerBase.SharedInstance;
 				app.StartNewRecording();
 				Pump(() => app.CurrentRecording?.RecordingState == RecordingState.RECORDING);
-				ANRecordScreenController recording = app.CurrentRecording;
+				Wait(3000);
+				var audio = (EmbeddedAudioStore)ReadDocument(StopAndSave(app, app.CurrentRecording, title)).GetAudioStores().Single();
 
-				Assert.Equal(48000, recording.RecordController.Recorder.Bitrate);
-
-				recording.StopBtn.PerformAction();
-				Pump(() => Device.CurrentActivity is FinishRecordingActivity);
-				Device.CurrentActivity.FindViewById<EditText>(Resource.Id.NoteTitleEditText).Text = title;
-				Device.Back();
-				Pump(() => app.CurrentRecording == null);
+				// the saved recording's audio: Ogg Opus, about 48 Kbps (give or take the container)
+				byte[] ogg = File.ReadAllBytes(audio.TempFilePath);
+				Assert.Equal(AudioFormat.OPUS, audio.Format);
+				Assert.Equal("OggS", System.Text.Encoding.ASCII.GetString(ogg, 0, 4));
+				Assert.Equal("OpusHead", System.Text.Encoding.ASCII.GetString(ogg, 28, 8));
+				Assert.InRange(ogg.Length * 8 / AudioFileProcessor.GetFileDuration(audio).Seconds, 48000 * 0.95, 48000 * 1.15);
 			}
 			finally
 			{

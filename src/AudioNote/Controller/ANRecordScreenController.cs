@@ -31,7 +31,7 @@ namespace AudioNote.Controller
 		/// <summary>
 		/// The format the microphone's audio is recorded in.
 		/// </summary>
-		const AudioFormat RecordAudioFormat = AudioFormat.WAV;
+		const AudioFormat RecordAudioFormat = AudioFormat.OPUS;
 
 		#endregion
 
