@@ -165,6 +165,22 @@ namespace AudioNote.Tests
 		}
 
 		[Fact]
+		public void SkipForwardsInTheLastChunk_GoesToTheRecordingsEnd()
+		{
+			AppControllerBase app = StartApp();
+			string title = "Talk " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			SaveRecording(app, title);
+			DocumentPlayer player = OpenFromList(app, title).DocPlayer;
+
+			PressMenu(Resource.Id.Action_PlayPause);
+			player.Seek(TimeUnit.FromMilliseconds(3 * ChunkMs + LeadingMs + 100));
+			PressMenu(Resource.Id.Action_SkipForwards);
+
+			Assert.Equal(4 * ChunkMs, player.Position.Milliseconds);
+			Close(app);
+		}
+
+		[Fact]
 		public void AudioFocusLostWhilePlaying_PlaybackStops_AndPlayGoesOnFromThere()
 		{
 			AppControllerBase app = StartApp();

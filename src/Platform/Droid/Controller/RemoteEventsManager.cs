@@ -136,7 +136,7 @@ namespace AudioNote.Platform.Droid.Controller
             if (nextChunk >= doc.AllChunks.Count)
             {
                 int section = doc.GetChunkSection(chunkIndex);
-                Owner.DocPlayer.Seek(doc.Sections[section].Length);
+                Owner.DocPlayer.Seek(doc.GetSectionStartTime(section) + doc.Sections[section].Length);
                 return;
             }
 
