@@ -179,6 +179,37 @@ namespace AudioNote.Tests
 				app.DocFileMgr.DeleteFile(path);
 			}
 		}
+
+		[Fact]
+		public void DeleteSelected_TheListsLastTwoRows_ARowsMenuStillOpensAfterwards()
+		{
+			AppControllerBase app = StartApp();
+			string tag = " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+			DateTime when = new DateTime(2001, 1, 1, 10, 0, 0);
+			var paths = new[] { SaveRecording(app, "Kept" + tag, when.AddDays(2)), SaveRecording(app, "Old" + tag, when.AddDays(1)), SaveRecording(app, "Older" + tag, when) };
+			MainActivity main = ShowMainScreen();
+			try
+			{
+				ListView list = main.FindViewById<ListView>(Resource.Id.fileManListView);
+				int last = list.ChildCount - 1;
+				list.PerformItemLongClick(list.GetChildAt(last), last, list.GetItemIdAtPosition(last));
+				list.PerformItemClick(list.GetChildAt(last - 1), last - 1, list.GetItemIdAtPosition(last - 1));
+				((Android.Views.MenuItem)main.CurrentActionMode.Menu.FindItem(Resource.Id.al_fmanager_menu_delete)).PerformClick();
+				Pump(() => Device.Dialogs.Count > 0);
+				((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);
+				Pump(() => Rows(main, tag).Count == 1);
+
+				Assert.Equal("Delete Recording?", DeleteFromRowMenu(main, "Kept" + tag, true));
+			}
+			finally
+			{
+				Close(main);
+				foreach (string path in paths)
+				{
+					app.DocFileMgr.DeleteFile(path);
+				}
+			}
+		}
 		[Fact]
 		public void Share_FromARowsMenu_SendsTheFileByItsFileProviderUri()
 		{

@@ -172,6 +172,7 @@ namespace AudioNote.Platform.Droid.Controller
 
 			if(result == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
 			{
+                ClearCheckedItems();
                 foreach (string filePath in m_selectedUris.Keys)
                 {
                     AppControllerBase.SharedInstance.DocFileMgr.DeleteFile(filePath);
