@@ -148,6 +148,31 @@ namespace AudioNote.Tests
 			}
 		}
 
+		[Fact]
+		public async Task ListingDuringADownload_OneRequestBeganAndEndedForBoth()
+		{
+			using (TestServer server = new TestServer("K7P3"))
+			using (HttpClient client = new HttpClient(new HttpClientHandler { Credentials = new NetworkCredential("anyone", "K7P3") }))
+			{
+				File.WriteAllBytes(Path.Combine(server.Root, "a.ran"), new byte[200000]);
+				var events = new System.Collections.Concurrent.ConcurrentQueue<string>();
+				server.Server.RequestBegan += (sender, e) => events.Enqueue("began");
+				server.Server.RequestEnded += (sender, e) => events.Enqueue("ended");
+				bool listed = false;
+				server.Server.RequestProgressChanged += (sender, e) =>
+				{
+					if (!listed)
+					{
+						listed = true;
+						client.GetStringAsync(server.Url).Wait();
+					}
+				};
+
+				await client.GetByteArrayAsync(server.Url + "a.ran");
+				Assert.Equal(new[] { "began", "ended" }, events);
+			}
+		}
+
 		private static int FreePort()
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -163,6 +188,8 @@ namespace AudioNote.Tests
 		private sealed class TestServer : IDisposable
 		{
 			private readonly HttpFileTransferServerBase m_server;
+
+			public HttpFileTransferServerBase Server => m_server;
 
 			public string Root { get; }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Threading;
 using AudioNote.Util;
 using AudioNote.Util.SimpleHttpServer;
 
@@ -25,14 +26,15 @@ namespace AudioNote.Controller
 		private const string Realm = "Selletor Recorder";
 
 		private SimpleHttpServer m_httpServer;
+		private int m_requestsInFlight;
 
 		/// <summary>
-		/// Raised when an authenticated request begins (on a server thread).
+		/// Raised when an authenticated request begins while none is in flight (on a server thread).
 		/// </summary>
 		public event EventHandler RequestBegan;
 
 		/// <summary>
-		/// Raised when an authenticated request has ended (on a server thread).
+		/// Raised when the last authenticated request in flight has ended (on a server thread).
 		/// </summary>
 		public event EventHandler RequestEnded;
 
@@ -69,8 +71,8 @@ namespace AudioNote.Controller
 			authProtocol.Password = passcode;
 
 			FileSystemRequestHandler requestHandler = new FileSystemRequestHandler("/", documentRoot);
-			requestHandler.RequestBegan += (sender, e) => RequestBegan?.Invoke(this, e);
-			requestHandler.RequestEnded += (sender, e) => RequestEnded?.Invoke(this, e);
+			requestHandler.RequestBegan += (sender, e) => { if (Interlocked.Increment(ref m_requestsInFlight) == 1) RequestBegan?.Invoke(this, e); };
+			requestHandler.RequestEnded += (sender, e) => { if (Interlocked.Decrement(ref m_requestsInFlight) == 0) RequestEnded?.Invoke(this, e); };
 			requestHandler.RequestProgressChanged += (sender, e) => RequestProgressChanged?.Invoke(this, e);
 
 			m_httpServer = httpServer;
