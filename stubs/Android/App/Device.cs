@@ -193,6 +193,13 @@ namespace Android.App
 		{
 			Activity previous = CurrentActivity;
 			ActivityAttribute attr = type.GetCustomAttribute<ActivityAttribute>();
+			if ((intent.Flags & ActivityFlags.SingleTop) != 0 && previous?.GetType() == type)
+			{
+				previous.PerformPause();
+				previous.PerformNewIntent(intent);
+				previous.PerformResume();
+				return previous;
+			}
 			if ((intent.Flags & ActivityFlags.ClearTop) != 0 || attr?.LaunchMode == LaunchMode.SingleTask)
 			{
 				Activity existing = s_activities.LastOrDefault(a => a.GetType() == type);
