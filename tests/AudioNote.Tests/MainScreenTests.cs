@@ -210,6 +210,7 @@ namespace AudioNote.Tests
 				}
 			}
 		}
+
 		[Fact]
 		public void Share_FromARowsMenu_SendsTheFileByItsFileProviderUri()
 		{
