@@ -72,8 +72,8 @@ namespace AudioNote.Platform.Droid.View.Mobile.Window
 			}
 			set
 			{
-				value.X += BorderLeftWidth + 0.5f;
-				value.Y += BorderTopWidth + 0.5f;
+				value.X += (BorderLeftWidth - 0.5f);
+				value.Y += (BorderTopWidth - 0.5f);
 				base.Bounds = value;
 			}
 		}
