@@ -21,6 +21,7 @@ namespace AudioNote.Platform.Droid.View
 
 		private Color m_colour;
 		private bool m_showAsSelected;
+		private int m_alpha = 255;
 		private readonly Paint m_fillPaint;
 		private readonly Paint m_selectionPaint;
 
@@ -84,7 +85,7 @@ namespace AudioNote.Platform.Droid.View
 			get
 			{
 				m_fillPaint.Color = m_colour;
-				m_fillPaint.Alpha = Math.Min(m_colour.A, Alpha);
+				m_fillPaint.Alpha = Math.Min(m_colour.A, m_alpha);
 				return m_fillPaint;
 			}
 		}
@@ -115,7 +116,7 @@ namespace AudioNote.Platform.Droid.View
 
 		public override void SetAlpha(int alpha)
 		{
-			Alpha = alpha;
+			m_alpha = alpha;
 			InvalidateSelf();
 		}
 
