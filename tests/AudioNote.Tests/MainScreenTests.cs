@@ -96,6 +96,12 @@ namespace AudioNote.Tests
 			{
 				Assert.Equal(new[] { Row("Meeting", may), Row("Lecture", march) }, Rows(main, tag));
 
+				// The toolbar header row above the recordings holds none: a tap on it opens nothing.
+				ListView list = main.FindViewById<ListView>(Resource.Id.fileManListView);
+				list.PerformItemClick(list.GetChildAt(0), 0, list.GetItemIdAtPosition(0));
+				Pump(() => true);
+				Assert.Same(main, Device.CurrentActivity);
+
 				paths.Add(SaveRecording(app, "Seminar" + tag, april));
 				Assert.Equal(2, Rows(main, tag).Count);
 				var refresh = main.FindViewById<SwipeRefreshLayout>(Resource.Id.swipeRefreshLayout);
@@ -194,6 +200,8 @@ namespace AudioNote.Tests
 				int last = list.ChildCount - 1;
 				list.PerformItemLongClick(list.GetChildAt(last), last, list.GetItemIdAtPosition(last));
 				list.PerformItemClick(list.GetChildAt(last - 1), last - 1, list.GetItemIdAtPosition(last - 1));
+				list.PerformItemClick(list.GetChildAt(0), 0, list.GetItemIdAtPosition(0));
+				Assert.False(list.IsItemChecked(0));
 				((Android.Views.MenuItem)main.CurrentActionMode.Menu.FindItem(Resource.Id.al_fmanager_menu_delete)).PerformClick();
 				Pump(() => Device.Dialogs.Count > 0);
 				((AlertDialog)Device.Dialogs.Last()).PressButton(AlertDialog.ButtonPositive);

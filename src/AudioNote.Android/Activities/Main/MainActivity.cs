@@ -252,6 +252,13 @@ namespace AudioNote.Platform.Droid.Activities
 				return;
 			}
 
+			if (!(e.View.Tag is FileManagerItemViewHolder))
+			{
+				// The toolbar header row holds no recording.
+				m_fileManListView.SetItemChecked(e.Position, false);
+				return;
+			}
+
 			if (m_actionModeHandler.ActionModeActive)
 			{
 				m_actionModeHandler.HandleActionModeListItemTap(e.Position);
