@@ -118,6 +118,11 @@ namespace AudioNote.Platform.Droid.Adapter
         /// </summary>
         private void FileIndex_IndexChanged(object sender, FileIndexChangeEventArgs e)
         {
+            if (m_activity.IsDestroyed)
+            {
+                AppControllerBase.SharedInstance.DocFileMgr.FileIndex.IndexChanged -= FileIndex_IndexChanged;
+                return;
+            }
             m_activity.RunOnUiThread(() =>
             {
                 this.NotifyDataSetChanged();
