@@ -33,7 +33,10 @@ namespace AudioNote.Platform.Droid.Adapter
             {
                 if (m_highlightedSlidePositions == value)
                     return;
+                var previous = m_highlightedSlidePositions;
                 m_highlightedSlidePositions = value;
+                this.NotifyItemRangeChanged(previous.Start,
+                    previous.Length);
                 this.NotifyItemRangeChanged(value.Start,
                     value.Length);
             }
