@@ -81,6 +81,13 @@ namespace AudioNote.Tests
 				Assert.IsType<ColourTemplatesActivity>(Device.CurrentActivity);
 				var templates = (ListView)View("colourTemplatesListView");
 				Assert.Equal(name, templates.GetChildAt(0).FindViewById<TextView>(Resource.Id.templateHeading).Text);
+
+				// Another key made the default by dragging the switch's thumb: the switch changes without a click.
+				TapRow(templates, 1);
+				((Switch)View("colourTemplateDefaultSwitch")).Checked = true;
+				Device.Back();
+				Device.RunUiLoop(true);
+				Assert.Equal("Lecture", Preferences.SharedInstance.ColourTemplates.DefaultTemplate.Name);
 				Device.Back();
 				Device.Back();
 				Device.RunUiLoop(true);

@@ -68,7 +68,7 @@ namespace AudioNote.Platform.Droid.Activities
 			m_defaultSwitch = FindViewById<Switch>(Resource.Id.colourTemplateDefaultSwitch);
 			m_defaultSwitch.Checked = Intent.GetBooleanExtra(BundleKeys.IsDefault_bool, false);
 			m_controller.IsDefault = m_defaultSwitch.Checked;
-			m_defaultSwitch.Click += (sender, e) => m_controller.IsDefault = m_defaultSwitch.Checked;
+			m_defaultSwitch.CheckedChange += (sender, e) => m_controller.IsDefault = e.IsChecked;
 		}
 
 		public override bool OnCreateOptionsMenu(IMenu menu)

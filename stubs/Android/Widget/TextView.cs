@@ -323,12 +323,17 @@ namespace Android.Widget
 		{
 		}
 
+		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
 		public virtual bool Checked
 		{
 			get => m_checked;
 			set
 			{
+				if (m_checked == value)
+					return;
 				m_checked = value;
+				CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
 			}
 		}
 
@@ -342,6 +347,16 @@ namespace Android.Widget
 			Toggle();
 			base.PerformClick();
 			return true;
+		}
+
+		public class CheckedChangeEventArgs : EventArgs
+		{
+			public CheckedChangeEventArgs(bool isChecked)
+			{
+				IsChecked = isChecked;
+			}
+
+			public bool IsChecked { get; }
 		}
 	}
 
