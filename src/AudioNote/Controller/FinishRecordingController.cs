@@ -295,6 +295,10 @@ namespace AudioNote.Controller
 					completionHandler(false);
 				}
 			}
+			else
+			{
+				completionHandler(false);
+			}
 		}
 
 		#endregion
