@@ -393,6 +393,8 @@ namespace AudioNote.Controller
 
                 if (m_undoHistory != null)
                     m_undoHistory.StateChanged -= UndoHistory_StateChanged;
+                m_undoHistory = null;
+                UpdateUndoUiState();
 
 				var penToolbar = m_scribbleEditor.InstrumentToolbar;
 				penToolbar.SelectedColourChanged -= PenToolbar_SelectedColourChanged;
