@@ -88,7 +88,7 @@ namespace AudioNote.Util
 		/// </summary>
 		public static ImageSetBase CreateBitmap(Size size, byte[] pixels)
 		{
-			ImageSetBase result = new ImageSetBase();
+			ImageSetBase result = new ImageSet();
 			result.m_size = size;
 			result.m_pixels = pixels;
 			return result;
@@ -139,7 +139,7 @@ namespace AudioNote.Util
 		/// </summary>
 		public bool HasImage
 		{
-			get { return ImageFormat != Format.None || UnsupportedFormat != PlatformFormat.None; }
+			get { return ImageFormat != Format.None || UnsupportedFormat != PlatformFormat.None || m_pixels != null; }
 		}
 
 		/// <summary>
