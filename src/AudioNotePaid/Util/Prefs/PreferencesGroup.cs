@@ -125,7 +125,7 @@ namespace AudioNote.Util.Prefs
 					{
 						property.SetValue(this, ParseValue(property.PropertyType, element), null);
 					}
-					catch (FormatException ex)
+					catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is OverflowException)
 					{
 						Log.SharedInstance.LogException(Log.Severity.WARNING, ex, "Reading preference " + pref.Value.ElementName);
 					}
