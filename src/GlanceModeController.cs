@@ -359,6 +359,8 @@ namespace AudioNote.Controller
 
         private void Document_SectionsChanged(object sender, ListChangedEventArgs<Model.Section> e)
         {
+            if (!ScreenAttached) return;
+
             if ( e.ChangeType == ListChangeType.Clear)
             {
                 GlanceModeScreen.HideSectionNumberView();
