@@ -580,7 +580,7 @@ namespace AudioNote.IO
                 }
             }
 
-            if( !this.copy && this.silences != null )
+            if( !this.copy )
             {
                 this.SetUpOutputProcessingEffects( this.currentAudioStore );
             }
