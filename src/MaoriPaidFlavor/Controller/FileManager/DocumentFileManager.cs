@@ -159,7 +159,7 @@ namespace AudioNote.Controller.FileManager
             {
                 File.Move(srcFilePath, destFilePath);
             }
-            catch (Exception)
+            catch (Exception) when (!File.Exists(destFilePath))
             {
                 byte[] bytes = File.ReadAllBytes(srcFilePath);
                 File.WriteAllBytes(destFilePath, bytes);
