@@ -339,7 +339,7 @@ namespace AudioNote.IO
       if (!MFCC.Enabled)
         return;
 
-      if (AudioStore == null)
+      if (AudioStore == null || AudioStore.MFCC == null || m_mfccBuffer == null)
         return;
 
       int numBytes = m_mfccBuffer.Length;
