@@ -74,7 +74,9 @@ namespace AudioNote.Platform.Droid.Util
 				return null;
 			}
 
-			using (Bitmap full = BitmapFactory.DecodeByteArray(ImageData, 0, ImageData.Length))
+			Bitmap full = BitmapFactory.DecodeByteArray(ImageData, 0, ImageData.Length);
+			Bitmap scaled = null;
+			try
 			{
 				if (full == null)
 				{
@@ -82,7 +84,15 @@ namespace AudioNote.Platform.Droid.Util
 				}
 
 				System.Drawing.Size fitted = GraphicsUtils.FitSize(new System.Drawing.Size(full.Width, full.Height), size, preserveAspectRatio: true);
-				return Bitmap.CreateScaledBitmap(full, fitted.Width, fitted.Height, true);
+				scaled = Bitmap.CreateScaledBitmap(full, fitted.Width, fitted.Height, true);
+				return scaled;
+			}
+			finally
+			{
+				if (full != null && full != scaled)
+				{
+					full.Dispose();
+				}
 			}
 		}
 	}
