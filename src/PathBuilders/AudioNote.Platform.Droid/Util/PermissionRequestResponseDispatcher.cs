@@ -83,7 +83,7 @@ namespace AudioNote.Platform.Droid.Util
                             return;
                         }
                     }
-                    action(true);
+                    action(grantResults.Length > 0);
                 });
 
                 AndroidX.Core.App.ActivityCompat.RequestPermissions(context, neededPermissions.ToArray(), handlerId);
