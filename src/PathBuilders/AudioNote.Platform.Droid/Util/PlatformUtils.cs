@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Threading;
+using System.Runtime.ExceptionServices;
 using Android.App;
 using Android.OS;
 using AudioNote.Controller;
@@ -88,6 +89,7 @@ namespace AudioNote.Platform.Droid.Util
             else
             {
                 object localResult = null;
+                Exception localException = null;
                 object lockObj = new object();
                 bool workFinsihed = false;
 
@@ -99,7 +101,14 @@ namespace AudioNote.Platform.Droid.Util
                         {
                             lock (lockObj)
                             {
-                                localResult = invokeDelegate.DynamicInvoke(args);
+                                try
+                                {
+                                    localResult = invokeDelegate.DynamicInvoke(args);
+                                }
+                                catch (Exception ex)
+                                {
+                                    localException = ex;
+                                }
                                 workFinsihed = true;
 
                                 Monitor.Pulse(lockObj);
@@ -111,6 +120,10 @@ namespace AudioNote.Platform.Droid.Util
                         Monitor.Wait(lockObj);
                     }
                     result = localResult;
+                    if (localException != null)
+                    {
+                        ExceptionDispatchInfo.Capture(localException).Throw();
+                    }
                 }
             }
             return true;
