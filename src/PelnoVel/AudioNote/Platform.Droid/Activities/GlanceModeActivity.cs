@@ -106,7 +106,7 @@ namespace AudioNote.Platform.Droid.Activities
         public bool ChunkColouringIndicatorVisible
         {
             get {
-                return m_colourIconImageView.Visibility == ViewStates.Visible;
+                return m_colourIconImageView.Parent != null && m_colourIconImageView.Visibility == ViewStates.Visible;
             }
         }
 
