@@ -77,6 +77,11 @@ namespace AudioNote.Platform.Droid.Controls
 
         private void HandlePageChanged(int page)
         {
+            if (this.viewPager == null || this.tabLayout == null)
+            {
+                return;
+            }
+
             UpdateTabLayout();
             OnPageChanged(new EventArgs());
         }
