@@ -537,7 +537,10 @@ namespace AudioNote.IO
 				if (currentAudioFile is ConvertingAudioStore)
 				{
 					AudioProcessNativeMethods.CloseOutputFile(hAntProcess);
-					((ConvertingAudioStore)currentAudioFile).NotifyConversionComplete();
+					if (!fileAborted)
+					{
+						((ConvertingAudioStore)currentAudioFile).NotifyConversionComplete();
+					}
 				}
 
 				currentAudioFile = null;
@@ -886,8 +889,10 @@ namespace AudioNote.IO
 			if (!finished && ret != AudioLibError.ANT_SUCCESS)
 			{
 				string message = String.Format(CultureInfo.CurrentCulture, Resources.ErrNoSpeech, CurrentAudioFileName);
+				fileAborted = true;
+				fileQueue.Clear();
+				AudioProcessNativeMethods.Abort(hAntProcess);
 				EndProcessingFile();
-				AbortAll();
 				ReleaseAntProcess();
 				fileAborted = false;
 				OnErrorOccurred(new ExceptionEventArgs(new AudioException(message)));
