@@ -45,7 +45,7 @@ namespace AudioNote.Platform.Droid.Adapter
 		{
 			get
 			{
-				if(m_colours != null)
+				if(m_colours != null && m_selectedPos >= 0 && m_selectedPos < m_colours.Count)
 					return m_colours[m_selectedPos];
 
 				return Color.Transparent;
