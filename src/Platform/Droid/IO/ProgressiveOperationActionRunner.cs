@@ -35,7 +35,7 @@ namespace AudioNote.IO
         public override void Start()
         {
             System.Threading.Tasks.Task
-                .Run(() => { return m_func(this); }, m_cancelTokenSource.Token)
+                .Run(() => { var result = m_func(this); m_cancelTokenSource.Token.ThrowIfCancellationRequested(); return result; }, m_cancelTokenSource.Token)
                 .ContinueWith((task) =>
                     {
                         if (task.IsFaulted)
