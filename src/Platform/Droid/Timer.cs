@@ -103,9 +103,10 @@ namespace AudioNote.Platform.Droid.Util
 		public override void Dispose()
 		{
 			//
-			// Our internal Timer implementation doesn't make use of any fields requiring
-			// explicit de-allocation, as its reference to the parent Timer is weak.
+			// Our internal TickHandler's reference to the parent Timer is weak, but the
+			// scheduled executor requires explicit shutdown.
 			//
+			Enabled = false;
 		}
 
 		private void EnableTimer()
