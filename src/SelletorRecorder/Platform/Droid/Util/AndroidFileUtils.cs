@@ -76,7 +76,7 @@ namespace AudioNote.Platform.Droid.Util
                 {
                     // Legacy behaviour for added files to be messaged as file changed to media provider
                     Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
-                    mediaScanIntent.SetData(publicUri);
+                    mediaScanIntent.SetData(Uri.FromFile(new File(m_sharedPicturesDirPath, publicUri.LastPathSegment)));
                     context.SendBroadcast(mediaScanIntent);
                 }
                 else
