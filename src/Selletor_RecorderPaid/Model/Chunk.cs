@@ -255,9 +255,9 @@ namespace AudioNote.Model
       isSilecneChunk = false;
 
       // Everything is silence, silently fail and use one whole chunk of chosen silence
-      if (speakerStart > speakerEnd)
+      if (chunkList[speakerStart].IsSilenceChunk)
       {
-        speakerLength = leadingSilence;
+        speakerLength = leadingSilence - chunkList[speakerStart].LeadingSilence;
         leadingSilence = TimeUnit.Zero;
 
         trailingSilence = TimeUnit.Zero;
@@ -929,7 +929,7 @@ namespace AudioNote.Model
           break;
         }
 
-        if(i == 0 && splitChunkAbsoluteStart > currentAbsoluteCurrentPos)
+        if(splits.Count == 0 && splitChunkAbsoluteStart > currentAbsoluteCurrentPos)
         {
           splits.Add(this.Cut(splitChunkAbsoluteStart - currentAbsoluteCurrentPos)[0]);
         }
