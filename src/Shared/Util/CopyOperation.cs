@@ -41,9 +41,10 @@ namespace AudioNote.Util
 		public override bool StartSync(out object result)
 		{
 			this.cancelled = false;
+			this.lastCancelled = false;
 			this.DoCopy();
 			result = this.result;
-			return !this.cancelled;
+			return !this.lastCancelled;
 		}
 			
 		public override void Cancel()
@@ -87,7 +88,7 @@ namespace AudioNote.Util
 				{
 					if (this.cancelled) break;
 					
-					int bytesRead = inputStream.Read(buffer, 0, buffer.Length);
+					int bytesRead = inputStream.Read(buffer, 0, (int)Math.Min((long)buffer.Length, (bytes == 0 ? inputStream.Length : Math.Min(inputStream.Length, bytes)) - inputStream.Position));
 
 					outputStream.Write(buffer, 0, bytesRead);
 
@@ -110,6 +111,7 @@ namespace AudioNote.Util
 
 			if (this.cancelled)
 			{
+				this.lastCancelled = true;
 				this.cancelled = false;
 				this.OnCancelled(new EventArgs());
 			}
@@ -124,6 +126,7 @@ namespace AudioNote.Util
 		}
 	
 		private bool cancelled;
+		private bool lastCancelled;
 		private object result;
 		private long bytes;
 	}
