@@ -374,6 +374,12 @@ namespace AudioNote.Util
 				catch (HttpRequestException)
 				{
 				}
+				catch (OperationCanceledException)
+				{
+				}
+				catch (UriFormatException)
+				{
+				}
 			}
 
 			return false;
