@@ -211,10 +211,7 @@ namespace AudioNote.Model
                         this.startTime = this.startTime + leadingTimeCutSpan;               //add the CUT SPAN to the start time
                     }
 
-                    if (trailingByteCutCount > 0)
-                    {
-                        this.endTime = this.endTime - trailingTimeCutSpan;                  //sub since we're cutting off the end of this start time
-                    }
+                    this.endTime = this.startTime.Value.AddSeconds(MFCCDataLengthSeconds);      //recalc from the new start time and the remaining data
                 }
             }
         }
