@@ -129,6 +129,8 @@ namespace AudioNote.Util
 		
 		public override void SetText(string plainText, string rtf)
 		{
+			if(plainText == null && rtf != null)
+				plainText = GetPlainText(rtf);
 			if(plainText != null)
 				ReplaceText(new Range(0, strValue.Length), plainText);
 		}
