@@ -84,6 +84,7 @@ namespace AudioNote.View.Mobile
 					}
 					Document oldDocument = document;
 					document = value;
+					SuspendLayout ();
 					if (oldDocument != null) {
 						HandleSectionsRemoved (0, oldDocument.Sections.Count);
 					}
@@ -91,6 +92,7 @@ namespace AudioNote.View.Mobile
 						AddDocumentEventHandlers (document);
 						HandleSectionsInserted (0, document.Sections.Count);
 					}
+					ResumeLayout ();
 				}
 			}
 		}
@@ -1285,7 +1287,9 @@ namespace AudioNote.View.Mobile
 					contentRect.Width = windowVisibleArea.Width;
 				}
 				// Update bg rectangles - ensure bg rectangle matches content area width in both cases.
-				sectionsGroupElement.BackgroundColour = GetSectionBackgroundColour (lastSectionIndex);
+				if (lastSectionIndex >= 0) {
+					sectionsGroupElement.BackgroundColour = GetSectionBackgroundColour (lastSectionIndex);
+				}
 				sectionsGroupElement.Bounds = contentRect;
 				sectionNumbersGroupElement.Bounds = contentRect;
 
@@ -1496,6 +1500,7 @@ namespace AudioNote.View.Mobile
 		{
 			ISectionElement sectionElement = sectionsGroupElement.ChildElements [sectionIndex] as ISectionElement;
 			sectionElement.ChildElements.RemoveRange (firstChunkIndexInSection, chunkCount);
+			InvalidateChunkLayout (new RelChunkIndex (sectionIndex, firstChunkIndexInSection));
 		}
 
 		void HandleSectionsInserted (int firstSectionIndex, int sectionCount)
