@@ -1341,6 +1341,7 @@ namespace AudioNote.IO
                     {
                         if( cancelled )
                         {
+                            stream.Seek( initialPosition + fileSize, SeekOrigin.Begin );
                             return;
                         }
 
