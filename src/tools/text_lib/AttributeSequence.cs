@@ -299,6 +299,7 @@ namespace AudioNote.Util
 				AttributeSequence<T> newAttribs = GetSubSequence(new Range(pos, count));
 
 				AttributeChangeUndoStep undoStep = new AttributeChangeUndoStep(this, pos, oldAttribs, newAttribs);
+				OnUndoableChange(new UndoableChangeEventArgs(undoStep));
 			}
 		}
 		
@@ -408,6 +409,7 @@ namespace AudioNote.Util
 			if(UndoEnabled)
 			{
 				AttributeChangeUndoStep undoStep = new AttributeChangeUndoStep(this, pos, oldAttribs, new AttributeSequence<T>());
+				OnUndoableChange(new UndoableChangeEventArgs(undoStep));
 			}
 		}
 		
@@ -654,6 +656,7 @@ namespace AudioNote.Util
 				throw new ArgumentOutOfRangeException("pos");
 				
 			SuspendChangeTracking();
+			SuspendUndo();
 
 			try
 			{
@@ -663,6 +666,7 @@ namespace AudioNote.Util
 			finally
 			{
 				ResumeChangeTracking();
+				ResumeUndo();
 			}
 			
 			if(ChangeTrackingEnabled)
