@@ -1,6 +1,6 @@
 /*
  * Stand-in for the maker's native audio library ZenrezaAudioLib.so, which
- * AudioProcessNativeMethods (src/PelnoVel/IO/Audio/AudioProcess.cs) loads.
+ * AudioProcessNativeMethods (src/IO/AudioProcess.cs) loads.
  * Only the entry points the app calls are here, each doing its work plainly.
  *
  * Formats: WAV and Ogg Opus. PCM 16-bit, PCM 8-bit and mu-law are read; PCM 16-bit
@@ -36,7 +36,7 @@
 
 #define EXPORT __attribute__((visibility("default")))
 
-/* AudioLibError values (src/app/AudioNote/IO/AudioLib.cs) */
+/* AudioLibError values (src/IO/AudioLib.cs) */
 #define ERR_OK 0
 #define ERR_INVALID_HANDLE -2
 #define ERR_CREATING_WAV -6
