@@ -25,7 +25,7 @@ using Activity = Android.App.Activity;
 namespace AudioNote.Tests
 {
 	/// <summary>
-	/// Issue 14: glance mode while recording, the glance chunk colour chosen in the settings, and the annotation
+	/// Glance mode while recording, the glance chunk colour chosen in the settings, and the annotation
 	/// settings opened from glance mode and from the record screen, through the screens as the app joins them. In the microphone collection: the
 	/// microphone stand-in's WAV file is a process-wide setting.
 	/// </summary>

@@ -25,7 +25,7 @@ using Activity = Android.App.Activity;
 namespace AudioNote.Tests
 {
 	/// <summary>
-	/// The main screen (issue 8): the recordings list of <see cref="MainActivity"/>, started in the app's process as the
+	/// The main screen: the recordings list of <see cref="MainActivity"/>, started in the app's process as the
 	/// system starts it. In the microphone collection: the app-driving tests share the device's activities and UI loop.
 	/// </summary>
 	[Collection("Microphone")]

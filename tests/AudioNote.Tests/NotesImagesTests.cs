@@ -25,7 +25,7 @@ using Activity = Android.App.Activity;
 namespace AudioNote.Tests
 {
 	/// <summary>
-	/// Notes, photos and slides in a recording (issue 11): the record screen's notes pane and image pane, driven as the host
+	/// Notes, photos and slides in a recording: the record screen's notes pane and image pane, driven as the host
 	/// drives them (keys typed into the notes field, menu actions, the picker handing back a file), the recording saved and read back.
 	/// </summary>
 	[Collection("Microphone")]

@@ -27,7 +27,7 @@ using Activity = Android.App.Activity;
 namespace AudioNote.Tests
 {
 	/// <summary>
-	/// Issue 9: a new recording, from the main screen's record button to the saved file, through the screens as the
+	/// A new recording, from the main screen's record button to the saved file, through the screens as the
 	/// app joins them. In the microphone collection: the microphone stand-in's WAV file is a process-wide setting.
 	/// </summary>
 	[Collection("Microphone")]

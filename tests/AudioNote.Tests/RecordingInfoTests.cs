@@ -24,7 +24,7 @@ using Activity = Android.App.Activity;
 namespace AudioNote.Tests
 {
 	/// <summary>
-	/// Recording info (issue 12): <see cref="RecordingInfoActivity"/> with its <see cref="MetadataEditController"/>, opened
+	/// Recording info: <see cref="RecordingInfoActivity"/> with its <see cref="MetadataEditController"/>, opened
 	/// from the main list's row menu and from the record screen. In the microphone collection: the app-driving tests share
 	/// the device's activities and UI loop.
 	/// </summary>

@@ -26,7 +26,7 @@ using Activity = Android.App.Activity;
 namespace AudioNote.Tests
 {
 	/// <summary>
-	/// Scribble on a section's image (issue 13): the scribble editor started from the record screen's image pane while
+	/// Scribble on a section's image: the scribble editor started from the record screen's image pane while
 	/// recording, driven as the host drives it (finger strokes as motion events, toolbar and menu items, the pin's text
 	/// field), the recording saved and read back.
 	/// </summary>
