@@ -4,12 +4,12 @@ using AudioNote.Util;
 
 namespace AudioNote.Controller {
     internal class ContentLinkController {
-        public AudioRecordController AudioRecorder { get; private set; }
+        public AudioRecordController RecordController { get; private set; }
         public AudioNote.Model.Document Document { get; private set; }
 
-        public ContentLinkController(AudioRecordController audioRecorder,
+        public ContentLinkController(AudioRecordController recordController,
                 AudioNote.Model.Document document) {
-            AudioRecorder = audioRecorder;
+            RecordController = recordController;
             Document = document;
 
             Document.TextChanged += Document_TextChanged;
@@ -18,11 +18,11 @@ namespace AudioNote.Controller {
 
         private ContentLink RecordingChunkLink {
             get {
-                if (AudioRecorder.VirtualChunkLink == null) {
-                    AudioRecorder.VirtualChunkLink = new ContentLink();
+                if (RecordController.VirtualChunkLink == null) {
+                    RecordController.VirtualChunkLink = new ContentLink();
                 }
 
-                return AudioRecorder.VirtualChunkLink;
+                return RecordController.VirtualChunkLink;
             }
         }
 
@@ -47,7 +47,7 @@ namespace AudioNote.Controller {
 
             // while recording, apply link to all characters after and
             // including the first non-word character
-            else if (AudioRecorder.State == RecordingState.RECORDING) {
+            else if (RecordController.State == RecordingState.RECORDING) {
                 if (affectedRange.Length == e.LengthChange &&
                         affectedRange.Length == 1) {
                     char c = rtStore.GetSubstring(affectedRange)[0];
@@ -110,7 +110,7 @@ namespace AudioNote.Controller {
         private void Document_ScribbleChanged(object sender,
                 ListChangedEventArgs<AttributedPath> e) {
             if (e.ChangeType == ListChangeType.Insert &&
-                    AudioRecorder.State == RecordingState.RECORDING) {
+                    RecordController.State == RecordingState.RECORDING) {
                 foreach (AttributedPath ap in e.NewItems) {
                     ap.Link = RecordingChunkLink;
                 }

@@ -352,9 +352,9 @@ namespace AudioNote.Forms
 		/// <summary>
 		/// Convert a row index to a colour index taking into account whether it shows the default colour in row 1
 		/// </summary>
-		protected int GetColourIndexForRow(ColourKey.ColourType colType, int colourIndex)
+		protected int GetColourIndexForRow(ColourKey.ColourType colType, int rowIndex)
 		{
-			return GetShowDefaultColour(colType) ? colourIndex - 1 : colourIndex;
+			return GetShowDefaultColour(colType) ? rowIndex - 1 : rowIndex;
 		}
 
 		protected bool IsAddNewRow(ColourKey.ColourType type, int index)
