@@ -192,8 +192,7 @@ namespace AudioNote.Controller
                                                                                 LocStrings.AlertBtnCancel, 
                                                                                 LocStrings.AlertBtnOK,
                                                                                 null);
-            MobilePlatformUtilsBase.AlertButtonIndexes response = result;
-            if (response == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
+            if (result == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
             {
                 foreach (var position in m_selectedItemPositions)
                 {
@@ -225,8 +224,7 @@ namespace AudioNote.Controller
                                                                                 LocStrings.AlertBtnCancel,
                                                                                 LocStrings.AlertBtnOK,
                                                                                 null);
-            MobilePlatformUtilsBase.AlertButtonIndexes response = result;
-            if (response == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
+            if (result == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
             {
                 ColourTemplateList templates = Preferences.SharedInstance.ColourTemplates;
                 m_selectedItemPositions.Sort();

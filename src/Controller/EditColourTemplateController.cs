@@ -381,8 +381,7 @@ namespace AudioNote.Controller
                                                                                 LocStrings.AlertBtnCancel, 
                                                                                 LocStrings.AlertBtnOK,
                                                                                 null);
-            MobilePlatformUtilsBase.AlertButtonIndexes response = result;
-            if (response == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
+            if (result == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
             {
                 Preferences.SharedInstance.ResetColourTemplate(m_colourKey);
             }

@@ -285,8 +285,7 @@ namespace AudioNote.Controller
 					LocStrings.AlertTitleCannotSaveChanges,
 					LocStrings.AlertMessageErrSavingChanges,
 					LocStrings.AlertBtnCancel, LocStrings.AlertBtnDiscardChanges, null);
-				var alert = result;
-				if (alert == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
+				if (result == MobilePlatformUtilsBase.AlertButtonIndexes.Positive)
 				{
 					completionHandler(true);
 				}

@@ -36,8 +36,7 @@ namespace AudioNote.Controller {
 
             try {
                 FileInfo fi = new FileInfo(filePath);
-                long fileSize = fi.Length;
-                this.m_viewController.FileSize = fileSize;
+                this.m_viewController.FileSize = fi.Length;
             }
             catch {
                 this.m_viewController.FileSize = default(long?);

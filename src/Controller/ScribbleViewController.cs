@@ -582,11 +582,11 @@ namespace AudioNote.Controller
                 Rectangle slideBounds = BackgroundSlideBounds;
                 Rectangle scaled = GraphicsUtils.FitRectangle(slideBounds.Size, new Size(width, height));
                 float scale = Math.Min((float)width / slideBounds.Width, (float)height / slideBounds.Height);
-                float scaleX = -slideBounds.X;
-                float scaleY = -slideBounds.Y;
+                float preTranslateX = -slideBounds.X;
+                float preTranslateY = -slideBounds.Y;
                 float translateX = scaled.X;
                 float translateY = scaled.Y;
-                m_view.SetCanvasDrawingTransforms(scaleX, scaleY, scale, translateX, translateY);
+                m_view.SetCanvasDrawingTransforms(preTranslateX, preTranslateY, scale, translateX, translateY);
 
             }
             else {
@@ -637,12 +637,12 @@ namespace AudioNote.Controller
             for (int i = 0; i < controlPoints.Count; i++) {
                 PointF pt = controlPoints[i];
                 float yDif = pt.Y - oldImgDims.Top;
-                float yRat = ((float)yDif / oldImgDims.Height);
+                float yRat = (yDif / oldImgDims.Height);
                 float newYPos = yRat * newImgDims.Height;
                 pt.Y = newYPos + newImgDims.Top;
 
                 float xDif = pt.X - oldImgDims.Left;
-                float xRat = (float)xDif / oldImgDims.Width;
+                float xRat = xDif / oldImgDims.Width;
                 float newXPos = xRat * newImgDims.Width;
                 pt.X = newXPos + newImgDims.Left;
                 newPoints.Add(pt);
@@ -714,8 +714,7 @@ namespace AudioNote.Controller
         private Rectangle CalculateSlideBounds() {
             
             if (Scribble != null) {
-                Size scribbleSize = ScribbleSize;
-                return CalculateSlideBounds(scribbleSize);
+                return CalculateSlideBounds(ScribbleSize);
             }
             else {
                 return new Rectangle();
