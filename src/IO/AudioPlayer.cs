@@ -627,14 +627,14 @@ namespace AudioNote.IO
 		private void UpdatePlaybackPos()
 		{
 			int playPos = 0;
-			int handle = 0;
-			if(AudioProcessNativeMethods.GetPlayPos(hAntPlay, ref playPos, ref handle) != AudioLibError.OK)
+			int segmentID = 0;
+			if(AudioProcessNativeMethods.GetPlayPos(hAntPlay, ref playPos, ref segmentID) != AudioLibError.OK)
 			{
 				return;
 			}
 
 			SegmentInfo segInfo;
-			if(!segmentInfo.TryGetValue(handle, out segInfo))
+			if(!segmentInfo.TryGetValue(segmentID, out segInfo))
 			{
 				return;
 			}

@@ -582,14 +582,14 @@ namespace AudioNote.IO
             }
 
             SavedFileInfo newFileInfo = new SavedFileInfo( FilePath );
-            bool? same = savedFileInfo.HasChanged( newFileInfo );
+            bool? changed = savedFileInfo.HasChanged( newFileInfo );
 
-            if( same == null )
+            if( changed == null )
             {
                 return true;
             }
 
-            return same.Value;
+            return changed.Value;
         }
 
         private IProgressiveOperation CheckForEmbeddedAudio()

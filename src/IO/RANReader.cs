@@ -1604,12 +1604,12 @@ namespace AudioNote.IO
 			}
 		}
 		
-		protected int DeserializeInt(byte[] floatData)
+		protected int DeserializeInt(byte[] data)
 		{
 			int val = 0;
-			if (floatData != null)
+			if (data != null)
 			{
-				using (MemoryStream ms = new MemoryStream(floatData))
+				using (MemoryStream ms = new MemoryStream(data))
 				{
 					using (BinaryReader br = new BinaryReader(ms))
 					{
