@@ -559,7 +559,7 @@ namespace AudioNote.IO
 			if(audioQueue.Count > 0)
 			{
 				AudioSegmentRef seg;
-				seg = (AudioSegmentRef)audioQueue.RemoveFirst();
+				seg = audioQueue.RemoveFirst();
 				OpenAudioStore(seg.AudioStore);
 				
 				if(this.currentSegment == null)

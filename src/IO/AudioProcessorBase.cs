@@ -267,7 +267,7 @@ namespace AudioNote.IO
         int chunkEnd = resultsQueue.First.Value.timeMS;
         byte chunkEndSpeakerId = resultsQueue.First.Value.speakerID;
 
-        if ((int)splitPoint.Milliseconds - chunkEnd < minSpeechLength.Milliseconds)
+        if (splitPoint.Milliseconds - chunkEnd < minSpeechLength.Milliseconds)
         {
           // Add silence-only chunk as the rest will be too small.
           AddChunkWithTiming(chunkStart, chunkStart, chunkEnd, chunkEnd, true, chunkEndSpeakerId);

@@ -326,8 +326,7 @@ namespace AudioNote.IO
 		private void player_PrepareForPlayback(object sender, EventArgs e)
 		{
 			InterruptedPlayer = null;
-			AudioPlayer player = sender as AudioPlayer;
-			ActivePlayer = player;
+			ActivePlayer = sender as AudioPlayer;
 			BeginPlaybackSession();
 		}
 
@@ -344,8 +343,7 @@ namespace AudioNote.IO
 		private void recorder_PrepareForRecording(object sender, EventArgs e)
 		{
 			InterruptedRecorder = null;
-			AudioRecorder recorder = sender as AudioRecorder;
-			ActiveRecorder = recorder;
+			ActiveRecorder = sender as AudioRecorder;
 			BeginRecordingSession();
 		}
 
@@ -363,8 +361,7 @@ namespace AudioNote.IO
 		{
 			if (SelletorRecorderPrefs.Tags.MuteSystemAndAppsWhileRecording.Equals(e.Tag))
 			{
-				Boolean muteWhileRecording = Preferences.SharedInstance.ZenrezaRec.MuteSystemAndAppsWhileRecording;
-				MuteWhileRecording = muteWhileRecording;
+				MuteWhileRecording = Preferences.SharedInstance.ZenrezaRec.MuteSystemAndAppsWhileRecording;
 			}
 		}
 	}

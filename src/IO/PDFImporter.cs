@@ -122,7 +122,7 @@ namespace AudioNote.IO
 			ProgressText = LocStrings.ProgressTextLoadingSlides;
 			var slides = new List<ImageSetBase>();
 			int pageCount = m_pdfDocument.PageCount;
-			float progressIncrement = (1f - Progress) / (float)pageCount;
+			float progressIncrement = (1f - Progress) / pageCount;
 			for (int p = 0; p < pageCount; p++)
 			{
 				ImageSetBase imageSet = ImageSetBase.Create(m_pdfDocument, p);

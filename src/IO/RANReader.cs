@@ -194,7 +194,7 @@ namespace AudioNote.IO
 			
 			try
 			{
-				metadata.DateTime = new DateTime((int)binaryReader.ReadUInt16(), (int)binaryReader.ReadByte(), (int)binaryReader.ReadByte(), (int)binaryReader.ReadByte(), (int)binaryReader.ReadByte(), 0, DateTimeKind.Local);
+				metadata.DateTime = new DateTime(binaryReader.ReadUInt16(), binaryReader.ReadByte(), binaryReader.ReadByte(), binaryReader.ReadByte(), binaryReader.ReadByte(), 0, DateTimeKind.Local);
 			}
 			catch (ArgumentOutOfRangeException)
 			{
@@ -385,10 +385,8 @@ namespace AudioNote.IO
 			section.ImageSet = this.ReadImageSet(binaryReader);
 			this.ReadExtensionRecords(section.ExtendedData);
 			
-			ExtRecords eo = section.ExtendedData;
-			
 			// Unpack linked text if it exists
-			if (eo.ContainsKey((byte)RANFileFormatBase.SectionExtRecord.LinkedImportedText))
+			if (section.ExtendedData.ContainsKey((byte)RANFileFormatBase.SectionExtRecord.LinkedImportedText))
 			{
 				// Remove the impNotesText which was created from the old format of impTextDocs. We now have linkedText so impTextDocs are defunct!
 				section.ExtendedData.Remove((byte)(RANFileFormatBase.SectionExtRecord.ImportedText));
@@ -978,15 +976,15 @@ namespace AudioNote.IO
 				}
 			}
 			
-			chunkCurTimeInAudioStore += TimeUnit.FromSecondsFraction((int)offset, timeUnit);
+			chunkCurTimeInAudioStore += TimeUnit.FromSecondsFraction(offset, timeUnit);
 			
-			TimeUnit paddingLength = TimeUnit.FromSecondsFraction((int)len1, timeUnit);
-			TimeUnit regionLength = TimeUnit.FromSecondsFraction((int)len2, timeUnit);
-			TimeUnit trimLength = TimeUnit.FromSecondsFraction((int)len3, timeUnit);
+			TimeUnit paddingLength = TimeUnit.FromSecondsFraction(len1, timeUnit);
+			TimeUnit regionLength = TimeUnit.FromSecondsFraction(len2, timeUnit);
+			TimeUnit trimLength = TimeUnit.FromSecondsFraction(len3, timeUnit);
 			
 			// Add the audio segment to the document
 			AudioSegmentRef audioSegmentRef = new AudioSegmentRef(chunkCurAudioStore, chunkCurTimeInAudioStore, paddingLength + regionLength + trimLength);
-			Chunk chunk = new Chunk(audioSegmentRef, TimeUnit.FromSecondsFraction((int)len1, timeUnit), TimeUnit.FromSecondsFraction((int)len2, timeUnit), TimeUnit.FromSecondsFraction((int)len3, timeUnit));
+			Chunk chunk = new Chunk(audioSegmentRef, TimeUnit.FromSecondsFraction(len1, timeUnit), TimeUnit.FromSecondsFraction(len2, timeUnit), TimeUnit.FromSecondsFraction(len3, timeUnit));
 			chunk.OptColour = chunkCurColour;
 			chunkCurTimeInAudioStore += chunk.TotalLength;
 			document.Sections[chunkCurSection].Chunks.Add(chunk);
@@ -1025,8 +1023,7 @@ namespace AudioNote.IO
 			if (chunk.ExtendedData.TryGetValue((byte)RANFileFormatBase.ChunkExtRecord.ContentLinkID, out data))
 			{
 				int linkID = this.Decode7BitEncodedInt(data);
-				ContentLink contentLink = this.GetContentLinkByID(linkID);
-				chunk.Link = contentLink;
+				chunk.Link = this.GetContentLinkByID(linkID);
 				chunk.ExtendedData.Remove((byte)RANFileFormatBase.ChunkExtRecord.ContentLinkID);
 			}
 		}
@@ -1240,7 +1237,7 @@ namespace AudioNote.IO
 				
 				try
 				{
-					modifiedTimeUTC = new DateTime((int)year, (int)month, (int)day, timeOfDay.Hours, timeOfDay.Minutes, timeOfDay.Seconds, DateTimeKind.Utc);
+					modifiedTimeUTC = new DateTime(year, month, day, timeOfDay.Hours, timeOfDay.Minutes, timeOfDay.Seconds, DateTimeKind.Utc);
 				}
 				catch(ArgumentOutOfRangeException)
 				{
@@ -1392,8 +1389,7 @@ namespace AudioNote.IO
 								if (path.ExtendedData.TryGetValue(pathLinkType, out data))
 								{
 									int linkID = this.Decode7BitEncodedInt(data);
-									ContentLink contentLink = this.GetContentLinkByID(linkID);
-									path.Link = contentLink;
+									path.Link = this.GetContentLinkByID(linkID);
 									path.ExtendedData.Remove(pathLinkType);
 								}
 							}
@@ -1439,8 +1435,7 @@ namespace AudioNote.IO
 			}
 			
 			instrument.Size = br.ReadSingle();
-			int colourVal = br.ReadInt32();
-			instrument.Colour = Color.FromArgb(colourVal);
+			instrument.Colour = Color.FromArgb(br.ReadInt32());
 			return instrument;
 		}
 		
