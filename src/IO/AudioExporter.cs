@@ -823,7 +823,7 @@ namespace AudioNote.IO
                 {
                     data = new byte[width * height * BYTES_PER_PIXEL];
 
-                    for( int i = 0; i < data.Length; i += 4 )
+                    for( int i = 0; i < data.Length; i += BYTES_PER_PIXEL )
                     {
                         // Alpha 100%, all others 0%.
                         data[i + 3] = 255;

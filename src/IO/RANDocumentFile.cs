@@ -376,8 +376,7 @@ namespace AudioNote.IO
                 ranReader.ReadExtAudioStores( ids );
 
                 // Back up the original file.
-                const int BUFFER_SIZE = 512 * 1024; // 512KB buffer
-                byte[] buffer = new byte[BUFFER_SIZE];
+                byte[] buffer = new byte[COPY_BUFFER_SIZE];
 
                 while( stream.Position < stream.Length )
                 {
@@ -662,7 +661,7 @@ namespace AudioNote.IO
             // Unpack rich text attributes
             foreach ( Section section in document.Sections )
             {
-                if ( section.ExtendedData.ContainsKey( 1 ) )
+                if ( section.ExtendedData.ContainsKey( (byte)RANFileFormatBase.SectionExtRecord.LinkedNotesText ) )
                 {
                     ranReader.ReadRichText( section.NotesText, true );
                 }
@@ -832,13 +831,13 @@ namespace AudioNote.IO
 
         private ushort GetUnusedAudioStoreID( Dictionary<ushort,AudioStore> audioStores )
         {
-            if( audioStores.Count <= 0x0000ffff && !audioStores.ContainsKey( (ushort)audioStores.Count ) )
+            if( audioStores.Count <= ushort.MaxValue && !audioStores.ContainsKey( (ushort)audioStores.Count ) )
             {
                 return (ushort)audioStores.Count;
             }
             else
             {
-                for( ushort i = 0;  i < 0xffff;  i++ )
+                for( ushort i = 0;  i < ushort.MaxValue;  i++ )
                 {
                     if( !audioStores.ContainsKey( i ) )
                     {
@@ -1107,8 +1106,7 @@ namespace AudioNote.IO
                     binaryWriter.Flush();
 
                     // Copy the file.
-                    const int BUFFER_SIZE = 512 * 1024; // 512KB buffer
-                    byte[]  buffer = new byte[BUFFER_SIZE];
+                    byte[]  buffer = new byte[COPY_BUFFER_SIZE];
                     while( tempFile.Position < tempFile.Length )
                     {
                         int count = tempFile.Read( buffer, 0, buffer.Length );

@@ -734,11 +734,11 @@ namespace AudioNote.IO
 			
 			switch (flags)
 			{
-				case 0:
+				case (byte)RANFileFormatBase.AudioStoreType.ExternalFile:
 					audioStores[id] = this.ReadExtFileAudioStore();
 					break;
 				
-				case 2:
+				case (byte)RANFileFormatBase.AudioStoreType.RecoveryEmbedded:
 					if (recoveryMode)
 					{
 						audioStores[id] = this.ReadRecoveryEmbeddedAudioStore();
@@ -1624,9 +1624,7 @@ namespace AudioNote.IO
 		{
 			DateTime? dateTime = null;
 			
-			const int serializeSize = 9;
-
-			if (dateTimeData != null && dateTimeData.Length == serializeSize)
+			if (dateTimeData != null && dateTimeData.Length == dateTimeSerializeSize)
 			{
 				byte[] yearData = new byte[2];
 				yearData[0] = dateTimeData[0];
