@@ -86,10 +86,10 @@ namespace AudioNote.Model
 
         public object Clone()
         {
-            Marker cell = new Marker(Colour, TimeWithinChunk);
-            cell.extData = new ExtRecords(this.extData);
+            Marker clone = new Marker(Colour, TimeWithinChunk);
+            clone.extData = new ExtRecords(this.extData);
 
-            return cell;
+            return clone;
         }
 
         public bool HasExtendedData(bool includeAll)

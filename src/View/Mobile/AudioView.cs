@@ -566,8 +566,8 @@ namespace AudioNote.View.Mobile
 				newTimeWithinSection = TimeUnit.Zero;
 			} else {
 				newCursorSection = Math.Max (0, Math.Min (newCursorSection, document.Sections.Count - 1));
-				TimeUnit lastSecsLength = GetSectionLength (newCursorSection);
-				newTimeWithinSection = TimeUnit.Max (TimeUnit.Zero, TimeUnit.Min (newTimeWithinSection, lastSecsLength));
+				TimeUnit sectionLength = GetSectionLength (newCursorSection);
+				newTimeWithinSection = TimeUnit.Max (TimeUnit.Zero, TimeUnit.Min (newTimeWithinSection, sectionLength));
 			}
 
 			if ((cursorSection != newCursorSection) || (cursorTimeWithinSection != newTimeWithinSection)) {
