@@ -795,8 +795,6 @@ namespace AudioNote.Model
 
         if (this.AudioSegment.AudioStore.RecordDateTime.HasValue)
         {
-          TimeUnit offset = this.RecordDateTimeOffset;
-
           startTime = this.AudioSegment.AudioStore.RecordDateTime.Value;
           startTime = startTime.Value.AddMilliseconds(this.RecordDateTimeOffset.Milliseconds);
         }
@@ -813,8 +811,6 @@ namespace AudioNote.Model
 
         if (this.AudioSegment.AudioStore.RecordDateTime.HasValue)
         {
-          TimeUnit endOffset = this.EndTimeOffset;
-
           endTime = this.AudioSegment.AudioStore.RecordDateTime.Value;
           endTime = endTime.Value.AddMilliseconds(this.EndTimeOffset.Milliseconds);
         }

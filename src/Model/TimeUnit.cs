@@ -33,19 +33,19 @@ namespace AudioNote.Model
 		/// Gets the time in seconds.
 		/// </summary>
 		/// <value>The seconds.</value>
-		public Double Seconds { get { return (Double)this.milliseconds / 1000.0; } }
+		public Double Seconds { get { return this.milliseconds / 1000.0; } }
 
 		/// <summary>
 		/// Gets the time in microseconds.
 		/// </summary>
         /// <value>The microseconds.</value>
-		public Int64 Microseconds { get { return (Int64) milliseconds * 1000; } }
+		public Int64 Microseconds { get { return (Int64) milliseconds * System.TimeSpan.MicrosecondsPerMillisecond; } }
 
 		/// <summary>
 		/// Gets the time as a System.TimeSpan object.
 		/// </summary>
 		/// <value>The system.TimeSpan</value>
-		public System.TimeSpan TimeSpan { get { return new System.TimeSpan(Microseconds * 10); } }
+		public System.TimeSpan TimeSpan { get { return new System.TimeSpan(Microseconds * System.TimeSpan.TicksPerMicrosecond); } }
 
 		/// <summary>
 		/// Gets value that's currently used to represent the timespan. Required for data-saving purposes.

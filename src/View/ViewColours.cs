@@ -32,8 +32,8 @@ namespace AudioNote.View
 			HSLColour hBaseColour = new HSLColour(baseColour);
 			float h1L = hBaseColour.L * 0.85f;
 			float h2L = hBaseColour.L * 0.85f + GRADIENT_CONTRAST;
-			dark = (Color)new HSLColour(hBaseColour.H, hBaseColour.S, h1L, baseColour.A);
-			light = (Color)new HSLColour(hBaseColour.H, hBaseColour.S, h2L, baseColour.A);
+			dark = new HSLColour(hBaseColour.H, hBaseColour.S, h1L, baseColour.A);
+			light = new HSLColour(hBaseColour.H, hBaseColour.S, h2L, baseColour.A);
 		}
 
 		/// <summary>

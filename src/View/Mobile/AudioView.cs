@@ -756,8 +756,7 @@ namespace AudioNote.View.Mobile
 				return false;
 			}
 			
-			TimeUnit secLen = document.Sections [vcSection].Length;
-			TimeUnit start = secLen;
+			TimeUnit start = document.Sections [vcSection].Length;
 			TimeUnit end = start + vcLeadingSilence + vcLength + vcTrailingSilence;
 			return sectionIndex == vcSection && timeWithinSection >= start && timeWithinSection <= end;
 		}
@@ -1064,7 +1063,6 @@ namespace AudioNote.View.Mobile
 		void SetSectionProperties (int sectionIndex)
 		{
 			ISectionElement section = sectionsGroupElement.ChildElements [sectionIndex] as ISectionElement;
-			Section docSection = document.Sections [sectionIndex];
 
 			Color sectionBGColour = GetSectionBackgroundColour (sectionIndex);
 			section.BackgroundColour = sectionBGColour;
@@ -1123,7 +1121,7 @@ namespace AudioNote.View.Mobile
 		void UpdateVirtualChunkProperties ()
 		{
 			SetChunkColours (virtualChunkElement, vcColour, isSilenceChunk: false);
-			virtualChunkElement.Opacity = 0.5f;
+			virtualChunkElement.Opacity = ViewColours.VIRTUAL_CHUNK_ALPHA;
 		}
 
 		Color GetSectionBackgroundColour (int sectionIndex)
