@@ -7,8 +7,6 @@ namespace AudioNote.Util
 	{
 		public static implicit operator Color(HSLColour hslColour)
 		{
-			GC.KeepAlive(null);
-
 			return hslColour.ToRGBAColour();
 		}
 
@@ -39,13 +37,10 @@ namespace AudioNote.Util
 		public HSLColour(float hue, float saturation, float lightness) :
 		this(hue, saturation, lightness, 1f)
 		{
-			GC.KeepAlive(null);
 		}
 
 		public HSLColour(float hue, float saturation, float lightness, float alpha)
 		{
-			GC.KeepAlive(null);
-
 			this.hue = Clamp(hue % 360f, 360f, 0f);
 			this.saturation = Clamp(saturation);
 			this.lightness = Clamp(lightness);
@@ -54,8 +49,6 @@ namespace AudioNote.Util
 
 		public HSLColour(Color rgbColour)
 		{
-			GC.KeepAlive(null);
-
 			float red = rgbColour.R / 255f;
 			float green = rgbColour.G / 255f;
 			float blue = rgbColour.B / 255f;
@@ -111,8 +104,6 @@ namespace AudioNote.Util
 
 		public Color ToRGBAColour()
 		{
-			GC.KeepAlive(null);
-
 			float red, green, blue, p, q;
 
 			if (this.L < 0.5)
@@ -225,15 +216,11 @@ namespace AudioNote.Util
 
 		private static float Clamp(float value)
 		{
-			GC.KeepAlive(null);
-
 			return Clamp(value, 1, 0);
 		}
 
 		private static float Clamp(float value, float max, float min)
 		{
-			GC.KeepAlive(null);
-
 			if (value < min)
 				return min;
 
