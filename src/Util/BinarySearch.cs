@@ -50,12 +50,12 @@ namespace AudioNote.Util
 			{ 
 				mid = low + ((high - low) / 2);
 			
-				int imax = indexComparer(mid);
-				if (imax < 0)
+				int comparison = indexComparer(mid);
+				if (comparison < 0)
 				{
 					high = mid - 1;
 				}
-				else if (imax > 0)
+				else if (comparison > 0)
 				{
 					low = mid + 1;
 				}
