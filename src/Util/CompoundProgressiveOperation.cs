@@ -145,10 +145,8 @@ namespace AudioNote.Util
 				}
 				else
 				{
-					float progress = (this.CurrentOperation.Progress * (this.opProgressMax - this.opProgressMin)) + 
+					this.Progress = (this.CurrentOperation.Progress * (this.opProgressMax - this.opProgressMin)) + 
 						this.opProgressMin;
-
-					this.Progress = progress;
 				}
 
 				if (this.OverrideProgressText == null)

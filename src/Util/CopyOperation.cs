@@ -88,11 +88,11 @@ namespace AudioNote.Util
 				{
 					if (this.cancelled) break;
 					
-					int bytesRead = inputStream.Read(buffer, 0, (int)Math.Min((long)buffer.Length, (bytes == 0 ? inputStream.Length : Math.Min(inputStream.Length, bytes)) - inputStream.Position));
+					int bytesRead = inputStream.Read(buffer, 0, (int)Math.Min(buffer.Length, (bytes == 0 ? inputStream.Length : Math.Min(inputStream.Length, bytes)) - inputStream.Position));
 
 					outputStream.Write(buffer, 0, bytesRead);
 
-					this.Progress = (float)(inputStream.Position - initialPos) / (float)(inputStream.Length - initialPos);
+					this.Progress = (float)(inputStream.Position - initialPos) / (inputStream.Length - initialPos);
 				}
 
 				this.FinishCopy();

@@ -319,7 +319,7 @@ namespace AudioNote.Util
             }
             set
             {
-                value = Math.Max(0, Math.Min(value, SECTIONSHADEDIFF_MAX));
+                value = Math.Max(SECTIONSHADEDIFF_MIN, Math.Min(value, SECTIONSHADEDIFF_MAX));
 
                 if (sectionShadeDifference != value)
                 {

@@ -179,7 +179,7 @@ namespace AudioNote.Util
 				this.m_pendingCurvePoints.Add(coordPoint);
 			}
 
-			if (this.m_pendingCurvePoints.Count == 2)
+			if (this.m_pendingCurvePoints.Count == CURVE_POINT_COUNT)
 			{
 				m_path.AddPoint(m_pendingCurvePoints[0]);
 				m_path.AddPoint(m_pendingCurvePoints[1]);
