@@ -172,8 +172,8 @@ namespace AudioNote.Platform.Droid.Activities
 
         void AboutAudNote_Click(object? sender, EventArgs e)
         {
-            var zenrezaRecUri = Resources.GetString(Resource.String.selletorUri);
-            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(zenrezaRecUri));
+            var audNoteUri = Resources.GetString(Resource.String.selletorUri);
+            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(audNoteUri));
             StartActivity(intent);
         }
 

@@ -26,11 +26,11 @@ namespace AudioNote.Platform.Droid.Activities
 
             SetContentView(Resource.Layout.SlideShowActivityLayout);
 
-            ViewPager2 div = FindViewById<ViewPager2>(Resource.Id.intro_VP2_slides);
-            div.Adapter = new SlideShowAdapter(this, GetSlideResourceIDs());
+            ViewPager2 viewPager = FindViewById<ViewPager2>(Resource.Id.intro_VP2_slides);
+            viewPager.Adapter = new SlideShowAdapter(this, GetSlideResourceIDs());
 
-            TabLayout div2 = FindViewById<TabLayout>(Resource.Id.intro_TAB_bullets);
-            tabController = new ViewPager2TabController(div, div2);
+            TabLayout tabLayout = FindViewById<TabLayout>(Resource.Id.intro_TAB_bullets);
+            tabController = new ViewPager2TabController(viewPager, tabLayout);
 
             SupportFragmentManager.SetFragmentResultListener("slide-show-result", this, new ResultListener(this));
         }

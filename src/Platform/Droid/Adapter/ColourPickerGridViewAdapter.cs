@@ -5,7 +5,7 @@ using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
-using DroidColor = System.Drawing.Color;
+using DrawingColor = System.Drawing.Color;
 
 namespace AudioNote.Platform.Droid.Adapter
 {
@@ -15,7 +15,7 @@ namespace AudioNote.Platform.Droid.Adapter
 	/// Adapter for the grid view used to select colours.  This class gets pretty complicated
 	/// to allow us to reuse the view container view cells (similar to the ViewHodler stuff) that is more efficient.
 	/// </summary>
-	class ColourPickerGridViewAdapter : BaseAdapter<DroidColor>
+	class ColourPickerGridViewAdapter : BaseAdapter<DrawingColor>
 	{
 
 		#region Members
@@ -23,7 +23,7 @@ namespace AudioNote.Platform.Droid.Adapter
 		#endregion // Members
 
 		#region Constructors & Destructors
-		public ColourPickerGridViewAdapter(IList<DroidColor> colours, ColourKey.ColourType type, Context context)
+		public ColourPickerGridViewAdapter(IList<DrawingColor> colours, ColourKey.ColourType type, Context context)
 		{
 			m_controller = new ColourPickerAdapterController(colours, type, context);
 		}
@@ -32,9 +32,9 @@ namespace AudioNote.Platform.Droid.Adapter
 		#region Properties
 		public override int Count { get { return m_controller.Colours.Count; } }
 
-		public override DroidColor this[int position] { get { return m_controller.Colours[position]; } }
+		public override DrawingColor this[int position] { get { return m_controller.Colours[position]; } }
 
-		public DroidColor SelectedColour { get { return m_controller.SelectedColour; } }
+		public DrawingColor SelectedColour { get { return m_controller.SelectedColour; } }
 
 		public int SelectedPosition { get { return m_controller.SelectedPosition; } }
 		#endregion // Properties

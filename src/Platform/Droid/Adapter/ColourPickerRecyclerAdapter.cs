@@ -1,6 +1,6 @@
 using Android.Views;
 using Android.Widget;
-using DroidColor = System.Drawing.Color;
+using DrawingColor = System.Drawing.Color;
 using System.Collections.Generic;
 using AudioNote.Platform.Droid.View;
 using System;
@@ -27,7 +27,7 @@ namespace AudioNote.Platform.Droid.Adapter
 
         public override int ItemCount { get { return m_controller.Colours==null ? 0 : m_controller.Colours.Count; } }
 
-        public IList<DroidColor> Colours
+        public IList<DrawingColor> Colours
         {
             get { return m_controller.Colours; }
             set { m_controller.Colours = value; }
@@ -39,7 +39,7 @@ namespace AudioNote.Platform.Droid.Adapter
             set { m_controller.SelectedPosition = value; }
         }
 
-        public ColourPickerRecyclerAdapter(IList<DroidColor> colours, ColourKey.ColourType type, Context context)
+        public ColourPickerRecyclerAdapter(IList<DrawingColor> colours, ColourKey.ColourType type, Context context)
 		{
 			m_controller = new ColourPickerAdapterController(colours, type, context);
             m_controller.SelectedPositionChanged += Controller_SelectedPositionChanged;

@@ -96,8 +96,8 @@ namespace AudioNote.Platform.Droid.Adapter
 
             holder.Heading.Text = m_colourTemplateList[position].DisplayName;
             holder.Adapter.ViewController.ColourKey = m_colourTemplateList[position];
-            bool result = m_colourTemplateList[position].Equals(m_colourTemplateList.DefaultTemplate);
-            if (result && ShowDefaultIndicator)
+            bool isDefault = m_colourTemplateList[position].Equals(m_colourTemplateList.DefaultTemplate);
+            if (isDefault && ShowDefaultIndicator)
             {
                 holder.DefaultTemplateIcon.Visibility = ViewStates.Visible;
             }

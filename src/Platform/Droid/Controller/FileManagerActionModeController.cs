@@ -57,7 +57,7 @@ namespace AudioNote.Platform.Droid.Controller
 
 		#region Methods
 
-		#region ActionMode.IListener Members
+		#region ActionMode.ICallback Members
 
 		public bool ActionModeActive
 		{

@@ -503,15 +503,15 @@ namespace AudioNote.Platform.Droid.Controller
                 if (!intent.HasExtra(EmittedBundleKeys.MediaControlAction_KeycodeParcelable))
                     return;
 
-                KeycodeParcelable evtJBundle = intent.GetParcelableExtra<KeycodeParcelable>(EmittedBundleKeys.MediaControlAction_KeycodeParcelable);
+                KeycodeParcelable keycodeParcelable = intent.GetParcelableExtra<KeycodeParcelable>(EmittedBundleKeys.MediaControlAction_KeycodeParcelable);
                 ANRecordScreenController controller = AppControllerBase.SharedInstance.CurrentRecording;
 
-                if (evtJBundle == null || controller == null)
+                if (keycodeParcelable == null || controller == null)
                     return;
 
                 var manager = (RemoteEventsManager)controller.RemoteEventsMan;
 
-                switch (evtJBundle.Keycode)
+                switch (keycodeParcelable.Keycode)
                 {
                     case Keycode.MediaPlay:
                         manager.MediaController.GetTransportControls().Play();
