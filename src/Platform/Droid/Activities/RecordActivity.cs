@@ -1106,10 +1106,7 @@ namespace AudioNote.Platform.Droid.Activities
 
             public override AndroidX.Fragment.App.Fragment CreateFragment(int position)
             {
-                const int ipos = ImageViewPosition;
-                const int npos = NotesViewPosition;
-
-                if (position == ipos)
+                if (position == ImageViewPosition)
                 {
                     if (m_imageViewFrag != null)
                     {
@@ -1120,7 +1117,7 @@ namespace AudioNote.Platform.Droid.Activities
                     m_imageViewFrag.ViewCreated += m_imageViewFrag_ViewCreated;
                     return m_imageViewFrag;
                 }
-                else if (position == npos)
+                else if (position == NotesViewPosition)
                 {
                     if (m_notesViewFrag != null)
                     {

@@ -211,8 +211,7 @@ namespace AudioNote.Platform.Droid.Activities
       InitToolbarButton(Resource.Id.scribbleMenuPin, ref m_pinButtonAction, m_controller.PinButton);
       InitToolbarButton(Resource.Id.scribbleMenuEraser, ref m_eraserButtonAction, m_controller.EraserButton);
 
-      var buttonID = Resource.Id.scribbleMenuGrid;
-      var gridItem = m_toolbarManager.Menu.FindItem(buttonID);
+      var gridItem = m_toolbarManager.Menu.FindItem(Resource.Id.scribbleMenuGrid);
       gridItem.SetIcon(gridItem.Icon.Mutate());
       m_gridButtonAction = new MenuItemAction(gridItem);
       m_gridButtonAction.CheckedChanged += (sender, e) =>

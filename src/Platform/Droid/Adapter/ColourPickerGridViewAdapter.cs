@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using AudioNote.Model;
 using AudioNote.Platform.Droid.View;
 using Android.Content;
-using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using DrawingColor = System.Drawing.Color;
@@ -56,8 +55,7 @@ namespace AudioNote.Platform.Droid.Adapter
 			if (null == convertView)
 				convertView = m_controller.CreateView();
 
-			ColourDrawableBase iDrawable = m_controller.CreateColourDrawable(position);
-			((ImageView)convertView).SetImageDrawable((Drawable)iDrawable);
+			((ImageView)convertView).SetImageDrawable(m_controller.CreateColourDrawable(position));
 
 			return convertView;
 		}

@@ -231,8 +231,7 @@ namespace AudioNote.Platform.Droid.Controller
 		{
 			if (CurrentActivity != null)
 			{
-				var text = message;
-				Android.Widget.Toast.MakeText(CurrentActivity, text, Android.Widget.ToastLength.Long).Show();
+				Android.Widget.Toast.MakeText(CurrentActivity, message, Android.Widget.ToastLength.Long).Show();
 				return;
 			}
 
