@@ -60,7 +60,7 @@ namespace AudioNote.Platform.Droid.Forms
 				});
 
 			var posBtnTxt = Arguments.GetString(PosBtnTxt_Bundle_Key);
-			var newBtnTxt = Arguments.GetString(NeuBtnTxt_Bundle_Key);
+			var neuBtnTxt = Arguments.GetString(NeuBtnTxt_Bundle_Key);
 
 			if (posBtnTxt != null)
 				builder.SetPositiveButton(posBtnTxt,
@@ -70,10 +70,10 @@ namespace AudioNote.Platform.Droid.Forms
 							ButtonPressed(this, new DialogClickEventArgs(PositiveBtnNum));
 					});
 
-			if (newBtnTxt != null)
+			if (neuBtnTxt != null)
 			{
 				var thisBtnNum = posBtnTxt != null ? NeutralBtnNum : PositiveBtnNum;
-				builder.SetNeutralButton(newBtnTxt,
+				builder.SetNeutralButton(neuBtnTxt,
 					(sender, e) =>
 					{
 						if (ButtonPressed != null)

@@ -52,8 +52,8 @@ namespace AudioNote.Platform.Droid.Forms
 		public Drawable GetListItemDrawable(int group, int index, bool selected)
 		{
 			var colourType = GetColourTypeForGroupIndex(group);
-			var colIdx = GetColourForRow(colourType, index);
-			var colour = ResolveColour(colourType, colIdx);
+			var optColour = GetColourForRow(colourType, index);
+			var colour = ResolveColour(colourType, optColour);
 			Drawable icon = null;
 			if (IsAddNewRow(colourType, index))
 			{
@@ -85,7 +85,7 @@ namespace AudioNote.Platform.Droid.Forms
 		public void GetListItemData(int group, int index, out string label, out Drawable icon, out Drawable background)
 		{
 			var colourType = GetColourTypeForGroupIndex(group);
-			var colIdx = GetColourForRow(colourType, index);
+			var optColour = GetColourForRow(colourType, index);
 			background = null;
 
 			label = GetLabelForRow(colourType, index);
@@ -96,14 +96,14 @@ namespace AudioNote.Platform.Droid.Forms
 				switch(colourType)
 				{
 					case ColourKey.ColourType.Chunk:
-						selected = colIdx.Equals(SelectedChunkColour);
+						selected = optColour.Equals(SelectedChunkColour);
 						break;
 					
 					case ColourKey.ColourType.Section:
-						selected = colIdx.Equals(SelectedSectionColour);
+						selected = optColour.Equals(SelectedSectionColour);
 						if(selected && Enabled)
 						{
-							var selectedColour = ResolveColour(colourType, colIdx);
+							var selectedColour = ResolveColour(colourType, optColour);
 							// Show darker background for selected row
 							var backgroundColour = AudioNote.Util.ColourUtils.DarkenLightColours(selectedColour);
 							background = new ColorDrawable(new Android.Graphics.Color(backgroundColour.ToArgb()));

@@ -126,9 +126,9 @@ namespace AudioNote.Platform.Droid.Forms
       m_thumbnailDivider = m_thumbnailPlaceholderContainer.FindViewById<View>(Resource.Id.NotePaneHeaderPlaceholderDivider);
 
       Color placeholderImgColour = new Color(ContextCompat.GetColor(Activity, Resource.Color.AppAccentColor));
-      var filterMonster = new PorterDuffColorFilter(placeholderImgColour, PorterDuff.Mode.SrcAtop);
-      m_thumbnailImagePanePlaceholder.SetColorFilter(filterMonster);
-      m_thumbnailSlidePlaceholder.SetColorFilter(filterMonster);
+      var placeholderImgFilter = new PorterDuffColorFilter(placeholderImgColour, PorterDuff.Mode.SrcAtop);
+      m_thumbnailImagePanePlaceholder.SetColorFilter(placeholderImgFilter);
+      m_thumbnailSlidePlaceholder.SetColorFilter(placeholderImgFilter);
 
       m_thumbnailSlidePlaceholder.Click += ThumbnailSlidePlaceholder_Click;
 

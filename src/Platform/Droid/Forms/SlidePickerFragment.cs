@@ -135,10 +135,10 @@ namespace AudioNote.Platform.Droid.Forms
         int CalculateColumnWidth()
         {
             GridLayoutManager layoutManager = (GridLayoutManager)m_recyclerView.GetLayoutManager();
-            int numStudyScreenColumns = System.Math.Max(1, m_recyclerView.Width / IdealColumnWidth);
-            layoutManager.SpanCount = numStudyScreenColumns;
-            int columnWidth = m_recyclerView.Width / numStudyScreenColumns;
-            columnWidth -= m_gridDivider.DividerWidth * (numStudyScreenColumns + 1) / numStudyScreenColumns;
+            int numColumns = System.Math.Max(1, m_recyclerView.Width / IdealColumnWidth);
+            layoutManager.SpanCount = numColumns;
+            int columnWidth = m_recyclerView.Width / numColumns;
+            columnWidth -= m_gridDivider.DividerWidth * (numColumns + 1) / numColumns;
             return columnWidth;
         }
 
@@ -162,11 +162,11 @@ namespace AudioNote.Platform.Droid.Forms
             public override void GetItemOffsets(Rect outRect, View view, RecyclerView parent, RecyclerView.State state)
             {
                 GridLayoutManager layoutManager = (GridLayoutManager)parent.GetLayoutManager();
-                int numStudyScreenColumns = layoutManager.SpanCount;
+                int numColumns = layoutManager.SpanCount;
                 int itemPosition = parent.GetChildAdapterPosition(view);
-                bool isTopRow = itemPosition < numStudyScreenColumns;
-                bool isRightColumn = ((itemPosition % numStudyScreenColumns) == (numStudyScreenColumns - 1));
-                bool isLeftColumn = ((itemPosition % numStudyScreenColumns) == 0);
+                bool isTopRow = itemPosition < numColumns;
+                bool isRightColumn = ((itemPosition % numColumns) == (numColumns - 1));
+                bool isLeftColumn = ((itemPosition % numColumns) == 0);
                 outRect.Left = isLeftColumn ? DividerWidth : (int)System.Math.Ceiling((DividerWidth / 2f));
                 outRect.Top = isTopRow ? DividerWidth : 0;
                 outRect.Right = isRightColumn ? DividerWidth : (int)System.Math.Floor((DividerWidth / 2f));
