@@ -31,7 +31,7 @@ namespace AudioNote.Platform.Droid.Controls
         /// </param>
         public static void SetPresenter(this ActionMenuView actionMenuView, ActionMenuPresenter presenter)
         {
-            var actionMenuViewClass = ((global::Java.Lang.Object)actionMenuView).Class;
+            var actionMenuViewClass = actionMenuView.Class;
             var targetMethod = actionMenuViewClass.GetDeclaredMethod(
                 "setPresenter",
                 Java.Lang.Class.FromType(typeof(ActionMenuPresenter)));

@@ -59,8 +59,7 @@ namespace AudioNote.Platform.Droid.Controls
 
         private void UpdateTabLayout()
         {
-            var adapter = this.viewPager!.Adapter!;
-            var pageCount = adapter.ItemCount;
+            var pageCount = this.viewPager!.Adapter!.ItemCount;
 
             while (this.tabLayout!.TabCount < pageCount)
             {

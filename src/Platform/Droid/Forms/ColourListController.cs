@@ -68,12 +68,12 @@ namespace AudioNote.Platform.Droid.Forms
 			{
 				case ColourKey.ColourType.Chunk:
 					selected |= !Enabled;
-					icon = GetColourDrawable(colourType, (OptionalColour)colour, selected);
+					icon = GetColourDrawable(colourType, colour, selected);
 					break;
 
 				case ColourKey.ColourType.Section:
 					selected &= Enabled;
-					icon = GetColourDrawable(colourType, (OptionalColour)colour, selected);
+					icon = GetColourDrawable(colourType, colour, selected);
 					break;
 
 				default:

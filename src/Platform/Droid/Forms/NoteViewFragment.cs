@@ -172,7 +172,7 @@ namespace AudioNote.Platform.Droid.Forms
         m_timeDisplay.Visibility = ViewStates.Gone;
         m_originalRightPaneWidth = m_rightPane.Width;
 
-        int width = (int)(Math.Round((double)Resources.GetDimension(Resource.Dimension.ColoursIconWidth)));
+        int width = (int)(Math.Round(Resources.GetDimension(Resource.Dimension.ColoursIconWidth)));
         m_rightPane.LayoutParameters.Width = width;
       }
     }

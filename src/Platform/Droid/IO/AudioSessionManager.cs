@@ -129,8 +129,7 @@ namespace AudioNote.Platform.Droid.IO
 		{
 			get 
 			{
-				Context ctx = AndroidUtils.AppContext;
-				AudioManager audioManager = (AudioManager)ctx.GetSystemService(Context.AudioService);
+				AudioManager audioManager = (AudioManager)AndroidUtils.AppContext.GetSystemService(Context.AudioService);
 				return audioManager;
 			}
 		}

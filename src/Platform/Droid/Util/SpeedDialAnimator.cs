@@ -59,7 +59,7 @@ namespace AudioNote.Platform.Droid.Util
 
                 ObjectAnimator hideAnimation = ObjectAnimator.OfFloat(childView, "alpha", 1f, 0f);
                 hideAnimation.SetDuration(Animation_Duration);
-                hideAnimation.StartDelay = (int)(n * Math.Max(n * Animation_Duration - 100, 0));
+                hideAnimation.StartDelay = n * Math.Max(n * Animation_Duration - 100, 0);
                 hideAnimation.AnimationEnd += (sender, e) =>
                 {
                     childView.Visibility = ViewStates.Gone;

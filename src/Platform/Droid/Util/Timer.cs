@@ -37,8 +37,7 @@ namespace AudioNote.Platform.Droid.Util
 					return;
 
 				// Post handler and run event handlers on the main thread.
-				var mainLooper = Looper.MainLooper;
-				var handler = new Handler(mainLooper);
+				var handler = new Handler(Looper.MainLooper);
 				handler.Post(
 					() =>
 					{

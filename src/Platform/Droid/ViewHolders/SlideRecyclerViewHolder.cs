@@ -103,7 +103,7 @@ namespace AudioNote.Platform.Droid.ViewHolders
             var slideRatio = (float)slideImageSize.Height / (float)slideImageSize.Width;
 
             int desiredImageViewWidth = widthPx;
-            int desiredImageViewHeight = (int)Math.Round((double)(widthPx * slideRatio));
+            int desiredImageViewHeight = (int)Math.Round(widthPx * slideRatio);
 
             return new Android.Util.Size(desiredImageViewWidth, desiredImageViewHeight);
         }

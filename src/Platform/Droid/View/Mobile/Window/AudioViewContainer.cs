@@ -295,8 +295,7 @@ namespace AudioNote.Platform.Droid.View.Mobile.Window
 
 		private void LayoutScrollButtonView()
 		{
-			var oldClientHeight = this.VisibleArea.Height;
-			m_window.ScrollToEndButtonSize = oldClientHeight;
+			m_window.ScrollToEndButtonSize = this.VisibleArea.Height;
 		}
 
 		private void Window_SizeChanged(object sender, SizeChangeEventArgs e)

@@ -83,8 +83,8 @@ namespace AudioNote.Platform.Droid.View.Mobile.Window
             var width = textView.Paint.MeasureText(Text);
 			int height = textView.LineHeight;
 
-			return new SizeF ((float)AndroidUtils.ConvertPxToDp(width) + xPadding,
-				(float)AndroidUtils.ConvertPxToDp(height) + yPadding);
+			return new SizeF (AndroidUtils.ConvertPxToDp(width) + xPadding,
+				AndroidUtils.ConvertPxToDp(height) + yPadding);
 		}
 
 		public void SizeToFit()
@@ -146,8 +146,7 @@ namespace AudioNote.Platform.Droid.View.Mobile.Window
 			set
 			{
 				m_desiredBounds = value;
-				var scrollBounds = m_containerView.VisibleArea;
-				value.X -= scrollBounds.Left;
+				value.X -= m_containerView.VisibleArea.Left;
 				m_sectionNumberElement.Bounds = value;
 			}
 		}

@@ -103,7 +103,7 @@ namespace AudioNote.Platform.Droid.View.Mobile.Window
 				}
 				else
 				{
-					layoutParams.Width = layoutParams.Width = AndroidUtils.ConvertDpToPxInt (value.Width);
+					layoutParams.Width = AndroidUtils.ConvertDpToPxInt (value.Width);
 					layoutParams.Height = AndroidUtils.ConvertDpToPxInt (value.Height);
 					layoutParams.LeftMargin = AndroidUtils.ConvertDpToPxInt (value.X);
 					layoutParams.TopMargin = AndroidUtils.ConvertDpToPxInt (value.Y);
