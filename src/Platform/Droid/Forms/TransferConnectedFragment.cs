@@ -81,7 +81,7 @@ namespace AudioNote.Platform.Droid.Forms
 				}
 
 				int progress = (int)Math.Floor(e.Progress);
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+				if ((int)Android.OS.Build.VERSION.SdkInt >= (int)Android.OS.BuildVersionCodes.N)
 				{
 					m_progressBar.SetProgress(progress, animate: true);
 				}

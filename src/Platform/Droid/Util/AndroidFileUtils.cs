@@ -72,7 +72,7 @@ namespace AudioNote.Platform.Droid.Util
             {
                 await CopyFileAsync(uri, publicUri, context);
 
-                if ((int) Build.VERSION.SdkInt <= 28)
+                if ((int) Build.VERSION.SdkInt <= (int)BuildVersionCodes.P)
                 {
                     // Legacy behaviour for added files to be messaged as file changed to media provider
                     Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
@@ -166,7 +166,7 @@ namespace AudioNote.Platform.Droid.Util
         /// <returns>URL for Android to use in the share intent</returns>
         private static Uri GeneratePublicImageUri(Context context)
         {
-            if ((int) Build.VERSION.SdkInt <= 28)
+            if ((int) Build.VERSION.SdkInt <= (int)BuildVersionCodes.P)
             {
                 if (string.IsNullOrEmpty(m_sharedPicturesDirPath))
                 {

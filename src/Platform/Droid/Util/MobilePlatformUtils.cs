@@ -200,7 +200,7 @@ namespace AudioNote.Platform.Droid.Util
         {
             IList<ResolveInfo> list;
 
-            if ((int) Build.VERSION.SdkInt < 33)
+            if ((int) Build.VERSION.SdkInt < (int)BuildVersionCodes.Tiramisu)
             {
                 list = pacman.QueryIntentActivities(intent, flags);
             }
