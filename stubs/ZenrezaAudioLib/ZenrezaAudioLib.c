@@ -693,7 +693,7 @@ static int WriteFrames(WavOut *o, const int16_t *x, int n, int rate, int ch)
 			for (int c = 0; c < och; c++)
 			{
 				float v = r->prev[c] + (cur[c] - r->prev[c]) * (float)r->t;
-				int16_t s = (int16_t)(v > 32767 ? 32767 : v < -32768 ? -32768 : lrintf(v));
+				int16_t s = (int16_t)(v > INT16_MAX ? INT16_MAX : v < INT16_MIN ? INT16_MIN : lrintf(v));
 				if (o->fmt.tag == TAG_MULAW)
 				{
 					buf[len++] = MulawEncode(s);
@@ -925,7 +925,7 @@ static int Peak(const int16_t *x, int count)
 		int v = x[i] < 0 ? -x[i] : x[i];
 		p = v > p ? v : p;
 	}
-	return p > 32767 ? 32767 : p;
+	return p > INT16_MAX ? INT16_MAX : p;
 }
 
 /* ---- jobs ---- */

@@ -247,11 +247,6 @@ namespace Android.Widget
 
 			public KeyEvent Event { get; }
 		}
-
-		private static class Device
-		{
-			public static float Density => Android.App.Device.DisplayMetrics.Density;
-		}
 	}
 
 	public class EditText : TextView

@@ -81,7 +81,7 @@ namespace Java.Util.Concurrent
 
 		public IScheduledFuture ScheduleWithFixedDelay(Java.Lang.IRunnable command, long initialDelay, long delay, TimeUnit unit)
 		{
-			long scale = unit == TimeUnit.Seconds ? 1000 : unit == TimeUnit.Minutes ? 60000 : 1;
+			long scale = unit == TimeUnit.Seconds ? TimeSpan.MillisecondsPerSecond : unit == TimeUnit.Minutes ? TimeSpan.MillisecondsPerMinute : 1;
 			Future future = new Future();
 			future.Timer = new Timer(_ => command.Run(), null, initialDelay * scale, delay * scale);
 			lock (m_tasks)
