@@ -1,5 +1,4 @@
-// The namespace ContinuousColouringController, ColourListRecyclerAdapter and
-// FileManagerActionModeController import; none of them calls anything from it.
+// The namespace FileManagerActionModeController imports; it calls nothing from it.
 namespace AudioNote.Util.Extensions
 {
 }
