@@ -83,12 +83,13 @@ namespace AudioNote.Util
 				byte[] buffer = new byte[65536];
 
 				long initialPos = inputStream.Position;
+				long endPos = bytes == 0 ? inputStream.Length : Math.Min(inputStream.Length, bytes);
 
-				while (inputStream.Position < (bytes == 0 ? inputStream.Length : Math.Min(inputStream.Length, bytes)))
+				while (inputStream.Position < endPos)
 				{
 					if (this.cancelled) break;
 					
-					int bytesRead = inputStream.Read(buffer, 0, (int)Math.Min(buffer.Length, (bytes == 0 ? inputStream.Length : Math.Min(inputStream.Length, bytes)) - inputStream.Position));
+					int bytesRead = inputStream.Read(buffer, 0, (int)Math.Min(buffer.Length, endPos - inputStream.Position));
 
 					outputStream.Write(buffer, 0, bytesRead);
 
