@@ -36,10 +36,10 @@ namespace AudioNote.Platform.Droid.Activities
             if (serverCache.Server == null)
             {
                 serverCache.CreateServer(PasscodeLength);
-                serverCache.Server!.RequestBegan += Server_RequestBegan;
-                serverCache.Server!.RequestEnded += Server_RequestEnded;
-                serverCache.Server!.RequestProgressChanged += Server_RequestProgressChanged;
             }
+            serverCache.Server!.RequestBegan += Server_RequestBegan;
+            serverCache.Server!.RequestEnded += Server_RequestEnded;
+            serverCache.Server!.RequestProgressChanged += Server_RequestProgressChanged;
 
             if (bundle != null)
                 m_receivedAuthenticatedRequest = bundle.GetBoolean(RECEIVED_AUTH_REQUESTED_KEY);
@@ -67,16 +67,16 @@ namespace AudioNote.Platform.Droid.Activities
 
         protected override void OnDestroy()
         {
+            HttpFileTransferServerCache serverCache = HttpFileTransferServerCache.Instance;
+            if (serverCache.Server != null)
+            {
+                serverCache.Server.RequestBegan -= Server_RequestBegan;
+                serverCache.Server.RequestEnded -= Server_RequestEnded;
+                serverCache.Server.RequestProgressChanged -= Server_RequestProgressChanged;
+            }
+
             if (!this.IsChangingConfigurations)
             {
-                HttpFileTransferServerCache serverCache = HttpFileTransferServerCache.Instance;
-                if (serverCache.Server != null)
-                {
-                    serverCache.Server.RequestBegan -= Server_RequestBegan;
-                    serverCache.Server.RequestEnded -= Server_RequestEnded;
-                    serverCache.Server.RequestProgressChanged -= Server_RequestProgressChanged;
-                }
-
                 serverCache.DestroyServer();
             }
             m_transferInfoLayout.Click -= OnInfoClick;
